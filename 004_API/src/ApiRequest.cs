@@ -1,0 +1,43 @@
+using API.Request;
+using API.Response;
+
+namespace API
+{
+    public delegate void RequestComplete<T>(T pResponse);
+
+    /// <summary>
+    /// Wraps one Sender per instance; the event fires once per asynchronous send.
+    /// </summary>
+    public class ApiRequest<T> where T : IResponse
+    {
+        public event RequestComplete<T> requestComplete;
+
+        readonly Sender<T> _objSender;
+
+        public ApiRequest()
+        {
+            _objSender = new Sender<T>();
+        }
+
+        public T Send(Request.Request pRequest)
+        {
+            return _objSender.Send(pRequest.GetUri(), pRequest.Params);
+        }
+
+        public void SendAsync(Request.Request pRequest)
+        {
+            // The handler is attached per call and removed again on completion, so a reused
+            // instance does not raise duplicate callbacks.
+            _objSender.apiRequestComplete += new ApiRequestComplete<T>(_objSender_apiRequestComplete);
+            _objSender.SendAsync(pRequest.GetUri(), pRequest.Params);
+        }
+
+        void _objSender_apiRequestComplete(T pResponse)
+        {
+            _objSender.apiRequestComplete -= new ApiRequestComplete<T>(_objSender_apiRequestComplete);
+
+            if (requestComplete != null)
+                requestComplete(pResponse);
+        }
+    }
+}

@@ -1,0 +1,287 @@
+using ErrorHandling;
+using IO.filesystem.windows.Path;
+using IO.Path;
+using System;
+using System.IO;
+using System.Threading;
+using static ErrorHandling.ErrorManager;
+using IO.filesystem.windows.Explorer;
+using IO.filesystem.Watcher;
+
+namespace IO.filesystem.windows.Watcher
+{
+    /// <summary>
+    /// Wraps a FileSystemWatcher over rootPath and all subfolders. It turns raw events into
+    /// FilesystemEvents whose paths have 8.3 short names expanded. Failures are reported through
+    /// Error with a numeric code.
+    /// </summary>
+    public class WindowsFilesystemWatcher : IFilesystemWatcher, IDisposable
+    {
+        private static readonly Logging.ILog log = Logging.LogManager.GetClassLogger(typeof(WindowsFilesystemWatcher));
+
+        private readonly int buffer;
+        private bool disposed;
+        private readonly IPath rootPath;
+
+        private FileSystemWatcher filesystemWatcher;
+
+        public event EventHandler Started;
+        public event EventHandler Pauzed;
+        public event EventHandler Stopped;
+        public event EventHandler<ErrorHandling.ErrorEventArgs> Error;
+        public event EventHandler<FSChangeEventArgs> PathsChanged;
+
+        public string Name { get; private set; }
+        public int MaxRetriesOnError { get; set; } = 50;
+
+        public WindowsFilesystemWatcher(string name, IPath rootPath, int buffer)
+        {
+            Name = name;
+            this.rootPath = rootPath;
+            this.buffer = buffer;
+        }
+
+        ~WindowsFilesystemWatcher()
+        {
+            Dispose(false);
+        }
+     
+        /// <summary>
+        /// Retries by recursion, waiting 100 + retries * 50 ms between attempts. Example: attempt 0
+        /// waits 100 ms and attempt 10 waits 600 ms. With the default of 50 that adds up to about
+        /// 66 s. Once retries reach MaxRetriesOnError the failure is reported and logged as fatal,
+        /// not thrown.
+        /// </summary>
+        private void Setup(int reties)
+        {
+            try
+            {
+                // TearDown only unhooks handlers from the previous instance before it is replaced.
+                TearDown();
+                filesystemWatcher = new FileSystemWatcher();
+
+                // A buffer that is too small overflows under heavy change. The overflow arrives
+                // through HandleError.
+                filesystemWatcher.InternalBufferSize = buffer;
+                filesystemWatcher.Path = rootPath.Absolute;
+                filesystemWatcher.IncludeSubdirectories = true;
+                // Enabling comes last, so the path and flags are set before monitoring starts. An
+                // invalid path throws here or at Path, which starts a retry.
+                filesystemWatcher.EnableRaisingEvents = true;
+            }
+            catch (Exception e)
+            {
+                if (reties == MaxRetriesOnError)
+                {
+                    ErrorManager.Report(Log.TAG, LogCode.FSW_FailedToStart, string.Format("Enableling windows filesysten watcher failed after {0} tries", MaxRetriesOnError), e);
+                    log.Fatal(string.Format("Enableling windows filesysten watcher failed after {0} tries", MaxRetriesOnError), e);
+                }
+                else
+                {
+                    log.Debug(string.Format("Enableling windows filesysten watcher failed retry for {0} time(s)", reties), e);
+                    Thread.Sleep(100 + (reties * 50));
+                    Setup(reties = reties + 1);
+                }
+            }
+        }
+
+        private void TearDown()
+        {
+            try
+            {
+                if (filesystemWatcher != null)
+                {
+                    filesystemWatcher.Changed -= HandleChanges;
+                    filesystemWatcher.Created -= HandleChanges;
+                    filesystemWatcher.Deleted -= HandleChanges;
+                    filesystemWatcher.Renamed -= HandleRenamed;
+                    filesystemWatcher.Error -= HandleError;
+                }
+            }
+            catch
+            {
+            }
+        }
+
+        private void HandleChanges(object sender, FileSystemEventArgs e)
+        {
+            try
+            {
+                // A name containing ':' is an alternate data stream and produces no event.
+                if (PathUtil.IsWindowsFilestreamPath(e.Name)) //Skip filestream data:stream
+                {
+                    return;
+                }
+
+                // Expanded so that relative paths use long names and match long-name keys.
+                string expandedFullPath = PathUtil.ExpandShortPathName(e.FullPath); //we need to expand short paths that are keys to the cache
+                string expandedRelativePath = PathHelper.GetRelativePath(rootPath.Absolute, expandedFullPath);
+                switch (e.ChangeType)
+                {
+                    case WatcherChangeTypes.Created:
+                        SendChange(new FilesystemEvent(WindowsPath.CreateFromRelativePath(rootPath.Absolute, expandedRelativePath), FilesystemEventType.Created));
+                        break;
+                    case WatcherChangeTypes.Deleted:
+                        SendChange(new FilesystemEvent(WindowsPath.CreateFromRelativePath(rootPath.Absolute, expandedRelativePath), FilesystemEventType.Deleted));
+                        break;
+                    case WatcherChangeTypes.Changed:
+                        SendChange(new FilesystemEvent(WindowsPath.CreateFromRelativePath(rootPath.Absolute, expandedRelativePath), FilesystemEventType.Modified));
+                        break;
+                    // Not expected with the shown subscriptions. It is still reported, with code
+                    // 2000.
+                    default:
+                        ErrorManager.Report(Log.TAG, LogCode.FileSystemWatcher, "An unknown file action occurred on the file \"" + expandedRelativePath + "\"");
+                        OnError(2000, "An unknown file action occurred on the file \"" + expandedRelativePath + "\"");
+                        break;
+                }
+            }
+            catch (Exception ex)
+            {
+                ErrorManager.Report(Log.TAG, LogCode.FileSystemWatcher, "An error occurred on the file \"" + e.Name + "\"", ex);
+                OnError(2000, "An error occurred on the file \"" + e.Name + "\"", ex);
+            }
+         }
+
+        private void SendChange(FilesystemEvent @event)
+        {
+            PathsChanged?.Invoke(this, new FSChangeEventArgs(@event));
+        }
+
+        #region handlers
+        /// <summary>
+        /// Rename handling. A temporary file on either side becomes a replace, sync-file renames
+        /// only refresh Explorer, and any other rename sends two events.
+        /// </summary>
+        private void HandleRenamed(object sender, RenamedEventArgs e)
+        {
+            try
+            {
+                // for some strange reason, the old name can be null sometimes when renaming outside the folder done with Nautilus (GTK) or when backup to the folder is executed
+                if (string.IsNullOrEmpty(e.OldName) || string.IsNullOrEmpty(e.Name))
+                {
+                    // Code 0, and no change event is sent for a rename with a missing name.
+                    OnError(0, "Rename Old and/or New name is empty or null");
+                    return;
+                }
+
+                //Filestream add "zone.identifier". Ignore changes on Streams
+                if (PathUtil.IsWindowsFilestreamPath(e.OldName) || PathUtil.IsWindowsFilestreamPath(e.Name))
+                {
+                    return;
+                }
+
+                string expandedFullPath = PathUtil.ExpandShortPathName(e.FullPath); //we need to expand short paths that are keys to the cache
+                string expandedOldFulPath = PathUtil.ExpandShortPathName(e.OldFullPath);
+                string expandedRelativePath = PathHelper.GetRelativePath(rootPath.Absolute, expandedFullPath);
+                string expandedOldRelativePath = PathHelper.GetRelativePath(rootPath.Absolute, expandedOldFulPath);
+                // Only the new path is reported, as UnisonTempReplace.
+                if (expandedOldRelativePath.Contains(".unison.tmp") || expandedRelativePath.Contains(".unison.tmp"))
+                {
+                    SendChange(new FilesystemEvent(WindowsPath.CreateFromRelativePath(rootPath.Absolute, expandedRelativePath), FilesystemEventType.UnisonTempReplace));
+                    WindowsExplorer.Refresh(expandedFullPath);
+                }
+                else if (expandedOldFulPath.Contains(".Sync") && expandedOldRelativePath.EndsWith(".sync"))
+                {
+                    WindowsExplorer.Refresh(expandedFullPath);
+                }
+                else
+                {
+                    //Rename
+                    SendChange(new FilesystemEvent(WindowsPath.CreateFromRelativePath(rootPath.Absolute, expandedRelativePath), FilesystemEventType.Renamed, true));
+                    SendChange(new FilesystemEvent(WindowsPath.CreateFromRelativePath(rootPath.Absolute, expandedOldRelativePath), FilesystemEventType.RenameOld, true));
+                }
+            }
+            catch (Exception ex)
+            {
+                ErrorManager.Report(Log.TAG, LogCode.FileSystemWatcher, "Error occurred while detecting renamed file.", ex);
+                OnError(2000, "Error occurred while detecting renamed file.");
+            }
+        }
+
+        /// <summary>
+        /// Code 2002 tells listeners that events may have been lost.
+        /// </summary>
+        private void HandleError(object sender, System.IO.ErrorEventArgs e)
+        {
+            ErrorManager.Report(Log.TAG, LogCode.FSW_BufferOverflow, "An error occurred in the FileSystemWatcher. Probably just too many files changed. A fullSync will be scheduled.", e.GetException());
+            OnError(2002, "An error occurred in the FileSystemWatcher. Probably just too many files changed. A fullSync will be scheduled.");
+        }
+        #endregion
+
+        #region publicapi
+        /// <summary>
+        /// Setup does not throw after exhausting its retries. Handlers are still attached and
+        /// Started is still raised.
+        /// </summary>
+        public void Start()
+        {
+            TearDown();
+
+            Setup(0);
+
+            filesystemWatcher.Changed += HandleChanges;
+            filesystemWatcher.Created += HandleChanges;
+            filesystemWatcher.Deleted += HandleChanges;
+            filesystemWatcher.Renamed += HandleRenamed;
+            filesystemWatcher.Error += HandleError;
+
+            Started?.Invoke(this, new EventArgs());
+        }
+
+        /// <summary>
+        /// Pausing and stopping only unhook handlers. The watcher instance lives on until Start
+        /// replaces it or Dispose releases it.
+        /// </summary>
+        public void Pauze()
+        {
+            TearDown();
+            Pauzed?.Invoke(this, new EventArgs());
+        }
+
+        public void Stop()
+        {
+            TearDown();
+            Stopped?.Invoke(this, new EventArgs());
+        }
+        #endregion
+
+        #region dispose
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        /// <summary>
+        /// The finalizer path (disposing false) never touches the managed watcher. A second call
+        /// returns early.
+        /// </summary>
+        protected virtual void Dispose(bool disposing)
+        {
+            if (disposed)
+            {
+                return;
+            }
+
+            if (disposing)
+            {
+                TearDown();
+                filesystemWatcher?.Dispose();
+                filesystemWatcher = null;
+            }
+
+            disposed = true;
+        }
+        #endregion
+
+        private void OnError(int code, string message = "", Exception ex = null)
+        {
+            Error?.Invoke(this, new ErrorHandling.ErrorEventArgs(code, message, ex));
+        }
+
+        public void Flush()
+        {
+        }
+
+    }
+}

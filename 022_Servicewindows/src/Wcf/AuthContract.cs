@@ -1,0 +1,33 @@
+using System.Security.Principal;
+using Logging;
+using Service.Logging.NLog;
+
+namespace Service.windows.Wcf
+{
+	/// <summary>
+	/// WCF endpoint that forwards sign-in requests to the logon controller.
+	/// </summary>
+	public class AuthContract : datacontracts.IAuthContract
+	{
+		private static readonly ILog log = LogManager.GetClassLogger(typeof(AuthContract));
+
+		runtime.Auth.LogonController logonController = new runtime.Auth.LogonController();
+
+		public bool Logon(string username, string pass)
+		{
+			// Emits one message per log level, which shows which levels the current logging
+			// configuration lets through.
+			log.Debug("Debug message");
+
+			log.Info("Info message");
+
+			log.Warn("Warning message");
+
+			log.Error("Error message");
+
+			log.Fatal("Fatal message");
+			
+			return logonController.Logon(username, pass);
+		}
+	}
+}

@@ -1,0 +1,26 @@
+using SoldeLor.Utils;
+using SoldeLor.Client.Syncing;
+using Client.Handlers.Connection;
+using Logging;
+using SoldeLor.DB;
+using SoldeLor.DB.UnitOfWork;
+using SoldeLor.Node;
+using Client.Problems;
+using SSLTcpLib.Certificate;
+using Problems.Sync;
+using SoldeLor.Syncing;
+using Client.Problems.Sync;
+
+namespace SoldeLor.Client.Syncing.Syncing
+{
+    public class ClientSyncList : SoldeLor.Syncing.Syncing.SyncList, SoldeLor.Syncing.Syncing.ISyncList
+    {
+        /// <summary>
+        /// On disconnect the remote replica of the sync is disposed.
+        /// </summary>
+        protected override void HandleDisconnect(ISync sync)
+        {
+            sync.RemoteReplica.Dispose();
+        }
+    }
+}

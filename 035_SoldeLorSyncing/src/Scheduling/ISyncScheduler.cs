@@ -1,0 +1,13 @@
+namespace SoldeLor.Syncing.Scheduling
+{
+    public interface ISyncScheduler<T> where T : ISyncInfo
+    {
+        /// <summary>
+        /// Returns whether the sync was scheduled for the workspace.
+        /// </summary>
+        bool ScheduleSync(T pVault, string caller, string reason);
+
+        bool CancelSync(T pVault, string caller, string reason);
+        void CancelAll(string caller, string reason);
+    }
+}

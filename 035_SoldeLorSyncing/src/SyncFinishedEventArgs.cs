@@ -1,0 +1,15 @@
+namespace SoldeLor.Syncing
+{
+    public class SyncFinishedEventArgs : SyncEventArgs
+    {
+        public SyncResult SyncResult { get; private set; }
+
+        /// <summary>
+        /// Adds the sync outcome to the workspace name.
+        /// </summary>
+        public SyncFinishedEventArgs(string pWorkpaceName, SyncResult pSyncResult) : base(pWorkpaceName )
+        {
+            this.SyncResult = pSyncResult;
+        }
+    }
+}

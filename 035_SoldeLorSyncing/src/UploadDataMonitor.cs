@@ -1,0 +1,23 @@
+using System;
+using IO.Extensions;
+using SoldeLor;
+using CancelId = System.Guid;
+
+namespace SoldeLor.Syncing
+{
+    public class UploadDataMonitor : DataMonitor, IUploadDataMonitor
+    {
+        public UploadDataMonitor(Guid pSyncId, long pBytesToTransfered) : base(pSyncId, pBytesToTransfered)
+        {
+        }
+
+        /// <summary>
+        /// The base monitor is stopped first, so the manager receives the final figures.
+        /// </summary>
+        public override void Stop()
+        {
+            base.Stop();
+            DataUploadDownloadManager.Instace.ProcessMonitorData(this);
+        }
+    }
+}
