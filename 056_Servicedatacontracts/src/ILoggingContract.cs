@@ -1,0 +1,11 @@
+using System.ServiceModel;
+
+namespace Service.datacontracts
+{
+	[ServiceContract]
+	public interface ILoggingContract
+	{
+		[OperationContract]
+		void DoWork();
+	}
+}
