@@ -1,10 +1,13 @@
 namespace MelneVel
 {
     /// <summary>
-    /// Synchronizer is currently the only configuration key defined.
+    /// The keys under which <see cref="RSyncConfigurations"/> keeps a configuration.
     /// </summary>
     public enum RSyncConfigurationKeys
     {
-        Synchronizer
+        Synchronizer,
+        Default,
+        File,
+        GenericRsyncConfigurationKey
     }
 }
