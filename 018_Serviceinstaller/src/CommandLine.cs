@@ -47,15 +47,8 @@ namespace Service.installer
 
             var installer = new Installer(parameters);
 
-            if( args.Length > 0 && args.Any(arg => Installer.Actions.Any(act => act == arg)))
+            if( args.Length > 0 && args.Any(arg => Installer.Actions.Any(act => act == arg.ToLower())))
 			{
-                // Any argument containing the letter "q" anywhere stops all commands from running,
-                // not only an exact "q".
-                if (args.Any(arg => arg.Contains("q")))
-				{
-                    return;
-				}
-
                 installer.Execute(args);
 
                 return;
@@ -94,8 +87,7 @@ namespace Service.installer
 
         /// <summary>
         /// Matching is case-sensitive on the "service=" prefix. If the key is repeated, the last
-        /// value wins. With no value, the name falls back to the entry executable's file name, e.g.
-        /// "C:\\tools\\My Svc.exe" gives "My Svc.exe".
+        /// value wins. With no value, the name falls back to InstallerParams.DEFAULT_SERVICE_NAME.
         /// </summary>
         private static string GetServiceNameFromArgumentsAndRemoveFromArgumentsIfFoundOtherwiseReturnDefaultServiceName(ref string[] args)
         {
@@ -115,12 +107,7 @@ namespace Service.installer
             args = newArgs.ToArray();
 
             if (string.IsNullOrEmpty(serviceName))
-            {
-                // CodeBase is a file URI with escaped characters; unescaping turns "%20" back into
-                // spaces before the path is split.
-                var uri = new UriBuilder(Assembly.GetEntryAssembly().CodeBase);
-                serviceName = Path.GetFileName(Uri.UnescapeDataString(uri.Path));
-            }
+                serviceName = InstallerParams.DEFAULT_SERVICE_NAME;
 
 
             Console.WriteLine("service name = \"" + serviceName + "\"");

@@ -95,8 +95,7 @@ namespace Service.installer
         }
 
         /// <summary>
-        /// Loops until "q". Exceptions are printed and the prompt repeats. A null from ReadLine at
-        /// end of input throws in ExecuteCommand, so the loop repeats on error.
+        /// Loops until "q" or the end of input. Exceptions are printed and the prompt repeats.
         /// </summary>
         private void Run()
         {
@@ -106,6 +105,8 @@ namespace Service.installer
                 {
                     Console.Write("  => ");
                     var command = Console.ReadLine();
+                    if (command == null)
+                        break;
 
                     if (!ExecuteCommand(command))
                         break;

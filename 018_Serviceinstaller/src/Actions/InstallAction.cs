@@ -69,8 +69,8 @@ namespace Service.installer.Actions
                     continue;
                 }
 
-                // The letter "c" never gets here, because GetUserValue turns it into a cancel.
-                // With three or more options, the third account cannot be picked.
+                // The letter "c" never gets here, because GetUserValue turns it into a cancel, so
+                // the options skip it.
                 var index = optios.IndexOf(userInput.ToLower());
 
                 if (index == -1)
@@ -79,26 +79,8 @@ namespace Service.installer.Actions
                     continue;
 				}
 
-                // Letters map to list positions; only four letters are handled, which matches the
-                // four account types.
-                var selectedPosition = 0;
-                switch (optios[index])
-                {
-                    case "a":
-                        selectedPosition = 0;
-                        break;
-                    case "b":
-                        selectedPosition = 1;
-                        break;
-                    case "c":
-                        selectedPosition = 2;
-                        break;
-                    case "d":
-                        selectedPosition = 3;
-                        break;
-                }
-
-                var userAccount = @params.AllowedServiceAccounts[selectedPosition];
+                // Letters are listed in the order of the accounts.
+                var userAccount = @params.AllowedServiceAccounts[index];
 
                 if (@params.AutoAccept)
 				{
@@ -114,11 +96,13 @@ namespace Service.installer.Actions
 
         private static (string,List<string>) GetAvailableUsers(List<ServiceAccount> allowedAccounts)
         {
-            // 97 is the char code of 'a', so options are labelled a, b, c, ...
+            // 97 is the char code of 'a', so options are labelled a, b, d, ... ("c" cancels).
             int index = 97;
             var optios = new List<string>();
             var result = allowedAccounts.Select(a =>
             {
+                if (index == 'c')
+                    index++;
                 optios.Add(((char)index).ToString());
                 var userSelect = $"to select {a.ToString()} press : {(char)index}";
                 index++;
@@ -254,8 +238,9 @@ namespace Service.installer.Actions
         {
             Console.Write("\t");
             string result = Console.ReadLine();
-            // Typing "c" in any case cancels the whole install through OperationCanceledException.
-            if (result.ToLower() == "c")
+            // Typing "c" in any case, or the end of input, cancels the whole install through
+            // OperationCanceledException.
+            if (result == null || result.ToLower() == "c")
             {
                 throw new OperationCanceledException("Installing service was canceled by user");
             }
@@ -267,7 +252,7 @@ namespace Service.installer.Actions
         {
             Console.Write("\t");
             string result = ReadPassword();
-            if (result.ToLower() == "c")
+            if (result == null || result.ToLower() == "c")
             {
                 throw new OperationCanceledException("Installing service was canceled by user");
             }
@@ -288,6 +273,10 @@ namespace Service.installer.Actions
             Console.Write("\t");
             string result = Console.ReadLine();
 
+            if (result == null)
+            {
+                throw new OperationCanceledException("Installing service was canceled by user");
+            }
             if (result.ToLower() == "y")
             {
                 return true;
@@ -308,6 +297,10 @@ namespace Service.installer.Actions
         private static string ReadPassword()
         {
             string password = "";
+
+            // Keys can only be read from a console; piped input gives whole lines (null at its end).
+            if (Console.IsInputRedirected)
+                return Console.ReadLine();
 
             while (true)
             {
