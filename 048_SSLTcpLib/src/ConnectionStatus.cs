@@ -1,0 +1,8 @@
+namespace SSLTcpLib
+{
+    public enum ConnectionStatus
+    {
+        Connected,
+        Disconnected
+    }
+}
