@@ -29,9 +29,9 @@ namespace SoldeLor.FilesystemChanges.Windows
         }
 
         /// <summary>
-        /// pBuffer is accepted but not used here; it is not passed to the base.
+        /// pBuffer is the watcher's internal buffer size in bytes.
         /// </summary>
-        public WindowsFileSystemWatcherWrapper(IClientLocalReplica pLocalReplica, double pDelayInSeconds, int pBuffer) : base(pLocalReplica, pDelayInSeconds)
+        public WindowsFileSystemWatcherWrapper(IClientLocalReplica pLocalReplica, double pDelayInSeconds, int pBuffer) : base(pLocalReplica, pDelayInSeconds, pBuffer)
         {
 
         }

@@ -32,30 +32,29 @@ namespace SoldeLor.FilesystemChanges
             ReplicaEventType type = ReplicaEventType.Idle;
             switch (pFilesystemEvent.EventType)
             {
-                case FilesystemEventType.Idle:
-                    type = ReplicaEventType.Idle;
-                    break;
-                case FilesystemEventType.Create:
+                case FilesystemEventType.New:
                     type = ReplicaEventType.Create;
                     break;
-                case FilesystemEventType.Change:
+                // A change of the properties is a change of the item as well.
+                case FilesystemEventType.DataUpdated:
+                case FilesystemEventType.PropertiesUpdated:
                     type = ReplicaEventType.Change;
                     break;
-                case FilesystemEventType.Delete:
+                case FilesystemEventType.Deleted:
                     type = ReplicaEventType.Delete;
                     break;
-                case FilesystemEventType.Rename:
+                case FilesystemEventType.SyncRename:
                     type = ReplicaEventType.Rename;
                     break;
                 // A rename-candidate delete is passed on as Idle, not Delete, so it does not act
                 // as a deletion by itself. Only the flag tells it apart from a plain idle event.
-                case FilesystemEventType.RenameCandidateDelete:
+                case FilesystemEventType.RenameDelete:
                     type = ReplicaEventType.Idle;
                     isRenameCandidate = true;
                     break;
                 // A rename-candidate create still reports Create, so it is handled as a creation
                 // with the flag set.
-                case FilesystemEventType.RenameCandidateCreate:
+                case FilesystemEventType.RenameNew:
                     type = ReplicaEventType.Create;
                     isRenameCandidate = true;
                     break;

@@ -99,7 +99,7 @@ namespace SoldeLor.FilesystemChanges
                 _watcher = GetWatcher(_localReplica.WorkspaceName, _localReplica.Root.Path, buffer);
                 _dispatcher = new FilesystemEventDispatcher(_watcher, delayInSeconds);
                 _dispatcher.Started += (object o, EventArgs e)
-                    => log.Error("Started FSWatcher for [" + _localReplica.WorkspaceName + "] on " + _localReplica.Root.Path + Environment.NewLine);
+                    => log.Info("Started FSWatcher for [" + _localReplica.WorkspaceName + "] on " + _localReplica.Root.Path + Environment.NewLine);
 
                 // Changes reach OnPathsChanged through the dispatcher, which was built with
                 // delayInSeconds, not straight from the watcher.
@@ -138,9 +138,9 @@ namespace SoldeLor.FilesystemChanges
                 // Stored events are replayed before the watcher starts, so they reach PathsChanged
                 // ahead of any new change.
                 this.SendUnhandledFilesystemEvents();
-            }catch(Exception)
+            }catch(Exception e)
             {
-
+                log.Error("Could not replay the stored FileSystem events for vault [" + _localReplica.WorkspaceName + "]: " + e.Message);
             }
             try
             {                
@@ -165,10 +165,13 @@ namespace SoldeLor.FilesystemChanges
             {
                 IsRenameCandidate = c.IsRenameCandidate,
                 NodeType = c.GetNodeType()
-            });
+            }).ToList<IFilesystemEvent>();
             // This is raised directly rather than through OnPathsChanged, so replayed events are
-            // not stored again, whatever the cancellation state.
-            this.PathsChanged?.Invoke(this, new FSChangeEventArgs(uhfs));
+            // not stored again, whatever the cancellation state. Nothing stored, nothing raised.
+            if (uhfs.Count > 0)
+            {
+                this.PathsChanged?.Invoke(this, new FSChangeEventArgs(uhfs));
+            }
         }
 
         /// <summary>
@@ -354,11 +357,12 @@ namespace SoldeLor.FilesystemChanges
             if (this.disposed)
                 return;
             // Members are released only on an explicit Dispose, never from the finalizer.
+            // Members are null when Initialize never succeeded.
             if (disposing)
             {
-                this._watcher.Dispose();
-                this._dispatcher.Dispose();
-                this._unhandledFileSystemEvents.Dispose();
+                this._watcher?.Dispose();
+                this._dispatcher?.Dispose();
+                this._unhandledFileSystemEvents?.Dispose();
             }
             this.disposed = true;
             base.Dispose(disposing);

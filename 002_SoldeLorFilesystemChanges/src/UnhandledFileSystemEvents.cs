@@ -163,6 +163,10 @@ namespace SoldeLor.FilesystemChanges
         {
             if (this.disposed)
                 return;
+            if (disposing)
+            {
+                this.CloseContinuousDatabaseConnection();
+            }
             this.disposed = true;
         }
 

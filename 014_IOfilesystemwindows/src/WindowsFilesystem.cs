@@ -226,6 +226,17 @@ namespace IO.filesystem.windows
         
         public void StartReadOnlyDrive()
         {
+            try
+            {
+                if (CallbackfilterWrapper.Instance.Initialized)
+                {
+                    CallbackfilterWrapper.Instance.StartReadOnlyDrive();
+                }
+            }
+            catch (Exception )
+            {
+                log.Debug("Failed to start read only drive");
+            }
         }
 
         public void SetDeleteProtection(IPath path, bool on)

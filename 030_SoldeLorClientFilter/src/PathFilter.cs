@@ -65,6 +65,7 @@ namespace SoldeLor.Client.Filter
             {
                 foreach (var desc in eventDescriptions)
                     yield return desc;
+                yield break;
             }
 
             foreach (var desc in eventDescriptions)
@@ -111,6 +112,7 @@ namespace SoldeLor.Client.Filter
             {
                 foreach (var desc in eventDescriptions)
                     yield return desc;
+                yield break;
             }
 
             foreach (var desc in eventDescriptions)

@@ -95,14 +95,18 @@ namespace IO.filesystem.Monitor
         {
             try
             {
-                // Names are matched exactly and only the first match is removed.
-                DiskspaceMonitorObjects obj = diskMonitorObjects.FirstOrDefault(o => o.Name.Equals(name));
-                if (obj != null)
+                // Names are matched exactly and only the first match is removed. The lock keeps a
+                // running Check from seeing the list change.
+                lock (diskMonitorObjects)
                 {
-                    //Unsubscribe
-                    obj.ReplicaWatcher.PathsChanged -= OnReplicaWatcherFilesChanged;
-                    //Remove from collection
-                    diskMonitorObjects.Remove(obj);
+                    DiskspaceMonitorObjects obj = diskMonitorObjects.FirstOrDefault(o => o.Name.Equals(name));
+                    if (obj != null)
+                    {
+                        //Unsubscribe
+                        obj.ReplicaWatcher.PathsChanged -= OnReplicaWatcherFilesChanged;
+                        //Remove from collection
+                        diskMonitorObjects.Remove(obj);
+                    }
                 }
             }
             catch

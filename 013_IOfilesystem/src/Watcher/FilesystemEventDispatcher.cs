@@ -179,14 +179,17 @@ namespace IO.filesystem.Watcher
             try
             {
                 // The handler subscribes before Flush is called, so a flush that completes at once
-                // still confirms.
-                pathsDelay.Flushed += (object o, EventArgs e) =>
+                // still confirms. It removes itself, so handlers do not pile up over cancels.
+                EventHandler onFlushed = null;
+                onFlushed = (object o, EventArgs e) =>
                 {
+                    pathsDelay.Flushed -= onFlushed;
                     confirmCancel?.Confirm();
                     // Clearing the reference makes later Flushed events skip confirming a second
                     // time.
                     confirmCancel = null;
                 };
+                pathsDelay.Flushed += onFlushed;
                 Flush();
             }
             catch (Exception)

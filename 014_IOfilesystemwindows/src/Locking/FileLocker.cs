@@ -19,7 +19,8 @@ namespace IO.filesystem.windows.Locking
         public void Lock()
         {
             // Open the file for additional sharing by other threads/processes - ReadOnly access
-            _lock = new FileStream(Path.Absolute, FileMode.Open, FileAccess.ReadWrite, FileShare.Read);
+            _lock?.Dispose();
+            _lock = new FileStream(Path.Absolute, FileMode.Open, FileAccess.Read, FileShare.Read);
             filesystemLocking.LockPath(Path);
         }
 

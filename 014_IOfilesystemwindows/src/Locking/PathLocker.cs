@@ -13,7 +13,11 @@ namespace IO.filesystem.windows.Locking
         {
             Path = path;
             // File or directory is decided once, at construction. The locker kind stays fixed if
-            // the path later changes type.
+            // the path later changes type; a path that does not exist gets no locker.
+            if (!IO.File.File.Exists(path.Absolute) && !IO.Directory.Directory.Exists(path.Absolute))
+            {
+                return;
+            }
             if (PathHelper.IsFile(path.Absolute))
             {
                 lockedPath = new FileLocker(path, filesystemLocking);

@@ -19,6 +19,7 @@ namespace IO.filesystem.windows.Locking
             // This makes it possible to open a file on so that the content is locked to only be readonly
             if (LockLocationID != LocalLocationID)
             {
+                lockedPath?.Unlock();
                 lockedPath = new PathLocker(filesystemLocking, Path);
                 lockedPath.Lock();
             }

@@ -28,7 +28,10 @@ namespace IO.filesystem.windows.Monitor
                         LocalDiskSpaceThresholdReached = false,
                         ReplicaWatcher = filesystemWatcher
                     };
-                    diskMonitorObjects.Add(monitoringObjects);
+                    lock (diskMonitorObjects)
+                    {
+                        diskMonitorObjects.Add(monitoringObjects);
+                    }
                 }
 
                 // Checks at once so the first threshold state is known without waiting for the

@@ -22,9 +22,9 @@ namespace IO.filesystem.windows.Path
         {
             //ignore filestreams
             //Note that this may make any action with : on the filesystem to fail!
-            //But since this program will run on windows only this is a good workarround
-            //in order to get those filestreams working
-            if (relativePath.Contains(":"))
+            //On Windows this is a good workarround in order to get those filestreams working;
+            //elsewhere ':' is an ordinary file name character
+            if (System.IO.Path.DirectorySeparatorChar == '\\' && relativePath.Contains(":"))
             {
                 return true;
             }

@@ -4,7 +4,7 @@ using System;
 namespace IO.filesystem.windows.Path
 {
     /// <summary>
-    /// Absolute gets the \\?\ prefix at 248 characters or more. Relative never keeps the prefix.
+    /// On Windows, Absolute gets the \\?\ prefix at 248 characters or more. Relative never keeps the prefix.
     /// </summary>
     public class WindowsPath : IO.Path.Path
     {
@@ -100,7 +100,8 @@ namespace IO.filesystem.windows.Path
 
         private bool IsTooLong(string path)
         {
-            return path.Length >= PATH_TOO_LONG_SIZE;
+            // The prefix is a Windows API convention; elsewhere it would make the path unusable.
+            return System.IO.Path.DirectorySeparatorChar == '\\' && path.Length >= PATH_TOO_LONG_SIZE;
         }
 
         protected override IPath GetNewPathInstance(string root, string absolutePath)

@@ -56,7 +56,7 @@ namespace IO.filesystem.windows.Watcher
         {
             try
             {
-                // TearDown only unhooks handlers from the previous instance before it is replaced.
+                // TearDown unhooks and releases the previous instance before it is replaced.
                 TearDown();
                 filesystemWatcher = new FileSystemWatcher();
 
@@ -96,6 +96,11 @@ namespace IO.filesystem.windows.Watcher
                     filesystemWatcher.Deleted -= HandleChanges;
                     filesystemWatcher.Renamed -= HandleRenamed;
                     filesystemWatcher.Error -= HandleError;
+                    // The OS watcher is released too, so a paused or stopped watcher reports
+                    // nothing and a restart does not leave the old one running.
+                    filesystemWatcher.EnableRaisingEvents = false;
+                    filesystemWatcher.Dispose();
+                    filesystemWatcher = null;
                 }
             }
             catch
@@ -119,13 +124,13 @@ namespace IO.filesystem.windows.Watcher
                 switch (e.ChangeType)
                 {
                     case WatcherChangeTypes.Created:
-                        SendChange(new FilesystemEvent(WindowsPath.CreateFromRelativePath(rootPath.Absolute, expandedRelativePath), FilesystemEventType.Created));
+                        SendChange(new FilesystemEvent(WindowsPath.CreateFromRelativePath(rootPath.Absolute, expandedRelativePath), FilesystemEventType.New) { NodeType = GetNodeType(expandedFullPath) });
                         break;
                     case WatcherChangeTypes.Deleted:
-                        SendChange(new FilesystemEvent(WindowsPath.CreateFromRelativePath(rootPath.Absolute, expandedRelativePath), FilesystemEventType.Deleted));
+                        SendChange(new FilesystemEvent(WindowsPath.CreateFromRelativePath(rootPath.Absolute, expandedRelativePath), FilesystemEventType.Deleted) { NodeType = GetNodeType(expandedFullPath) });
                         break;
                     case WatcherChangeTypes.Changed:
-                        SendChange(new FilesystemEvent(WindowsPath.CreateFromRelativePath(rootPath.Absolute, expandedRelativePath), FilesystemEventType.Modified));
+                        SendChange(new FilesystemEvent(WindowsPath.CreateFromRelativePath(rootPath.Absolute, expandedRelativePath), FilesystemEventType.DataUpdated) { NodeType = GetNodeType(expandedFullPath) });
                         break;
                     // Not expected with the shown subscriptions. It is still reported, with code
                     // 2000.
@@ -141,6 +146,14 @@ namespace IO.filesystem.windows.Watcher
                 OnError(2000, "An error occurred on the file \"" + e.Name + "\"", ex);
             }
          }
+
+        /// <summary>
+        /// A deleted item can no longer be looked at, so it is reported as a file.
+        /// </summary>
+        private static NodeType GetNodeType(string fullPath)
+        {
+            return System.IO.Directory.Exists(fullPath) ? NodeType.Directory : NodeType.File;
+        }
 
         private void SendChange(FilesystemEvent @event)
         {
@@ -174,10 +187,11 @@ namespace IO.filesystem.windows.Watcher
                 string expandedOldFulPath = PathUtil.ExpandShortPathName(e.OldFullPath);
                 string expandedRelativePath = PathHelper.GetRelativePath(rootPath.Absolute, expandedFullPath);
                 string expandedOldRelativePath = PathHelper.GetRelativePath(rootPath.Absolute, expandedOldFulPath);
-                // Only the new path is reported, as UnisonTempReplace.
+                NodeType nodeType = GetNodeType(expandedFullPath);
+                // Only the new path is reported, as SyncRename.
                 if (expandedOldRelativePath.Contains(".unison.tmp") || expandedRelativePath.Contains(".unison.tmp"))
                 {
-                    SendChange(new FilesystemEvent(WindowsPath.CreateFromRelativePath(rootPath.Absolute, expandedRelativePath), FilesystemEventType.UnisonTempReplace));
+                    SendChange(new FilesystemEvent(WindowsPath.CreateFromRelativePath(rootPath.Absolute, expandedRelativePath), FilesystemEventType.SyncRename) { NodeType = nodeType });
                     WindowsExplorer.Refresh(expandedFullPath);
                 }
                 else if (expandedOldFulPath.Contains(".Sync") && expandedOldRelativePath.EndsWith(".sync"))
@@ -187,8 +201,8 @@ namespace IO.filesystem.windows.Watcher
                 else
                 {
                     //Rename
-                    SendChange(new FilesystemEvent(WindowsPath.CreateFromRelativePath(rootPath.Absolute, expandedRelativePath), FilesystemEventType.Renamed, true));
-                    SendChange(new FilesystemEvent(WindowsPath.CreateFromRelativePath(rootPath.Absolute, expandedOldRelativePath), FilesystemEventType.RenameOld, true));
+                    SendChange(new FilesystemEvent(WindowsPath.CreateFromRelativePath(rootPath.Absolute, expandedRelativePath), FilesystemEventType.RenameNew, true) { NodeType = nodeType });
+                    SendChange(new FilesystemEvent(WindowsPath.CreateFromRelativePath(rootPath.Absolute, expandedOldRelativePath), FilesystemEventType.RenameDelete, true) { NodeType = nodeType });
                 }
             }
             catch (Exception ex)
@@ -210,14 +224,18 @@ namespace IO.filesystem.windows.Watcher
 
         #region publicapi
         /// <summary>
-        /// Setup does not throw after exhausting its retries. Handlers are still attached and
-        /// Started is still raised.
+        /// Setup does not throw after exhausting its retries; Start then throws, so a watcher that
+        /// does not watch is never reported as started.
         /// </summary>
         public void Start()
         {
             TearDown();
 
             Setup(0);
+            if (filesystemWatcher == null || !filesystemWatcher.EnableRaisingEvents)
+            {
+                throw new IOException("The filesystem watcher could not be started on " + rootPath.Absolute);
+            }
 
             filesystemWatcher.Changed += HandleChanges;
             filesystemWatcher.Created += HandleChanges;
@@ -229,8 +247,8 @@ namespace IO.filesystem.windows.Watcher
         }
 
         /// <summary>
-        /// Pausing and stopping only unhook handlers. The watcher instance lives on until Start
-        /// replaces it or Dispose releases it.
+        /// Pausing and stopping unhook the handlers and release the watcher instance; Start
+        /// creates a new one.
         /// </summary>
         public void Pauze()
         {
