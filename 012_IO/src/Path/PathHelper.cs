@@ -103,9 +103,9 @@ namespace IO.Path
 
       public static bool IsFile(string fullPath)
       {
-         FileAttributes attributes = File.File.GetAttributes(fullPath);
+         System.IO.FileAttributes attributes = File.File.GetAttributes(fullPath);
 
-         return !attributes.HasFlag(FileAttributes.Directory);
+         return !attributes.HasFlag(System.IO.FileAttributes.Directory);
       }
 
       public static bool IsSafePath(string path)

@@ -1,0 +1,46 @@
+using System;
+using System.IO;
+using System.Text;
+
+using global::NLog.Config;
+using global::NLog.Targets;
+
+namespace Logging.NLog
+{
+    /// <summary>
+    /// Base NLog setup for class loggers: every logger from Info up goes to a rolling file
+    /// &lt;LocalApplicationData&gt;/&lt;AppName&gt;/Logs/&lt;process&gt;.log. Subclasses add targets after calling it.
+    /// </summary>
+    public class NLogLogManagerClassLogInitializer : IClassLoggerInitializer
+    {
+        private static readonly object syncRoot = new object();
+
+        public virtual void InitClassLogger()
+        {
+            lock (syncRoot)
+            {
+                var config = global::NLog.LogManager.Configuration ?? new LoggingConfiguration();
+                if (config.FindTargetByName("ClassLogger") == null)
+                {
+                    string directory = Path.Combine(
+                        Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
+                        BelnoZo.Branding.BrandSettings.AppName, "Logs");
+                    var target = new FileTarget("ClassLogger")
+                    {
+                        FileName = Path.Combine(directory, "${processname}.log"),
+                        AutoFlush = true,
+                        ArchiveAboveSize = 10000000,
+                        ArchiveNumbering = ArchiveNumberingMode.Rolling,
+                        MaxArchiveFiles = 9,
+                        ConcurrentWrites = true,
+                        KeepFileOpen = false,
+                        Encoding = Encoding.UTF8,
+                        Layout = @"${longdate} ${level:uppercase=true} ${threadname} ${logger} ${message}${onexception:${newline}${exception:format=tostring}}",
+                    };
+                    config.AddRule(global::NLog.LogLevel.Info, global::NLog.LogLevel.Fatal, target);
+                }
+                global::NLog.LogManager.Configuration = config;
+            }
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Encryption
+{
+    /// <summary>
+    /// Encrypts data with a key bound to the OS account (Windows: DPAPI).
+    /// </summary>
+    public interface IOSCredentialCrypter
+    {
+        byte[] Encrypt(byte[] data);
+
+        byte[] Decrypt(byte[] data);
+    }
+}
