@@ -99,7 +99,7 @@ namespace ShellExtension.ContextMenu
                         // without being the mount point itself, so the mount root gets no menu.
                         // One path that fails makes the whole selection fail, and with no
                         // selection at all the menu is shown.
-                        canshow = canshow && db.ExecuteQuery<Workspace>("SELECT * FROM Workspace").Where(ws => !string.IsNullOrEmpty(ws.MountPoint) && path.StartsWith(ws.MountPoint) && ws.MountPoint != path).Any();
+                        canshow = canshow && db.ExecuteQuery<Workspace>("SELECT * FROM Workspace").Where(ws => !string.IsNullOrEmpty(ws.MountPoint) && path.StartsWith(ws.MountPoint.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar) && ws.MountPoint != path).Any();
                     }
                 }
                 connection.Close();
