@@ -123,8 +123,6 @@ namespace SSLTunnel
                             UseSNI = true;
                         if (x.Equals("-d"))
                             Log.DebugMessages = true;
-                        if (x.Equals("-t"))
-                            Log.TraceMessages = true;
                     }
                 }
                 serverCertificateName = proxy;
@@ -143,7 +141,7 @@ namespace SSLTunnel
 
                 SslTcpClient client = new SslTcpClient();
                 client.SetProxy(_strProxyHost, _intProxyPort, _strProxyUser, _strProxyPass, _strProxyMethod, _strProxyAuthMethod);
-                client.Run(destPort, proxy, serverCertificateName, serverPort, clientCert, clientCertFile, clientCertPass, clientVersion, fileserver, locationid, unisonVersion, syncToken, UseSNI, appname);
+                client.Run(_strProxyHost, proxy, serverCertificateName, serverPort, clientCert, clientCertFile, clientCertPass, clientVersion, fileserver, locationid, unisonVersion, syncToken, UseSNI, appname);
 
                 return 0;
             }
@@ -248,7 +246,7 @@ namespace SSLTunnel
                 {
                     Log.error("Client Certificate Authentication failed - closing the connection.", pEx);
                     client.Close();
-                    return;
+                    Environment.Exit(1);
                 }
 
 
@@ -292,7 +290,7 @@ namespace SSLTunnel
                     }
 
                     client.Close();
-                    return;
+                    Environment.Exit(1);
                 }
 
                 _objNetworkStream = new AsyncWriteStream(sslStream, false);
