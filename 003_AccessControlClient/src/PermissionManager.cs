@@ -8,7 +8,7 @@ namespace AccessControl.Client
     /// <summary>
     /// Holds one permission updater per workspace name, shared through a lazily created singleton.
     /// </summary>
-    public class PermissionManager
+    public partial class PermissionManager
     {
         private readonly ConcurrentDictionary<string, IPathPermissionUpdater> workspacePermissions = new ConcurrentDictionary<string, IPathPermissionUpdater>();
         private IRelativePathFactory pathFactory;

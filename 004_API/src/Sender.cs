@@ -48,11 +48,10 @@ namespace API
         {
             try
             {
-                using (var objClient = new WebClient())
-                {
-                    objClient.UploadValuesCompleted += new UploadValuesCompletedEventHandler(Client_UploadValuesCompleted);
-                    objClient.UploadValuesAsync(pUri, pParams);
-                }
+                // Disposed in the completion handler, once the upload has finished.
+                var objClient = new WebClient();
+                objClient.UploadValuesCompleted += new UploadValuesCompletedEventHandler(Client_UploadValuesCompleted);
+                objClient.UploadValuesAsync(pUri, pParams);
             }
             catch (Exception objException)
             {
@@ -67,9 +66,13 @@ namespace API
         void Client_UploadValuesCompleted(object sender, UploadValuesCompletedEventArgs e)
         {
             (sender as WebClient).UploadValuesCompleted -= new UploadValuesCompletedEventHandler(Client_UploadValuesCompleted);
-            
+            (sender as WebClient).Dispose();
+
+            // A failed upload has no Result; it becomes a T with Status.Error.
             if (apiRequestComplete != null)
-                apiRequestComplete(GetResponse(e.Result));
+                apiRequestComplete(e.Error != null
+                    ? (T)Activator.CreateInstance(typeof(T), Status.Error, e.Error.Message)
+                    : GetResponse(e.Result));
         }
 
         /// <summary>
@@ -83,8 +86,7 @@ namespace API
             }
             catch (ApiException exception)
             {
-                // This cast succeeds only when T is Error or a base of it.
-                return (T)(IResponse)new Error(exception.Status, exception.Message);
+                return (T)Activator.CreateInstance(typeof(T), exception.Status, exception.Message);
             }
         }
     }

@@ -323,23 +323,26 @@ namespace Client.Accounts
                             string prevCertHash = "";
                             try
                             {
-                                // If this fails, prevCertHash stays "", so a non-SAML account
-                                // always takes the hash below.
-                                prevCertHash = Crypter.decryptWithOSCredential(EncryptedClientCertificate);
+                                // The stored certificate is the OS-encrypted base64 PFX; its
+                                // hash is what the server's hash is compared with. If it cannot
+                                // be decrypted, prevCertHash stays "" and the certificate is
+                                // taken.
+                                prevCertHash = Crypter.ShortMD5(Crypter.decryptWithOSCredential(EncryptedClientCertificate));
                             }
                             catch(Exception)
                             {
                                 //could not decrypt with current password
                             }
                             
-                            // Non-SAML accounts store the hash value, and only when it differs.
+                            // Non-SAML accounts store the certificate in the form the constructor
+                            // reads (OS-encrypted base64 PFX), and only when its hash differs.
                             // SAML accounts always store the full certificate.
                             if (AuthMethod != global::Accounts.AuthMethod.SAML)
                             {
                                     if (accountInfo.SSLTunnelCertHash != prevCertHash)
                                     {
                                         log.Info("Certificate from GetAccountInfo Api Call Response was different ==> updating certificate.");
-                                        account.ClientCertificate = accountInfo.SSLTunnelCertHash;
+                                        account.ClientCertificate = EncryptedClientCertificate = Crypter.encryptWithOSCredential(accountInfo.SSLTunnelCert);
                                     }
                             }
                             else

@@ -43,9 +43,9 @@ namespace Client.Logon
             // written to the log.
             var password = Crypter.decryptWithOSCredential(account.Password);
             var logon = new API.RequestFactory().Send<API.Response.Logon>(new API.Request.Logon(account.Email, password));
-            // A status of 999 is logged as a failure; any other status counts as success, and the
-            // token is still copied either way.
-            string result = (int)logon.Status == 999 ? "Failed" : "Succeeded";
+            // Only Success counts as logged on; on any other status AuthToken is null, so the
+            // account is left without a token.
+            string result = logon.Status == API.Status.Success ? "Succeeded" : "Failed";
             applicationLog.Info($"Logon for account {account.Email} {result}");
             account.Token = logon.AuthToken;
             return account;

@@ -18,8 +18,9 @@ namespace API.Response
 
         public GetFileservers(Status pStatus, string pMessage, XmlNode pXml) : base(pStatus, pMessage)
         {
-            // Each Fileserver node must contain every child read below, or SelectSingleNode
-            // returns null and the parse throws.
+            // Each Fileserver node must contain the text and URL children read below, or
+            // SelectSingleNode returns null and the parse throws; missing numbers and flags take
+            // their defaults.
             foreach (XmlNode objFileserverNode in pXml.SelectNodes("Fileservers/Fileserver"))
             {
                 string strName = objFileserverNode.SelectSingleNode("Name").InnerText;
@@ -28,24 +29,24 @@ namespace API.Response
                 string strInstallStatus = objFileserverNode.SelectSingleNode("InstallStatus").InnerText;
                 // Unparseable values fall back to a quota of 1024 and a warning level of 512.
                 int intQuota = 1024;
-                if (int.TryParse(objFileserverNode.SelectSingleNode("Quota").InnerText, out int result))
+                if (int.TryParse(objFileserverNode.SelectSingleNode("Quota")?.InnerText, out int result))
                 {
                     intQuota = result;
                 }
                 int intQuotaWarningLevel = 512;
-                if (int.TryParse(objFileserverNode.SelectSingleNode("QuotaWarningLevel").InnerText, out int val))
+                if (int.TryParse(objFileserverNode.SelectSingleNode("QuotaWarningLevel")?.InnerText, out int val))
                 {
                     intQuotaWarningLevel = val;
                 }
                 // Unparseable flags default to true here, unlike permission flags, which default
                 // to false.
                 bool bSendUserList = true;
-                if (bool.TryParse(objFileserverNode.SelectSingleNode("SendUserList").InnerText, out bool flag1))
+                if (bool.TryParse(objFileserverNode.SelectSingleNode("SendUserList")?.InnerText, out bool flag1))
                 {
                     bSendUserList = flag1;
                 }
                 bool bOpenEmail2Folder = true;
-                if (bool.TryParse(objFileserverNode.SelectSingleNode("OpenEmail2Folder").InnerText, out bool flag2))
+                if (bool.TryParse(objFileserverNode.SelectSingleNode("OpenEmail2Folder")?.InnerText, out bool flag2))
                 {
                     bOpenEmail2Folder = flag2;
                 }

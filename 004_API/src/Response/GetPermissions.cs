@@ -21,22 +21,22 @@ namespace API.Response
                 // Missing or unparseable boolean values default to false, so a permission is
                 // denied unless stated.
                 bool bAllowInvite = false;
-                if (bool.TryParse(objPermissionNode.SelectSingleNode("AllowInvite").InnerText, out bool result))
+                if (bool.TryParse(objPermissionNode.SelectSingleNode("AllowInvite")?.InnerText, out bool result))
                 {
                     bAllowInvite = result;
                 }
                 bool bAllowFolderLink = false;
-                if (bool.TryParse(objPermissionNode.SelectSingleNode("AllowFolderLink").InnerText, out bool val))
+                if (bool.TryParse(objPermissionNode.SelectSingleNode("AllowFolderLink")?.InnerText, out bool val))
                 {
                     bAllowFolderLink = val;
                 }
                 bool bAllowWidget = false;
-                if (bool.TryParse(objPermissionNode.SelectSingleNode("AllowWidget").InnerText, out bool flag1))
+                if (bool.TryParse(objPermissionNode.SelectSingleNode("AllowWidget")?.InnerText, out bool flag1))
                 {
                     bAllowWidget = flag1;
                 }
                 bool bAllowEmail2Folder = false;
-                if (bool.TryParse(objPermissionNode.SelectSingleNode("AllowEmail2Folder").InnerText, out bool flag2))
+                if (bool.TryParse(objPermissionNode.SelectSingleNode("AllowEmail2Folder")?.InnerText, out bool flag2))
                 {
                     bAllowEmail2Folder = flag2;
                 }
