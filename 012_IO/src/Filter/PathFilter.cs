@@ -73,10 +73,9 @@ namespace IO.Filter
         /// </summary>
         public Regex CreateRegex(List<string> patterns)
         {
-            var combinedIgnores = string.Join("|", patterns);
-            // A trailing empty pattern would leave a final "|", whose empty alternative matches
-            // every path; for ["a", ""] the text "a|" becomes "a". Only one trailing separator is
-            // removed, and empty entries elsewhere are kept.
+            // Empty patterns are left out: an empty alternative would match every path; for
+            // ["", "a", ""] the text is "a". A pattern that itself ends in "|" loses that "|".
+            var combinedIgnores = string.Join("|", patterns.FindAll(p => !string.IsNullOrEmpty(p)));
             if (combinedIgnores.EndsWith("|"))
             {
                 combinedIgnores = combinedIgnores.Remove(combinedIgnores.Length - 1, 1);

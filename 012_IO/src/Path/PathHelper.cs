@@ -68,7 +68,8 @@ namespace IO.Path
 
          if (!String.IsNullOrEmpty(root))
          {
-            if (fullPath.Contains(root))
+            if (fullPath.StartsWith(root, System.IO.Path.DirectorySeparatorChar == '\\' ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal)
+                && (fullPath.Length == root.Length || fullPath[root.Length] == System.IO.Path.DirectorySeparatorChar))
             {
                result = fullPath.Substring(root.Length, fullPath.Length - root.Length);
             }

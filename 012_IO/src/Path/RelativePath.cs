@@ -113,11 +113,9 @@ namespace IO.Path
       public override bool Equals(object obj)
       {
          if (obj == null) return false;
-         // Only Path instances pass this cast, so a RelativePath is never equal to another
-         // RelativePath through this overload.
-         var p = obj as Path;
+         var p = obj as IRelativePath;
          if (p == null) return false;
-         return Equals(p);
+         return p.Key == Key && p.Parent.Key == Parent.Key;
       }
 
       public bool Equals(Path p)
