@@ -157,11 +157,13 @@ namespace AccessControl.Client.Path
                     uow.Permissions.GetAll().ToList();
 
                     var workspace = uow.Workspaces.Find(w => w.Name == workspaceName).FirstOrDefault();
+                    var workspaceID = workspace?.ID.ToString().ToLower();
 
                     // Only rows whose WorkspaceID matches the workspace ID, compared
-                    // case-insensitively, belong to this updater.
+                    // case-insensitively, belong to this updater; a workspace not in the DB has
+                    // none.
                     var permissions = (
-                        from p in uow.Permissions.Find(p => p.WorkspaceID.ToLower() == workspace.ID.ToString().ToLower()) 
+                        from p in uow.Permissions.Find(p => p.WorkspaceID.ToLower() == workspaceID) 
                         select new ClientPermission(this.pathFactory, p)
                         into permission
                         select new PermissionData { AccountID = permission.AccountID, Permission = new PermissionInfo(permission) }).ToList();

@@ -96,6 +96,9 @@ namespace SoldeLor.Stubs.Controller
             {
                 if (task == "Logon")
                     return Logon(store, form["Email"], form["Password"]);
+                // Asked at start-up, before any logon.
+                if (task == "GetSettings")
+                    return Success(Settings(store.Settings));
 
                 var account = store.FindByToken(form["Token"]);
                 if (account == null)
@@ -106,7 +109,6 @@ namespace SoldeLor.Stubs.Controller
                     case "GetPermissions": return GetPermissions(store, form["Email"], form["FileserverName"], form["Path"]);
                     case "GetFileservers": return GetFileservers(store, account);
                     case "RequestAccess": return Success(new XElement("AccountName", account.ServerUserName), new XElement("AccountEmail", account.Email));
-                    case "GetSettings": return Success(Settings(store.Settings));
                     case "GetAccountInfo": return GetAccountInfo(account, form["IncludeCertificate"] == bool.TrueString);
                     case "GetPipeMessages": return GetPipeMessages(store, account);
                     case "Mv": return Mv(store, form);

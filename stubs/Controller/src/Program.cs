@@ -3,6 +3,7 @@
 using System;
 using System.Linq;
 using System.Threading;
+using Encryption;
 
 namespace SoldeLor.Stubs.Controller
 {
@@ -98,6 +99,10 @@ The store is --store FILE, else $SOLDELOR_CONTROLLER_STORE, else ~/.soldelor-con
                 s.Accounts.Add(account = new StoredAccount { Email = email, ServerUserName = serverUserName });
 
             account.PasswordHash = ControllerStore.Hash(password);
+            // The client opens the certificate with ShortMD5 of the password and compares
+            // ShortMD5 of the stored base64 PFX with the hash.
+            account.SSLTunnelCert = CertificateMaker.Make(email, Crypter.ShortMD5(password));
+            account.SSLTunnelCertHash = account.SSLTunnelCert == "" ? "" : Crypter.ShortMD5(account.SSLTunnelCert);
             return account;
         }
 
