@@ -9,7 +9,7 @@ namespace Logging.NLog
 {
     /// <summary>
     /// Base NLog setup for class loggers: every logger from Info up goes to a rolling file
-    /// &lt;LocalApplicationData&gt;/&lt;AppName&gt;/Logs/&lt;process&gt;.log. Subclasses add targets after calling it.
+    /// &lt;LocalApplicationData&gt;/&lt;AppName&gt;/Logs/&lt;program&gt;.log (under Mono too, where the process is mono). Subclasses add targets after calling it.
     /// </summary>
     public class NLogLogManagerClassLogInitializer : IClassLoggerInitializer
     {
@@ -27,7 +27,7 @@ namespace Logging.NLog
                         BelnoZo.Branding.BrandSettings.AppName, "Logs");
                     var target = new FileTarget("ClassLogger")
                     {
-                        FileName = Path.Combine(directory, "${processname}.log"),
+                        FileName = Path.Combine(directory, Path.GetFileNameWithoutExtension(AppDomain.CurrentDomain.FriendlyName) + ".log"),
                         AutoFlush = true,
                         ArchiveAboveSize = 10000000,
                         ArchiveNumbering = ArchiveNumberingMode.Rolling,
