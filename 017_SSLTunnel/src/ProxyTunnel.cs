@@ -38,7 +38,7 @@ namespace SSLTunnel
                 switch (recvBytes[1])
                 {
                     case 90:
-                        Console.WriteLine("Request granted");
+                        Log.debug("Request granted");
                         return tunclient;
                     case 91:
                         errMsg = "Request rejected or failed";
@@ -55,7 +55,7 @@ namespace SSLTunnel
                 }
 
             tunclient.Close();
-            Console.WriteLine(errMsg);
+            Log.error(errMsg);
             return null;
         }
 
