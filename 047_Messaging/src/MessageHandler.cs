@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using Logging;
 using Messaging.Client;
 using Messaging.Enum;
 using Messaging.Request;
@@ -13,10 +14,7 @@ namespace Messaging
     /// </summary>
     public static class MessageHandler
     {
-        /// <summary>
-        /// Raised when no action is registered for a message or an action throws.
-        /// </summary>
-        public static event EventHandler<Exception> Error;
+        private static readonly ILog log = LogManager.GetClassLogger(typeof(MessageHandler));
 
         public static Task Handle(ISyncClient pClient, IRequestMessage pMessage)
         {
@@ -25,7 +23,7 @@ namespace Messaging
                 IMessageAction action = MessageProvider.GetAction(pMessage.GetType());
                 if (action == null)
                 {
-                    Error?.Invoke(pClient, new NotSupportedException("No action for " + pMessage));
+                    log.Warn("No action for " + pMessage + " from " + pClient);
                     return;
                 }
 
@@ -36,7 +34,7 @@ namespace Messaging
                 }
                 catch (Exception ex)
                 {
-                    Error?.Invoke(pClient, ex);
+                    log.Error("Action for " + pMessage + " from " + pClient + " failed", ex);
                     // A request that waits for a reply gets a failure instead of timing out.
                     response = pMessage is Event.EventMessage || pMessage is Notification.NotificationMessage
                         ? null

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Threading;
 using System.Threading.Tasks;
+using Logging;
 using Messaging.Request;
 using Messaging.Response;
 using Messaging.Serialization;
@@ -20,6 +21,8 @@ namespace Messaging.Client
     public class SyncClient : ISyncClient, IDisposable
     {
         public const double DefaultTimeoutInSeconds = 60;
+
+        private static readonly ILog log = LogManager.GetClassLogger(typeof(SyncClient));
 
         private readonly IClientConnection connection;
         private readonly ConcurrentDictionary<Guid, TaskCompletionSource<IResponseMessage>> pending =
@@ -150,6 +153,7 @@ namespace Messaging.Client
             }
             catch (Exception ex)
             {
+                log.Warn(this + ": unreadable frame dropped", ex);
                 this.Error?.Invoke(this, ex);
                 return;
             }
@@ -163,6 +167,7 @@ namespace Messaging.Client
                     }
                     else
                     {
+                        log.Warn(this + ": reply " + response + " matches no waiting request (late or unknown)");
                         this.Error?.Invoke(this, new InvalidOperationException("Reply " + response + " matches no waiting request."));
                     }
                     break;

@@ -2,7 +2,6 @@ using Messaging.Request;
 using System;
 using System.Runtime.Serialization;
 
-using DBModel = SoldeLor.DB.Model;
 
 using IO.Path;
 
@@ -32,7 +31,7 @@ namespace SoldeLor.Messaging.Messages.Request
             get { return _relativePath; }
             // Every assignment, including deserialisation through this member, stores the
             // normalised form rather than the raw string.
-            set { _relativePath = value.NormalizeRelativePath(); }
+            set { _relativePath = PathHelper.NormalizeRelativePath(value); }
         }
 
         public override String ToString()

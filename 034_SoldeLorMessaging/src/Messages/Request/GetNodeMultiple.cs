@@ -2,7 +2,6 @@ using Messaging.Request;
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using DB= SoldeLor.DB.Model;
 
 using IO.Path;
 
@@ -41,7 +40,7 @@ namespace SoldeLor.Messaging.Messages.Request
                     {
                         // Each path is normalised on the way in, so readers only ever see
                         // normalised paths.
-                        _relativePaths.Add(relativePath.NormalizeRelativePath());
+                        _relativePaths.Add(PathHelper.NormalizeRelativePath(relativePath));
                     }
                 }
             }

@@ -1,7 +1,6 @@
 using Messaging.Request;
 using System;
 using System.Runtime.Serialization;
-using DB = SoldeLor.DB.Model;
 
 using IO.Path;
 
@@ -29,7 +28,7 @@ namespace SoldeLor.Messaging.Messages.Request
         {
             get { return _relativePath; }
             // Only the normalised form is kept; the raw value is not retained.
-            set { _relativePath = value.NormalizeRelativePath(); }
+            set { _relativePath = PathHelper.NormalizeRelativePath(value); }
         }
 
         public override String ToString()

@@ -28,7 +28,7 @@ namespace SoldeLor.Messaging.Messages.Request
         {
             get { return _relativePath; }
             // Normalisation happens on every set, so the field never holds the raw input.
-            set { _relativePath = value.NormalizeRelativePath(); }
+            set { _relativePath = PathHelper.NormalizeRelativePath(value); }
         }
 
         public override String ToString()

@@ -35,7 +35,7 @@ namespace SoldeLor.Messaging.Messages.Request
                 {
                     foreach(var relativePath in value)
                     {
-                        _relativePaths.Add(relativePath.NormalizeRelativePath());
+                        _relativePaths.Add(PathHelper.NormalizeRelativePath(relativePath));
                     }
                 }
             }

@@ -2,7 +2,6 @@ using Messaging.Request;
 using System;
 using System.Runtime.Serialization;
 
-using DBModel = SoldeLor.DB.Model;
 
 using IO;
 

@@ -4,7 +4,6 @@ using System.Runtime.Serialization;
 
 using Messaging.Request;
 
-using Archive = SoldeLor.DB.Model;
 
 using IO;
 using IO.Path;
