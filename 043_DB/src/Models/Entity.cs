@@ -8,7 +8,7 @@ namespace DB.Models
     /// added without one.
     /// </summary>
     [Serializable]
-    public abstract class Entity
+    public abstract class Entity : IEntity
     {
         [Key]
         public string ID { get; set; }

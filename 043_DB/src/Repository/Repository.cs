@@ -80,9 +80,20 @@ namespace DB.Repository
             return Entities.ToList();
         }
 
+        /// <summary>
+        /// A predicate EF Core 3 cannot turn into SQL is evaluated on the client, as EF Core 2
+        /// did.
+        /// </summary>
         public virtual IEnumerable<T> Find(Expression<Func<T, bool>> predicate)
         {
-            return Entities.Where(predicate).ToList();
+            try
+            {
+                return Entities.Where(predicate).ToList();
+            }
+            catch (InvalidOperationException)
+            {
+                return Entities.AsEnumerable().Where(predicate.Compile()).ToList();
+            }
         }
 
         public virtual void Clear()
