@@ -31,8 +31,8 @@ namespace ShellExtension.ContextMenu
 
         /// <summary>
         /// Status of the first selected folder: its own PathStatus row, else IGNORE when an ignore
-        /// pattern of its workspace or a system pattern covers it, else InSync. None when it is
-        /// in no workspace.
+        /// of its workspace or a system ignore covers it, else InSync. None when it is in no
+        /// workspace.
         /// </summary>
         protected Status CurrentStatus()
         {
@@ -50,8 +50,8 @@ namespace ShellExtension.ContextMenu
                 {
                     return (Status)Convert.ToInt32(row[1]);
                 }
-                var covered = Query(connection, "SELECT Pattern FROM Ignore WHERE WorkspaceID = @p0 OR WorkspaceID = ''", folder.Workspace)
-                    .Any(r => Covers(Convert.ToString(r[0]), folder.RelativePath));
+                var covered = Query(connection, "SELECT WorkspaceID, Pattern FROM Ignore WHERE WorkspaceID = @p0 OR WorkspaceID = ''", folder.Workspace)
+                    .Any(r => Covers(Convert.ToString(r[0]), Convert.ToString(r[1]), folder.RelativePath));
                 return covered ? Status.IGNORE : Status.InSync;
             }
         }
@@ -104,7 +104,7 @@ namespace ShellExtension.ContextMenu
         {
             ForEachFolder("RemoveIgnore", (connection, folder) =>
             {
-                foreach (var row in Query(connection, "SELECT ID, Pattern FROM Ignore WHERE WorkspaceID = @p0", folder.Workspace).Where(r => Covers(Convert.ToString(r[1]), folder.RelativePath)))
+                foreach (var row in Query(connection, "SELECT ID, Pattern FROM Ignore WHERE WorkspaceID = @p0", folder.Workspace).Where(r => Covers(folder.Workspace, Convert.ToString(r[1]), folder.RelativePath)))
                 {
                     Execute(connection, "DELETE FROM Ignore WHERE ID = @p0", row[0]);
                 }
@@ -177,23 +177,27 @@ namespace ShellExtension.ContextMenu
         }
 
         /// <summary>
-        /// Whether an ignore pattern covers the folder: the folder itself or a folder above it, or,
-        /// for a wildcard pattern, the folder's name or its relative path.
+        /// Whether an ignore row covers the folder: a user pattern (with a workspace) is a relative
+        /// path that ignores itself and what lies below it; a system pattern (no workspace) is a
+        /// regular expression matched against the relative path.
         /// </summary>
-        static bool Covers(string pPattern, string pRelativePath)
+        static bool Covers(string pWorkspaceID, string pPattern, string pRelativePath)
         {
+            if (string.IsNullOrEmpty(pWorkspaceID))
+            {
+                try
+                {
+                    return Regex.IsMatch(pRelativePath, pPattern, RegexOptions.IgnoreCase);
+                }
+                catch (ArgumentException)
+                {
+                    return false;
+                }
+            }
             var pattern = Normalize(pPattern);
-            if (pattern.Length == 0)
-            {
-                return false;
-            }
-            if (pattern.IndexOfAny(new[] { '*', '?' }) < 0)
-            {
-                return pRelativePath.Equals(pattern, StringComparison.OrdinalIgnoreCase)
-                    || pRelativePath.StartsWith(pattern + "/", StringComparison.OrdinalIgnoreCase);
-            }
-            var regex = new Regex("^" + Regex.Escape(pattern).Replace(@"\*", ".*").Replace(@"\?", ".") + "$", RegexOptions.IgnoreCase);
-            return regex.IsMatch(pRelativePath) || pRelativePath.Split('/').Any(regex.IsMatch);
+            return pattern.Length > 0
+                && (pRelativePath.Equals(pattern, StringComparison.OrdinalIgnoreCase)
+                    || pRelativePath.StartsWith(pattern + "/", StringComparison.OrdinalIgnoreCase));
         }
 
         static List<object[]> Query(DbConnection pConnection, string pSql, params object[] pValues)

@@ -39,8 +39,8 @@ namespace ShellExtension.Installer
             // fails at Process.Start and is reported per file.
             if (!File.Exists(REGASM))
             {
-                Console.WriteLine("ERROR .NET 4.5 not properly installed!");
-                Console.Error.WriteLine("ERROR .NET 4.5 not properly installed!");
+                Console.WriteLine("ERROR RegAsm not found at {0}: .NET Framework 4 not properly installed!", REGASM);
+                Console.Error.WriteLine("ERROR RegAsm not found at {0}: .NET Framework 4 not properly installed!", REGASM);
             }
 
             if (args.Length == 0)
@@ -106,6 +106,8 @@ namespace ShellExtension.Installer
             installProcess.OutputDataReceived += new DataReceivedEventHandler(exec_DataReceived);
             installProcess.EnableRaisingEvents = true;
             installProcess.Start();
+            installProcess.BeginOutputReadLine();
+            installProcess.BeginErrorReadLine();
             // This overload also waits for redirected output to be drained before the exit code is
             // checked.
             installProcess.WaitForExit();

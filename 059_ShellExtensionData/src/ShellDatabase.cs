@@ -14,11 +14,17 @@ namespace ShellExtension.Data
     {
         static readonly string[] Tables = { "ShellSetting", "Workspace", "PathStatus", "Ignore" };
 
+        static string strPath;
+
         /// <summary>
-        /// Default location, under the local application-data folder of the brand, so the client
-        /// and the extensions in the explorer process find the same file.
+        /// Location, unless set, under the local application-data folder of the brand, so the
+        /// client and the extensions in the explorer process find the same file.
         /// </summary>
-        public static string DefaultPath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), BrandSettings.AppName, "shell.db");
+        public static string DefaultPath
+        {
+            get { return strPath ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), BrandSettings.AppName, "shell.db"); }
+            set { strPath = value; }
+        }
 
         /// <summary>
         /// The file where the shell extensions leave menu actions for the client, beside the
@@ -27,9 +33,10 @@ namespace ShellExtension.Data
         public static string RequestsPath => Path.Combine(Path.GetDirectoryName(DefaultPath), "shell.requests");
 
         /// <summary>
-        /// The create script that ships next to this assembly.
+        /// The create script that ships next to this assembly (where it was loaded from, also when
+        /// the runner runs a shadow copy).
         /// </summary>
-        public static string DefaultCreateScriptPath => Path.Combine(Path.GetDirectoryName(typeof(ShellDatabase).Assembly.Location), "ShellDB.sql");
+        public static string DefaultCreateScriptPath => Path.Combine(Path.GetDirectoryName(new Uri(typeof(ShellDatabase).Assembly.CodeBase).LocalPath), "ShellDB.sql");
 
         public static string ConnectionString(string pDBPath)
         {
