@@ -24,6 +24,7 @@ namespace Client.Ignores
         public string Pattern { get; }
         public UserIgnoreType UserIgnoreType { get; }
         public UnisonIgnoreType UnisonIgnoreType { get; }
+        public bool Active => true;
 
         public string GetRegexPattern()
         {

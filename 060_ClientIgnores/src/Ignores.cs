@@ -32,6 +32,7 @@ namespace Ignores
         string WorkspaceID { get; }
         UserIgnoreType UserIgnoreType { get; }
         UnisonIgnoreType UnisonIgnoreType { get; }
+        bool Active { get; }
     }
 
     public interface ISystemIgnore : IIgnore

@@ -1,4 +1,5 @@
 using IO;
+using Newtonsoft.Json;
 
 namespace SoldeLor
 {
@@ -26,6 +27,13 @@ namespace SoldeLor
         }
 
         public string RelativePath { get; set; }
+
+        /// <summary>
+        /// The relative path under the name the path filters read.
+        /// </summary>
+        [JsonIgnore]
+        public string Path { get => RelativePath; set => RelativePath = value; }
+
         public NodeType Type { get; set; }
         public bool Hidden { get; set; }
         public bool ReadOnly { get; set; }
