@@ -26,6 +26,7 @@ using IO.filesystem.windows.Locking;
 using IO.filesystem.Settings;
 using IO.filesystem.windows.Settings;
 using IO.filesystem.Filesystem;
+using Shell;
 
 
 namespace BelnoZo
@@ -87,11 +88,12 @@ namespace BelnoZo
 
             WindowsFilesystem fs = new WindowsFilesystem();
 
-            // Checks local disk space every minute, with the threshold at 90 percent.
+            // Checks local disk space every minute; the threshold is reached at 90 percent used,
+            // that is 10 percent free.
             var monitorSettings = new LocalDiskSpaceSettings()
             {
                 ElapesInMinutes = 1,
-                LocalDiskSpaceThresholdPercentage = 90
+                LocalDiskSpaceThresholdPercentage = 10
             };
 
             // The single filesystem instance is shared by the monitor, locks, replicas and sync
@@ -122,7 +124,13 @@ namespace BelnoZo
                 ConsoleManager.Show();
             }
 
+            // The shell database follows the client: written at start, emptied at exit.
+            var shellDB = new DBWriter();
+            WorkspaceFactory.getInstance().GetAll().ForEach(shellDB.UpdateWorkspace);
+
             GUIManager.run();
+
+            shellDB.Cleanup();
         }
 
         private static bool IfStartedWithDebugArgs(string[] args)

@@ -7,7 +7,7 @@ using ShellExtension.Data;
 using Client.Vault.Dashboard;
 using Ignores;
 using Client.Ignores;
-using Utilities;
+using Utils;
 using Workspace = BelnoZo.Business.Workspace;
 
 namespace Shell
@@ -102,6 +102,7 @@ namespace Shell
                                 var objPathStatus = new PathStatus();
                                 objPathStatus.WorkspaceID = objShellWS.Name;
                                 objPathStatus.SyncPath = missingPath;
+                                objPathStatus.SyncPathStatus = (Status)Enum.Parse(typeof(Status), pStatuses[missingPath].ToString());
                                 objShellContext.PathStatus.Add(objPathStatus);
                             }
 
@@ -149,6 +150,7 @@ namespace Shell
                             var objPathStatus = objShellContext.PathStatuses.Create();
                             objPathStatus.WorkspaceID = objShellWS.Name;
                             objPathStatus.SyncPath = missingPath;
+                            objPathStatus.SyncPathStatus = (Status)Enum.Parse(typeof(Status), pStatuses[missingPath].ToString());
                             objShellContext.PathStatuses.Add(objPathStatus);
                         }
 
@@ -211,8 +213,8 @@ namespace Shell
                         // inserted more than once.
                         var lstSystemIgnores = SystemIgnoresProvider.GetAll().Select(si => si.FSWatcherPattern).Distinct()
                                                                     .Select(pt => new ShellExtension.Data.Ignore { Pattern = pt, WorkspaceID = "" }).ToList();
-                        var lstUserIgnores = uIgnores.Select(i => new ShellExtension.Data.Ignore(WorkspaceFactory.getInstance().GetObject(i.WorkspaceID).Name, i.Pattern)).ToList();
-                        // Stored user rows that no longer match any current user pattern are the
+                        var lstUserIgnores = uIgnores.Where(i => i.Active).Select(i => new ShellExtension.Data.Ignore(WorkspaceFactory.getInstance().GetObject(i.WorkspaceID).Name, i.Pattern)).ToList();
+                        // Stored user rows that no longer match any active user pattern are the
                         // removal candidates; system rows, with an empty WorkspaceID, never are.
                         var lstOldUserIgnores = existingIgnores.Where(ei => !string.IsNullOrEmpty(ei.WorkspaceID)).Except(lstUserIgnores).ToList();
 
@@ -242,7 +244,7 @@ namespace Shell
                     // Same merge as the Windows branch, on the shared macOS context.
                     var lstSystemIgnores = SystemIgnoresProvider.GetAll().Select(si => si.FSWatcherPattern).Distinct()
                                                                 .Select(pt => new ShellExtension.Data.Ignore { Pattern = pt, WorkspaceID = "" }).ToList();
-                    var lstUserIgnores = uIgnores.Select(i => new ShellExtension.Data.Ignore(WorkspaceFactory.getInstance().GetObject(i.WorkspaceID).Name, i.Pattern)).ToList();
+                    var lstUserIgnores = uIgnores.Where(i => i.Active).Select(i => new ShellExtension.Data.Ignore(WorkspaceFactory.getInstance().GetObject(i.WorkspaceID).Name, i.Pattern)).ToList();
                     var lstOldUserIgnores = existingIgnores.Where(ei => !string.IsNullOrEmpty(ei.WorkspaceID)).Except(lstUserIgnores).ToList();
 
                     lstOldIgnores.AddRange(lstOldUserIgnores);

@@ -1,0 +1,4 @@
+using System.Runtime.CompilerServices;
+
+// The desktop client (015) keeps the shell database through DBWriter.
+[assembly: InternalsVisibleTo("BelnoZo")]
