@@ -45,8 +45,8 @@ namespace SoldeLor.Client.DB
         }
 
         /// <summary>
-        /// Inserts a Synced event when none exists for the path and sync type. A stored event that
-        /// is Deleted is returned unchanged. Any other match is updated to Synced, and its high
+        /// Inserts a ToSync event when none exists for the path and sync type. A stored event that
+        /// is Deleted is returned unchanged. Any other match is updated to ToSync, and its high
         /// priority flag is only ever raised here, never cleared.
         /// </summary>
         public override SoldeLor.DB.Models.Event Create(string path, IEventInfo info)
@@ -64,13 +64,13 @@ namespace SoldeLor.Client.DB
             if (p == null)
             {
                 info.Path = path;
-                clientInfo.SyncStatus = SyncStatus.Synced;
+                clientInfo.SyncStatus = SyncStatus.ToSync;
                 p = new SoldeLor.DB.Models.Event(clientInfo);
                 Add(p);
             }
             else if (p.GetEventType() != EventType.Deleted)
             {
-                p.SyncStatus = SyncStatus.Synced.ToString();
+                p.SyncStatus = SyncStatus.ToSync.ToString();
                 p.EventType = clientInfo.EventType.ToString();
                 p.SyncDirection = clientInfo.SyncDirection.ToString();
                 p.SyncType = clientInfo.SyncType.ToString();
@@ -100,7 +100,7 @@ namespace SoldeLor.Client.DB
             if (p == null)
             {
                 info.Path = path;
-                clientInfo.SyncStatus = SyncStatus.Synced;
+                clientInfo.SyncStatus = SyncStatus.ToSync;
                 p = new SoldeLor.DB.Models.Event(clientInfo);
                 Add(p);
                 return p;
@@ -131,7 +131,7 @@ namespace SoldeLor.Client.DB
                 info.Path = path;
                 if (info is IClientEventInfo)
                 {
-                    (info as IClientEventInfo).SyncStatus = SyncStatus.Synced;
+                    (info as IClientEventInfo).SyncStatus = SyncStatus.ToSync;
                     p = new SoldeLor.DB.Models.Event(info as IClientEventInfo);
                     Add(p);
                 }
@@ -143,7 +143,7 @@ namespace SoldeLor.Client.DB
             else if (info is IClientEventInfo)
             {
                 IClientEventInfo clientInfo = info as IClientEventInfo;
-                p.SyncStatus = SyncStatus.Synced.ToString();
+                p.SyncStatus = SyncStatus.ToSync.ToString();
                 p.EventType = clientInfo.EventType.ToString();
                 p.SyncDirection = clientInfo.SyncDirection.ToString();
                 p.SyncType = clientInfo.SyncType.ToString();
@@ -289,13 +289,13 @@ namespace SoldeLor.Client.DB
         }
 
         /// <summary>
-        /// Clears every high priority flag and sets every status to Synced with raw SQL, so tracked
+        /// Clears every high priority flag and sets every status to ToSync with raw SQL, so tracked
         /// entities are not refreshed.
         /// </summary>
         public override void Reset()
         {
             Context.ExecuteSqlCommand($"UPDATE Event Set HighPriority = @p0", new SqliteParameter("@p0", bool.FalseString));
-            Context.ExecuteSqlCommand($"UPDATE Event Set SyncStatus = @p0", new SqliteParameter("@p0", SyncStatus.Synced.ToString()));
+            Context.ExecuteSqlCommand($"UPDATE Event Set SyncStatus = @p0", new SqliteParameter("@p0", SyncStatus.ToSync.ToString()));
         }
 
         /// <summary>
@@ -324,8 +324,8 @@ namespace SoldeLor.Client.DB
         }
 
         /// <summary>
-        /// The deleted rows are read into a list after the DELETE has run. If GetAll returns a
-        /// deferred query, that read may come back empty.
+        /// GetAll reads the rows into a list before the DELETE runs, so the removed rows are
+        /// returned.
         /// </summary>
         public override List<SoldeLor.DB.Models.Event> ClearEvents()
         {

@@ -30,7 +30,7 @@ namespace SoldeLor.Client.DB
             }
             else
             {
-                iEvent.CloneMembersFrom(@event);
+                new IgnoredEvent(@event).CloneMembersToWithoutID(iEvent);
                 Update(iEvent);
                 return iEvent;
             }
