@@ -54,10 +54,14 @@ namespace SoldeLor.Tests.Protocol
                     this.received.Add(request);
                 }
 
-                // SyncAllowed is answered; everything else is left unanswered.
+                // SyncAllowed and subscriptions are answered; everything else is left unanswered.
                 if (request is Requests.SyncAllowed allowed)
                 {
                     client.Reply(new Responses.SyncAllowed(allowed.TaskID, ResponseCode.Success, allowed.WorkspaceName == "open", client.ClientInfo?.LocationID));
+                }
+                else if (request is global::Messaging.Subscribe.SubscribeMessage)
+                {
+                    client.Reply(new global::Messaging.Response.ResponseMessage(request.TaskID, ResponseCode.OK));
                 }
             };
             this.server.Start(IPAddress.Loopback, this.port, 300);
@@ -110,6 +114,8 @@ namespace SoldeLor.Tests.Protocol
             WorkspaceUpdated.OnWorkspaceUpdated += listener;
             try
             {
+                var subscribed = await client.Subscribe(new SoldeLor.Messaging.Messages.Events.Subscribe.WorkspaceUpdated("ws", ""));
+                Assert.Equal(global::Messaging.Response.StatusResponse.OK, (global::Messaging.Response.StatusResponse)subscribed.Status);
                 Assert.Equal(1, this.server.Push(new SoldeLor.Messaging.Messages.Events.Event.WorkspaceUpdated("ws", WorkspaceUpdatedType.DataUpdated, "a/b", "loc-2", false)));
 
                 Task done = await Task.WhenAny(reached.Task, Task.Delay(10000));
