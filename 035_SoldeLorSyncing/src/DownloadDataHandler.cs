@@ -2,7 +2,6 @@ using Logging;
 using Logging.Targets;
 using SoldeLor;
 using SoldeLor.Event;
-using SoldeLor.Messaging.Exceptions;
 using SoldeLor.Replica;
 using System;
 
@@ -23,7 +22,7 @@ namespace SoldeLor.Syncing
             base.OnSyncDataProcessed(direction, processedData);
             // Base progress is updated for any direction, but only download callbacks refresh the
             // ETA session for SyncId.
-            if (direction == SyncDataDirection.Downdload)
+            if (direction == SyncDataDirection.Download)
             {
                 EtaAndProgressManager.Instance.GetSessionByGuid(SyncId).UpdateHandler(this);
             }

@@ -8,7 +8,6 @@ using IO;
 using IO.Path;
 using Logging;
 using Messaging.Client;
-using Problems.Sync.Exceptions;
 using SoldeLor.Cancellation;
 using SoldeLor.DB;
 using SoldeLor.Event;
@@ -119,8 +118,8 @@ namespace SoldeLor.Syncing
             if (IsFullSync) { return; }
             try
             {
-                List<ICompareEvent> localEvents = events.Where(e => e.Event.GetSyncType() == SyncPathType.FromClient).ToList();
-                List<ICompareEvent> remoteEvents = events.Where(e => e.Event.GetSyncType() == SyncPathType.FromServer).ToList();
+                List<ICompareEvent> localEvents = events.Where(e => e.Event.GetSyncType() == SyncPathType.Local).ToList();
+                List<ICompareEvent> remoteEvents = events.Where(e => e.Event.GetSyncType() == SyncPathType.Remote).ToList();
 
                 if (localEvents.Count > 0)
                 {
@@ -171,7 +170,7 @@ namespace SoldeLor.Syncing
                 try
                 {
                     List<INodeInfo> nodes = null;
-                    Dictionary<IPath, Messaging.Enum.ResponseCode> exceptionPaths = null;
+                    Dictionary<IPath, global::Messaging.Enum.ResponseCode> exceptionPaths = null;
                     pReplica.GetNodes(paths, out nodes, out exceptionPaths);
                     if (nodes.Count > 0) { nodes.ForEach(n => pAction.Invoke(n)); }
                 }
@@ -290,11 +289,11 @@ namespace SoldeLor.Syncing
                 }
                 catch (Exception ex)
                 {
-                    var obj = handler.CompareEvent.Event.GetSyncType() == SyncPathType.FromClient ? "server" : "client";
+                    var obj = handler.CompareEvent.Event.GetSyncType() == SyncPathType.Local ? "server" : "client";
                     this.syncLog?.Error("Failed processing " + obj + " event '" + handler.CompareEvent.Event.GetObjectState() + "'", ex);
                     // A throwing handler is reported as completed with FailedHandler, and the loop
                     // moves on to the next one.
-                    this.OnComplete(this, SyncHandleEventArgs.GetEventArgs(handler.CompareEvent, SyncHandleResult.FailedHandler));
+                    this.OnComplete?.Invoke(this, SyncHandleEventArgs.GetEventArgs(handler.CompareEvent, SyncHandleResult.FailedHandler));
                 }
 
                 var diff = DateTime.Now - start;

@@ -139,7 +139,7 @@ namespace SoldeLor.Syncing
                                         {  1,  1,  1,  1,  0 } };
 
             var values = new Dictionary<DB.EventType, int>
-                { { DB.EventType.Created, 0 }, { DB.EventType.Changed, 1}, { DB.EventType.Moved, 2 }, { DB.EventType.Deleted, 3}, { DB.EventType.NotSet, 4 } };
+                { { DB.EventType.New, 0 }, { DB.EventType.DataUpdated, 1}, { DB.EventType.Moved, 2 }, { DB.EventType.Deleted, 3}, { DB.EventType.NotSet, 4 } };
 
             // An event type that is not in the table sorts after any known type.
             if (!values.TryGetValue(t1, out int val1)) return 1;

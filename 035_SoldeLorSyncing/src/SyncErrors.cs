@@ -141,8 +141,8 @@ namespace SoldeLor.Syncing
         {
             // Returns an empty dictionary when the side has no entry, so callers never receive
             // null.
-            var localReplicaError = pathErrors.Where(kv => kv.Key.Equals(new SyncErrorKey(path, SyncPathType.LOCAL))).Select(kv => kv.Value.GetCodesWithCount()).FirstOrDefault();
-            var remoteReplicaError = pathErrors.Where(kv => kv.Key.Equals(new SyncErrorKey(path, SyncPathType.REMOTE))).Select(kv => kv.Value.GetCodesWithCount()).FirstOrDefault();
+            var localReplicaError = pathErrors.Where(kv => kv.Key.Equals(new SyncErrorKey(path, SyncPathType.Local))).Select(kv => kv.Value.GetCodesWithCount()).FirstOrDefault();
+            var remoteReplicaError = pathErrors.Where(kv => kv.Key.Equals(new SyncErrorKey(path, SyncPathType.Remote))).Select(kv => kv.Value.GetCodesWithCount()).FirstOrDefault();
             if (localReplicaError == null) { localReplicaError = new Dictionary<ResponseCode, int>(); }
             if (remoteReplicaError == null) { remoteReplicaError = new Dictionary<ResponseCode, int>(); }
             return (localReplicaError, remoteReplicaError);
@@ -150,8 +150,8 @@ namespace SoldeLor.Syncing
 
         public (List<IPath> LocalReplicaPaths, List<IPath> RemoteReplicaPaths) GetPathsForError(ResponseCode error)
         {
-            var localReplicaPaths = pathErrors.Where(kv => kv.Key.SyncType == SyncPathType.LOCAL && kv.Value.ContainsErrorCode(error)).Select(kv => kv.Key.Path).ToList();
-            var remoteReplicaPaths = pathErrors.Where(kv => kv.Key.SyncType == SyncPathType.REMOTE && kv.Value.ContainsErrorCode(error)).Select(kv => kv.Key.Path).ToList();
+            var localReplicaPaths = pathErrors.Where(kv => kv.Key.SyncType == SyncPathType.Local && kv.Value.ContainsErrorCode(error)).Select(kv => kv.Key.Path).ToList();
+            var remoteReplicaPaths = pathErrors.Where(kv => kv.Key.SyncType == SyncPathType.Remote && kv.Value.ContainsErrorCode(error)).Select(kv => kv.Key.Path).ToList();
             if (localReplicaPaths == null) { localReplicaPaths = new List<IPath>(); }
             if (remoteReplicaPaths == null) { remoteReplicaPaths = new List<IPath>(); }
             return (localReplicaPaths, remoteReplicaPaths);
@@ -206,8 +206,8 @@ namespace SoldeLor.Syncing
         /// </summary>
         private void OndReindexPathSolution(IPath path, SyncPathType syncPathType)
         {
-            if (syncPathType == SyncPathType.LOCAL) { remoteReplica.ReindexPath(path); }
-            if (syncPathType == SyncPathType.REMOTE) { localReplica.ReindexPath(path); return; }
+            if (syncPathType == SyncPathType.Local) { remoteReplica.ReindexPath(path); }
+            if (syncPathType == SyncPathType.Remote) { localReplica.ReindexPath(path); return; }
             try { localReplica.ReindexPath(path); }
             catch { }
             try { remoteReplica.ReindexPath(path); }

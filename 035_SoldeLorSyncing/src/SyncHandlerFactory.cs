@@ -2,7 +2,6 @@ using Logging;
 using SoldeLor.DB;
 using SoldeLor.Event;
 using SoldeLor.Replica;
-using SoldeLor.Syncing.Conflict;
 using System;
 using System.Linq;
 using System.Reflection;
@@ -76,7 +75,7 @@ namespace SoldeLor.Syncing
             changeTypeString = pEvent.IsConflict ? "Conflict" : changeTypeString;
             string revertString = "";
             // The Revert prefix applies only to client-originated revert events.
-            if (pEvent.Event.GetSyncType() == SyncPathType.FromClient && pEvent.Event.IsRevertEvent) { revertString = "Revert"; }
+            if (pEvent.Event.GetSyncType() == SyncPathType.Local && pEvent.Event.IsRevertEvent) { revertString = "Revert"; }
             return $"SoldeLor.Syncing.{eventTypeString}.{pEvent.Event.NodeType}.{revertString}{changeTypeString}, {assembly.FullName}";
         }
     }

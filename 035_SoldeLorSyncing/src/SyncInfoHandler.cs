@@ -3,7 +3,7 @@ using System;
 namespace SoldeLor.Syncing
 {
     /// <summary>
-    /// Turns ETA and state updates into events. Both events are raised with null arguments.
+    /// Turns ETA and state updates into events.
     /// </summary>
     public class SyncInfoHandler
         : ISyncInfoHandler, ISyncInfoReceiver, ISyncInfoHandlerNotifier
@@ -13,14 +13,12 @@ namespace SoldeLor.Syncing
 
         public void UpdateEta(System.TimeSpan eta)
         {
-            // An ETA update raises SyncStatusChanged, not EtaChanged.
-            SyncStatusChanged?.Invoke(this,null);
+            EtaChanged?.Invoke(this, new EtaAndProgressionArgsEventArgs(eta, 0));
         }
 
-        public void UpdateSyncState(System.TimeSpan eta)
+        public void UpdateSyncState(SyncState state)
         {
-            // A state update raises EtaChanged.
-            EtaChanged?.Invoke(this, null);
+            SyncStatusChanged?.Invoke(this, new SyncStatusEventArgs(state));
         }
     }
 }

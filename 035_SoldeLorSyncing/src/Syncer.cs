@@ -22,7 +22,7 @@ namespace SoldeLor.Syncing
         private SyncInfoHandler infoHanlder = new SyncInfoHandler();
 
         #endregion
-        public SyncInfo SyncInfo;
+        public SyncInfo SyncInfo = new SyncInfo(new Eta());
         public event EventHandler<SyncerEventArgs> SyncInfoChanged;
 
         public Syncer(T syncInfo,ILog syncLog,ISyncScheduler<T> syncScheduler)
@@ -67,15 +67,13 @@ namespace SoldeLor.Syncing
         private void OnEtaChanged(object o, EtaAndProgressionArgsEventArgs e)
         {
             this.SyncInfo.UpdateEta(e.ETA, e.Progression);
-            // Invoke is called without a null check, so this throws if no one has subscribed to
-            // SyncInfoChanged.
-            SyncInfoChanged.Invoke(this, new SyncerEventArgs(this.SyncInfo));
+            SyncInfoChanged?.Invoke(this, new SyncerEventArgs(this.SyncInfo));
         }
 
         private void OnSyncStatusChanged(object o, SyncStatusEventArgs e)
         {
             this.SyncInfo.UpdateSyncStatus(e.State);
-            SyncInfoChanged.Invoke(this, new SyncerEventArgs(this.SyncInfo));
+            SyncInfoChanged?.Invoke(this, new SyncerEventArgs(this.SyncInfo));
         }
 
         protected override void Dispose(bool disposing)

@@ -2,7 +2,6 @@ using Logging;
 using Logging.Targets;
 using SoldeLor;
 using SoldeLor.Event;
-using SoldeLor.Messaging.Exceptions;
 using SoldeLor.Replica;
 using System;
 

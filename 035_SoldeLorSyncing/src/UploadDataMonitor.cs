@@ -1,5 +1,4 @@
 using System;
-using IO.Extensions;
 using SoldeLor;
 using CancelId = System.Guid;
 

@@ -34,5 +34,10 @@ namespace SoldeLor.Replica
         void UpdateFileRsync(IFileNode pNode, IRemoteReplica pRemote, NmdFileDelta pDelta);
 
         NmdFileDelta GetFileDelta(IPath pPath, NmdFileSignature pSignature);
+
+        /// <summary>
+        /// Bytes [start, stop) of a file, as the server asks for them while it receives the file.
+        /// </summary>
+        byte[] ReadFileData(string pRelativePath, long pStartByte, long pStopByte);
     }
 }

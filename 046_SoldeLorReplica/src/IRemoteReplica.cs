@@ -31,5 +31,10 @@ namespace SoldeLor.Replica
         NmdFileDelta GetFileDelta(string pRelativePath);
 
         NmdFileDelta GetFileDelta(IPath pPath, NmdFileSignature pSignature);
+
+        /// <summary>
+        /// Bytes [start, stop) of a server file, read while the local replica downloads it.
+        /// </summary>
+        byte[] GetFileData(string pRelativePath, long pStartByte, long pStopByte);
     }
 }

@@ -44,10 +44,10 @@ namespace Client.Problems.Sync.Solution
         {
             // Deletes the event of the side that lost: choosing Client removes the remote event,
             // choosing Server removes the local one.
-            SyncPathType versionOrigin = pElectedOrigin == PathOrigin.Client ? SyncPathType.remote : SyncPathType.local;
+            SyncPathType versionOrigin = pElectedOrigin == PathOrigin.Client ? SyncPathType.Remote : SyncPathType.Local;
             localReplica.ReplicaEvents.Delete(pPath.Relative, versionOrigin); // delete version that wasn't chosen
 
-            SyncPathType toKeep = versionOrigin == SyncPathType.local ? SyncPathType.remote : SyncPathType.local;
+            SyncPathType toKeep = versionOrigin == SyncPathType.Local ? SyncPathType.Remote : SyncPathType.Local;
             SoldeLor.DB.Models.Event toSolve = localReplica.ReplicaEvents.GetAllByPathKey(pPath.Key).Where(e => e.GetSyncType() == toKeep).FirstOrDefault(); // Get other version
             // If no event remains on the kept side, the conflict counts as already solved and the
             // call still reports success.
@@ -58,10 +58,10 @@ namespace Client.Problems.Sync.Solution
             }
 
             // A kept local event is pushed and a kept remote event is pulled.
-            SyncDirection direction = toKeep == SyncPathType.local ? SyncDirection.push : SyncDirection.pull;
+            SyncDirection direction = toKeep == SyncPathType.Local ? SyncDirection.Upload : SyncDirection.Download;
 
             // Update event => make it flow!
-            toSolve.SetSyncStatus(SyncStatus.pending);
+            toSolve.SetSyncStatus(SyncStatus.ToSync);
             toSolve.SetSyncDirection(direction);
             localReplica.ReplicaEvents.Update(toSolve);
         }

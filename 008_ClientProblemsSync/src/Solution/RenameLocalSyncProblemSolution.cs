@@ -121,14 +121,14 @@ namespace Client.Problems.Sync.Solution
 
             // For a conflict, only the local event of the old path is dropped; its remote event is
             // set to pull so the server version comes back at the old name.
-            localReplica.ReplicaEvents.Delete(syncProblem.Path.Relative, SyncPathType.local);
+            localReplica.ReplicaEvents.Delete(syncProblem.Path.Relative, SyncPathType.Local);
 
             // Update old remote version to revert
-            var originalEvent = localReplica.ReplicaEvents.GetAllByPathKey(syncProblem.Path.Key).Where(e => e.GetSyncType() == SyncPathType.remote).FirstOrDefault();
+            var originalEvent = localReplica.ReplicaEvents.GetAllByPathKey(syncProblem.Path.Key).Where(e => e.GetSyncType() == SyncPathType.Remote).FirstOrDefault();
             if (originalEvent != null)
             {
-                originalEvent.SetSyncStatus(SyncStatus.pending);
-                originalEvent.SetSyncDirection(SyncDirection.pull);
+                originalEvent.SetSyncStatus(SyncStatus.ToSync);
+                originalEvent.SetSyncDirection(SyncDirection.Download);
                 localReplica.ReplicaEvents.Update(originalEvent);
             }
         }
@@ -157,15 +157,15 @@ namespace Client.Problems.Sync.Solution
         {
             IClientEventInfo newPathEventInfo = new ClientEventInfo(pPath, EventType.New, pNodeType)
             {
-                SyncDirection = SyncDirection.none,
-                SyncStatus = SyncStatus.pending,
-                SyncType = SyncPathType.local
+                SyncDirection = SyncDirection.None,
+                SyncStatus = SyncStatus.ToSync,
+                SyncType = SyncPathType.Local
             };
 
             newPathEventInfo.Path = pPath.Relative;
             newPathEventInfo.PathKey = pPath.Key;
             newPathEventInfo.HighPriority = false;
-            newPathEventInfo.RecursiveMode = RecursiveMode.none;
+            newPathEventInfo.RecursiveMode = RecursiveMode.None;
             newPathEventInfo.Revert = false;
 
             return newPathEventInfo;

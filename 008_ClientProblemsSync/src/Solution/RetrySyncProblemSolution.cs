@@ -51,7 +51,7 @@ namespace Client.Problems.Sync.Solution {
 
             // The status change is made on the event object and only persisted by the Update call
             // that follows.
-            eventToUpdate.SetSyncStatus(SyncStatus.PendingSync);
+            eventToUpdate.SetSyncStatus(SyncStatus.ToSync);
             localReplica.ReplicaEvents.Update(eventToUpdate);
         }
 

@@ -2,7 +2,6 @@ using System;
 using SoldeLor.Client.Replica;
 using SoldeLor.Event;
 using SoldeLor.Replica;
-using Path = SoldeLor.IO.Path.Path;
 
 namespace SoldeLor.Syncing
 {

@@ -1,9 +1,7 @@
 using System;
 using SoldeLor.Client.Replica;
 using SoldeLor.Event;
-using SoldeLor.Logging;
 using SoldeLor.Replica;
-using SoldeLor.Replica.Remote;
 using SoldeLor.Utils;
 
 namespace SoldeLor.Syncing

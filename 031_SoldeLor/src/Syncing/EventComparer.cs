@@ -3,7 +3,6 @@ using Logging;
 using Problems.Sync;
 using SoldeLor.Cancellation;
 using SoldeLor.DB;
-using SoldeLor.DB.Extensions;
 using SoldeLor.DB.Models;
 using SoldeLor.DB.Models.Info;
 using SoldeLor.Event;
@@ -73,8 +72,8 @@ namespace SoldeLor.Syncing
             // lists hold only their own side's events when applied.
             AddRemoteEventsToTheCorrectLists(localEvents, remoteEvents);
             syncLog?.Info("Start comparing recursive path entries...");
-            Dictionary<string, INodeInfo> localNodesDict = ConvertToDictionaryByPathKey(localNodes, PathOrigin.Local);
-            Dictionary<string, INodeInfo> remoteNodesDict = ConvertToDictionaryByPathKey(remoteNodes, PathOrigin.Remote);
+            Dictionary<string, INodeInfo> localNodesDict = ConvertToDictionaryByPathKey(localNodes, PathOrigin.Client);
+            Dictionary<string, INodeInfo> remoteNodesDict = ConvertToDictionaryByPathKey(remoteNodes, PathOrigin.Server);
             syncLog?.Info("Finding duplicates for conflict comparison...");
             IEnumerable<KeyValuePair<string, INodeInfo>> duplicateNodes = FindDuplicateNodesByPathKey(localNodesDict, remoteNodesDict);
 
@@ -386,11 +385,11 @@ namespace SoldeLor.Syncing
             foreach (var e in events)
             {
                 ThrowWhenCancelled();
-                if (e.GetSyncDirection() == SyncDirection.Up)
+                if (e.GetSyncDirection() == SyncDirection.Upload)
                 {
                     e.SetSyncType(SyncPathType.Local);
                 }
-                else if (e.GetSyncDirection() == SyncDirection.Down)
+                else if (e.GetSyncDirection() == SyncDirection.Download)
                 {
                     e.SetSyncType(SyncPathType.Remote);
                 }

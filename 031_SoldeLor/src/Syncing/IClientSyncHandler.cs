@@ -1,13 +1,10 @@
-using Client.Handlers.Connection;
 using Client.Problems.Sync;
 using Logging;
 using Messaging;
 using Problems.Sync;
 using SoldeLor.Client.Replica;
-using SoldeLor.Node;
 using SoldeLor.DB.UnitOfWork;
 using SoldeLor.Cancellation;
-using Problems.Sync.Models;
 
 namespace SoldeLor.Syncing
 {

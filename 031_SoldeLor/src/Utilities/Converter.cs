@@ -4,30 +4,30 @@ namespace SoldeLor.Utilities
 {
   public static class Converter
   {
-    public static Problems.Sync.SyncError ConvertResponseCodeToSyncError(Messaging.Enum.ResponseCode pResponseCode)
+    public static Problems.Sync.SyncError ConvertResponseCodeToSyncError(global::Messaging.Enum.ResponseCode pResponseCode)
     {
       switch (pResponseCode)
       {
         // Forbidden is reported as a blocked user, not as a generic permission error.
-        case Messaging.Enum.ResponseCode.Forbidden:
+        case global::Messaging.Enum.ResponseCode.Forbidden:
           return Problems.Sync.SyncError.UserBlocked;
-        case Messaging.Enum.ResponseCode.InternalServerError:
+        case global::Messaging.Enum.ResponseCode.InternalServerError:
           return Problems.Sync.SyncError.InternalServerError;
-        case Messaging.Enum.ResponseCode.Locked:
+        case global::Messaging.Enum.ResponseCode.Locked:
           return Problems.Sync.SyncError.SyncFileLocked;
-        case Messaging.Enum.ResponseCode.InvalidBackup:
+        case global::Messaging.Enum.ResponseCode.InvalidBackup:
           return Problems.Sync.SyncError.InvalidBackup;
         // Success still yields a SyncError value, so callers must check for OKStatus rather than
         // treat any result as a failure.
-        case Messaging.Enum.ResponseCode.OK:
+        case global::Messaging.Enum.ResponseCode.OK:
           return Problems.Sync.SyncError.OKStatus;
-        case Messaging.Enum.ResponseCode.DBError:
+        case global::Messaging.Enum.ResponseCode.DBError:
           return Problems.Sync.SyncError.DBError;
-        case Messaging.Enum.ResponseCode.DISK_FULL:
+        case global::Messaging.Enum.ResponseCode.DISK_FULL:
           return Problems.Sync.SyncError.NoFreeSpace;
-        case Messaging.Enum.ResponseCode.PartyIsUnavailable:
+        case global::Messaging.Enum.ResponseCode.PartyIsUnavailable:
           return Problems.Sync.SyncError.PartyIsOffline;
-        case Messaging.Enum.ResponseCode.NotFound:
+        case global::Messaging.Enum.ResponseCode.NotFound:
           return Problems.Sync.SyncError.PathNotFound;
         // Any response code without its own case, including values added to ResponseCode later,
         // lands here and is reported as a remote failure rather than throwing, so new server codes

@@ -6,7 +6,7 @@ using IO.Path;
 using SoldeLor.Archive;
 using SoldeLor.Client.Event;
 using SoldeLor.DB.Indexing;
-using SoldeLor.Events;
+using SoldeLor.Event;
 using SoldeLor.EventSuply;
 using SoldeLor.Indexing;
 using SoldeLor.Replica;

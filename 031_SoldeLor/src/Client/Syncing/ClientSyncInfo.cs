@@ -5,7 +5,6 @@ using SoldeLor.Utils;
 using Problems.Sync;
 using SoldeLor.Client.Replica;
 using global::Client.Problems.Sync;
-using SSLTcpLib.Certificate;
 using SoldeLor.Syncing;
 using SoldeLor.Replica;
 

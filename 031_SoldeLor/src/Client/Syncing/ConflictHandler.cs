@@ -110,7 +110,7 @@ namespace SoldeLor.Client.Syncing
                 // remote change wins and is downloaded.
                 switch (conflict.ConflictTypes.RemoteEventType)
                 {
-                    case EventType.Add:
+                    case EventType.New:
                     case EventType.Deleted:
                         this.ProvideConflictSolution(pEvents, pConflicts, conflict, conflict.ConflictTypes.LocalEventType, SyncDirection.Upload, SyncPathType.Local);
                         break;
@@ -132,7 +132,7 @@ namespace SoldeLor.Client.Syncing
                 // local-delete/remote-delete pairs never reach this loop.
                 switch (conflict.ConflictTypes.LocalEventType)
                 {
-                    case EventType.Add:
+                    case EventType.New:
                         this.ProvideConflictSolution(pEvents, pConflicts, conflict, conflict.ConflictTypes.RemoteEventType, SyncDirection.Download, SyncPathType.Remote);
                         break;
                     case EventType.Deleted:
@@ -150,7 +150,7 @@ namespace SoldeLor.Client.Syncing
              * and
              * Remote Side is EventType: 3 
              */
-            foreach (ICompareEvent conflict in pConflicts.Where(ce => ce.ConflictTypes.LocalEventType == EventType.Add && ce.ConflictTypes.RemoteEventType == EventType.Add).ToList())
+            foreach (ICompareEvent conflict in pConflicts.Where(ce => ce.ConflictTypes.LocalEventType == EventType.New && ce.ConflictTypes.RemoteEventType == EventType.New).ToList())
             {
                 // For an add on both sides, the remote version wins.
                 this.ProvideConflictSolution(pEvents, pConflicts, conflict, conflict.ConflictTypes.RemoteEventType, SyncDirection.Download, SyncPathType.Remote);
@@ -162,7 +162,7 @@ namespace SoldeLor.Client.Syncing
              * and
              * Remote Side is EventType: 4 
              */
-            foreach (ICompareEvent conflict in pConflicts.Where(ce => ce.Event.GetNodeType() == NodeType.File && ce.ConflictTypes.LocalEventType == EventType.Rename && ce.ConflictTypes.RemoteEventType == EventType.Rename).ToList())
+            foreach (ICompareEvent conflict in pConflicts.Where(ce => ce.Event.GetNodeType() == NodeType.File && ce.ConflictTypes.LocalEventType == EventType.Renamed && ce.ConflictTypes.RemoteEventType == EventType.Renamed).ToList())
             {
                 // This only matches file nodes renamed on both sides; the remote rename wins.
                 this.ProvideConflictSolution(pEvents, pConflicts, conflict, conflict.ConflictTypes.RemoteEventType, SyncDirection.Download, SyncPathType.Remote);
@@ -179,11 +179,11 @@ namespace SoldeLor.Client.Syncing
             // pConflicts.
             foreach(ICompareEvent conflict in pConflicts.ToList())
             {
-                if(conflict.ConflictTypes.LocalEventType == EventType.Add)
+                if(conflict.ConflictTypes.LocalEventType == EventType.New)
                 {
                     ProvideConflictSolution(pEvents, pConflicts, conflict, conflict.ConflictTypes.RemoteEventType, SyncDirection.Download, SyncPathType.Remote);
                 }
-                else if(conflict.ConflictTypes.RemoteEventType == EventType.Add)
+                else if(conflict.ConflictTypes.RemoteEventType == EventType.New)
                 {
                     ProvideConflictSolution(pEvents, pConflicts, conflict, conflict.ConflictTypes.LocalEventType, SyncDirection.Upload, SyncPathType.Local);
                 }

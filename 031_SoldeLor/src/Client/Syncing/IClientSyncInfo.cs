@@ -1,13 +1,11 @@
 using Logging;
 using IO.Path;
-using SoldeLor.Node;
 using SoldeLor.DB;
 using SoldeLor.DB.UnitOfWork;
 using Problems.Sync;
 using SoldeLor.Client.Replica;
 using System.Security.Cryptography.X509Certificates;
 using global::Client.Problems.Sync;
-using SSLTcpLib.Certificate;
 using SoldeLor.Syncing;
 
 namespace SoldeLor.Client.Syncing

@@ -5,7 +5,6 @@ using SoldeLor.Syncing;
 using System.Threading.Tasks;
 using SoldeLor.DB;
 using SoldeLor.DB.Models;
-using SoldeLor.Node;
 
 namespace SoldeLor.Client.Syncing
 {

@@ -1,3 +1,4 @@
+using AccessControl;
 using AccessControl.Path;
 using IO.Helpers;
 using IO.Path;
@@ -21,6 +22,8 @@ using System.Threading.Tasks;
 
 namespace SoldeLor.Client.Syncing
 {
+    using Event = SoldeLor.DB.Models.Event;
+
     public class ReplicaComparer : CancellableByToken, IReplicaComparer
     {
         private readonly PathPrioritizer pathOptimizer;

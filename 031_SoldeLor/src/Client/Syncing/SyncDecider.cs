@@ -1,6 +1,5 @@
 using SoldeLor.DB;
 using System;
-using Messaging.Status;
 using SoldeLor.DB.Models;
 
 namespace SoldeLor.Client.Syncing

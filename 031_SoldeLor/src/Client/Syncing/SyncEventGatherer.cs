@@ -214,9 +214,9 @@ namespace SoldeLor.Client.Syncing
         /// Has no await, so it runs synchronously on the caller's thread and returns a completed
         /// task.
         /// </summary>
-        private async Task<List<DB.Models.Event>> GetRemoteEvents(IPath path)
+        private async Task<List<SoldeLor.DB.Models.Event>> GetRemoteEvents(IPath path)
         {
-            if (remoteReplica == null) return new List<DB.Models.Event>();
+            if (remoteReplica == null) return new List<SoldeLor.DB.Models.Event>();
             syncLog?.Info("Fetching remote events...");
             var result = remoteReplica.GetNewEvents();
 
@@ -262,13 +262,13 @@ namespace SoldeLor.Client.Syncing
 
                 if (string.IsNullOrEmpty(change.SyncStatus))
                 {
-                    change.SetSyncStatus(DB.SyncStatus.UnSynchronized);
+                    change.SetSyncStatus(SoldeLor.DB.SyncStatus.ToSync);
                 }
 
                 if (string.IsNullOrEmpty(change.SyncDirection))
                 {
                     // Remote events default to LocalToRemote as well, the same as local events.
-                    change.SetSyncDirection(DB.SyncDirection.LocalToRemote);
+                    change.SetSyncDirection(SoldeLor.DB.SyncDirection.Upload);
                 }
 
 
@@ -284,7 +284,7 @@ namespace SoldeLor.Client.Syncing
             return localReplica.PathFilter?.Filter(result) ?? result;
         }
 
-        private async Task<List<DB.Models.Event>> GetLocalEvents(IPath path)
+        private async Task<List<SoldeLor.DB.Models.Event>> GetLocalEvents(IPath path)
         {
             syncLog?.Info("Fetching local events...");
             var result = await Task.Run(() => localReplica.GetNewEvents());
@@ -323,12 +323,12 @@ namespace SoldeLor.Client.Syncing
 
                 if (string.IsNullOrEmpty(change.SyncStatus))
                 {
-                    change.SetSyncStatus(DB.SyncStatus.UnSynchronized);
+                    change.SetSyncStatus(SoldeLor.DB.SyncStatus.ToSync);
                 }
 
                 if (string.IsNullOrEmpty(change.SyncDirection))
                 {
-                    change.SetSyncDirection(DB.SyncDirection.LocalToRemote);
+                    change.SetSyncDirection(SoldeLor.DB.SyncDirection.Upload);
                 }
 
                 if (string.IsNullOrEmpty(change.RecursiveMode))
@@ -404,9 +404,9 @@ namespace SoldeLor.Client.Syncing
                     ex = ((AggregateException)ex).Flatten().InnerException;
                 }
 
-                if (ex is Messaging.SyncException syncException)
+                if (ex is global::Messaging.SyncException syncException)
                 {
-                    if (syncException.Code == Messaging.Enum.ResponseCode.DirectoryNotFound)
+                    if (syncException.Code == global::Messaging.Enum.ResponseCode.DirectoryNotFound)
                     {
                         return remoteNodes;
                     }

@@ -1,12 +1,9 @@
 using SoldeLor.Utils;
 using SoldeLor.Client.Syncing;
-using Client.Handlers.Connection;
 using Logging;
 using SoldeLor.DB;
 using SoldeLor.DB.UnitOfWork;
-using SoldeLor.Node;
 using Client.Problems;
-using SSLTcpLib.Certificate;
 using Problems.Sync;
 using SoldeLor.Syncing;
 using Client.Problems.Sync;

@@ -2,13 +2,11 @@ namespace SoldeLor.Syncing.Local.Directory
 {
     using Cancellation;
     using DB;
-    using Enum;
     using Event;
     using IO.Path;
     using Logging;
-    using Messaging;
-    using Messaging.Enum;
-    using Model;
+    using global::Messaging;
+    using global::Messaging.Enum;
     using Replica;
     using Client.Replica;
     using System;

@@ -11,7 +11,6 @@ using SoldeLor.DB.Models;
 using SoldeLor.Event;
 using SoldeLor.Replica;
 using SoldeLor.Syncing.Local;
-using SoldeLor.Syncing.Status;
 
 namespace SoldeLor.Syncing.Local.File
 {
@@ -95,7 +94,7 @@ namespace SoldeLor.Syncing.Local.File
                 if (localFile == null)
                 {
                     syncLog.Info($"-----> Updating remote file: local file does not exist anymore, nothing to do for {relPath.Relative}");
-                    return SyncHandleResult.SUCCESS;
+                    return SyncHandleResult.Success;
                 }
 
                 // Recomputed because the file may have changed size since the constructor ran.
@@ -121,7 +120,7 @@ namespace SoldeLor.Syncing.Local.File
                 if (remoteFile != null && localFile.Equals(remoteFile))
                 {
                     syncLog.Info($"-----> Updating remote file: local and remote file node are already the same, nothing to do for {relPath.Relative}");
-                    return SyncHandleResult.SUCCESS;
+                    return SyncHandleResult.Success;
                 }
 
                 var rsyncConfig = RSyncConfigurations.Instance.GetConfig(RSyncConfigurationKeys.GenericRsyncConfigurationKey);
@@ -145,7 +144,7 @@ namespace SoldeLor.Syncing.Local.File
                     if (deltaFile.Size == 0)
                     {
                         syncLog.Info($"-----> Update for {CompareEvent.Event.Path} aborted no rsync changes -> return success");
-                        return SyncHandleResult.SUCCESS;
+                        return SyncHandleResult.Success;
                     }
                     else if (rsyncConfig.RequiresRsync(localFile.Size, deltaFile))
                     {
@@ -179,7 +178,7 @@ namespace SoldeLor.Syncing.Local.File
                     if (localFile == null)
                     {
                         syncLog.Info($"-----> Updating remote file: local file does not exist anymore, nothing to do for {CompareEvent.Event.Path}");
-                        return SyncHandleResult.SUCCESS;
+                        return SyncHandleResult.Success;
                     }
                     syncLog.Info($"-----> Updating remote file data {CompareEvent.Event.Path}");
                     using (var _ = new UploadDataMonitor(SyncId, localFile.Size))
@@ -189,7 +188,7 @@ namespace SoldeLor.Syncing.Local.File
                 }
                 syncLog.Info($"-----> Updated remote file data {CompareEvent.Event.Path}");
 
-                return SyncHandleResult.SUCCESS;
+                return SyncHandleResult.Success;
             }
             catch (System.Exception e)
             {

@@ -21,11 +21,11 @@ namespace SoldeLor.Syncing.Local.File
             var relPath = LocalReplica.PathFactory.CreateFromRelativePath(CompareEvent.Event.Path);
             // The node type is fixed to a regular file, so this handler is not used for
             // directories.
-            RemoteReplica.Delete(relPath, IO.NodeType.RegulairFile);
+            RemoteReplica.Delete(relPath, IO.NodeType.File);
 
             syncLog.Info($"-----> Deleted remote file {relPath.Relative}");
 
-            return SyncHandleResult.SUCCESS;
+            return SyncHandleResult.Success;
         }
 
         public override string ToString()

@@ -1,14 +1,12 @@
 using Logging;
 using SSLTcpLib;
 using SoldeLor.Client.Replica;
-using SoldeLor.Client.Syncing.Handler.Base;
 using SoldeLor.DB;
 using SoldeLor.DB.Models;
 using SoldeLor.Event;
 using SoldeLor.Replica;
 using SoldeLor.Syncing.Local;
 using SoldeLor.Syncing.Local.File;
-using SoldeLor.Syncing.Status;
 using IO;
 using IO.Path;
 
@@ -80,7 +78,7 @@ namespace SoldeLor.Syncing.Local.File
             if (localfile == null)
             {
                 syncLog.Info($"-----> Creating remote file: local file does not exist anymore, nothing to do for {CompareEvent.Event.Path}");
-                return SyncHandleResult.SUCCESS;
+                return SyncHandleResult.Success;
             }
 
             if (remotefile != null)
@@ -89,7 +87,7 @@ namespace SoldeLor.Syncing.Local.File
                 if (localfile.Equals(remotefile))
                 {
                     syncLog.Info($"-----> Creating remote file: local and remote file node are already the same, nothing to do for {CompareEvent.Event.Path}");
-                    return SyncHandleResult.SUCCESS;
+                    return SyncHandleResult.Success;
                 }
                 // Without Force, an existing remote file is updated in place; with Force it is
                 // added again through AddFile.
@@ -99,7 +97,7 @@ namespace SoldeLor.Syncing.Local.File
                     // This path has no UploadDataMonitor, unlike the other two upload paths.
                     RemoteReplica.UpdateFile(localfile, LocalReplica);
                     syncLog.Info($"-----> Updated remote file data for {CompareEvent.Event.Path}");
-                    return SyncHandleResult.SUCCESS;
+                    return SyncHandleResult.Success;
                 }
                 syncLog.Info($"-----> Creating remote file {CompareEvent.Event.Path}");
                 using (var _ = new UploadDataMonitor(SyncId, localfile.Size))
@@ -107,7 +105,7 @@ namespace SoldeLor.Syncing.Local.File
                     RemoteReplica.AddFile(localfile, LocalReplica);
                 }
                 syncLog.Info($"-----> Created remote file {CompareEvent.Event.Path}");
-                return SyncHandleResult.SUCCESS;
+                return SyncHandleResult.Success;
             }
 
             syncLog.Info($"-----> Creating remote file {CompareEvent.Event.Path}");
@@ -115,14 +113,14 @@ namespace SoldeLor.Syncing.Local.File
             if (localfile == null)
             {
                 syncLog.Info($"-----> Creating remote file: local file does not exist anymore, nothing to do for {CompareEvent.Event.Path}");
-                return SyncHandleResult.SUCCESS;
+                return SyncHandleResult.Success;
             }
             using (var _ = new UploadDataMonitor(SyncId, localfile.Size))
             {
                 RemoteReplica.AddFile(localfile, LocalReplica);
             }
             syncLog.Info($"-----> Created remote file {CompareEvent.Event.Path}");
-            return SyncHandleResult.SUCCESS;
+            return SyncHandleResult.Success;
         }
 
         /// <summary>
@@ -138,7 +136,7 @@ namespace SoldeLor.Syncing.Local.File
             // Notifications are switched off around CreateEvent and the previous setting is put
             // back afterwards; an exception in CreateEvent would skip the restore.
             LocalReplica.ReplicaChanges.NotifyEventChanges = false;
-            ClientLocalReplica.ReplicaChanges.CreateEvent(replicaEvent, SoldeLor.DB.EventType.New, IO.NodeType.RegulairFile);
+            ClientLocalReplica.ReplicaChanges.CreateEvent(replicaEvent, SoldeLor.DB.EventType.New, IO.NodeType.File);
             LocalReplica.ReplicaChanges.NotifyEventChanges = notifyEventChanges;
         }
 

@@ -27,7 +27,7 @@ namespace SoldeLor.Syncing.Local.File
             if (!LocalReplica.TryGetFileNode(relPath, out var localfile))
             {
                 syncLog.Info($"-----> Updating remote file: local file does not exist anymore, nothing to do for {CompareEvent.Event.Path}");
-                return SyncHandleResult.SUCCESS;
+                return SyncHandleResult.Success;
             }
 
             IO.IFileNode remotenode = nodeCache.GetRemoteFile(relPath);
@@ -41,14 +41,14 @@ namespace SoldeLor.Syncing.Local.File
             if (localfile.Equals(remotenode))
             {
                 syncLog.Info($"-----> Updating remote file properties: local and remote file node are already the same, nothing to do for {CompareEvent.Event.Path}");
-                return SyncHandleResult.SUCCESS;
+                return SyncHandleResult.Success;
             }
 
             syncLog.Info($"-----> Updating remote file properties {CompareEvent.Event.Path}");
             RemoteReplica.UpdateNode(localfile);
 
             syncLog.Info($"-----> Updated remote file properties {CompareEvent.Event.Path}");
-            return SyncHandleResult.SUCCESS;
+            return SyncHandleResult.Success;
         }
 
         public override string ToString()

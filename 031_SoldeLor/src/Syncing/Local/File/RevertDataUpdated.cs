@@ -13,7 +13,6 @@ using SoldeLor.Event;
 using SoldeLor.Replica;
 using SoldeLor.Syncing.Local;
 using SoldeLor.Syncing.Local.File;
-using SoldeLor.Syncing.Status;
 
 namespace SoldeLor.Syncing.Local.File
 {
@@ -90,20 +89,20 @@ namespace SoldeLor.Syncing.Local.File
                     if (localFile == null)
                     {
                         syncLog.Info($"-----> Revert local file data update, Remote and local file does not exist anymore, nothing to do for {CompareEvent.Event.Path}");
-                        return SyncHandleResult.SUCCESS;
+                        return SyncHandleResult.Success;
                     }
-                    LocalReplica.Delete(relPath, IO.NodeType.RegulairFile);
+                    LocalReplica.Delete(relPath, IO.NodeType.File);
                     syncLog.Info($"-----> Revert local file data update, remote file does not exist anymore, delete local file {CompareEvent.Event.Path}");
-                    return SyncHandleResult.SUCCESS;
+                    return SyncHandleResult.Success;
                 }
 
                 // No access at all means the file must not be kept locally, even though it exists
                 // on the server.
-                if (LocalReplica.Permissions.HighestAccessType(relPath.ToRelativePath()) == AccessType.NONE)
+                if (LocalReplica.Permissions.HighestAccessType(relPath.ToRelativePath()) == AccessControl.AccessType.NoAccess)
                 {
-                    LocalReplica.Delete(relPath, IO.NodeType.RegulairFile);
+                    LocalReplica.Delete(relPath, IO.NodeType.File);
                     syncLog.Info($"-----> Revert local file data update, remote file does not exist anymore, delete local file {CompareEvent.Event.Path}");
-                    return SyncHandleResult.SUCCESS;
+                    return SyncHandleResult.Success;
                 }
                 TotalDataSize = remoteFile.Size;
 
@@ -124,7 +123,7 @@ namespace SoldeLor.Syncing.Local.File
                 if (localFile != null && localFile.Equals(remoteFile))
                 {
                     syncLog.Info($"-----> Revert data updated local file : local and remote file node are already the same, nothing to do for {CompareEvent.Event.Path}");
-                    return SyncHandleResult.SUCCESS;
+                    return SyncHandleResult.Success;
                 }
 
                 var rsyncConfig = RSyncConfigurations.Instance.GetConfig(RSyncConfigurationKeys.GenericRsyncConfigurationKey);
@@ -160,7 +159,7 @@ namespace SoldeLor.Syncing.Local.File
                     if (deltaFile.Size == 0)
                     {
                         syncLog.Info($"-----> Revertig data updated for {CompareEvent.Event.Path} aborted no rsync changes -> return success");
-                        return SyncHandleResult.SUCCESS;
+                        return SyncHandleResult.Success;
                     }
                     else if (rsyncConfig.RequiresRsync(localFile.Size, deltaFile))
                     {
@@ -203,7 +202,7 @@ namespace SoldeLor.Syncing.Local.File
                 }
                 syncLog.Info($"----->  Revertig data updated local file to server version updated local file data {CompareEvent.Event.Path}");
 
-                return SyncHandleResult.SUCCESS;
+                return SyncHandleResult.Success;
             }
             catch (System.Exception e)
             {
@@ -227,11 +226,11 @@ namespace SoldeLor.Syncing.Local.File
                         // when access is also NONE is this turned into a local delete and success.
                         case ResponseCode.FILE_NOT_FOUND:
                             var relPath = LocalReplica.PathFactory.CreateFromRelativePath(CompareEvent.Event.Path);
-                            if (LocalReplica.Permissions.HighestAccessType(relPath.ToRelativePath()) == AccessType.NONE)
+                            if (LocalReplica.Permissions.HighestAccessType(relPath.ToRelativePath()) == AccessControl.AccessType.NoAccess)
                             {
-                                LocalReplica.Delete(relPath, IO.NodeType.RegulairFile);
+                                LocalReplica.Delete(relPath, IO.NodeType.File);
                                 syncLog.Info($"-----> Revert local file data update, remote file does not exist anymore, delete local file {CompareEvent.Event.Path}");
-                                return SyncHandleResult.SUCCESS;
+                                return SyncHandleResult.Success;
                             }
                             else
                             {

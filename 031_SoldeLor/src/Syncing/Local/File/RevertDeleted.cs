@@ -68,7 +68,7 @@ namespace SoldeLor.Syncing.Local.File
                 }
                 // With no access of any kind to the path, the local file is removed rather than
                 // restored from the server.
-                if (LocalReplica.Permissions.HighestAccessType(path.ToRelativePath(), AccessControl.SearchOptions.All) == DB.AccessType.None)
+                if (LocalReplica.Permissions.HighestAccessType(path.ToRelativePath(), AccessControl.SearchOptions.All) == AccessControl.AccessType.NoAccess)
                 {
                     LocalReplica.Delete(path, IO.NodeType.File);
                     syncLog.Info("-----> Revert local file delete, remote file does not exist anymore, delete local file " + CompareEvent.Event.Path);
@@ -191,10 +191,10 @@ namespace SoldeLor.Syncing.Local.File
                 {
                     // A conflict on a path the user can no longer access is resolved by removing
                     // the local file; any other error is rethrown to the caller.
-                    if (innerEx.Code == Messaging.Enum.ResponseCode.Conflict)
+                    if (innerEx.Code == global::Messaging.Enum.ResponseCode.Conflict)
                     {
                         IPath path = this.LocalReplica.PathFactory.CreateFromRelativePath(CompareEvent.Event.Path);
-                        if (LocalReplica.Permissions.HighestAccessType(path.ToRelativePath(), AccessControl.SearchOptions.All) == SoldeLor.DB.AccessType.None)
+                        if (LocalReplica.Permissions.HighestAccessType(path.ToRelativePath(), AccessControl.SearchOptions.All) == AccessControl.AccessType.NoAccess)
                         {
                             LocalReplica.Delete(path, IO.NodeType.File);
                             syncLog.Info("-----> Revert local file delete, remote file does not exist anymore, delete local file " + CompareEvent.Event.Path);

@@ -57,7 +57,7 @@ namespace SoldeLor.Syncing.Local.File
                     return SyncHandleResult.Success;
                 }
                 // No access at all to the path removes the local file instead of restoring it.
-                if (LocalReplica.Permissions.HighestAccessType(path.ToRelativePath(), AccessControl.SearchOptions.All) == DB.AccessType.None)
+                if (LocalReplica.Permissions.HighestAccessType(path.ToRelativePath(), AccessControl.SearchOptions.All) == AccessControl.AccessType.NoAccess)
                 {
                     LocalReplica.Delete(path, IO.NodeType.File);
                     syncLog.Info("-----> Revert local file new, remote file does not exist anymore, delete local file " + CompareEvent.Event.Path);
@@ -176,10 +176,10 @@ namespace SoldeLor.Syncing.Local.File
                 {
                     // A conflict is treated as success only if access to the path is None, in
                     // which case the local file is deleted; otherwise it is rethrown.
-                    if (innerEx.Code == Messaging.Enum.ResponseCode.Conflict)
+                    if (innerEx.Code == global::Messaging.Enum.ResponseCode.Conflict)
                     {
                         IPath path = this.LocalReplica.PathFactory.CreateFromRelativePath(CompareEvent.Event.Path);
-                        if (LocalReplica.Permissions.HighestAccessType(path.ToRelativePath(), AccessControl.SearchOptions.All) == SoldeLor.DB.AccessType.None)
+                        if (LocalReplica.Permissions.HighestAccessType(path.ToRelativePath(), AccessControl.SearchOptions.All) == AccessControl.AccessType.NoAccess)
                         {
                             LocalReplica.Delete(path, IO.NodeType.File);
                             syncLog.Info("-----> Revert local file new, remote file does not exist anymore, delete local file " + CompareEvent.Event.Path);

@@ -56,7 +56,7 @@ namespace SoldeLor.Syncing.Local.File
                     syncLog.Info("-----> Revert local file properties updated, remote file does not exist anymore, delete local file " + CompareEvent.Event.Path);
                     return SyncHandleResult.Success;
                 }
-                if (LocalReplica.Permissions.HighestAccessType(path.ToRelativePath(), AccessControl.SearchOptions.All) == DB.AccessType.None)
+                if (LocalReplica.Permissions.HighestAccessType(path.ToRelativePath(), AccessControl.SearchOptions.All) == AccessControl.AccessType.NoAccess)
                 {
                     LocalReplica.Delete(path, IO.NodeType.File);
                     syncLog.Info("-----> Revert local file properties updated, remote file does not exist anymore, delete local file " + CompareEvent.Event.Path);
@@ -93,10 +93,10 @@ namespace SoldeLor.Syncing.Local.File
                 {
                     // A conflict on a path with no access removes the local file; every other
                     // failure is rethrown.
-                    if (innerEx.Code == Messaging.Enum.ResponseCode.Conflict)
+                    if (innerEx.Code == global::Messaging.Enum.ResponseCode.Conflict)
                     {
                         IPath path = this.LocalReplica.PathFactory.CreateFromRelativePath(CompareEvent.Event.Path);
-                        if (LocalReplica.Permissions.HighestAccessType(path.ToRelativePath(), AccessControl.SearchOptions.All) == SoldeLor.DB.AccessType.None)
+                        if (LocalReplica.Permissions.HighestAccessType(path.ToRelativePath(), AccessControl.SearchOptions.All) == AccessControl.AccessType.NoAccess)
                         {
                             LocalReplica.Delete(path, IO.NodeType.File);
                             syncLog.Info("-----> Revert local file properties update, remote directory does not exist anymore, delete local directory " + CompareEvent.Event.Path);

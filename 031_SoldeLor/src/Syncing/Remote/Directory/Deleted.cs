@@ -1,8 +1,7 @@
 using SoldeLor.Client.Replica;
 using SoldeLor.Event;
-using SoldeLor.IO;
+using IO;
 using SoldeLor.Replica;
-using Path = SoldeLor.IO.Path.Path;
 
 namespace SoldeLor.Syncing.Remote.Directory
 {
@@ -32,7 +31,7 @@ namespace SoldeLor.Syncing.Remote.Directory
                 return SyncHandleResult.Success;
             }
 
-            LocalReplica.Delete(path, NodeType.DIRECTORY);
+            LocalReplica.Delete(path, NodeType.Directory);
             syncLog.Info("-----> Deleted local directory " + CompareEvent.Event.Path);
 
             return SyncHandleResult.Success;

@@ -1,7 +1,7 @@
 using SoldeLor.Client.Replica;
 using SoldeLor.DB;
 using SoldeLor.Event;
-using SoldeLor.IO;
+using IO;
 using SoldeLor.Replica;
 using SoldeLor.Utils;
 
@@ -84,7 +84,7 @@ namespace SoldeLor.Syncing.Remote.Directory
             // restored. An exception would leave them off.
             var newvalue = LocalReplica.ReplicaChanges.NotifyEventChanges;
             LocalReplica.ReplicaChanges.NotifyEventChanges = false;
-            ClientLocalReplica.ReplicaChanges.CreateEvent(replicaEvent, EventType.Conflict, NodeType.DIRECTORY);
+            ClientLocalReplica.ReplicaChanges.CreateEvent(replicaEvent, EventType.Conflict, NodeType.Directory);
             LocalReplica.ReplicaChanges.NotifyEventChanges = newvalue;
         }
 

@@ -2,9 +2,8 @@ using System;
 using System.Collections.Generic;
 using SoldeLor.Client.Replica;
 using SoldeLor.Event;
-using SoldeLor.IO;
+using IO;
 using SoldeLor.Replica;
-using Path = SoldeLor.IO.Path.Path;
 
 namespace SoldeLor.Syncing.Remote.Directory
 {

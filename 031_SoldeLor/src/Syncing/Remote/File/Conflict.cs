@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using SoldeLor.Client.Replica;
 using SoldeLor.Event;
 using SoldeLor.Replica;
-using Path = SoldeLor.IO.Path.Path;
 
 namespace SoldeLor.Syncing.Remote.File
 {

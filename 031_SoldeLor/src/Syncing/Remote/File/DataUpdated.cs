@@ -5,11 +5,9 @@ using MelneVel;
 using MelneVel.DornevioFile;
 using SoldeLor.Client.Replica;
 using SoldeLor.Event;
-using SoldeLor.IO;
-using SoldeLor.IO.Path;
+using IO;
+using IO.Path;
 using SoldeLor.Replica;
-using SoldeLor.Replica.Remote;
-using Path = SoldeLor.IO.Path.Path;
 
 namespace SoldeLor.Syncing.Remote.File
 {

@@ -1,11 +1,9 @@
 using SoldeLor.Client.Replica;
 using SoldeLor.DB;
 using SoldeLor.Event;
-using SoldeLor.IO;
-using SoldeLor.IO.Path;
+using IO;
+using IO.Path;
 using SoldeLor.Replica;
-using SoldeLor.Replica.Remote;
-using Path = SoldeLor.IO.Path.Path;
 
 namespace SoldeLor.Syncing.Remote.File
 {
@@ -30,7 +28,7 @@ namespace SoldeLor.Syncing.Remote.File
                 syncLog.Info("-----> Delete local file: file does not exist locally, nothing to do for  " + CompareEvent.Event.Path);
                 return SyncHandleResult.Success;
             }
-            LocalReplica.Delete(path, NodeType.FILE);
+            LocalReplica.Delete(path, NodeType.File);
             syncLog.Info("-----> Deleted local file " + CompareEvent.Event.Path);
             return SyncHandleResult.Success;
         }

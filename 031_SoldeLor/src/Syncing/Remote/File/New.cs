@@ -2,12 +2,10 @@ using System;
 using SoldeLor.Client.Replica;
 using SoldeLor.DB;
 using SoldeLor.Event;
-using SoldeLor.IO;
-using SoldeLor.IO.Path;
+using IO;
+using IO.Path;
 using SoldeLor.Replica;
-using SoldeLor.Replica.Remote;
 using SoldeLor.Utils;
-using Path = SoldeLor.IO.Path.Path;
 
 namespace SoldeLor.Syncing.Remote.File
 {
@@ -131,7 +129,7 @@ namespace SoldeLor.Syncing.Remote.File
             // would leave them off.
             var newvalue = LocalReplica.ReplicaChanges.NotifyEventChanges;
             LocalReplica.ReplicaChanges.NotifyEventChanges = false;
-            ClientLocalReplica.ReplicaChanges.CreateEvent(replicaEvent, EventType.Conflict, NodeType.FILE);
+            ClientLocalReplica.ReplicaChanges.CreateEvent(replicaEvent, EventType.Conflict, NodeType.File);
             LocalReplica.ReplicaChanges.NotifyEventChanges = newvalue;
         }
 

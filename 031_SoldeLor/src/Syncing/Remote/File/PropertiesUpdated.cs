@@ -1,9 +1,7 @@
 using SoldeLor.Client.Replica;
 using SoldeLor.Event;
-using SoldeLor.IO;
+using IO;
 using SoldeLor.Replica;
-using SoldeLor.Replica.Remote;
-using Path = SoldeLor.IO.Path.Path;
 
 namespace SoldeLor.Syncing.Remote.File
 {
