@@ -49,12 +49,13 @@ namespace SoldeLor.Syncing
             {
                 bool movedDir = handler.CompareEvent.Event.IsRevertEvent;
             }
-            // The key is "<Directory|File>.<EventType>", for example a deleted folder gives
+            // The key is "<Directory|File>.[Revert]<EventType>", for example a deleted folder gives
             // "Directory.Deleted".
-            string lookup = nodeTypeString + "." + eventType.ToString();
+            string lookup = nodeTypeString + "." + (handler.CompareEvent.Event.IsRevertEvent ? "Revert" : "") + eventType.ToString();
             switch (lookup)
             {
                 case "Directory.New":
+                case "Directory.ChecksumChanged":
                     return new CreateDirectorySyncHandleAction(handler, token);
                 case "Directory.Deleted":
                     return new DeletedDirectorySyncHandleAction(handler, token);
@@ -65,6 +66,7 @@ namespace SoldeLor.Syncing
                 case "File.Deleted":
                     return new DeleteFileSyncHandleAction(handler, token);
                 case "File.New":
+                case "File.ChecksumChanged":
                     return new CreateFileSyncHandleAction(handler, token);
                 case "File.DataUpdated":
                 case "File.PropertiesUpdated":

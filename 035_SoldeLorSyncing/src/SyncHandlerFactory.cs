@@ -71,6 +71,8 @@ namespace SoldeLor.Syncing
             // The word "Change" is removed from the sync type name to get the namespace segment.
             eventTypeString = eventTypeString.Contains("Change") ? eventTypeString.Replace("Change", "") : eventTypeString;
             string changeTypeString = pEvent.Event.EventType.ToString();
+            // A checksum change (a node found on one side, or differing on both) is handled as new.
+            changeTypeString = pEvent.Event.GetEventType() == EventType.ChecksumChanged ? EventType.New.ToString() : changeTypeString;
             // Conflict events map to a Conflict handler whatever their change type.
             changeTypeString = pEvent.IsConflict ? "Conflict" : changeTypeString;
             string revertString = "";

@@ -32,7 +32,7 @@ namespace SoldeLor.Syncing
             base.OnSyncDataProcessed(direction, processedData);
 
             if (direction == SyncDataDirection.Download)
-                Problems.Sync.EtaAndProgressManager.Instance.GetSessionByGuid(SyncId).UpdateHandler(this);
+                EtaAndProgressManager.Instance.GetSessionByGuid(SyncId).UpdateHandler(this);
 
         }
     }

@@ -1,4 +1,5 @@
 using System;
+using Logging;
 using SoldeLor.Client.Replica;
 using SoldeLor.Event;
 using SoldeLor.Replica;

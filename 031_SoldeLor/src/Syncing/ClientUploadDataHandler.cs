@@ -28,7 +28,7 @@ namespace SoldeLor.Syncing
             // Only upload reports reach the session tracker; download reports just update the
             // counters.
             if (direction == SyncDataDirection.Upload)
-                Problems.Sync.EtaAndProgressManager.Instance.GetSessionByGuid(SyncId).UpdateHandler(this);
+                EtaAndProgressManager.Instance.GetSessionByGuid(SyncId).UpdateHandler(this);
         }
     }
 }

@@ -27,13 +27,6 @@ namespace SoldeLor.Utilities
         }
     }
 
-    public static class StringPathExtensions
-    {
-        public static string EnsurePathEndsWithDirectorySeparatorIfNotEmpty(this string path) => PathHelper.EnsurePathEndsWithDirectorySeparatorIfNotEmpty(path);
-
-        public static string NormalizeRelativePath(this string path) => PathHelper.NormalizeRelativePath(path);
-    }
-
     public static class RelativePathCompare
     {
         /// <summary>
@@ -41,5 +34,15 @@ namespace SoldeLor.Utilities
         /// lower case.
         /// </summary>
         public static string Trim(string path) => PathHelper.NormalizeRelativePath(path ?? "").ToLower();
+    }
+}
+
+namespace SoldeLor
+{
+    public static class StringPathExtensions
+    {
+        public static string EnsurePathEndsWithDirectorySeparatorIfNotEmpty(this string path) => PathHelper.EnsurePathEndsWithDirectorySeparatorIfNotEmpty(path);
+
+        public static string NormalizeRelativePath(this string path) => PathHelper.NormalizeRelativePath(path);
     }
 }

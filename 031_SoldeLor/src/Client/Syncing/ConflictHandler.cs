@@ -4,6 +4,7 @@ namespace SoldeLor.Client.Syncing
     using SoldeLor.Event;
     using IO;
     using Logging;
+    using SoldeLor.Client.Replica;
     using SoldeLor.Replica;
     using SoldeLor.Syncing;
     using System.Collections.Generic;
@@ -17,7 +18,7 @@ namespace SoldeLor.Client.Syncing
     {
         private static readonly ILog log = LogManager.GetClassLogger(typeof(ConflictHandler));
         private ILog syncLog;
-        private readonly ILocalReplica localReplica;
+        private readonly IClientLocalReplica localReplica;
 
         /// <summary>
         /// With this constructor syncLog and localReplica stay null; logging is null-guarded but
@@ -27,7 +28,7 @@ namespace SoldeLor.Client.Syncing
         {
         }
 
-        public ConflictHandler(ILog externalLog, ILocalReplica pLocalReplica)
+        public ConflictHandler(ILog externalLog, IClientLocalReplica pLocalReplica)
         {
             this.syncLog = externalLog;
             this.localReplica = pLocalReplica;

@@ -101,9 +101,9 @@ namespace SoldeLor.Client.Syncing
                     case RecursiveMode.None:
                         return PathPrioritizerOptions.None;
                     case RecursiveMode.ClientOnly:
-                        return PathPrioritizerOptions.Client;
+                        return PathPrioritizerOptions.Folder;
                     case RecursiveMode.Both:
-                        return PathPrioritizerOptions.Shared;
+                        return PathPrioritizerOptions.RootFolder;
                     default:
                         throw new InvalidCastException(@"Could not convert value from ""RecursiveMode"" to ""OptimizeOptions""");
                 }

@@ -12,6 +12,8 @@ using Logging;
 
 namespace SoldeLor.Syncing.Local.Directory
 {
+    using Event = SoldeLor.DB.Models.Event;
+
     /// <summary>
     /// Creates the remote directory for a new local one; a directory that already differs on the
     /// server becomes a conflict unless the event is forced.

@@ -4,6 +4,7 @@ namespace SoldeLor.Syncing.Local.Directory
     using DB;
     using Event;
     using IO.Path;
+    using global::AccessControl;
     using Logging;
     using global::Messaging;
     using global::Messaging.Enum;

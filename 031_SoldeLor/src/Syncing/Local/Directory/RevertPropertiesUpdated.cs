@@ -5,6 +5,7 @@ namespace SoldeLor.Syncing.Local.Directory
     using Event;
     using IO;
     using IO.Path;
+    using global::AccessControl;
     using Logging;
     using global::Messaging;
     using global::Messaging.Enum;

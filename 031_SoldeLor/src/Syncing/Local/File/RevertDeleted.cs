@@ -114,13 +114,13 @@ namespace SoldeLor.Syncing.Local.File
                     base.Progress = 33.33;
                     EtaAndProgressManager.Instance.GetSessionByGuid(base.SyncId).UpdateHandler(this);
 
-                    MelneVel.DornevioFile.BraberiaFileDelta delta;
+                    MelneVel.DornevioFile.NmdFileDelta delta;
                     // Large signatures are placed in the shared signature cache and fetched by
                     // relative path instead of being sent with the request; the finally block
                     // removes the cache entry.
                     if (rSyncConfig.NeedsChunking(signature))
                     {
-                        DornevioFile.BraberiaFileSignatureCache.Instance.AddToCache(localFileNode.Path.Relative, signature);
+                        MelneVel.DornevioFile.NmdFileSignatureCache.Instance.AddToCache(localFileNode.Path.Relative, signature);
                         delta = RemoteReplica.GetFileDelta(localFileNode.Path.Relative);
                     }
                     else
@@ -211,7 +211,7 @@ namespace SoldeLor.Syncing.Local.File
             {
                 // Runs on every exit, including early returns and exceptions, so no signature
                 // stays cached for this path.
-                DornevioFile.BraberiaFileSignatureCache.Instance.RemoveFromCache(CompareEvent.Event.Path);
+                MelneVel.DornevioFile.NmdFileSignatureCache.Instance.RemoveFromCache(CompareEvent.Event.Path);
             }
         }
 

@@ -102,12 +102,12 @@ namespace SoldeLor.Syncing.Local.File
                     base.Progress = 33.33;
                     EtaAndProgressManager.Instance.GetSessionByGuid(base.SyncId).UpdateHandler(this);
 
-                    MelneVel.DornevioFile.BraberiaFileDelta delta;
+                    MelneVel.DornevioFile.NmdFileDelta delta;
                     // A signature that needs chunking goes through the shared cache under its
                     // relative path, and the finally block clears that entry.
                     if (rSyncConfig.NeedsChunking(signature))
                     {
-                        DornevioFile.BraberiaFileSignatureCache.Instance.AddToCache(localFileNode.Path.Relative, signature);
+                        MelneVel.DornevioFile.NmdFileSignatureCache.Instance.AddToCache(localFileNode.Path.Relative, signature);
                         delta = RemoteReplica.GetFileDelta(localFileNode.Path.Relative);
                     }
                     else
@@ -195,7 +195,7 @@ namespace SoldeLor.Syncing.Local.File
             finally
             {
                 // Clears any cached signature on every exit path, including the early returns.
-                DornevioFile.BraberiaFileSignatureCache.Instance.RemoveFromCache(CompareEvent.Event.Path);
+                MelneVel.DornevioFile.NmdFileSignatureCache.Instance.RemoveFromCache(CompareEvent.Event.Path);
             }
         }
 

@@ -135,13 +135,13 @@ namespace SoldeLor.Syncing.Remote.File
                 ProcessedDataSize = tempsize;
                 RemainingDataSize = TotalDataSize - ProcessedDataSize;
                 Progress = 33.33;
-                Problems.Sync.EtaAndProgressManager.Instance.GetSessionByGuid(SyncId).UpdateHandler(this);
+                EtaAndProgressManager.Instance.GetSessionByGuid(SyncId).UpdateHandler(this);
 
-                BraberiaFileDelta delta;
+                NmdFileDelta delta;
                 if (rsyncConf.NeedsChunking(sig))
                 {
                     // rsync will not work on simple files: so we split the task 
-                    BraberiaFileSignatureCache.Instance.AddToCache(localFile.Path.Relative, sig);
+                    NmdFileSignatureCache.Instance.AddToCache(localFile.Path.Relative, sig);
                     delta = RemoteReplica.GetFileDelta(localFile.Path.Relative);
                 }
                 else
@@ -150,7 +150,7 @@ namespace SoldeLor.Syncing.Remote.File
                 ProcessedDataSize = tempsize*2;
                 RemainingDataSize = TotalDataSize - ProcessedDataSize;
                 Progress = 66.66;
-                Problems.Sync.EtaAndProgressManager.Instance.GetSessionByGuid(SyncId).UpdateHandler(this);
+                EtaAndProgressManager.Instance.GetSessionByGuid(SyncId).UpdateHandler(this);
 #pragma warning disable 1718
                 // An empty delta means the contents already match, so nothing is written.
                 if (delta.Size == 0)
@@ -207,7 +207,7 @@ namespace SoldeLor.Syncing.Remote.File
             {
                 // Runs on every exit, including success and error, so a cached signature is never
                 // left behind for this path.
-                BraberiaFileSignatureCache.Instance.RemoveFromCache(CompareEvent.Event.Path);
+                NmdFileSignatureCache.Instance.RemoveFromCache(CompareEvent.Event.Path);
             }
         }
 
