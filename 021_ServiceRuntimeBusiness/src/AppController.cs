@@ -249,9 +249,9 @@ namespace Service.Runtime.Business
                 ConnectionFactory.SetConnection<ConnectionProvider>();
 
                 _ = Crypter.SetOSCredentialCrypter(new DataProtectionApiCrypter());
-                _ = GlobalPathFactory.SetFactories(new WindowsRootlessPathFactory(), new WindowsRelativePathFactory());
-                _ = FilesystemWatcherFactory.Set<WindowsFilesystemWatcher>();
-                _ = DBInfoFactory.Init(Path.Combine(LocalDataPath, "Archives"));
+                GlobalPathFactory.SetFactories(new WindowsRootlessPathFactory(), new WindowsRelativePathFactory());
+                FilesystemWatcherFactory.Set<WindowsFilesystemWatcher>();
+                DBInfoFactory.Init(Path.Combine(LocalDataPath, "Archives"));
                 _ = new MessageProvider().Load(new List<AssemblyName>() { new AssemblyName("SoldeLor.Messaging.Actions") });
 
                 #region Initializing Plan B class instance provision

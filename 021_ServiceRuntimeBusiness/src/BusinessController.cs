@@ -234,19 +234,18 @@ namespace Service.Runtime.Business
         }
 
         /// <summary>
-        /// Retries logon whenever accounts change. With zero logged on it unsubscribes, raises Exit
-        /// and throws ExitException into whoever raised AccountsChanged.
+        /// Retries logon whenever accounts change. With zero logged on it unsubscribes and raises
+        /// Exit.
         /// </summary>
         private void OnAccountsAccountsChanged(object sender, AccountsChangedEventArgs e)
         {
-            _ = (sender as IClientAccounts)?.Logon();
+            _ = (sender as IClientAccounts)?.Logon().ToList();
             // Null-conditional: if the sender is not IClientAccounts the comparison is null != 0,
             // so no exit happens.
             if ((sender as IClientAccounts)?.GetLoggedOnAccounts().Count == 0)
             {
                 accounts.AccountsChanged -= OnAccountsAccountsChanged;
                 Exit?.Invoke(this, new EventArgs());
-                throw new ExitException("No more accounts close service");
             }
         }
 

@@ -36,7 +36,7 @@ namespace Service.Workspace
                 var workspaceEntity = uow.Workspaces.Get(ID.ToString());
                 if (workspaceEntity != null)
                 {
-                    workspaceEntity.FullSyncStatus = FullSyncStatus.ToDBString(FullSyncStatus.FullSyncStatusValue.Required);
+                    workspaceEntity.SetFullSyncStatus(DB.Client.FullSyncStatus.Required);
                     uow.Complete();
                 }
             }
@@ -53,7 +53,7 @@ namespace Service.Workspace
         /// Stores or updates the roaming record for desc.Name and returns a workspace with no
         /// vault; returns null and logs if any step throws.
         /// </summary>
-        internal static WorkspaceType Create(
+        public static WorkspaceType Create(
             Guid id,
             IRelativePathFactory relativePathFactory,
             IClientWorkspaceCreateDescriptor desc)

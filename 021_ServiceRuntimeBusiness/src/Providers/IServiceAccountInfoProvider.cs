@@ -39,10 +39,6 @@ namespace Service.Runtime.Business.Providers
             });
         }
 
-        /// <summary>
-        /// Each item is built with IsLoggedOn = false, the same value as in
-        /// GetLoggedOffAccountInfos.
-        /// </summary>
         public IEnumerable<AccountInfo> GetLoggedOnAccountInfos()
         {
             // Select is lazy: the accounts are read when the caller enumerates, not when this
@@ -51,7 +47,7 @@ namespace Service.Runtime.Business.Providers
             {
                 Email = a.Email,
                 Token = a.Token,
-                IsLoggedOn = false
+                IsLoggedOn = true
             });
         }
 

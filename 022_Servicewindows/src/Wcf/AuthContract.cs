@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Security.Principal;
 using Logging;
 using Service.Logging.NLog;
@@ -11,7 +12,7 @@ namespace Service.windows.Wcf
 	{
 		private static readonly ILog log = LogManager.GetClassLogger(typeof(AuthContract));
 
-		runtime.Auth.LogonController logonController = new runtime.Auth.LogonController();
+		Client.Logon.LogonController logonController = new Client.Logon.LogonController(log);
 
 		public bool Logon(string username, string pass)
 		{
@@ -27,7 +28,7 @@ namespace Service.windows.Wcf
 
 			log.Fatal("Fatal message");
 			
-			return logonController.Logon(username, pass);
+			return !string.IsNullOrEmpty(logonController.LogonAccounts(new[] { new Client.Logon.Provider.AccountProvider(System.Guid.Empty, username, Encryption.Crypter.encryptWithOSCredential(pass), username, null, null) }).Single().Token);
 		}
 	}
 }

@@ -11,7 +11,7 @@ namespace Service.windows.Wcf
 	/// </summary>
 	public class SyncContract : ISyncContract
 	{
-		static runtime.AppController appController = null;
+		static Service.Runtime.Business.AppController appController = null;
 		static bool isRunning = false;
 		static object syncRoot = new object();
 
@@ -31,14 +31,15 @@ namespace Service.windows.Wcf
 				{
 					if (appController == null)
 					{
-						appController = new runtime.AppController();
-						appController.StartMainThread();
+						appController = new Service.Runtime.Business.AppController();
+						// The runtime asks to exit when no account is logged on: persistent sync stops.
+						appController.Exit += (o, e) => System.Threading.Tasks.Task.Run(() => StopPersistantSync());
 					}
 				}
 			}
 
 			// Start is called on every request, not only when the controller is first created.
-			appController.Start();
+			_ = appController.RunAsync();
 			isRunning = true;
 
 			return true;

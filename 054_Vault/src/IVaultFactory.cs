@@ -1,0 +1,7 @@
+namespace Vault
+{
+    public interface IVaultFactory<VaultType>
+    {
+        VaultType Create(VaultDescriptor desc);
+    }
+}
