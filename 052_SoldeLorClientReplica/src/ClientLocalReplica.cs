@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Abstractions;
+using IPath = IO.Path.IPath;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -322,9 +323,9 @@ namespace SoldeLor.Client.Replica
 
         private string NewTempFile()
         {
-            var dir = string.IsNullOrEmpty(tempDirectoryPath) ? Path.GetTempPath() : tempDirectoryPath;
+            var dir = string.IsNullOrEmpty(tempDirectoryPath) ? System.IO.Path.GetTempPath() : tempDirectoryPath;
             Directory.CreateDirectory(dir);
-            return Path.Combine(dir, Guid.NewGuid().ToString("N") + ".part");
+            return System.IO.Path.Combine(dir, Guid.NewGuid().ToString("N") + ".part");
         }
         #endregion
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Abstractions;
+using IPath = IO.Path.IPath;
 using System.Linq;
 using System.Security.Cryptography;
 using IO;
@@ -70,7 +71,7 @@ namespace SoldeLor.FileSystem
         public void PlaceFile(string pTempFile, IFileNode pNode)
         {
             var target = pNode.Path.Absolute;
-            fileSystem.Directory.CreateDirectory(Path.GetDirectoryName(target));
+            fileSystem.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(target));
             if (fileSystem.File.Exists(target))
             {
                 fileSystem.File.SetAttributes(target, FileAttributes.Normal);
