@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using SoldeLor.Client.DB;
 using SoldeLor.DB;
 using SoldeLor.DB.Models;
-using SoldeLor.DB.Results;
 
 namespace SoldeLor.ClientEvent
 {

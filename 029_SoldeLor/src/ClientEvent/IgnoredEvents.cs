@@ -490,8 +490,8 @@ namespace SoldeLor.ClientEvent
             {
                 try
                 {
-                    // The result is returned as is; if it is evaluated lazily, it may be read
-                    // after the unit of work made for this call has been disposed.
+                    // The repository returns rows already read, so they stay usable after the unit
+                    // of work made for this call is disposed.
                     var dbEvents = uow.IgnoreEvents.GetByPath(relativePath);
                     return dbEvents;
                 }

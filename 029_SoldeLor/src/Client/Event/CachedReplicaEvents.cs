@@ -60,7 +60,7 @@ namespace SoldeLor.Client.Event
         /// keeps readers from picking up the cache reference while Load is clearing and refilling
         /// it.
         /// </summary>
-        private readonly object writeLock = new object();
+        protected readonly object writeLock = new object();
         private readonly object uowLock = new object();
         private readonly object cacheLoadLock = new object();
         /// <summary>
@@ -103,7 +103,7 @@ namespace SoldeLor.Client.Event
                 }
             );
             // The primary key is Path + SyncType + EventType joined with no separator. For
-            // example, "a/b.txt" with LocalChange and Created gives "a/b.txtLocalChangeCreated".
+            // example, "a/b.txt" with Local and New gives "a/b.txtLocalNew".
             // Delete(string, SyncPathType) rebuilds this same format to remove one entry, so both
             // places must change together.
             _eventCache.SetDefaultKeyFunction(e => $"{e.Path}{e.GetSyncType()}{e.GetEventType()}");
@@ -149,7 +149,8 @@ namespace SoldeLor.Client.Event
             Stopwatch watch = new Stopwatch();
             try
             {
-                using (IBaseUnitOfWork work = GetPersistentUnitOfWork())
+                IBaseUnitOfWork work = GetPersistentUnitOfWork();
+                using (continuousDatabaseConnection == null ? work : null)
                 {
                     // IsLoaded is false only while this lock is held. Readers blocked on
                     // eventCache therefore never see a half-filled cache.
@@ -501,7 +502,7 @@ namespace SoldeLor.Client.Event
                             foreach (var key in eventKeys)
                             {
                                 // The key is built the same way as the index in SetupCache, for
-                                // example "dir/fileLocalChange".
+                                // example "dir/fileLocal".
                                 List<KeyValuePair<bool, Models.Event>> removed = eventCache.RemoveAllForAltKey($"{key}{syncPathType}", PATH_AND_SYNCTYPE_KEYSTORE_NAME);
                                 removedEvents.AddRange(removed);
                             }
@@ -766,8 +767,8 @@ namespace SoldeLor.Client.Event
                 {
                     IBaseUnitOfWork work = GetPersistentUnitOfWork();
 
-                    // This method does not call Validate afterwards, so drift caused here shows up
-                    // only after the next validating write.
+                    // Validate afterwards: a changed event type changes the cache key, which leaves
+                    // the old copy behind until the cache is reloaded.
                     using (continuousDatabaseConnection == null ? work : null)
                     {
                         work.Events.Update(evnt);
@@ -779,6 +780,7 @@ namespace SoldeLor.Client.Event
                             eventCache.Update(evnt);
                             eventCache.SaveChanges();
                         }
+                        Validate(work);
                     }
                     
                     return true;
@@ -933,8 +935,7 @@ namespace SoldeLor.Client.Event
 
         /// <summary>
         /// Loads the stored rows by ID, copies each caller event's members onto its row, and saves
-        /// them. IDs with no row in the database are skipped there, but they are still passed to
-        /// the cache update.
+        /// them. IDs with no row in the database are skipped, in the cache too.
         /// </summary>
         public bool UpdateRange(List<Models.Event> events)
         {
@@ -962,9 +963,10 @@ namespace SoldeLor.Client.Event
 
                         if (work.Complete() > 0)
                         {
-                            eventCache.UpdateRange(events);
+                            eventCache.UpdateRange(updateEvents);
                             eventCache.SaveChanges();
                         }
+                        Validate(work);
                     }
                     return true;
                 }
@@ -977,7 +979,7 @@ namespace SoldeLor.Client.Event
         }
 
         /// <summary>
-        /// Marks every LocalChange event at or below the path with Revert = "True". The path test
+        /// Marks every Local event at or below the path with Revert = "True". The path test
         /// adds a separator on both sides, so a directory matches itself and "dir" does not match
         /// "dir2".
         /// </summary>
@@ -992,9 +994,10 @@ namespace SoldeLor.Client.Event
                     {
                         string slashedRelativePath = IO.Path.PathHelper.EnsurePathEndsWithDirectorySeparatorIfNotEmpty(pRelativePath.ToLower());
                         List<Models.Event> updateEvents = new List<Models.Event>();
-                        // The whole list of LocalChange events is read and filtered in memory,
+                        // The whole list of Local events is read and filtered in memory,
                         // because the path test cannot be turned into a database query.
-                        foreach (var evnt in work.Events.Find(e => e.SyncType == "LocalChange").ToList())
+                        string localChange = SyncPathType.Local.ToString();
+                        foreach (var evnt in work.Events.Find(e => e.SyncType == localChange).ToList())
                         {
                             if (IO.Path.PathHelper.EnsurePathEndsWithDirectorySeparatorIfNotEmpty(evnt.PathKey).StartsWith(slashedRelativePath))
                             {
@@ -1255,7 +1258,7 @@ namespace SoldeLor.Client.Event
 
         /// <summary>
         /// Resets the database, then clears the high-priority flag and sets ToSync on every cached
-        /// copy. No SaveChanges follows the cache update here, unlike the other writers.
+        /// copy, as the database does.
         /// </summary>
         public void Reset()
         {
@@ -1278,6 +1281,7 @@ namespace SoldeLor.Client.Event
                             evt.SetSyncStatus(SyncStatus.ToSync);
                         }
                         eventCache.UpdateRange(allEvents);
+                        eventCache.SaveChanges();
 
                         Validate(work);
                     }
@@ -1322,8 +1326,8 @@ namespace SoldeLor.Client.Event
                         int moveEventIndex = existingEvents.FindLastIndex(e => e.GetEventType() == EventType.Moved);
                         if (renameEventIndex == -1 && moveEventIndex == -1)
                         {
-                            int changeEventIndex = existingEvents.FindLastIndex(e => e.GetEventType() == EventType.Change);
-                            int createEventIndex = existingEvents.FindLastIndex(e => e.GetEventType() == EventType.Created);
+                            int changeEventIndex = existingEvents.FindLastIndex(e => e.GetEventType() == EventType.DataUpdated);
+                            int createEventIndex = existingEvents.FindLastIndex(e => e.GetEventType() == EventType.New);
                             if (changeEventIndex != -1)
                             {
                                 if (changeEventIndex < existingEvents.Count)
@@ -1337,10 +1341,6 @@ namespace SoldeLor.Client.Event
                             }
                         }
 
-                        // This runs even when both indexes are -1. In that case moveEventIndex
-                        // (-1) is below Count, the bounds check passes, and existingEvents[-1]
-                        // throws. That exception is caught below and rethrown as
-                        // EventUpdateExceptions.
                         if (renameEventIndex > moveEventIndex)
                         {
                             if (renameEventIndex < existingEvents.Count)
@@ -1348,7 +1348,7 @@ namespace SoldeLor.Client.Event
                                 persistentEvent = existingEvents[renameEventIndex];
                             }
                         }
-                        else if (moveEventIndex < existingEvents.Count)
+                        else if (moveEventIndex != -1)
                         {
                             persistentEvent = existingEvents[moveEventIndex];
                         }
@@ -1366,9 +1366,9 @@ namespace SoldeLor.Client.Event
                         work.Complete();
 
                         // After Remove, the list holds only the rows that were deleted from the
-                        // database, and they are passed to UpdateRange on the cache rather than
-                        // removed from it.
-                        eventCache.UpdateRange(existingEvents);
+                        // database; they leave the cache and the kept row is refreshed there.
+                        eventCache.RemoveRange(existingEvents);
+                        eventCache.Update(persistentEvent);
                         eventCache.SaveChanges();
 
                         // Reload is off here, so only removing duplicates can trigger a reload.

@@ -1,12 +1,10 @@
 using DB.Data.Connection;
-using IO.Node;
 using IO.Path;
 using Logging;
 using SoldeLor.Client.DB;
 using SoldeLor.DB;
 using SoldeLor.DB.Models;
 using SoldeLor.DB.Models.Info;
-using SoldeLor.DB.Test.History;
 using SoldeLor.DB.UnitOfWork;
 using SoldeLor.Event;
 using SoldeLor.Utils.Loading;
@@ -66,17 +64,16 @@ namespace SoldeLor.Client.Event
         }
 
         /// <summary>
-        /// Only sets the flag; no resources are released here.
+        /// The base class releases the cache.
         /// </summary>
         protected override void Dispose(bool disposing)
         {
-            if (disposed)
-                return;
-            disposed = true;
+            base.Dispose(disposing);
         }
 
         public List<Event> Create(List<IClientEventInfo> eventInfoList, bool pUpdateIfExists)
         {
+            lock (writeLock)
             try {
                 IBaseUnitOfWork unitOfWork = GetPersistentUnitOfWork();
                 // When a continuous connection is open the unit of work is shared and the using
@@ -108,6 +105,7 @@ namespace SoldeLor.Client.Event
         {
             IEventInfo infoToCreate = null;
             List<Event> eventsToCreate = new List<Event>();
+            lock (writeLock) {
             IBaseUnitOfWork unitOfWork = GetPersistentUnitOfWork();
             using (continuousDatabaseConnection == null ? unitOfWork : null) {
                 try {
@@ -118,9 +116,9 @@ namespace SoldeLor.Client.Event
                         // with the same sync type; a different sync type on the same path still
                         // creates an event.
                         if (!ignoreEvents.ContainsKey(pathKey) || info.SyncType != ignoreEvents[pathKey].GetSyncType()) {
-                            // Every created event starts as NEW, whatever status the caller set,
+                            // Every created event starts as ToSync, whatever status the caller set,
                             // and the caller's info object is changed.
-                            info.SyncStatus = SyncStatus.NEW;
+                            info.SyncStatus = SyncStatus.ToSync;
                             Event evnt = new Event(info);
                             eventsToCreate.Add(evnt);
                         }
@@ -151,6 +149,7 @@ namespace SoldeLor.Client.Event
                     string currentEvent = infoToCreate != null ? " current event is " + infoToCreate.ToString() : "";
                     throw new EventSaveExceptions("Failed to createAndExclude a range of events, these nodes cannot be synced " + currentEvent);
                 }
+            }
             }
         }
     }

@@ -7,7 +7,6 @@ using SoldeLor.Event;
 using SoldeLor.Events;
 using SoldeLor.DB;
 using System.Collections;
-using SoldeLor.DB.Results;
 
 namespace SoldeLor.Client.Event
 

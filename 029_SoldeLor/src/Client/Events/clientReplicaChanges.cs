@@ -85,9 +85,7 @@ namespace SoldeLor.Client.Events
                     events.Add(new Event(info));
                 }
 
-                // finalList is replaced on every chunk, so the returned list holds only the events
-                // saved from the last chunk.
-                finalList = SaveEvents(events);
+                finalList.AddRange(SaveEvents(events));
             }
 
             creatingEvents = false;
@@ -348,8 +346,8 @@ namespace SoldeLor.Client.Events
         {
             Dictionary<string, IClientEventInfo> convertedDictionary = eventDescriptions.ToDictionary(k => k.Key, v => v.Value);
 
-            // The filtered result is assigned to eventDescriptions, but creation below uses
-            // convertedDictionary, which still holds every entry.
+            // Only the entries that pass the filter are created; the removed ones become ignored
+            // events.
             eventDescriptions = pathFilter.Filter(convertedDictionary, out Dictionary<string, IClientEventInfo> removedevents);
 
             if (removedevents.Count > 0)
@@ -357,7 +355,7 @@ namespace SoldeLor.Client.Events
                 ignoredEvents.Create(removedevents);
             }
 
-            List<Event> changes = clientReplicaEvents.Create(convertedDictionary, excludeEvents);
+            List<Event> changes = clientReplicaEvents.Create(eventDescriptions, excludeEvents);
 
             if (changes.Count > 0)
             {
