@@ -36,6 +36,8 @@ namespace Connection.WebSocketSharp
             this._objServer.AllowForwardedRequest = true;
 
             this._objServer.AddWebSocketService<InClient>("/");
+            // The monitor exists before the first client can connect.
+            this.StartKeepAliveMonitor();
             // The event is static, so every server in the process receives each new InClient; Stop
             // unsubscribes.
             InClient.clientConnected += MessageHandler_ClientConnected;
@@ -43,8 +45,6 @@ namespace Connection.WebSocketSharp
             this._objServer.Start();
 
             started?.Invoke(this, EventArgs.Empty);
-
-            this.StartKeepAliveMonitor();
 
             // State changes are forwarded only if the server is listening after Start.
             if (_objServer.IsListening)

@@ -23,8 +23,10 @@ namespace SoldeLor.Tests.Protocol
 {
     /// <summary>
     /// A real WebSocket on 127.0.0.1 between 010's outbound client and its server, with the
-    /// message layer on both ends.
+    /// message layer on both ends. 010's server hears of every session in the process (a static
+    /// event), so tests with a WebSocket server share one collection and never run side by side.
     /// </summary>
+    [Collection("WebSocketServer")]
     public class ProtocolTests : IDisposable
     {
         private class Info : ClientInfoProvider

@@ -135,7 +135,7 @@ namespace Connection.WebSocketSharp.Client
                 this.Connection.Close();
                 this.CancellationSource.Cancel();
 
-                String ExceptionMessage = ex != null ? $": {ex.Message}\n{ex.Exception.Message}\n{ex.Exception.StackTrace}" : ($"");
+                String ExceptionMessage = ex != null ? $": {ex.Message}\n{ex.Exception?.Message}\n{ex.Exception?.StackTrace}" : ($"");
                 this.disconnected?.Invoke(this, $"SSLTcpClient raised onError{ExceptionMessage}");
             };
 

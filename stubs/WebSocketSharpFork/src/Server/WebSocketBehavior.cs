@@ -21,9 +21,12 @@ namespace WebSocketSharp.Server
 
         public WebSocketState ConnectionState => (WebSocketState)this.State;
 
+        /// <summary>
+        /// Closes this session's socket; a socket already closing or closed is left as it is.
+        /// </summary>
         protected void Close()
         {
-            this.Sessions.CloseSession(this.ID);
+            this.Context?.WebSocket.Close();
         }
 
         protected new void Send(byte[] data)
