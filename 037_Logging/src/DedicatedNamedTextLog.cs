@@ -52,6 +52,8 @@ namespace Logging
                 config.LoggingRules.Add(new LoggingRule(Name, global::NLog.LogLevel.Debug, global::NLog.LogLevel.Fatal, target));
 
                 global::NLog.LogManager.Configuration = config;
+                // Assigning the same configuration object again does not reach loggers made before.
+                global::NLog.LogManager.ReconfigExistingLoggers();
                 return LogManager.GetNamedLogger(Name);
             }
         }

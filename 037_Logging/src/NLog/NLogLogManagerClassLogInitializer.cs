@@ -40,6 +40,8 @@ namespace Logging.NLog
                     config.AddRule(global::NLog.LogLevel.Info, global::NLog.LogLevel.Fatal, target);
                 }
                 global::NLog.LogManager.Configuration = config;
+                // Assigning the same configuration object again does not reach loggers made before.
+                global::NLog.LogManager.ReconfigExistingLoggers();
             }
         }
     }
