@@ -67,7 +67,7 @@ namespace IO.filesystem.windows
         public int GetAvailableSpacePercentage(string drivePath)
         {
             var drive = DriveInfo.GetDrives().FirstOrDefault(d => d.Name.ToLower().Equals(GetDriveRoot(drivePath).ToLower()) && d.IsReady);
-            if(drive != null)
+            if(drive != null && drive.TotalSize >= 100)
             {
                 // Integer division divides TotalSize by 100 first. Example: 500 GB total and 125
                 // GB free gives 125 / 5 = 25. The result is 0 when no ready drive matches.
@@ -78,11 +78,26 @@ namespace IO.filesystem.windows
 
         public string GetDriveRoot(IPath path)
         {
-            return System.IO.Path.GetPathRoot(path.Absolute);
+            return GetDriveRoot(path.Absolute);
         }
 
+        /// <summary>
+        /// Off Windows every path has the root "/", so the disk is the mount point that holds the
+        /// path (the longest drive name it lies under).
+        /// </summary>
         public string GetDriveRoot(string path)
         {
+            if (System.IO.Path.DirectorySeparatorChar != '\\')
+            {
+                string fullPath = System.IO.Path.GetFullPath(path).TrimEnd('/') + "/";
+                string mount = DriveInfo.GetDrives().Select(d => d.Name)
+                    .Where(name => fullPath.StartsWith(name.TrimEnd('/') + "/", StringComparison.Ordinal))
+                    .OrderByDescending(name => name.Length).FirstOrDefault();
+                if (mount != null)
+                {
+                    return mount;
+                }
+            }
             return System.IO.Path.GetPathRoot(path);
         }
 
