@@ -10,12 +10,13 @@ using SoldeLor.Client.Replica;
 using SoldeLor.EventSuply;
 using SoldeLor.FileSystem;
 using SoldeLor.Replica;
+using SoldeLor.Utils.Loading;
 
 namespace SoldeLor.Client.EventSupply
 {
     /// <summary>
-    /// Keeps the replica's events up to date: on start it indexes the folder in the background,
-    /// so changes made while nothing watched become events.
+    /// Makes the replica's events available: on start it loads the replica's event store in the
+    /// background, which the sync jobs and the indexing wait for.
     /// </summary>
     public class ClientEventSupplier : IEventSupplier
     {
@@ -31,6 +32,11 @@ namespace SoldeLor.Client.EventSupply
         public void Start()
         {
             log?.Debug("Event supply started for " + localReplica.WorkspaceName);
+            if (localReplica is ILoadable loadable && !loadable.IsLoaded)
+            {
+                loadable.LoadAsync().ContinueWith(t => log?.Error("Loading the events of " + localReplica.WorkspaceName + " failed", t.Exception),
+                    System.Threading.Tasks.TaskContinuationOptions.OnlyOnFaulted);
+            }
         }
 
         public void Stop()

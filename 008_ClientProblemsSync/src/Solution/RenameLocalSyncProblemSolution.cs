@@ -60,15 +60,13 @@ namespace Client.Problems.Sync.Solution
             string oldAbsolutePath = syncProblem.Path.Absolute;
             string newAbsolutePath = pNewPath.Absolute;
 
-            // Directories are moved, but files are copied with overwrite, so the old file stays on
-            // disk.
             if (syncProblem.NodeType == NodeType.Directory)
             {
                 System.IO.Directory.Move(oldAbsolutePath, newAbsolutePath);
             }
             else
             {
-                System.IO.File.Copy(oldAbsolutePath, newAbsolutePath, true);
+                System.IO.File.Move(oldAbsolutePath, newAbsolutePath);
             }
         }
 
