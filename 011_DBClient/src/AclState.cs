@@ -7,6 +7,7 @@ namespace DB.Client
     {
         Active,
         Inactive,
-        Suspended
+        Suspended,
+        Accepted
     }
 }

@@ -7,6 +7,8 @@ namespace DB.Client
 	{
 		Required,
 		NotRequired,
-		Busy
+		Busy,
+		ClientIndexed,
+		NoResponse
 	}
 }

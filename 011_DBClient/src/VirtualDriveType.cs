@@ -13,6 +13,7 @@ namespace DB.Client
         SolFSV5,
         SolFSForMac,
         WebDAV,
-        SparseForMac
+        SparseForMac,
+        ExternalDrive
     }
 }

@@ -11,6 +11,9 @@ using Utils.Helpers;
 
 namespace DB.Client.Context
 {
+	using Account = Entity.Account;
+	using Workspace = Entity.Workspace;
+
 	/// <summary>
 	/// EF Core context for the roaming store, kept under the roaming application-data folder; flags
 	/// and dates are stored as text through the converters built in the constructor.

@@ -11,6 +11,9 @@ using Utils.Helpers;
 
 namespace DB.Client.Context.Local
 {
+	using Account = Entity.Local.Account;
+	using Workspace = Entity.Local.Workspace;
+
 	/// <summary>
 	/// EF Core context for the per-machine store, kept under the local application-data folder so
 	/// its contents stay on one machine.

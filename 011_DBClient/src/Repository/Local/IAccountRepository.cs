@@ -5,6 +5,8 @@ using DB.Repository;
 
 namespace DB.Client.Repository.Local
 {
+    using Account = Entity.Local.Account;
+
     public interface IAccountRepository : IRepository<Account>
     {
         /// <summary>

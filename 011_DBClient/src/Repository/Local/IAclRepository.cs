@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using DB.Client.Entity.Local;
-using DB.EntityExtension;
 using DB.Repository;
 
 namespace DB.Client.Repository.Local
