@@ -18,6 +18,11 @@ namespace ClientConnection.IOCContainers
   public class WorkspaceConnectionManagerContainer : IWorkspaceConnectionManagerContainer
   {
     /// <summary>
+    /// Milliseconds, handed to the AuthInfoProvider.
+    /// </summary>
+    private const int WebRequestTimeout = 30000;
+
+    /// <summary>
     /// Builds a fresh container on each call, so no registrations are shared between calls.
     /// </summary>
     public virtual IUnityContainer GetContainer(ClientInfo clientInfo)
@@ -33,7 +38,7 @@ namespace ClientConnection.IOCContainers
     public virtual IUnityContainer GetContainer(IUnityContainer container, ClientInfo clientInfo)
     {
       var clientInfoProvider =
-        new ClientInfoProvider(clientInfo);
+        new ClientConnection.Provider.ClientInfoProvider(clientInfo);
 
       // One manager instance is shared by all resolutions from this container.
       container.RegisterSingleton<IWorkspaceConnectionManager, WorkspaceConnectionManager>();
@@ -45,7 +50,10 @@ namespace ClientConnection.IOCContainers
       container.RegisterType<IAuthorizer, Authorizer>();
       container.RegisterType<Connection.Workspace.Subscribe.IWorkspaceSubscriber, WorkspaceSubscriber>();
       container.RegisterType<IConnectionFactory, ConnectionFactory>();
-      container.RegisterType<IProxySettingsProvider, ProxySettingsProvider>();
+      container.RegisterType<IProxySettingsProvider, ClientConnection.Provider.ProxySettingsProvider>();
+      // The connection authenticates with every account the container's IClientAccounts holds.
+      container.RegisterFactory<Connection.Providers.AuthInfoProvider>(
+        c => new ClientConnection.Provider.AuthInfoProvider(c.Resolve<IClientAccounts>(), WebRequestTimeout));
       // The provider built from clientInfo is the one instance handed out on every resolve.
       container.RegisterInstance<IClientInfoProvider>(clientInfoProvider);
 

@@ -96,8 +96,9 @@ namespace Messaging.Serialization
 
         /// <summary>
         /// A message class with neither a parameterless nor a [JsonConstructor] constructor is
-        /// created empty and filled through its properties, so a constructor is never run with
-        /// missing arguments.
+        /// built through its public constructor with the fewest parameters, given default arguments (so its field
+        /// initializers run) and then filled through its properties; when that constructor
+        /// throws on the missing arguments, the object is created empty instead.
         /// </summary>
         private class MessageContractResolver : DefaultContractResolver
         {
@@ -105,15 +106,30 @@ namespace Messaging.Serialization
             {
                 JsonObjectContract contract = base.CreateObjectContract(objectType);
 
-                bool hasDefault = objectType.GetConstructor(BindingFlags.Instance | BindingFlags.Public, null, Type.EmptyTypes, null) != null;
+                ConstructorInfo[] constructors = objectType.GetConstructors(BindingFlags.Instance | BindingFlags.Public);
+                bool hasDefault = constructors.Any(c => c.GetParameters().Length == 0);
                 bool hasJsonConstructor = objectType
                     .GetConstructors(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
                     .Any(c => c.IsDefined(typeof(JsonConstructorAttribute), true));
 
-                if (!hasDefault && !hasJsonConstructor && !objectType.IsAbstract && !objectType.IsInterface && !objectType.IsValueType
+                if (!hasDefault && !hasJsonConstructor && constructors.Length > 0 && !objectType.IsAbstract
                     && objectType.Namespace != null && !objectType.Namespace.StartsWith("System"))
                 {
-                    contract.DefaultCreator = () => FormatterServices.GetUninitializedObject(objectType);
+                    ConstructorInfo constructor = constructors.OrderBy(c => c.GetParameters().Length).First();
+                    object[] defaults = constructor.GetParameters()
+                        .Select(p => p.ParameterType.IsValueType ? Activator.CreateInstance(p.ParameterType) : null)
+                        .ToArray();
+                    contract.DefaultCreator = () =>
+                    {
+                        try
+                        {
+                            return constructor.Invoke(defaults);
+                        }
+                        catch (TargetInvocationException)
+                        {
+                            return FormatterServices.GetUninitializedObject(objectType);
+                        }
+                    };
                     contract.DefaultCreatorNonPublic = false;
                 }
 

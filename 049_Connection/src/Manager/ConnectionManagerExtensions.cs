@@ -31,7 +31,7 @@ namespace Connection.Manager
 
     /// <summary>
     /// The account credentials a connection authenticates with, supplied from outside (the
-    /// application sets its provider once its accounts exist).
+    /// application registers an AuthInfoProvider, or sets Provider).
     /// </summary>
     public class ExternalAuthInfo
     {
@@ -41,7 +41,8 @@ namespace Connection.Manager
     }
 
     /// <summary>
-    /// Registers the one ExternalAuthInfo of the container.
+    /// Registers the one ExternalAuthInfo of the container; it takes the AuthInfoProvider
+    /// registered in the container, if any, when first resolved.
     /// </summary>
     public class ExternalAuthConnectionManager : UnityContainerExtension
     {
@@ -49,7 +50,9 @@ namespace Connection.Manager
         {
             if (!this.Container.IsRegistered<ExternalAuthInfo>())
             {
-                this.Container.RegisterInstance(new ExternalAuthInfo(), new ContainerControlledLifetimeManager());
+                this.Container.RegisterFactory<ExternalAuthInfo>(
+                    c => new ExternalAuthInfo { Provider = c.IsRegistered<AuthInfoProvider>() ? c.Resolve<AuthInfoProvider>() : null },
+                    new ContainerControlledLifetimeManager());
             }
         }
     }
