@@ -13,7 +13,6 @@ using DB.Client.UoW;
 using DB.Client.UoW.Local;
 using DB.Data.Connection;
 using DB.Repository;
-using DB.Repository.Exception;
 using IO;
 using IO.filesystem;
 using IO.filesystem.Settings;
@@ -42,6 +41,7 @@ using SoldeLor.Client.Replica;
 using SoldeLor.Client.Syncing;
 using SoldeLor.ClientEvent;
 using SoldeLor.ClientReplica;
+using SoldeLor.Event;
 using SoldeLor.Events;
 using SoldeLor.EventSuply;
 using SoldeLor.FileSystem;
@@ -57,6 +57,8 @@ using Unity;
 using Unity.Lifetime;
 using Unity.Resolution;
 using Vault;
+using Path = System.IO.Path;
+using Workspace = DB.Client.Entity.Workspace;
 
 namespace Client.Vault.Service
 {
@@ -70,7 +72,7 @@ namespace Client.Vault.Service
 
         private System.Timers.Timer _syncTimer;
 
-        private FileSystemWatcherWrapper _FSWatcherWrapper;
+        private SoldeLor.FilesystemChanges.FileSystemWatcherWrapper _FSWatcherWrapper;
 
         private const string CALLER = "Vault";
 
@@ -482,9 +484,9 @@ namespace Client.Vault.Service
 
         private void WorkspaceUpdated_OnWorkspaceUpdated(object sender, WorkspaceUpdatedEventArgs e)
         {
-            // The event source is shared, so only REMOTE updates for this vault's workspace name
+            // The event source is shared, so only data updates for this vault's workspace name
             // trigger a sync.
-            if (e.Message.UpdatedType == SoldeLor.Messaging.Enum.WorkspaceUpdatedType.REMOTE && e.Message.WorkspaceName == WorkspaceName)
+            if (e.Message.UpdatedType == SoldeLor.Messaging.Enum.WorkspaceUpdatedType.DataUpdated && e.Message.WorkspaceName == WorkspaceName)
             {
                 applicationLog.Debug(ToString() + " Received WorkspaceUpdated event message for vault [" + WorkspaceName + " , " + WorkspaceLabel + "] - will sync");
                 Sync(CALLER, "Remote workspace updated");

@@ -18,7 +18,6 @@ using Service.Runtime.Business.Providers;
 using SSLTcpLib;
 using SoldeLor;
 using SoldeLor.Client.DB;
-using SoldeLor.Client.Node;
 using SoldeLor.Client.Replica;
 using SoldeLor.Client.Syncing.Syncing;
 using SoldeLor.FileSystem;
@@ -39,6 +38,7 @@ using Utils;
 using IO.filesystem;
 using Unity.Resolution;
 using IO;
+using Path = System.IO.Path;
 
 namespace Service.Runtime.Business
 {

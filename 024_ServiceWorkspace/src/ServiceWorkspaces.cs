@@ -76,7 +76,7 @@ namespace Service.Workspace
                     {
                         // Only accepted ACLs count; a workspace with none, or whose accounts are
                         // unknown, is treated as having no logged-on users.
-                        var workspaceAcls = acls.GetByWorkspaceAndStatus(w.ID, AclState.Active).ToList();
+                        var workspaceAcls = acls.GetByWorkspaceAndStatus(w.ID, AclState.Accepted).ToList();
                         bool opened = false;
                         // Every logged-on member triggers Open again; the loop does not stop at
                         // the first one.

@@ -15,10 +15,12 @@ using Problems.Sync;
 using SoldeLor.Cancellation;
 using SoldeLor.Client.Replica;
 using SoldeLor.Client.Syncing;
+using SoldeLor.Event;
 using SoldeLor.Replica;
 using SoldeLor.Syncing.Filtering;
 using SoldeLor.Utilities;
 using SoldeLor.Utils.Loading;
+using Utils.Helpers;
 
 namespace SoldeLor.Syncing.Service
 {
@@ -138,7 +140,7 @@ namespace SoldeLor.Syncing.Service
 				{
 					_syncLog
 						?.Error("Sync for vault [" + WorkspaceName + ", " + WorkspaceLabel + "] failed because of unhandled exception:", ex);
-					_syncResult = SyncResult.UnhandledError;
+					_syncResult = SyncResult.FatalError;
 				}
 
 				try
@@ -176,18 +178,18 @@ namespace SoldeLor.Syncing.Service
 				var message = e.InnerException != null ? e.InnerException.Message : e.Message;
 				_syncLog
 					?.Info("SyncRequest failed for vault [" + WorkspaceName + ", " + WorkspaceLabel + "], unable to sync: " + message);
-				// Any exception from the permission request is reported as NoInternet, whatever
+				// Any exception from the permission request is reported as NoConnection, whatever
 				// its cause.
-				_syncResult = SyncResult.NoInternet;
+				_syncResult = SyncResult.NoConnection;
 				return;
 			}
-			// Also catches a denial from SyncRequest; the result it already set (LockedGit or
-			// RemoteNotAllowed) is overwritten with NoInternet.
+			// Also catches a denial from SyncRequest; the result it already set (SyncNotAllowedByLocal or
+			// SyncNotAllowedByRemote) is overwritten with NoConnection.
 			if (syncRequestResult == null || !syncRequestResult.Item1)
 			{
 				_syncLog
 					?.Info("Sync for vault [" + WorkspaceName + ", " + WorkspaceLabel + "] is not allowed, terminating sync.");
-				_syncResult = SyncResult.NoInternet;
+				_syncResult = SyncResult.NoConnection;
 				return;
 			}
 
@@ -211,7 +213,7 @@ namespace SoldeLor.Syncing.Service
 			}
 			catch (Exception ex)
 			{
-				_syncResult = SyncResult.Error;
+				_syncResult = SyncResult.ComparisonFailed;
 				_syncLog?.Error("An error occurred comparing and ordering events", ex);
 			}
 			finally
@@ -236,14 +238,14 @@ namespace SoldeLor.Syncing.Service
 			var localResult = _localReplica.SyncRequest();
 			if (!localResult.Item1)
 			{
-				_syncResult = SyncResult.LockedGit;
+				_syncResult = SyncResult.SyncNotAllowedByLocal;
 				_syncLog?.Info("Sync not allowed by Local Replica: " + localResult.Item2);
 				return new Tuple<bool, string>(localResult.Item1, localResult.Item2);
 			}
 			var remoteResult = _remoteReplica.SyncRequest();
 			if (!remoteResult.Item1)
 			{
-				_syncResult = SyncResult.RemoteNotAllowed;
+				_syncResult = SyncResult.SyncNotAllowedByRemote;
 				_syncLog?.Info("Sync not allowed by Remote Replica: " + remoteResult.Item2);
 			}
 
@@ -293,9 +295,9 @@ namespace SoldeLor.Syncing.Service
 				// Marks the full sync as pending. SolveSyncProblems sets ClientIndexed only after
 				// a remote FullSyncRequired problem is solved.
 				SetWorkspaceFullSyncStatus(FullSyncStatus.NoResponse);
-				return SyncType.Full;
+				return SyncType.FullSync;
 			}
-			return SyncType.Default;
+			return SyncType.PathSync;
 		}
 
 		/// <summary>
@@ -366,7 +368,7 @@ namespace SoldeLor.Syncing.Service
 
 			try
 			{
-				if (_syncType == SyncType.Full)
+				if (_syncType == SyncType.FullSync)
 				{
 					// A full sync compares the whole state of both replicas; a default sync only
 					// looks at new changes.
@@ -398,7 +400,7 @@ namespace SoldeLor.Syncing.Service
 					_syncLog?.Error("Cancelled retrieving events: " + foundInnerException.Message);
 					throw;
 				}
-				_syncResult = SyncResult.Error;
+				_syncResult = SyncResult.ComparisonFailed;
 				_syncLog?.Error("Fatal error when retrieving events: ", e);
 				throw;
 			}
@@ -410,17 +412,17 @@ namespace SoldeLor.Syncing.Service
 		{
 			var eventHandlerExecutor = new EventHandlerExecutor(_syncLog, _localReplica, _remoteReplica, _nodeCache, this, GetToken())
 			{
-				IsFullSync = _syncType == SyncType.Full,
+				IsFullSync = _syncType == SyncType.FullSync,
 				SyncHandlerFactory = SyncHandlerFactory.Instance,
 				SyncHandleActionFactory = SyncHandleActionFactory.Instance
 			};
-			// A failed event becomes a sync problem. Its origin is RemoteEvent for remote events
-			// and LocalEvent for all others.
+			// A failed event becomes a sync problem. Its origin is Server for remote events
+			// and Client for all others.
 			eventHandlerExecutor.OnFailedPath += (o, e) =>
 			{
 				_syncLog?.Info($"failed path detected: {e.FailedEvent.Path}");
 				var path = _localReplica.PathFactory.CreateFromRelativePath(e.FailedEvent.Path);
-				var pathOrigin = e.FailedEvent.GetSyncType() == DB.SyncPathType.Remote ? PathOrigin.RemoteEvent : PathOrigin.LocalEvent;
+				var pathOrigin = e.FailedEvent.GetSyncType() == DB.SyncPathType.Remote ? PathOrigin.Server : PathOrigin.Client;
 				_syncProblems.AddSyncProblem(path, e.FailedEvent.GetNodeType(), e.Error, pathOrigin);
 			};
 
@@ -437,12 +439,12 @@ namespace SoldeLor.Syncing.Service
 
 		private void StartSyncingPath(DB.Models.Event pEvent)
 		{
-			_localReplica.ReplicaEvents.UpdateStatus(pEvent.Path, DB.SyncStatus.InProcess);
+			_localReplica.ReplicaEvents.UpdateStatus(pEvent.Path, DB.SyncStatus.Syncing);
 		}
 
 		private void EndSyncingPath(object sender, SyncHandleEventArgs pResultArgs)
 		{
-			if (pResultArgs.Code == SyncHandleResult.Correct)
+			if (pResultArgs.Code == SyncHandleResult.Success)
 			{
 				// A successfully handled event is removed from the local event store so it is not
 				// synced again.
@@ -450,10 +452,10 @@ namespace SoldeLor.Syncing.Service
 			}
 			else
 			{
-				// Hide and Cancelled take priority and are never downgraded to Errors.
-				if (_syncResult != SyncResult.Hide && _syncResult != SyncResult.Cancelled)
+				// PathsSkipped and Cancelled take priority and are never downgraded to PathsFailed.
+				if (_syncResult != SyncResult.PathsSkipped && _syncResult != SyncResult.Cancelled)
 				{
-					_syncResult = SyncResult.Errors;
+					_syncResult = SyncResult.PathsFailed;
 				}
 				_localReplica.ReplicaEvents.UpdateStatus(pResultArgs.Event.Event.Path, DB.SyncStatus.Failed);
 
@@ -475,7 +477,7 @@ namespace SoldeLor.Syncing.Service
 			// Checked before SolveAll, which would otherwise clear the problem this test depends
 			// on.
 			var isSolvedFullSync = _syncProblems.GetAll().Any(sp =>
-				sp.SyncError == SyncError.FullSyncRequired && sp.PathOrigin == PathOrigin.RemoteEvent);
+				sp.SyncError == SyncError.FullSyncRequired && sp.PathOrigin == PathOrigin.Server);
 
 			_syncProblems.SolveAll(true);
 

@@ -11,7 +11,7 @@ namespace Client.Workspace
     /// A workspace bound to a vault: opening, closing and cancelling go to the vault; without one
     /// they do nothing.
     /// </summary>
-    public class ClientWorkspace<WorkspaceType, VaultType> : IServiceWorkspace<VaultType>
+    public class ClientWorkspace<WorkspaceType, VaultType> : IClientWorkspace<VaultType>
         where WorkspaceType : class
         where VaultType : class, IClientVault
     {

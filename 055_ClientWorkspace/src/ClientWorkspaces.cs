@@ -26,7 +26,7 @@ using Workspace.Factory;
 namespace Client.Workspace
 {
     public interface IClientWorkspaces<WorkspaceType, VaultType>
-        where WorkspaceType : class, IServiceWorkspace<VaultType>
+        where WorkspaceType : class, IClientWorkspace<VaultType>
         where VaultType : class, IClientVault
     {
         /// <summary>
@@ -56,7 +56,7 @@ namespace Client.Workspace
     /// workspace notices.
     /// </summary>
     public class ClientWorkspaces<WorkspaceType, VaultType> : IClientWorkspaces<WorkspaceType, VaultType>
-        where WorkspaceType : class, IServiceWorkspace<VaultType>
+        where WorkspaceType : class, IClientWorkspace<VaultType>
         where VaultType : class, IClientVault
     {
         protected readonly IAcls acls;
@@ -176,7 +176,7 @@ namespace Client.Workspace
                     if (workspace == null)
                         continue;
 
-                    acls.AddOrUpdate(workspace.ID, account.ID, AclState.Active);
+                    acls.AddOrUpdate(workspace.ID, account.ID, AclState.Accepted);
                     EnsureLocalRecords(workspace);
                     if (!found.Contains(workspace))
                         found.Add(workspace);
@@ -256,7 +256,7 @@ namespace Client.Workspace
             {
                 foreach (var workspace in GetFolderSyncWorkspaces())
                 {
-                    if (!acls.GetByWorkspaceAndStatus(workspace.ID, AclState.Active).Any(a => a.AccountID == account.ID))
+                    if (!acls.GetByWorkspaceAndStatus(workspace.ID, AclState.Accepted).Any(a => a.AccountID == account.ID))
                         continue;
                     try
                     {
@@ -317,7 +317,7 @@ namespace Client.Workspace
             var account = accounts.GetAccountByServerServerName(args.PipeMessage.AccountName);
             if (account != null)
                 acls.AddOrUpdate(workspace.ID, account.ID, AclState.Inactive);
-            if (acls.GetByWorkspaceAndStatus(workspace.ID, AclState.Active).Any())
+            if (acls.GetByWorkspaceAndStatus(workspace.ID, AclState.Accepted).Any())
                 return;
             workspace.Cancel(new CancellationInfo("ClientWorkspaces", "Workspace deleted"));
             workspace.Close().Wait();

@@ -103,6 +103,14 @@ namespace Service.Runtime.Business.IOCContainer
             // returned and used afterwards.
             container = connectionManagerContainer.GetContainer(container, clientInfo);
 
+            // The persistent connection goes to the sync server the settings name and authorizes
+            // with the tokens of the accounts.
+            var connectionSettings = container.Resolve<Connection.Manager.PersistentConnectionSettings>();
+            connectionSettings.HostName = settings.HostName;
+            connectionSettings.Port = settings.HostPort;
+            connectionSettings.Secure = settings.HostSecure;
+            container.Resolve<Connection.Manager.ExternalAuthInfo>().Provider = new ClientConnection.Provider.AuthInfoProvider(container.Resolve<IClientAccounts>(), 60000);
+
             //initialize managers
             InitializeManager();
             return container;

@@ -28,7 +28,11 @@ namespace Service.windows.Wcf
 
 			log.Fatal("Fatal message");
 			
-			return !string.IsNullOrEmpty(logonController.LogonAccounts(new[] { new Client.Logon.Provider.AccountProvider(System.Guid.Empty, username, Encryption.Crypter.encryptWithOSCredential(pass), username, null, null) }).Single().Token);
+			var account = logonController.LogonAccounts(new[] { new Client.Logon.Provider.AccountProvider(System.Guid.Empty, username, Encryption.Crypter.encryptWithOSCredential(pass), username, null, null) }).Single();
+			if (string.IsNullOrEmpty(account.Token))
+				return false;
+			RememberedAccount.Store(username, account.Password, account.Token);
+			return true;
 		}
 	}
 }

@@ -57,7 +57,7 @@ namespace Client.Workspace.Acl
                     ID = new Guid(a.ID),
                     WorkspaceID = new Guid(a.WorkspaceID),
                     AccountID = new Guid(a.AccountID),
-                    State = Enum.TryParse(a.State, out AclState state) ? state : AclState.Inactive
+                    State = a.State
                 }).ToList();
                 lock (syncRoot)
                     acls = loaded;
@@ -82,7 +82,7 @@ namespace Client.Workspace.Acl
                         entity = new DB.Client.Entity.Acl { ID = Guid.NewGuid().ToString(), WorkspaceID = workspaceID.ToString(), AccountID = accountID.ToString() };
                         uow.Acls.Add(entity);
                     }
-                    entity.State = state.ToString();
+                    entity.State = state;
                     uow.Complete();
 
                     acls.RemoveAll(a => a.WorkspaceID == workspaceID && a.AccountID == accountID);

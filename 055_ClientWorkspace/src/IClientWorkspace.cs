@@ -8,7 +8,7 @@ namespace Client.Workspace
     /// <summary>
     /// A workspace that syncs through its vault; it has none until SetVault.
     /// </summary>
-    public interface IServiceWorkspace<VaultType> : IWorkspace
+    public interface IClientWorkspace<VaultType> : IWorkspace
         where VaultType : class, IClientVault
     {
         bool HasVault { get; }

@@ -1,0 +1,15 @@
+using System;
+
+namespace SoldeLor.Client.Replica
+{
+    /// <summary>
+    /// Thrown by a local replica asked for something its node cache holds before the cache has
+    /// loaded; the caller waits and asks again (036 ServiceSyncJob.FullIndexVaultWhenNeeded).
+    /// </summary>
+    public class CacheNotLoadedExceptions : Exception
+    {
+        public CacheNotLoadedExceptions(string message) : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,126 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net.Sockets;
+using System.ServiceModel;
+using System.Threading;
+using Service.datacontracts;
+using SoldeLor.Stubs.Controller;
+
+namespace SoldeLor.Tests.Service
+{
+    /// <summary>
+    /// Service.windows.exe started as its README says: the controller stand-in with one account
+    /// and one workspace on the default API port (8480), then mono-service with its own HOME (so
+    /// its databases, logs and workspace folder are fresh). Disposing sends SIGTERM to the pid in
+    /// the lock file.
+    /// </summary>
+    public sealed class ServiceFixture : IDisposable
+    {
+        public const string Email = "ann@example.com";
+        public const string Password = "secret-1";
+        public const string Workspace = "ws1";
+
+        public string Root { get; }
+        public string Home { get; }
+        public string LockFile { get; }
+        public string StorePath { get; }
+        public ControllerServer Controller { get; }
+        public Process ServiceProcess { get; private set; }
+
+        /// <summary>
+        /// The folder the service syncs for the workspace.
+        /// </summary>
+        public string WorkspaceFolder => Path.Combine(Home, "SoldeLor", Workspace);
+
+        public ServiceFixture()
+        {
+            Root = Path.Combine(Path.GetTempPath(), "soldelor-service-" + Guid.NewGuid().ToString("N"));
+            Home = Path.Combine(Root, "home");
+            Directory.CreateDirectory(Home);
+            LockFile = Path.Combine(Root, "service.lock");
+
+            StorePath = Path.Combine(Root, "store.json");
+            ControllerStore.Change(StorePath, s =>
+            {
+                s.Port = 8480;
+                Program.AddAccount(s, Email, Password, "ann");
+                return Program.AddWorkspace(s, Workspace, "Workspace 1", Email, "http://127.0.0.1:8480/");
+            });
+            Controller = new ControllerServer(StorePath);
+            Controller.Start();
+
+            StartService();
+        }
+
+        public void StartService()
+        {
+            var bin = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "bin"));
+            var start = new ProcessStartInfo("mono-service", $"-l:{LockFile} -d:{bin} Service.windows.exe")
+            {
+                UseShellExecute = false,
+                WorkingDirectory = bin
+            };
+            start.EnvironmentVariables["HOME"] = Home;
+            start.EnvironmentVariables.Remove("XDG_DATA_HOME");
+            start.EnvironmentVariables.Remove("XDG_CONFIG_HOME");
+            Process.Start(start).WaitForExit();
+
+            ServiceProcess = Process.GetProcessById(int.Parse(WaitFor(() => File.Exists(LockFile) ? File.ReadAllText(LockFile).Trim() : null, 30)));
+            WaitFor(() => PortOpen(8483) ? "open" : null, 30);
+        }
+
+        public static T Channel<T>(string name) =>
+            new ChannelFactory<T>(new BasicHttpBinding(), $"http://127.0.0.1:{(name == "AuthContract" ? 8482 : 8483)}/{name}").CreateChannel();
+
+        public IAuthContract Auth => Channel<IAuthContract>("AuthContract");
+        public ISyncContract Sync => Channel<ISyncContract>("SyncContract");
+
+        public static string WaitFor(Func<string> probe, int seconds)
+        {
+            var until = DateTime.UtcNow.AddSeconds(seconds);
+            while (true)
+            {
+                string value = null;
+                try { value = probe(); } catch (Exception) { }
+                if (!string.IsNullOrEmpty(value))
+                    return value;
+                if (DateTime.UtcNow > until)
+                    throw new TimeoutException("Waited " + seconds + " s in vain");
+                Thread.Sleep(250);
+            }
+        }
+
+        private static bool PortOpen(int port)
+        {
+            try
+            {
+                using (var client = new TcpClient("127.0.0.1", port))
+                    return true;
+            }
+            catch (SocketException)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// SIGTERM to the pid in the lock file, as the README says; true when the service ended.
+        /// </summary>
+        public bool StopService()
+        {
+            if (ServiceProcess == null || ServiceProcess.HasExited)
+                return true;
+            Process.Start("kill", "-TERM " + ServiceProcess.Id).WaitForExit();
+            return ServiceProcess.WaitForExit(30000);
+        }
+
+        public void Dispose()
+        {
+            if (!StopService())
+                ServiceProcess.Kill();
+            Controller.Dispose();
+            try { Directory.Delete(Root, true); } catch (Exception) { }
+        }
+    }
+}
