@@ -23,6 +23,8 @@ namespace Client.Settings
         /// <summary>The sync server's host, and the port of its WebSocket.</summary>
         string HostName { get; }
         int HostPort { get; }
+        /// <summary>True for wss (TLS), false for ws.</summary>
+        bool HostSecure { get; }
         string LogDirectory { get; }
         string DorneVioLogFile { get; }
         /// <summary>Minutes between two timed syncs of a new workspace.</summary>

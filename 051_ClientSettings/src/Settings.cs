@@ -28,6 +28,7 @@ namespace Client.Settings
         public Uri ApiUrl => new Uri(Get(nameof(ApiUrl), () => "http://127.0.0.1:8480/"));
         public string HostName => Get(nameof(HostName), () => "127.0.0.1");
         public int HostPort => Int(nameof(HostPort), 8481);
+        public bool HostSecure => bool.TryParse(Get(nameof(HostSecure), () => bool.FalseString), out bool secure) && secure;
         public string LogDirectory => Get(nameof(LogDirectory), () => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), BrandSettings.AppName, "Logs"));
         public string DorneVioLogFile => Get(nameof(DorneVioLogFile), () => Path.Combine(LogDirectory, "dornevio.log"));
         public int DefaultAutoSyncInterval => Int(nameof(DefaultAutoSyncInterval), 5);
@@ -44,7 +45,6 @@ namespace Client.Settings
                 {
                     using (var uow = new ClientLocalUnitOfWork())
                     {
-                        uow.LocalSettings.GetOrUpdateSettingByName(setting.Key, setting.Value);
                         uow.LocalSettings.UpdateSettingByName(setting.Key, setting.Value);
                         uow.Complete();
                     }

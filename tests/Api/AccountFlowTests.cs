@@ -63,8 +63,8 @@ namespace SoldeLor.Tests.Api
 
             using (var uow = new ClientRoamingUnitOfWork())
             {
-                uow.Accounts.Add(new DB.Client.Entity.Account { ID = id.ToString(), Email = email, ServerUserName = user, SamlType = "None", AuthMethod = "Password" });
-                uow.Workspaces.Add(new DB.Client.Entity.Workspace { ID = Guid.NewGuid().ToString(), Name = workspace, Label = "Work" });
+                uow.Accounts.Add(new global::DB.Client.Entity.Account { ID = id.ToString(), Email = email, ServerUserName = user, SamlType = "None", AuthMethod = "Password" });
+                uow.Workspaces.Add(new global::DB.Client.Entity.Workspace { ID = Guid.NewGuid().ToString(), Name = workspace, Label = "Work" });
                 uow.Complete();
             }
             SavePassword(id, savedPassword);
@@ -77,7 +77,7 @@ namespace SoldeLor.Tests.Api
             {
                 var local = uow.Accounts.Get(id.ToString()) ?? uow.Accounts.CreateAccount(id);
                 local.PwdEnc = Crypter.encryptWithOSCredential(password);
-                local.RememberMe = true.ToString();
+                local.RememberMe = true;
                 uow.Complete();
             }
         }
