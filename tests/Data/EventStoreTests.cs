@@ -8,6 +8,8 @@ using SoldeLor.Client.Events;
 using SoldeLor.ClientEvent;
 using SoldeLor.DB;
 using SoldeLor.DB.Models.Info;
+using SoldeLor.Events;
+
 using Xunit;
 
 namespace SoldeLor.Tests.Data
@@ -132,6 +134,21 @@ namespace SoldeLor.Tests.Data
             Assert.Equal(EventType.Deleted, Assert.Single(saved).GetEventType());
             Assert.Equal(new[] { "kept.txt:Deleted" }, OpenEvents().GetAll().Select(e => $"{e.Path}:{e.EventType}"));
             Assert.Equal(events.GetAll().Count, OpenEvents().GetAll().Count);
+        }
+
+        [Fact]
+        public void Node_events_become_client_events_except_those_to_skip()
+        {
+            IO.Path.GlobalPathFactory.SetFactories(new IO.filesystem.windows.Path.WindowsRootlessPathFactory(), new IO.filesystem.windows.Path.WindowsRelativePathFactory());
+            var changes = OpenChanges(out var events, out _, out _);
+            string root = Path.Combine(dir, "root") + Path.DirectorySeparatorChar;
+            INodeEvent Node(string name, bool skip) => new NodeEvent(new FileNode(null, IO.Path.GlobalPathFactory.GetRootless().CreateFromRelativePath(root, name)), EventType.New, SyncPathType.Local) { SkipEventCreation = skip };
+
+            List<Event> handled = changes.HandleEvents(new List<INodeEvent> { Node("new.txt", false), Node("known.txt", true) }).ToList();
+
+            Event stored = Assert.Single(OpenEvents().GetAll());
+            Assert.Equal("new.txt", Assert.Single(handled).Path);
+            Assert.Equal(SyncDirection.FromClient, stored.GetSyncDirection());
         }
 
         [Fact]
