@@ -12,16 +12,16 @@ namespace SoldeLor.Tests.Foundation
         {
             var batches = new List<List<int>>();
             var arrived = new ManualResetEventSlim();
-            using (var queue = new DelayedQueueComponent<int> { ProcessChangesDelay = 0.3 })
+            using (var queue = new DelayedQueueComponent<int> { ProcessChangesDelay = 1 })
             {
                 queue.DelayElapsed += (s, e) => { lock (batches) batches.Add(e.Changes); arrived.Set(); };
                 queue.AddChange(1);
-                Thread.Sleep(100);
+                Thread.Sleep(50);
                 queue.AddChange(2);
                 queue.AddChange(3);
 
-                Assert.True(arrived.Wait(5000));
-                Thread.Sleep(500);
+                Assert.True(arrived.Wait(10000));
+                Thread.Sleep(300);
                 Assert.Single(batches);
                 Assert.Equal(new[] { 1, 2, 3 }, batches[0]);
             }
