@@ -13,12 +13,15 @@ namespace SoldeLor.Stubs.Controller
 @"SoldeLor.Controller [--store FILE] VERB ...
   serve                                   answer on http://127.0.0.1:<port>/ until Ctrl+C
   port N                                  set the port (default 8480)
-  add-account EMAIL PASSWORD [USERNAME]   add an account or change its password
+  add-account EMAIL PASSWORD [USERNAME]   add an account, or change its password
+                                          (its clients get an UpdatePassword notice)
   add-workspace NAME LABEL OWNER_EMAIL [STORAGE_API_URL]
-                                          add a workspace (file server); the owner gets ReadAndWrite on it
+                                          add a workspace (file server); the owner gets ReadAndWrite
+                                          on it and a NewWorkspace notice
   grant EMAIL WORKSPACE PATH ACCESS [STATUS]
                                           set a permission (ACCESS: NoAccess|Read|ReadAndWrite,
-                                          STATUS: User|LoggedOff|Everyone; PATH """" is the root)
+                                          STATUS: User|LoggedOff|Everyone; PATH """" is the root;
+                                          the account gets an UpdateWorkspace notice)
   set KEY VALUE                           set a client setting answered to GetSettings
   notice EMAIL TYPE [KEY=VALUE ...]       queue a pipe notice (UpdatePassword, StartAccountTrial,
                                           EndAccountTrial, AccountConfirmed, UpdateAccountInfo,
@@ -95,6 +98,7 @@ The store is --store FILE, else $SOLDELOR_CONTROLLER_STORE, else ~/.soldelor-con
         public static StoredAccount AddAccount(ControllerStore s, string email, string password, string serverUserName)
         {
             var account = s.FindAccount(email);
+            var changed = account != null;
             if (account == null)
                 s.Accounts.Add(account = new StoredAccount { Email = email, ServerUserName = serverUserName });
 
@@ -103,6 +107,9 @@ The store is --store FILE, else $SOLDELOR_CONTROLLER_STORE, else ~/.soldelor-con
             // ShortMD5 of the stored base64 PFX with the hash.
             account.SSLTunnelCert = CertificateMaker.Make(email, Crypter.ShortMD5(password));
             account.SSLTunnelCertHash = account.SSLTunnelCert == "" ? "" : Crypter.ShortMD5(account.SSLTunnelCert);
+            // Issued tokens stay valid, so the account's clients still poll and learn of it.
+            if (changed)
+                Notice(s, email, "UpdatePassword", new[] { "SSLTunnelCertificate=" + account.SSLTunnelCert });
             return account;
         }
 
@@ -120,6 +127,7 @@ The store is --store FILE, else $SOLDELOR_CONTROLLER_STORE, else ~/.soldelor-con
             workspace.StorageApiUrl = storageApiUrl;
             workspace.WebDAVUrl = storageApiUrl;
             Grant(s, ownerEmail, name, "", "ReadAndWrite", "User");
+            Notice(s, ownerEmail, "NewWorkspace", new[] { "WorkspaceName=" + name });
             return workspace;
         }
 
@@ -137,6 +145,8 @@ The store is --store FILE, else $SOLDELOR_CONTROLLER_STORE, else ~/.soldelor-con
 
             permission.Access = access;
             permission.Status = status;
+            // The account's clients learn of it at their next poll.
+            Notice(s, email, "UpdateWorkspace", new[] { "WorkspaceName=" + workspace });
             return permission;
         }
 
