@@ -50,9 +50,10 @@ namespace BelnoZo
 
         private static void SetWorkingDir()
         {
-            string assembly = Assembly.GetEntryAssembly().Location;
+            // Hosted (as in the tests) there is no entry assembly; the client's own is in the same folder.
+            string assembly = (Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).Location;
             Console.WriteLine("Program.cs Main: Assembly location: {0}", assembly);
-            string str = Path.GetDirectoryName(assembly);
+            string str = System.IO.Path.GetDirectoryName(assembly);
             // GetDirectoryName gives null or empty for a root or bare name; the current directory
             // is then left unchanged.
             if (!string.IsNullOrEmpty(str))

@@ -1,7 +1,6 @@
 using System;
-using System.Linq;
 using DB.Client;
-using DB.Client.Context.Local;
+using DB.Client.UoW.Local;
 using IO.filesystem;
 using Logging;
 
@@ -33,9 +32,9 @@ namespace BelnoZo.Business
             var replica = new LocalReplica { Workspace = pWorkspace, CurrentPath = "" };
             try
             {
-                using (var context = new ClientLocalContext())
+                using (var uow = new ClientLocalUnitOfWork())
                 {
-                    var entity = context.LocalReplicas.ToList().FirstOrDefault(r => string.Equals(r.ID.ToString(), pWorkspace.LocalReplicaID, StringComparison.OrdinalIgnoreCase));
+                    var entity = string.IsNullOrEmpty(pWorkspace.LocalReplicaID) ? null : uow.LocalReplicas.Get(pWorkspace.LocalReplicaID);
                     if (entity != null)
                     {
                         replica.CurrentPath = entity.PreferredPath ?? "";

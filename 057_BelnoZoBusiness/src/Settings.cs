@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using DB.Client.Context;
+using DB.Client.UoW;
 using ShellExtension.Data;
 
 namespace BelnoZo.Business
@@ -26,9 +26,9 @@ namespace BelnoZo.Business
             {
                 try
                 {
-                    using (var context = new ClientRoamingContext())
+                    using (var uow = new ClientRoamingUnitOfWork())
                     {
-                        var setting = context.Settings.ToList().FirstOrDefault(s => s.Name == "AllowFolderSync");
+                        var setting = uow.Settings.Find(s => s.Name == "AllowFolderSync").FirstOrDefault();
                         return setting == null || !bool.TryParse(setting.Value, out bool allow) || allow;
                     }
                 }

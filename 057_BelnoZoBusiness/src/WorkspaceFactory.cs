@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DB.Client.Context;
+using DB.Client.UoW;
 using Logging;
 
 namespace BelnoZo.Business
@@ -26,9 +26,9 @@ namespace BelnoZo.Business
         {
             try
             {
-                using (var context = new ClientRoamingContext())
+                using (var uow = new ClientRoamingUnitOfWork())
                 {
-                    return context.Workspaces.ToList().Select(w => new Workspace { ID = w.ID.ToString(), Name = w.Name, LocalReplicaID = w.LocalReplicaID }).ToList();
+                    return uow.Workspaces.GetAll().Select(w => new Workspace { ID = w.ID, Name = w.Name, LocalReplicaID = w.LocalReplicaID }).ToList();
                 }
             }
             catch (Exception exception)
