@@ -151,7 +151,15 @@ namespace SoldeLor.Client.Replica
             return paths.Count;
         }
 
-        public (bool, IndexType) GetPreferedIndexMethod() => (true, IndexType.WholeDrive);
+        /// <summary>
+        /// The whole folder is indexed before each sync, once the event store has loaded.
+        /// </summary>
+        public (bool, IndexType) GetPreferedIndexMethod()
+        {
+            if (!IsLoaded)
+                throw new CacheNotLoadedExceptions("Events of " + WorkspaceName + " are not loaded yet");
+            return (true, IndexType.WholeDrive);
+        }
 
         public void IndexFullArchive() => Indexer.Index();
 
