@@ -8,6 +8,7 @@ using System.Runtime.Remoting.Proxies;
 using DB.Data.Connection;
 using GlobalPathFactory = IO.Path.GlobalPathFactory;
 using IO.filesystem.windows.Path;
+using SoldeLor.Cancellation;
 using SoldeLor.Client.Replica;
 using SoldeLor.DB;
 using SoldeLor.Event;
@@ -119,5 +120,36 @@ namespace SoldeLor.Tests.Filesystem
 
             Assert.DoesNotContain(seen, e => e.Path.Relative == "x.tmp" || e.Path.Relative == "c.bak");
         }
-    }
+
+        [Fact]
+        public void ChangesWhileCancelledAreStoredAndReplayedOnTheNextStart()
+        {
+            GlobalPathFactory.SetFactories(new WindowsRootlessPathFactory(), new WindowsRelativePathFactory());
+            string root = Directory.CreateDirectory(Path.Combine(dir, "root")).FullName;
+            var dbInfo = new SqliteInfo(Path.Combine(dir, "Archives", "ws.db"));
+            var replica = (IClientLocalReplica)new LocalReplica(root, dbInfo).GetTransparentProxy();
+
+            using (var cancelled = new WindowsFileSystemWatcherWrapper(replica, 0.2))
+            {
+                Assert.True(cancelled.Initialize());
+                cancelled.PathsChanged += (o, e) => { foreach (var ev in EventConverter.Convert(e.Changes)) received.Add(ev); };
+                Assert.True(cancelled.Start());
+                cancelled.Cancel(new CancellationInfo("test", "service stops"));
+                File.WriteAllText(Path.Combine(root, "late.txt"), "x");
+                System.Threading.Thread.Sleep(1000);
+                Assert.True(cancelled.Flush());
+                Assert.True(cancelled.Stop());
+            }
+            Assert.Empty(received);
+
+            using (var next = new WindowsFileSystemWatcherWrapper(replica, 0.2))
+            {
+                Assert.True(next.Initialize());
+                next.PathsChanged += (o, e) => { foreach (var ev in EventConverter.Convert(e.Changes)) received.Add(ev); };
+                Assert.True(next.Start());
+                Expect(ReplicaEventType.Create, "late.txt");
+                Assert.True(next.Stop());
+            }
+        }
+}
 }
