@@ -165,6 +165,24 @@ namespace SoldeLor.Tests.Data
         }
 
         [Fact]
+        public void Queued_watcher_events_keep_their_utc_time_until_cleared()
+        {
+            var when = new DateTime(2026, 5, 6, 7, 8, 9, DateTimeKind.Utc);
+            using (var uow = new SoldeLor.Client.DB.ClientUnitOfWork(dbInfo))
+            {
+                uow.UnhandledFileSystemEvents.Add(new SoldeLor.Client.DB.UnhandledFileSystemEvent { Path = "w.txt", NodeType = "File", EventType = "New", RenameCandidate = "False", CreationTime = when });
+                uow.Complete();
+            }
+            using (var uow = new SoldeLor.Client.DB.ClientUnitOfWork(dbInfo))
+            {
+                var cleared = Assert.Single(uow.UnhandledFileSystemEvents.ClearUnhandledFileSystemEvents());
+                Assert.Equal(DateTimeKind.Utc, cleared.CreationTime.Kind);
+                Assert.Equal(when, cleared.CreationTime);
+                Assert.Equal(0, uow.UnhandledFileSystemEvents.Count());
+            }
+        }
+
+        [Fact]
         public void Normalizing_keeps_one_event_per_path_in_database_and_cache()
         {
             var events = OpenEvents();
