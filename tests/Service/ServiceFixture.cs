@@ -26,7 +26,7 @@ namespace SoldeLor.Tests.Service
         public string LockFile { get; }
         public string StorePath { get; }
         public ControllerServer Controller { get; }
-        public Process ServiceProcess { get; private set; }
+        public int ServicePid { get; private set; }
 
         /// <summary>
         /// The folder the service syncs for the workspace.
@@ -51,6 +51,7 @@ namespace SoldeLor.Tests.Service
             Controller.Start();
 
             StartService();
+            Sync.StartPersistantSync();
         }
 
         public void StartService()
@@ -66,8 +67,12 @@ namespace SoldeLor.Tests.Service
             start.EnvironmentVariables.Remove("XDG_CONFIG_HOME");
             Process.Start(start).WaitForExit();
 
-            ServiceProcess = Process.GetProcessById(int.Parse(WaitFor(() => File.Exists(LockFile) ? File.ReadAllText(LockFile).Trim() : null, 30)));
+            ServicePid = int.Parse(WaitFor(() => File.Exists(LockFile) ? File.ReadAllText(LockFile).Trim() : null, 30));
             WaitFor(() => PortOpen(8483) ? "open" : null, 30);
+
+            // The runtime (crypter, API) is set up 3 s after the start; the account logged on
+            // through the service is remembered, so persistent sync keeps running with it.
+            WaitFor(() => Auth.Logon(Email, Password) ? "on" : null, 60);
         }
 
         public static T Channel<T>(string name) =>
@@ -107,18 +112,39 @@ namespace SoldeLor.Tests.Service
         /// <summary>
         /// SIGTERM to the pid in the lock file, as the README says; true when the service ended.
         /// </summary>
-        public bool StopService()
+        public bool StopService() => Signal("TERM");
+
+        // mono-service runs detached, so the process is watched through /proc, not as a child
+        // (an ended one may linger as a zombie of this process).
+        private bool Alive()
         {
-            if (ServiceProcess == null || ServiceProcess.HasExited)
+            var stat = "/proc/" + ServicePid + "/stat";
+            if (ServicePid == 0 || !File.Exists(stat))
+                return false;
+            var text = File.ReadAllText(stat);
+            return text.Substring(text.LastIndexOf(')') + 2, 1) != "Z";
+        }
+
+        private bool Signal(string signal)
+        {
+            if (!Alive())
                 return true;
-            Process.Start("kill", "-TERM " + ServiceProcess.Id).WaitForExit();
-            return ServiceProcess.WaitForExit(30000);
+            Process.Start("kill", "-" + signal + " " + ServicePid).WaitForExit();
+            try
+            {
+                WaitFor(() => Alive() ? null : "ended", 30);
+                return true;
+            }
+            catch (TimeoutException)
+            {
+                return false;
+            }
         }
 
         public void Dispose()
         {
             if (!StopService())
-                ServiceProcess.Kill();
+                Signal("KILL");
             Controller.Dispose();
             try { Directory.Delete(Root, true); } catch (Exception) { }
         }

@@ -30,9 +30,15 @@ namespace SoldeLor.Tests.Service
         [Fact]
         public void LogonAnswersTrueForTheAccountAndFalseForAWrongPassword()
         {
-            // The runtime (crypter, API) is set up 3 s after the start.
-            Assert.False(bool.Parse(ServiceFixture.WaitFor(() => service.Auth.Logon(ServiceFixture.Email, "wrong").ToString(), 30)));
+            Assert.False(service.Auth.Logon(ServiceFixture.Email, "wrong"));
             Assert.True(service.Auth.Logon(ServiceFixture.Email, ServiceFixture.Password));
+        }
+
+        [Fact]
+        public void PersistentSyncOpensTheWorkspaceOfTheLoggedOnAccountAsItsFolder()
+        {
+            ServiceFixture.WaitFor(() => Directory.Exists(Path.Combine(service.WorkspaceFolder, ".Sync")) ? "opened" : null, 60);
+            Assert.True(service.Sync.IsPersistantsyncRunning());
         }
 
         [Fact]
