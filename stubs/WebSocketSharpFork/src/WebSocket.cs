@@ -5,6 +5,7 @@ extern alias served;
 using System;
 using WebSocketSharp.Bandwidth;
 using System.Threading;
+using System.Threading.Tasks;
 
 namespace WebSocketSharp
 {
@@ -24,6 +25,8 @@ namespace WebSocketSharp
         public static TimeSpan ActivityInterval = TimeSpan.FromSeconds(30);
 
         private long lastActivityTicks = DateTime.UtcNow.Ticks;
+        private readonly object sendGate = new object();
+        private Task sending = Task.FromResult(true);
 
         public new event EventHandler OnOpen;
         public new event EventHandler<MessageEventArgs> OnMessage;
@@ -54,14 +57,31 @@ namespace WebSocketSharp
         public new WebSocketState ReadyState => (WebSocketState)base.ReadyState;
 
         /// <summary>
-        /// Waits first when an upload limit is set and this frame would exceed it, so frames keep
-        /// their order.
+        /// Returns at once; the frames go out one after another in the order of the calls (the
+        /// served SendAsync may reorder them). With an upload limit set, a frame that would exceed
+        /// it waits for the next second.
         /// </summary>
         public new void SendAsync(byte[] data, Action<bool> completed)
         {
-            BandwidthAccounting.Sent(data.Length);
-            this.Touch();
-            base.SendAsync(data, completed);
+            lock (this.sendGate)
+            {
+                this.sending = this.sending.ContinueWith(_ =>
+                {
+                    bool sent = false;
+                    try
+                    {
+                        BandwidthAccounting.Sent(data.Length);
+                        this.Touch();
+                        base.Send(data);
+                        sent = this.ReadyState == WebSocketState.Open;
+                    }
+                    catch (Exception)
+                    {
+                    }
+
+                    completed?.Invoke(sent);
+                }, TaskScheduler.Default);
+            }
         }
 
         /// <summary>
