@@ -14,6 +14,8 @@ using Client.Logon;
 using DB.Client.Account.UnitOfWork;
 using DB.Client.UoW;
 using Encryption;
+using IO.filesystem.windows;
+using IO.filesystem.windows.Filters;
 using IO.filesystem.windows.Path;
 using Logging;
 using SoldeLor.Stubs.Controller;
@@ -169,6 +171,29 @@ namespace SoldeLor.Tests.Api
             var again = accounts.Logon(accounts.GetRememberMeLocalAccounts().Where(a => a.ID == id)).Single();
 
             Assert.NotEqual("", again.CryptKey);
+        }
+
+        /// <summary>
+        /// Job 10: the permissions reach the filesystem filter, read-only where the logged-on
+        /// account may only read.
+        /// </summary>
+        [Fact]
+        public void PermissionsReachTheFilesystemFilter()
+        {
+            var (id, email, workspace) = KnownAccount("secret");
+            var accounts = NewAccounts(out _);
+            accounts.Logon(accounts.GetRememberMeLocalAccounts().Where(a => a.ID == id)).ToList();
+            var ids = new ClientAccountIDProvider(accounts);
+            var folder = new WindowsPathFactory(System.IO.Path.Combine(System.IO.Path.GetTempPath(), workspace));
+            WindowsFilesystem.Initialize();
+            PermissionManager.Instance.CreatePermissionUpdaterIfNotExists(workspace, ids, 2)
+                .ActivateAccessFilter(folder, new WindowsFilesystem(), null);
+
+            var api = new ClientApi(Guid.NewGuid(), "1.0", OSPlatform.Linux, "soldelor");
+            PermissionManager.Instance.UpdatePermissions(workspace, ids, id, api.GetPermissions(accounts.GetAccountById(id).Token, email, workspace));
+
+            Assert.True(CallbackfilterWrapper.Instance.IsReadOnly(folder.CreateFromRelativePath("docs")));
+            Assert.False(CallbackfilterWrapper.Instance.IsReadOnly(folder.CreateFromRelativePath("")));
         }
     }
 }
