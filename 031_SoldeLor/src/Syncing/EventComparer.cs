@@ -78,8 +78,8 @@ namespace SoldeLor.Syncing
             IEnumerable<KeyValuePair<string, INodeInfo>> duplicateNodes = FindDuplicateNodesByPathKey(localNodesDict, remoteNodesDict);
 
             // Non-conflict nodes
-            List<INodeInfo> localSingle = localNodesDict.Except(duplicateNodes).Select(kvp => kvp.Value).ToList();
-            List<INodeInfo> remoteSingle = remoteNodesDict.Except(duplicateNodes).Select(kvp => kvp.Value).ToList();
+            List<INodeInfo> localSingle = localNodesDict.Where(kvp => !remoteNodesDict.ContainsKey(kvp.Key)).Select(kvp => kvp.Value).ToList();
+            List<INodeInfo> remoteSingle = remoteNodesDict.Where(kvp => !localNodesDict.ContainsKey(kvp.Key)).Select(kvp => kvp.Value).ToList();
             List<INodeInfo> nodesToKeep = new List<INodeInfo>();
 
 

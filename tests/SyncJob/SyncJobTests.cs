@@ -1,0 +1,186 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
+using Client.Problems.Sync;
+using Client.Problems.Sync.Solution;
+using Connection.Events;
+using Connection.Facotry;
+using Connection.Providers;
+using Connection.Workspace.Manager;
+using DB.Client.UoW;
+using DB.Client.UoW.Local;
+using Logging;
+using Logging.Targets;
+using Messaging;
+using Messaging.Client;
+using Messaging.Request;
+using SoldeLor.Client.DB;
+using SoldeLor.Client.Syncing;
+using SoldeLor.Client.Syncing.Syncing;
+using SoldeLor.Stubs.SyncServer;
+using SoldeLor.Syncing;
+using SoldeLor.Syncing.Service;
+using Xunit;
+using Requests = SoldeLor.Messaging.Messages.Request;
+
+namespace SoldeLor.Tests.Sync
+{
+    using Path = System.IO.Path;
+
+    /// <summary>
+    /// Service sync jobs for a workspace folder against the sync-server stand-in on 127.0.0.1,
+    /// over a real persistent connection.
+    /// </summary>
+    [Collection("WebSocketServer")]
+    public sealed class SyncJobTests : IDisposable
+    {
+        private const string Ws = "ws1";
+
+        private class Info : ClientInfoProvider
+        {
+            public override ClientInfo GetClientInfoSettings() => new ClientInfo("loc-A", "1.0", "Service", "test box", global::Messaging.Serialization.MessageSerializer.JsonFormat);
+        }
+
+        /// <summary>
+        /// The one persistent connection, as the service's connection manager hands it out.
+        /// </summary>
+        private class Connections : IWorkspaceConnectionManager
+        {
+            private readonly ISyncClient client;
+            public Connections(ISyncClient pClient) { client = pClient; }
+            public event EventHandler<ConnectedEventArgs> Conected { add { } remove { } }
+            public event EventHandler<DisconnectedEventArgs> Disconnected { add { } remove { } }
+            public Task<ISyncClient> ConnectWorkspace(string pWorkspaceName, IEnumerable<string> pPaths) => Task.FromResult(client);
+            public void DisconnectWorkspace(string pWorkspaceName) { }
+            public ISyncClient GetExistingConnectionForWorkspace(string pWorkspaceName) => client;
+            public void DisconnectAll() { }
+        }
+
+        private readonly string dir = Path.Combine(Path.GetTempPath(), "soldelor-syncjob-" + Guid.NewGuid().ToString("N"));
+        private readonly Dictionary<string, string> savedEnv = new Dictionary<string, string>();
+        private readonly SyncServerHost host;
+        private readonly ISyncClient client;
+        private readonly LocalReplicaFixture local;
+        private readonly ClientSyncProblems problems;
+        private readonly ClientSyncInfo info;
+        private int mostProblems;
+
+        public SyncJobTests()
+        {
+            // the service's roaming and local databases go to this test's folder
+            foreach (var name in new[] { "XDG_CONFIG_HOME", "XDG_DATA_HOME" })
+            {
+                savedEnv[name] = Environment.GetEnvironmentVariable(name);
+                Environment.SetEnvironmentVariable(name, Path.Combine(dir, name));
+            }
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(dir).FullName, "store.json"), "{\"Tokens\":[{\"Token\":\"tok-1\",\"Email\":\"ann@example.com\",\"ServerUserName\":\"ann\",\"Issued\":0}]}");
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            host = new SyncServerHost(Path.Combine(dir, "server"), Path.Combine(dir, "store.json"));
+            host.Start(port);
+
+            global::Utils.Singleton<SyncManager>.Instance.Initialize(new ClientSyncList());
+            new MessageProvider().Load(typeof(SoldeLor.Messaging.Messages.Action.Request.FileDataRequest).Assembly);
+            client = new ConnectionFactory(new Info(), null).Connect("127.0.0.1", port, false, 30, 10).Result;
+            client.MessageReceived += (c, m) => MessageHandler.Handle(c, m);
+            Assert.Equal(global::Messaging.Enum.ResponseCode.OK, client.Send(new Requests.Auth("ann", "tok-1")).Result.Status);
+
+            using (var roaming = new ClientRoamingUnitOfWork())
+            {
+                var workspace = roaming.Workspaces.CreateWorkspace(Guid.NewGuid(), Ws, "Workspace 1");
+                roaming.Complete();
+                using (var localDb = new ClientLocalUnitOfWork())
+                {
+                    localDb.Workspaces.Add(new global::DB.Client.Entity.Local.Workspace { ID = workspace.ID });
+                    localDb.Complete();
+                }
+            }
+
+            local = new LocalReplicaFixture(Ws);
+            // the vault indexes its folder when it opens
+            local.Replica.Indexer.Index();
+            DBInfoFactory.Init(Path.Combine(local.Dir, "Archives"));
+            var logs = LogManager.GetNamedLoggers(LogTargets.SyncLog(Ws), LogTargets.ProblemLog(Ws));
+            problems = new ClientSyncProblems(new ClientSyncProblemSolutionFactory(local.Replica, null, logs));
+            problems.RemainingSyncProblemsChanged += (o, count) => mostProblems = Math.Max(mostProblems, count);
+            info = new ClientSyncInfo(Ws, "Workspace 1", local.Replica, new ClientUnitOfWorkFactory(local.Replica.DbInfo), problems, logs);
+        }
+
+        private string Server(string relative) => Path.Combine(dir, "server", Ws, relative);
+
+        private void RunJob()
+        {
+            var job = new ServiceSyncJob(info, new Connections(client));
+            using (var finished = new ManualResetEventSlim())
+            {
+                job.Finished += (o, e) => finished.Set();
+                job.Start();
+                Assert.True(finished.Wait(TimeSpan.FromSeconds(120)), "sync job did not finish");
+            }
+        }
+
+        private static void Later() => Thread.Sleep(1100);
+
+        [Fact]
+        public void SyncJobsBringBothSidesTogether()
+        {
+            // first (full) sync: local files and folder go up, a server file comes down
+            local.Write("changed.txt", "v1");
+            local.Write("deleted.txt", "bye");
+            Directory.CreateDirectory(Server("")).ToString();
+            File.WriteAllText(Server("from-server.txt"), "hello from the server");
+            RunJob();
+            Assert.Equal("v1", File.ReadAllText(Server("changed.txt")));
+            Assert.Equal("hello from the server", File.ReadAllText(Path.Combine(local.Root, "from-server.txt")));
+
+            // local new, changed and deleted file and a new folder reach the server
+            Later();
+            local.Write("new.txt", "new");
+            File.WriteAllText(Path.Combine(local.Root, "changed.txt"), "v2, longer");
+            File.Delete(Path.Combine(local.Root, "deleted.txt"));
+            Directory.CreateDirectory(Path.Combine(local.Root, "folder"));
+            RunJob();
+            Assert.Equal("new", File.ReadAllText(Server("new.txt")));
+            Assert.Equal("v2, longer", File.ReadAllText(Server("changed.txt")));
+            Assert.False(File.Exists(Server("deleted.txt")));
+            Assert.True(Directory.Exists(Server("folder")));
+
+            // both sides change one file: the local side wins (ConflictHandler: neither side new)
+            Later();
+            File.WriteAllText(Server("changed.txt"), "server edit");
+            File.WriteAllText(Path.Combine(local.Root, "changed.txt"), "local edit");
+            RunJob();
+            Assert.Equal("local edit", File.ReadAllText(Server("changed.txt")));
+            Assert.Equal("local edit", File.ReadAllText(Path.Combine(local.Root, "changed.txt")));
+
+            // a path locked by another location fails, becomes a problem, and retry clears it
+            var expiry = DateTimeOffset.UtcNow.AddHours(1).ToUnixTimeSeconds();
+            File.WriteAllText(Path.Combine(dir, "server", "locks.json"), "[{\"WorkspaceName\":\"ws1\",\"Path\":\"locked.txt\",\"LocationID\":\"loc-B\",\"Expiry\":" + expiry + "}]");
+            local.Write("locked.txt", "wait");
+            RunJob();
+            Assert.Equal(1, mostProblems);
+            Assert.False(File.Exists(Server("locked.txt")));
+            File.WriteAllText(Path.Combine(dir, "server", "locks.json"), "[]");
+            RunJob();
+            Assert.Empty(problems.GetAll());
+            Assert.Equal("wait", File.ReadAllText(Server("locked.txt")));
+        }
+
+        public void Dispose()
+        {
+            client?.Close();
+            host?.Stop();
+            local?.Dispose();
+            foreach (var kv in savedEnv)
+                Environment.SetEnvironmentVariable(kv.Key, kv.Value);
+            try { Directory.Delete(dir, true); } catch (IOException) { }
+        }
+    }
+}
