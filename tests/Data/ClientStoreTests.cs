@@ -80,6 +80,15 @@ namespace SoldeLor.Tests.Data
         }
 
         [Fact]
+        public void A_fresh_roaming_file_answers_queries_on_its_tables()
+        {
+            using (var context = new global::DB.Client.Context.ClientRoamingContext(Roaming))
+            {
+                Assert.Empty(context.Settings.ToList());
+            }
+        }
+
+        [Fact]
         public void Local_settings_and_sync_status_survive_reopening()
         {
             var wsId = Guid.NewGuid().ToString();

@@ -36,6 +36,8 @@ namespace DB.Client.Context
 			// Writing calls v.Value, so a null date fails here rather than becoming an empty
 			// string; DateTime.MinValue is what maps to "".
 			dateTimeStringTxtConverter = new ValueConverter<DateTime?, string>(v => SafeDateTimeString(v.Value), v => SafeDateTime(v));
+			// The tables are created now that the converters exist, so DbSet queries find them.
+			EnsureSchema();
 		}
 		/// <summary>
 		/// Tries the exact US format first, then a culture-dependent parse; unreadable or empty

@@ -30,6 +30,8 @@ namespace DB.Client.Context.Local
 			// this machine can read them back; copying the database elsewhere leaves them
 			// unreadable.
 			encryptionConverter = new ValueConverter<string, string>(v => Crypter.encryptWithOSCredential(v), v => Crypter.decryptWithOSCredential(v));
+			// The tables are created now that the converters exist, so DbSet queries find them.
+			EnsureSchema();
 		}
 		public ClientLocalContext() : this(LocalSqliteInfo) { }
 
