@@ -42,7 +42,7 @@ namespace SoldeLor.Tests.Client
             {
                 Assert.IsType<WindowsFilesystemWatcher>(watcher);
             }
-            var fs = Assert.IsType<WindowsFilesystem>(Filesystem.Instance);
+            var fs = Assert.IsType<WindowsFilesystem>(global::IO.filesystem.Filesystem.Filesystem.Instance);
             Assert.IsType<WindowsLocalDiskSpaceMonitor>(global::Utils.Singleton<LocalDiskSpaceMonitorManager>.Instance.Monitor);
             Assert.IsType<WindowsLockedPathFactory>(LockManager.Instance.LockedPathFactory);
             Assert.Same(fs, LocalReplicaFactory.FileSystem);
