@@ -44,5 +44,27 @@ namespace SoldeLor.Tests.Sync
                 Assert.DoesNotContain(ws.Replica.GetNewEvents(), e => e.Path == "b.txt" && e.SyncType == nameof(SyncPathType.Local));
             }
         }
+
+        [Fact]
+        public void FullStateCompareListsEachPathOnce()
+        {
+            using (var ws = new LocalReplicaFixture())
+            {
+                FileNode Node(string path, long size) => new FileNode(ws.Replica.Root.Root, ws.Replica.PathFactory.CreateFromRelativePath(path)) { Size = size };
+                var entries = new RecursivePathEntries
+                {
+                    LocalEvents = new List<Event>(),
+                    RemoteEvents = new List<Event>(),
+                    LocalNodes = new List<IO.INodeInfo> { Node("same.txt", 1), Node("differs.txt", 1), Node("only-local.txt", 1) },
+                    RemoteNodes = new List<IO.INodeInfo> { Node("same.txt", 1), Node("differs.txt", 2), Node("only-remote.txt", 1) }
+                };
+
+                var infos = new EventComparer(null).Compare(entries);
+
+                Assert.Equal(new[] { "differs.txt", "only-local.txt", "only-remote.txt" }, infos.Select(i => i.EventInfo.Path).OrderBy(p => p));
+                Assert.True(infos.Single(i => i.EventInfo.Path == "differs.txt").IsConflict);
+                Assert.Equal(SyncPathType.Remote, infos.Single(i => i.EventInfo.Path == "only-remote.txt").EventInfo.SyncType);
+            }
+        }
     }
 }
