@@ -17,7 +17,7 @@ using SoldeLor.Tests.Sync;
 using Xunit;
 using Requests = SoldeLor.Messaging.Messages.Request;
 
-namespace SoldeLor.Tests.SyncServer
+namespace SoldeLor.Tests.RemoteReplica
 {
     using Path = System.IO.Path;
 
