@@ -109,8 +109,8 @@ namespace SoldeLor.Syncing
             ThrowWhenCancelled();
 
             if (eventFirst == null) return 1;
-            if (eventSecond == null || eventFirst.Event.IsHighPriority) return -1;
-            if (eventSecond.Event.IsHighPriority) return 1;
+            if (eventSecond == null || (eventFirst.Event.IsHighPriority && !eventSecond.Event.IsHighPriority)) return -1;
+            if (eventSecond.Event.IsHighPriority && !eventFirst.Event.IsHighPriority) return 1;
 
             var pathLength1 = eventFirst.Event.Path.Length;
             var pathLength2 = eventSecond.Event.Path.Length;
@@ -130,8 +130,8 @@ namespace SoldeLor.Syncing
                 return 1;
             }
 
-            // order[i, j] is -1 when i < j, so ranks sort ascending: Created, Changed, Moved,
-            // Deleted, then NotSet.
+            // order[i, j] is -1 when i < j, so ranks sort ascending: New (and checksum changes,
+            // handled as new), data/property updates, Moved, Deleted, then NotSet.
             var order = new int[5, 5] { {  0, -1, -1, -1, -1 },
                                         {  1,  0, -1, -1, -1 },
                                         {  1,  1,  0, -1, -1 },
@@ -139,7 +139,7 @@ namespace SoldeLor.Syncing
                                         {  1,  1,  1,  1,  0 } };
 
             var values = new Dictionary<DB.EventType, int>
-                { { DB.EventType.New, 0 }, { DB.EventType.DataUpdated, 1}, { DB.EventType.Moved, 2 }, { DB.EventType.Deleted, 3}, { DB.EventType.NotSet, 4 } };
+                { { DB.EventType.New, 0 }, { DB.EventType.ChecksumChanged, 0 }, { DB.EventType.DataUpdated, 1}, { DB.EventType.PropertiesUpdated, 1 }, { DB.EventType.Moved, 2 }, { DB.EventType.Deleted, 3}, { DB.EventType.NotSet, 4 } };
 
             // An event type that is not in the table sorts after any known type.
             if (!values.TryGetValue(t1, out int val1)) return 1;
