@@ -205,8 +205,7 @@ namespace SoldeLor.ClientEvent
             catch (Exception ex)
             {
                 log.Error("Could not add a range of events", ex);
-                // The original exception is logged but not passed on as the inner exception.
-                throw new EventSaveExceptions("Failed to add a range of events, these nodes cannot be synced");
+                throw new EventSaveExceptions("Failed to add a range of events, these nodes cannot be synced", ex);
             }
         }
         /// <summary>
@@ -248,7 +247,7 @@ namespace SoldeLor.ClientEvent
             catch (Exception ex)
             {
                 log.Error("Could not update a range of events");
-                throw new EventSaveExceptions("Failed to update a range of events, these nodes cannot be synced");
+                throw new EventSaveExceptions("Failed to update a range of events, these nodes cannot be synced", ex);
             }
         }
 
@@ -284,7 +283,7 @@ namespace SoldeLor.ClientEvent
             catch (Exception ex)
             {
                 log.Error("Could not remove a range of events");
-                throw new EventSaveExceptions("Failed to remove a range of events, these nodes cannot be synced");
+                throw new EventSaveExceptions("Failed to remove a range of events, these nodes cannot be synced", ex);
             }
         }
         /// <summary>

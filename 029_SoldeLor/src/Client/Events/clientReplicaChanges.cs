@@ -623,6 +623,7 @@ namespace SoldeLor.Client.Events
             {
                 clientReplicaEvents.Dispose();
                 ignoredEvents?.Dispose();
+                unhandledEvents?.Dispose();
             }
             base.Dispose(disposing);
         }
