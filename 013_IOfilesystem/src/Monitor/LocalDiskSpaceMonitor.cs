@@ -22,6 +22,7 @@ namespace IO.filesystem.Monitor
         #region Fields
 
         private Timer checkTimer;
+        private int changeCheckPending;
         protected List<DiskspaceMonitorObjects> diskMonitorObjects = new List<DiskspaceMonitorObjects>();
         private LocalDiskSpaceSettings settings;
         protected IFilesystemInfo filesystemInfo;
@@ -154,6 +155,7 @@ namespace IO.filesystem.Monitor
             // Runs on the thread pool, so the caller never waits on disk queries.
             Task.Run(() =>
             {
+                System.Threading.Interlocked.Exchange(ref changeCheckPending, 0);
                 // Stopped so that a timer tick cannot start another check while this one runs.
                 if (checkTimer.Enabled)
                 {
@@ -244,7 +246,12 @@ namespace IO.filesystem.Monitor
 
         private void OnReplicaWatcherFilesChanged(object sender, Watcher.FSChangeEventArgs e)
         {
-            Check();
+            // One pending check covers every change reported until it starts, so a burst of
+            // changes does not queue a check per change.
+            if (System.Threading.Interlocked.Exchange(ref changeCheckPending, 1) == 0)
+            {
+                Check();
+            }
         }
 
         public void UpdateSettings(LocalDiskSpaceSettings settings)
