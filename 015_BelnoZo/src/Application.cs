@@ -125,12 +125,15 @@ namespace BelnoZo
                 ConsoleManager.Show();
             }
 
-            // The shell database follows the client: written at start, emptied at exit.
+            // The shell database follows the client: written at start, emptied at exit; the menu
+            // actions left by the extensions are carried out meanwhile.
             var shellDB = new DBWriter();
             WorkspaceFactory.getInstance().GetAll().ForEach(shellDB.UpdateWorkspace);
+            var shellRequests = new ShellRequests(shellDB);
 
             GUIManager.run();
 
+            shellRequests.Dispose();
             shellDB.Cleanup();
         }
 

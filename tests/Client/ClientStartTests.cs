@@ -54,6 +54,24 @@ namespace SoldeLor.Tests.Client
             return menu.QueryContextMenu()?.Items.Cast<ToolStripItem>().Select(i => i.Name).ToArray();
         }
 
+        static void Click(string folder, string item)
+        {
+            var menu = new FolderContextMenu();
+            menu.Initialize(new[] { folder });
+            menu.QueryContextMenu().Items.Cast<ToolStripItem>().Single(i => i.Name == item).PerformClick();
+        }
+
+        static string[] UserIgnores() => new ClientIgnores("Team", new SystemIgnores()).GetUserIgnores().Select(i => i.Pattern).ToArray();
+
+        static bool WaitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 100 && !condition(); i++)
+            {
+                Thread.Sleep(100);
+            }
+            return condition();
+        }
+
         static Form MainWindow() => System.Windows.Forms.Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Name == "MainWindow" && f.Visible);
 
         [Fact]
@@ -87,6 +105,11 @@ namespace SoldeLor.Tests.Client
             Assert.Null(MenuFor(Path.Combine(dir, "Other", "docs")));
             Assert.Contains("AddIgnore", MenuFor(Path.Combine(mountPoint, "docs")));
             Assert.Contains("RemoveIgnore", MenuFor(Path.Combine(mountPoint, "private", "x")));
+            Click(Path.Combine(mountPoint, "docs"), "AddIgnore");
+            Assert.True(WaitFor(() => UserIgnores().Contains("docs")));
+            Click(Path.Combine(mountPoint, "private"), "RemoveIgnore");
+            Assert.True(WaitFor(() => !UserIgnores().Contains("private")));
+            Assert.Contains("RemoveIgnore", MenuFor(Path.Combine(mountPoint, "docs")));
 
             window.Invoke((Action)window.Close);
             Assert.True(client.Join(10000));

@@ -1,5 +1,8 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using BelnoZo.Branding;
 using BelnoZo.Business;
 using Client.Ignores;
 using Ignores;
@@ -17,8 +20,16 @@ namespace Client.Vault.Dashboard
             public IIgnores Ignores { get; set; }
         }
 
+        /// <summary>
+        /// The vaults keep their user ignores under the local application-data folder of the
+        /// brand unless a folder is set.
+        /// </summary>
         public static IEnumerable<IDashboardVault> GetAll()
         {
+            if (ClientIgnores.StoreDirectory == null)
+            {
+                ClientIgnores.StoreDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), BrandSettings.AppName, "Ignores");
+            }
             return WorkspaceFactory.getInstance().GetAll()
                 .Where(ws => !string.IsNullOrEmpty(LocalReplicaFactory.getInstance().getByWorkspace(ws).CurrentPath))
                 .Select(ws => new DashboardVault { Name = ws.Name, Ignores = new ClientIgnores(ws.Name, new SystemIgnores()) })
