@@ -173,6 +173,23 @@ namespace SoldeLor.Tests.Sync
             Assert.Equal("wait", File.ReadAllText(Server("locked.txt")));
         }
 
+        [Fact]
+        public void ChangedBigFilesTravelAsDeltas()
+        {
+            var content = new string('a', 100000) + "middle" + new string('b', 100000);
+            local.Write("big.txt", content);
+            RunJob();
+            Later();
+            File.WriteAllText(Path.Combine(local.Root, "big.txt"), content = content.Replace("middle", "local"));
+            RunJob();
+            Assert.Equal(content, File.ReadAllText(Server("big.txt")));
+            Later();
+            File.WriteAllText(Server("big.txt"), content = content.Replace("local", "server"));
+            Thread.Sleep(2000);
+            RunJob();
+            Assert.Equal(content, File.ReadAllText(Path.Combine(local.Root, "big.txt")));
+        }
+
         public void Dispose()
         {
             client?.Close();

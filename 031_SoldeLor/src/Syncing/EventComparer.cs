@@ -280,12 +280,16 @@ namespace SoldeLor.Syncing
                 {
                     conflictInfo.ResolveConflict();
                     conflictInfo.EventInfo.EventType = remoteEvent.GetEventType();
+                    conflictInfo.EventInfo.SyncType = remoteEvent.GetSyncType();
+                    conflictInfo.EventInfo.SyncDirection = remoteEvent.GetSyncDirection();
                     conflictToRemote.Add(conflictInfo);
                 }
                 else if (localEventExists)
                 {
                     conflictInfo.ResolveConflict();
                     conflictInfo.EventInfo.EventType = localEvent.GetEventType();
+                    conflictInfo.EventInfo.SyncType = localEvent.GetSyncType();
+                    conflictInfo.EventInfo.SyncDirection = localEvent.GetSyncDirection();
                     conflictToLocal.Add(conflictInfo);
                 }
             }
