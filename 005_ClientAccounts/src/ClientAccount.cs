@@ -250,7 +250,8 @@ namespace Client.Accounts
                     var info = uow.Accounts.Get(ID.ToString());
                     if (info != null)
                     {
-                        info.ClientCertificate = certificate;
+                        // Stored in the form the constructor reads: OS-encrypted base64 PFX.
+                        info.ClientCertificate = string.IsNullOrEmpty(certificate) ? certificate : Crypter.encryptWithOSCredential(certificate);
                         uow.Complete();
                     }
                     return true;

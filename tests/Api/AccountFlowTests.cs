@@ -195,5 +195,28 @@ namespace SoldeLor.Tests.Api
             Assert.True(CallbackfilterWrapper.Instance.IsReadOnly(folder.CreateFromRelativePath("docs")));
             Assert.False(CallbackfilterWrapper.Instance.IsReadOnly(folder.CreateFromRelativePath("")));
         }
+
+        /// <summary>
+        /// A password changed elsewhere: the saved one no longer logs on, so the account ends
+        /// logged off, its saved password is cleared and the notice's certificate is kept in the
+        /// form a later logon opens.
+        /// </summary>
+        [Fact]
+        public void APasswordChangedElsewhereLogsTheAccountOff()
+        {
+            var (id, email, _) = KnownAccount("secret");
+            var accounts = NewAccounts(out var poller);
+            accounts.Logon(accounts.GetRememberMeLocalAccounts().Where(a => a.ID == id)).ToList();
+
+            controller.Change(s => Program.AddAccount(s, email, "changed", null));
+            poller.Initialize(new LoggedOnAccounts(accounts)).Poll();
+
+            Assert.False(accounts.GetAccountById(id).IsLoggedOn);
+            using (var uow = new ClientLocalAccountUnitOfWork())
+                Assert.Equal("", uow.Accounts.Get(id.ToString()).PwdEnc);
+            using (var uow = new ClientRoamingAccountUnitOfWork())
+                Assert.Equal(controller.Change(s => s.FindAccount(email).SSLTunnelCert),
+                             Crypter.decryptWithOSCredential(uow.Accounts.Get(id.ToString()).ClientCertificate));
+        }
     }
 }
