@@ -39,20 +39,27 @@ namespace SoldeLor.Tests.Protocol
             };
         }
 
-        private readonly SyncServer server;
-        private readonly int port;
+        private readonly List<SyncServer> servers = new List<SyncServer>();
         private readonly List<IRequestMessage> received = new List<IRequestMessage>();
 
         public ConnectionManagerTests()
         {
             SSLTcpLib.ConnectionFactory.SetConnection<ConnectionProvider>();
+        }
+
+        private static int FreePort()
+        {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
-            this.port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
+            return port;
+        }
 
-            this.server = new SyncServer(SSLTcpLib.ConnectionFactory.GetServer());
-            this.server.RequestReceived += (client, request) =>
+        private SyncServer StartServer(int port)
+        {
+            var server = new SyncServer(SSLTcpLib.ConnectionFactory.GetServer());
+            server.RequestReceived += (client, request) =>
             {
                 lock (this.received)
                 {
@@ -62,7 +69,23 @@ namespace SoldeLor.Tests.Protocol
                 ResponseCode status = request is Requests.Auth auth && auth.Token != "good" ? ResponseCode.NoAccess : ResponseCode.OK;
                 client.Reply(new ResponseMessage(request.TaskID, status));
             };
-            this.server.Start(IPAddress.Loopback, this.port, 300);
+            server.Start(IPAddress.Loopback, port, 300);
+            this.servers.Add(server);
+            return server;
+        }
+
+        private static IWorkspaceConnectionManager Manager(int port)
+        {
+            IUnityContainer container = new WorkspaceConnectionManagerContainer()
+                .GetContainer(new UnityContainer(), new ClientInfo("loc-1", "1.0", "Service", "box", "Json"));
+            container.RegisterInstance<AuthInfoProvider>(new Accounts());
+            PersistentConnectionSettings settings = container.Resolve<PersistentConnectionSettings>();
+            settings.HostName = "127.0.0.1";
+            settings.Port = port;
+            settings.Secure = false;
+            settings.ReconnectSeconds = 1;
+            settings.TimeoutInSeconds = 5;
+            return container.Resolve<IWorkspaceConnectionManager>();
         }
 
         private List<T> Received<T>()
@@ -76,16 +99,9 @@ namespace SoldeLor.Tests.Protocol
         [Fact]
         public async Task TheWorkspaceConnectionAuthenticatesSubscribesAndComesBackAfterADrop()
         {
-            IUnityContainer container = new WorkspaceConnectionManagerContainer()
-                .GetContainer(new UnityContainer(), new ClientInfo("loc-1", "1.0", "Service", "box", "Json"));
-            container.RegisterInstance<AuthInfoProvider>(new Accounts());
-            PersistentConnectionSettings settings = container.Resolve<PersistentConnectionSettings>();
-            settings.HostName = "127.0.0.1";
-            settings.Port = this.port;
-            settings.Secure = false;
-            settings.ReconnectSeconds = 1;
-
-            IWorkspaceConnectionManager manager = container.Resolve<IWorkspaceConnectionManager>();
+            int port = FreePort();
+            SyncServer server = this.StartServer(port);
+            IWorkspaceConnectionManager manager = Manager(port);
             var connections = new List<ISyncClient>();
             var dropped = new TaskCompletionSource<bool>();
             var reconnected = new TaskCompletionSource<bool>();
@@ -99,9 +115,9 @@ namespace SoldeLor.Tests.Protocol
             // Accounts without a token are not sent.
             Assert.Equal(new[] { "ann", "bob" }, this.Received<Requests.Auth>().Select(a => a.AccountName));
             Assert.Equal(new[] { "", "docs" }, this.Received<Subscribe.WorkspaceUpdated>().Select(w => w.Path));
-            Assert.Equal("loc-1", this.server.Clients.Single().ClientInfo.LocationID);
+            Assert.Equal("loc-1", server.Clients.Single().ClientInfo.LocationID);
 
-            foreach (ISyncClient session in this.server.Clients)
+            foreach (ISyncClient session in server.Clients)
             {
                 session.Close();
             }
@@ -118,9 +134,32 @@ namespace SoldeLor.Tests.Protocol
             manager.DisconnectAll();
         }
 
+        [Fact]
+        public async Task AWorkspaceWhoseServerIsDownConnectsWhenTheServerComes()
+        {
+            int port = FreePort();
+            IWorkspaceConnectionManager manager = Manager(port);
+            var connected = new TaskCompletionSource<bool>();
+            manager.Conected += (s, e) => connected.TrySetResult(true);
+
+            await Assert.ThrowsAsync<SoldeLor.Messaging.ClientDisconnectedException>(() => manager.ConnectWorkspace("ws", new[] { "" }));
+            Assert.Throws<ConnectionNotFoundProviderException>(() => manager.GetExistingConnectionForWorkspace("ws"));
+
+            this.StartServer(port);
+            Assert.True(await Task.WhenAny(connected.Task, Task.Delay(10000)) == connected.Task, "no connection once the server is up");
+            for (int i = 0; i < 50 && this.Received<Subscribe.WorkspaceUpdated>().Count < 1; i++)
+            {
+                await Task.Delay(100);
+            }
+
+            Assert.Single(this.Received<Subscribe.WorkspaceUpdated>());
+            Assert.NotNull(manager.GetExistingConnectionForWorkspace("ws"));
+            manager.DisconnectAll();
+        }
+
         public void Dispose()
         {
-            this.server.Stop();
+            this.servers.ForEach(s => s.Stop());
         }
     }
 }

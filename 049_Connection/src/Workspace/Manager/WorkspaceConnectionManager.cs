@@ -89,7 +89,19 @@ namespace Connection.Workspace.Manager
             this.workspaces[pWorkspaceName] = workspace;
             this.closing = false;
 
-            ISyncClient client = await this.EnsureConnected().ConfigureAwait(false);
+            ISyncClient client;
+            try
+            {
+                client = await this.EnsureConnected().ConfigureAwait(false);
+            }
+            catch (Exception)
+            {
+                // The server may come later: the workspace stays registered and is subscribed
+                // when a retry connects.
+                this.ScheduleReconnect();
+                throw;
+            }
+
             workspace.Subscribed = await Task.Run(() => subscriber.Subscribe(client)).ConfigureAwait(false);
             if (!workspace.Subscribed)
             {
@@ -176,10 +188,18 @@ namespace Connection.Workspace.Manager
 
             this.Disconnected?.Invoke(this, new DisconnectedEventArgs(pClient));
 
-            if (!this.closing && this.settings.ReconnectSeconds > 0 && !this.workspaces.IsEmpty)
+            this.ScheduleReconnect();
+        }
+
+        private void ScheduleReconnect()
+        {
+            lock (this.workspaces)
             {
-                this.reconnectTimer?.Dispose();
-                this.reconnectTimer = new Timer(_ => this.Reconnect(), null, TimeSpan.FromSeconds(this.settings.ReconnectSeconds), Timeout.InfiniteTimeSpan);
+                if (!this.closing && this.settings.ReconnectSeconds > 0 && !this.workspaces.IsEmpty)
+                {
+                    this.reconnectTimer?.Dispose();
+                    this.reconnectTimer = new Timer(_ => this.Reconnect(), null, TimeSpan.FromSeconds(this.settings.ReconnectSeconds), Timeout.InfiniteTimeSpan);
+                }
             }
         }
 
@@ -205,11 +225,7 @@ namespace Connection.Workspace.Manager
             catch (Exception ex)
             {
                 log.Warn("Reconnecting to " + this.settings.HostName + " failed; next try in " + this.settings.ReconnectSeconds + " s", ex);
-                if (!this.closing)
-                {
-                    this.reconnectTimer?.Dispose();
-                    this.reconnectTimer = new Timer(_ => this.Reconnect(), null, TimeSpan.FromSeconds(this.settings.ReconnectSeconds), Timeout.InfiniteTimeSpan);
-                }
+                this.ScheduleReconnect();
             }
         }
 
