@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -114,6 +115,32 @@ namespace SoldeLor.Tests.Client
             window.Invoke((Action)window.Close);
             Assert.True(client.Join(10000));
             Assert.Null(MenuFor(Path.Combine(mountPoint, "docs")));
+        }
+
+        [Fact]
+        public void PathStatusesTheClientWritesDecideTheResolveItem()
+        {
+            var mountPoint = Path.Combine(dir, "Sync");
+            using (var uow = new ClientRoamingWorkspaceUnitOfWork())
+            {
+                var ws = uow.Workspaces.CreateWorkspace(Guid.NewGuid(), "Team", "Team");
+                ws.LocalReplicaID = uow.LocalReplicas.CreateReplica(5, (int)VirtualDriveType.Directory).ID;
+                uow.Complete();
+                using (var local = new ClientLocalUnitOfWork())
+                {
+                    local.LocalReplicas.Add(new global::DB.Client.Entity.Local.LocalReplica { ID = ws.LocalReplicaID, PreferredPath = mountPoint, VirtualDriveType = (int)VirtualDriveType.Directory });
+                    local.Complete();
+                }
+            }
+            var writer = new global::Shell.DBWriter();
+            var team = BelnoZo.Business.WorkspaceFactory.getInstance().GetObject("Team");
+            writer.UpdateWorkspace(team);
+
+            writer.SetPathStatus(team, new Dictionary<string, global::Shell.Overlay.Overlay> { { "docs", global::Shell.Overlay.Overlay.Error } });
+            Assert.Contains("Resolve", MenuFor(Path.Combine(mountPoint, "docs")));
+            writer.SetPathStatus(team, new Dictionary<string, global::Shell.Overlay.Overlay> { { "docs", global::Shell.Overlay.Overlay.InSync } });
+            Assert.DoesNotContain("Resolve", MenuFor(Path.Combine(mountPoint, "docs")));
+            writer.Cleanup();
         }
     }
 }
