@@ -71,7 +71,10 @@ namespace SoldeLor.Stubs.Controller
                 string body;
                 using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
                     body = reader.ReadToEnd();
-                reply = Handle(HttpUtility.ParseQueryString(body));
+                var form = HttpUtility.ParseQueryString(body);
+                if (form["Task"] == null)
+                    Console.WriteLine($"{DateTime.Now:HH:mm:ss} {context.Request.HttpMethod} {context.Request.Url} without a Task");
+                reply = Handle(form);
             }
             catch (Exception ex)
             {
