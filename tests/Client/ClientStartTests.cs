@@ -16,7 +16,8 @@ using Xunit;
 namespace SoldeLor.Tests.Client
 {
     /// <summary>
-    /// Points the application-data folders at a temporary profile, so it runs alone.
+    /// Tests that point the application-data folders at a temporary profile or run the main
+    /// window; they run alone.
     /// </summary>
     [CollectionDefinition("ClientProfile", DisableParallelization = true)]
     public class ClientProfileCollection

@@ -8,6 +8,7 @@ using Xunit;
 
 namespace SoldeLor.Tests.Client
 {
+    [Collection("ClientProfile")]
     public class GUIManagerTests
     {
         [Fact]
