@@ -39,7 +39,7 @@ namespace SoldeLor.Tests.Protocol
             };
         }
 
-        private readonly List<SyncServer> servers = new List<SyncServer>();
+        private readonly List<global::Messaging.Server.SyncServer> servers = new List<global::Messaging.Server.SyncServer>();
         private readonly List<IRequestMessage> received = new List<IRequestMessage>();
 
         public ConnectionManagerTests()
@@ -56,9 +56,9 @@ namespace SoldeLor.Tests.Protocol
             return port;
         }
 
-        private SyncServer StartServer(int port)
+        private global::Messaging.Server.SyncServer StartServer(int port)
         {
-            var server = new SyncServer(SSLTcpLib.ConnectionFactory.GetServer());
+            var server = new global::Messaging.Server.SyncServer(SSLTcpLib.ConnectionFactory.GetServer());
             server.RequestReceived += (client, request) =>
             {
                 lock (this.received)
@@ -100,7 +100,7 @@ namespace SoldeLor.Tests.Protocol
         public async Task TheWorkspaceConnectionAuthenticatesSubscribesAndComesBackAfterADrop()
         {
             int port = FreePort();
-            SyncServer server = this.StartServer(port);
+            global::Messaging.Server.SyncServer server = this.StartServer(port);
             IWorkspaceConnectionManager manager = Manager(port);
             var connections = new List<ISyncClient>();
             var dropped = new TaskCompletionSource<bool>();

@@ -36,7 +36,7 @@ namespace SoldeLor.Tests.Protocol
 
         private const string MessageSerializerFormat = global::Messaging.Serialization.MessageSerializer.JsonFormat;
 
-        private readonly SyncServer server;
+        private readonly global::Messaging.Server.SyncServer server;
         private readonly int port;
         private readonly List<IRequestMessage> received = new List<IRequestMessage>();
 
@@ -48,7 +48,7 @@ namespace SoldeLor.Tests.Protocol
             this.port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
 
-            this.server = new SyncServer(SSLTcpLib.ConnectionFactory.GetServer());
+            this.server = new global::Messaging.Server.SyncServer(SSLTcpLib.ConnectionFactory.GetServer());
             this.server.RequestReceived += (client, request) =>
             {
                 lock (this.received)
