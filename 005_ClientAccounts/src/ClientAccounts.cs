@@ -320,14 +320,17 @@ namespace Client.Accounts
 
         /// <summary>
         /// The parameter hides the accounts field. It is built lazily, like the other overloads.
+        /// The data key is passed in its stored (encrypted) form, as the ClientAccount
+        /// constructor expects; the one in memory is decrypted, or "" when none was derived.
         /// </summary>
         public virtual IEnumerable<IClientAccount> Logon(IEnumerable<IClientAccount> accounts)
         {
+            var storedKeys = GetLocalAccounts().ToDictionary(l => l.ID, l => l.CryptKey);
             var acciuntProviders = accounts.Select(a => new AccountProvider(a.ID,
                                                                 a.Email,
                                                                 a.EncryptedPassword,
                                                                 a.ServerUserName,
-                                                                a.CryptKey,
+                                                                storedKeys.TryGetValue(a.ID, out string key) ? key : "",
                                                                 a.EncryptedClientCertificate));
             var loggedOnAccounts = logoncontroller.LogonAccounts(acciuntProviders);
 

@@ -171,6 +171,8 @@ namespace SoldeLor.Tests.Api
             var again = accounts.Logon(accounts.GetRememberMeLocalAccounts().Where(a => a.ID == id)).Single();
 
             Assert.NotEqual("", again.CryptKey);
+            // A later logon of the accounts in memory keeps that key.
+            Assert.Equal(again.CryptKey, accounts.Logon().Single().CryptKey);
         }
 
         /// <summary>
