@@ -181,9 +181,9 @@ namespace SoldeLor.Client.Syncing
             var remoteEvents = remoteEventsTask.Result;
 
             // Runs after the defaults are applied in GetLocalEvents, so an event with an empty
-            // mode counts as Ignore and is kept in LocalEvents.
+            // mode counts as Ignore and is kept in LocalEvents, as is one with mode None.
             var recursiveEvents = localEvents.Where(e =>
-                e.GetRecursiveMode() != RecursiveMode.Ignore && e.GetNodeType() == NodeType.Directory).ToList();
+                e.GetRecursiveMode() != RecursiveMode.Ignore && e.GetRecursiveMode() != RecursiveMode.None && e.GetNodeType() == NodeType.Directory).ToList();
 
             var recursivePaths = recursiveEvents.Select(e =>
             {
