@@ -88,6 +88,7 @@ namespace SoldeLor.Stubs.SyncServer
         /// </summary>
         private void RescanAll()
         {
+            ApplyMoves();
             foreach (var workspace in workspaces.Values)
             {
                 List<string> changed;
@@ -109,6 +110,35 @@ namespace SoldeLor.Stubs.SyncServer
                     Announce(l.WorkspaceName, WorkspaceUpdatedType.Lock, l.Path, l.LocationID);
                 foreach (var l in before.Where(b => !after.Any(a => a.WorkspaceName == b.WorkspaceName && a.Path == b.Path)))
                     Announce(l.WorkspaceName, WorkspaceUpdatedType.UnLock, l.Path, l.LocationID);
+            }
+        }
+
+        /// <summary>
+        /// Moves the storage API (Mv) took on the controller stand-in are carried out in the
+        /// workspace folders, once each; the rescan then queues them as delete + new for every
+        /// location.
+        /// </summary>
+        private void ApplyMoves()
+        {
+            if (!File.Exists(controllerStore))
+                return;
+            var moves = JsonConvert.DeserializeObject<Newtonsoft.Json.Linq.JObject>(File.ReadAllText(controllerStore))["Moves"] as Newtonsoft.Json.Linq.JArray;
+            string appliedFile = Path.Combine(root, ".state", "moves.applied");
+            int applied = File.Exists(appliedFile) ? int.Parse(File.ReadAllText(appliedFile)) : 0;
+            for (; moves != null && applied < moves.Count; applied++)
+            {
+                var ws = Workspace((string)moves[applied]["FileserverName"]);
+                lock (ws.SyncRoot)
+                {
+                    string from = ws.FullPath((string)moves[applied]["OldPath"]);
+                    string to = ws.FullPath((string)moves[applied]["NewPath"]);
+                    if (File.Exists(from))
+                        File.Move(from, to);
+                    else if (Directory.Exists(from))
+                        Directory.Move(from, to);
+                }
+                Directory.CreateDirectory(Path.GetDirectoryName(appliedFile));
+                File.WriteAllText(appliedFile, (applied + 1).ToString());
             }
         }
 
