@@ -76,6 +76,8 @@ namespace Service.Runtime.Business
         private readonly object syncRoot = new object();
         private CancellationTokenSource cancelSource;
         AutoResetEvent waitHandle;
+        private Task startTask;
+        private static readonly TimeSpan StartWaitOnStop = TimeSpan.FromSeconds(60);
 
         #endregion Fields
 
@@ -94,13 +96,17 @@ namespace Service.Runtime.Business
 
         public void Run()
         {
-            // A second Run while running returns at once instead of starting another controller.
-            if (IsRunning)
+            // A second Run while running returns at once instead of starting another controller;
+            // the check and the set are one step, so two callers cannot both start.
+            lock (syncRoot)
             {
-                return;
-            }
+                if (IsRunning)
+                {
+                    return;
+                }
 
-            IsRunning = true;
+                IsRunning = true;
+            }
 
             try
             {
@@ -113,7 +119,8 @@ namespace Service.Runtime.Business
 
                 // Wait wraps failures in AggregateException. Only ExitException inners raise Exit
                 // here; other inners are swallowed and IsRunning stays true.
-                StartAsync().Wait();
+                startTask = StartAsync();
+                startTask.Wait();
                 // Blocks until Stop sets the handle; if Stop already nulled it, returns at once.
                 InternalRun();
             }
@@ -172,6 +179,9 @@ namespace Service.Runtime.Business
                 // Cancels the token given to the controller before stopping it, so token checks
                 // fail early during shutdown.
                 cancelSource?.Cancel();
+                // A start still under way ends first (it stops at its next cancellation check),
+                // so nothing it opens is left running after the stop.
+                ((IAsyncResult)startTask)?.AsyncWaitHandle.WaitOne(StartWaitOnStop);
                 controller?.Stop();
                 controller?.Dispose();
                 controller = null;

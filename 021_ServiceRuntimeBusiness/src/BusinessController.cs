@@ -116,16 +116,18 @@ namespace Service.Runtime.Business
         /// <summary>
         /// Steps run in order: objects must be loaded before logon, and logon must finish before
         /// the logged-on check can decide on exit. The exit check does not stop the remaining
-        /// steps.
+        /// steps; a cancellation (stop) does, between steps.
         /// </summary>
         public async Task StartAsync(CancellationToken token)
         {
             SetToken(token);
             applicationLog.Info("Start service async");
             LoadObjectsFromDataBase();
+            ThrowWhenCancelled();
             LogonAllRememberMeAccounts();
             InvokeExitIfNoAccountIsLoggedOn();
             OpenConnection();
+            ThrowWhenCancelled();
             StartMessagePoller();
             await RunSynchronizer();
         }
@@ -256,6 +258,7 @@ namespace Service.Runtime.Business
                 // .Result blocks this thread until the list is ready; an inner failure arrives
                 // wrapped in AggregateException and is rethrown below as StartException.
                 IEnumerable<IServiceWorkspace<IServiceVault>> workspaceList = workspaces.RetrieveAllLoggedOnServerWorkspaces().Result;
+                ThrowWhenCancelled();
                 // An empty list raises Exit but still goes on to open workspaces and poll.
                 if (workspaceList.Count() == 0)
                 {

@@ -26,6 +26,12 @@ namespace SoldeLor.Tests.Service
         public string LockFile { get; }
         public string StorePath { get; }
         public ControllerServer Controller { get; }
+        public Process SyncServer { get; }
+
+        /// <summary>
+        /// The workspace's folder on the sync server stand-in.
+        /// </summary>
+        public string ServerFolder => Path.Combine(Root, "server", Workspace);
         public int ServicePid { get; private set; }
 
         /// <summary>
@@ -50,17 +56,28 @@ namespace SoldeLor.Tests.Service
             Controller = new ControllerServer(StorePath);
             Controller.Start();
 
+            // A file on the server before the first open: the first sync is a full one.
+            Directory.CreateDirectory(ServerFolder);
+            File.WriteAllText(Path.Combine(ServerFolder, "before.txt"), "there before");
+            SyncServer = Process.Start(new ProcessStartInfo("mono", $"{Path.Combine(Bin, "SoldeLor.SyncServer.exe")} port=8481 root={Path.Combine(Root, "server")} store={StorePath}")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true
+            });
+            WaitFor(() => PortOpen(8481) ? "open" : null, 30);
+
             StartService();
             Sync.StartPersistantSync();
         }
 
+        private static string Bin => Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "bin"));
+
         public void StartService()
         {
-            var bin = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "bin"));
-            var start = new ProcessStartInfo("mono-service", $"-l:{LockFile} -d:{bin} Service.windows.exe")
+            var start = new ProcessStartInfo("mono-service", $"-l:{LockFile} -d:{Bin} Service.windows.exe")
             {
                 UseShellExecute = false,
-                WorkingDirectory = bin
+                WorkingDirectory = Bin
             };
             start.EnvironmentVariables["HOME"] = Home;
             start.EnvironmentVariables.Remove("XDG_DATA_HOME");
@@ -146,6 +163,8 @@ namespace SoldeLor.Tests.Service
             if (!StopService())
                 Signal("KILL");
             Controller.Dispose();
+            if (!SyncServer.HasExited)
+                SyncServer.Kill();
             try { Directory.Delete(Root, true); } catch (Exception) { }
         }
     }

@@ -21,10 +21,17 @@ namespace SoldeLor.Tests.Service
         {
             service.Sync.IsPersistantsyncRunning();
 
-            Assert.True(service.StopService());
-            Assert.Throws<System.ServiceModel.EndpointNotFoundException>(() => service.Sync.IsPersistantsyncRunning());
-            service.StartService();
-            service.Sync.IsPersistantsyncRunning();
+            try
+            {
+                Assert.True(service.StopService());
+                Assert.Throws<System.ServiceModel.EndpointNotFoundException>(() => service.Sync.IsPersistantsyncRunning());
+            }
+            finally
+            {
+                service.StopService();
+                service.StartService();
+            }
+            Assert.True(service.Sync.IsPersistantsyncRunning());
         }
 
         [Fact]
@@ -39,6 +46,37 @@ namespace SoldeLor.Tests.Service
         {
             ServiceFixture.WaitFor(() => Directory.Exists(Path.Combine(service.WorkspaceFolder, ".Sync")) ? "opened" : null, 60);
             Assert.True(service.Sync.IsPersistantsyncRunning());
+        }
+
+        [Fact]
+        public void TheFirstOpenBringsDownWhatTheServerHasAlready()
+        {
+            Assert.Equal("there before", ServiceFixture.WaitFor(() => File.ReadAllText(Path.Combine(service.WorkspaceFolder, "before.txt")), 60));
+        }
+
+        [Fact]
+        public void AFileDroppedIntoTheFolderReachesTheServerAndItsDeletionToo()
+        {
+            var local = Path.Combine(service.WorkspaceFolder, "up.txt");
+            var remote = Path.Combine(service.ServerFolder, "up.txt");
+            ServiceFixture.WaitFor(() => Directory.Exists(service.WorkspaceFolder) ? "opened" : null, 60);
+            File.WriteAllText(local, "from the folder");
+
+            Assert.Equal("from the folder", ServiceFixture.WaitFor(() => File.ReadAllText(remote), 60));
+            File.Delete(local);
+            ServiceFixture.WaitFor(() => File.Exists(remote) ? null : "deleted", 60);
+        }
+
+        [Fact]
+        public void AFileOnTheServerComesDownToTheFolderAndItsDeletionToo()
+        {
+            var local = Path.Combine(service.WorkspaceFolder, "down.txt");
+            var remote = Path.Combine(service.ServerFolder, "down.txt");
+            File.WriteAllText(remote, "from the server");
+
+            Assert.Equal("from the server", ServiceFixture.WaitFor(() => File.ReadAllText(local), 60));
+            File.Delete(remote);
+            ServiceFixture.WaitFor(() => File.Exists(local) ? null : "deleted", 60);
         }
 
         [Fact]
