@@ -72,11 +72,15 @@ namespace Client.Ignores
 
     /// <summary>
     /// The ignores of one workspace: the system ignores and the user's. User ignores that are to
-    /// be saved are kept in a file per workspace when a folder for it is set.
+    /// be saved are kept in a file per workspace.
     /// </summary>
     public class ClientIgnores : IIgnores
     {
-        public static string StoreDirectory { get; set; }
+        /// <summary>
+        /// Folder of the saved user ignores; the application's local data folder unless set.
+        /// </summary>
+        public static string StoreDirectory { get; set; } =
+            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), BelnoZo.Branding.BrandSettings.AppName, "Ignores");
 
         private readonly string workspaceName;
         private readonly SystemIgnores systemIgnores;
