@@ -98,6 +98,8 @@ namespace SoldeLor.ClientReplica
         {
             try
             {
+                // One write at a time: handlers run in parallel.
+                lock (info)
                 using (var uow = new ClientUnitOfWork(info))
                 {
                     action(uow);
