@@ -8,6 +8,7 @@ using IO.Path;
 using Logging;
 using Logging.Targets;
 using SoldeLor.Archive;
+using SoldeLor.Client.DB;
 using SoldeLor.DB;
 using SoldeLor.DB.Indexing;
 using SoldeLor.Event;
@@ -166,31 +167,42 @@ namespace SoldeLor.Client.Indexing
     }
 
     /// <summary>
-    /// Paths to index again, kept until the next full index.
+    /// Paths to index again, kept in the workspace database (PathsToIndex) until the next full
+    /// index.
     /// </summary>
     public class PathsToIndex : IPathsToIndex
     {
-        private readonly List<string> paths = new List<string>();
+        private readonly ISqlLiteInfo info;
 
-        public PathsToIndex(ISqlLiteInfo pInfo) { }
+        public PathsToIndex(ISqlLiteInfo pInfo)
+        {
+            info = pInfo;
+        }
 
         public void Add(IPath pPath)
         {
-            lock (paths)
-                if (!paths.Contains(pPath.Relative))
-                    paths.Add(pPath.Relative);
+            lock (info)
+            using (var uow = new ClientUnitOfWork(info))
+            {
+                uow.PathsToIndex.Create(new IndexPath(pPath));
+                uow.Complete();
+            }
         }
 
         public List<string> GetAll()
         {
-            lock (paths)
-                return paths.ToList();
+            using (var uow = new ClientUnitOfWork(info))
+                return uow.PathsToIndex.GetAll().Select(p => p.Path).Distinct().ToList();
         }
 
         public void Clear()
         {
-            lock (paths)
-                paths.Clear();
+            lock (info)
+            using (var uow = new ClientUnitOfWork(info))
+            {
+                uow.PathsToIndex.ClearIndexPaths();
+                uow.Complete();
+            }
         }
     }
 }
