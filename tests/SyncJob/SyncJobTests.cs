@@ -39,7 +39,7 @@ namespace SoldeLor.Tests.Sync
     [Collection("WebSocketServer")]
     public sealed class SyncJobTests : IDisposable
     {
-        private const string Ws = "ws1";
+        private readonly string Ws = "ws-" + Guid.NewGuid().ToString("N").Substring(0, 8);
 
         private class Info : ClientInfoProvider
         {
@@ -62,7 +62,6 @@ namespace SoldeLor.Tests.Sync
         }
 
         private readonly string dir = Path.Combine(Path.GetTempPath(), "soldelor-syncjob-" + Guid.NewGuid().ToString("N"));
-        private readonly Dictionary<string, string> savedEnv = new Dictionary<string, string>();
         private readonly SyncServerHost host;
         private readonly ISyncClient client;
         private readonly LocalReplicaFixture local;
@@ -72,12 +71,6 @@ namespace SoldeLor.Tests.Sync
 
         public SyncJobTests()
         {
-            // the service's roaming and local databases go to this test's folder
-            foreach (var name in new[] { "XDG_CONFIG_HOME", "XDG_DATA_HOME" })
-            {
-                savedEnv[name] = Environment.GetEnvironmentVariable(name);
-                Environment.SetEnvironmentVariable(name, Path.Combine(dir, name));
-            }
             File.WriteAllText(Path.Combine(Directory.CreateDirectory(dir).FullName, "store.json"), "{\"Tokens\":[{\"Token\":\"tok-1\",\"Email\":\"ann@example.com\",\"ServerUserName\":\"ann\",\"Issued\":0}]}");
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -92,6 +85,8 @@ namespace SoldeLor.Tests.Sync
             client.MessageReceived += (c, m) => MessageHandler.Handle(c, m);
             Assert.Equal(global::Messaging.Enum.ResponseCode.OK, client.Send(new Requests.Auth("ann", "tok-1")).Result.Status);
 
+            // the workspace rows the service keeps in its roaming and local databases (a name of
+            // its own, so other users of those databases are not touched)
             using (var roaming = new ClientRoamingUnitOfWork())
             {
                 var workspace = roaming.Workspaces.CreateWorkspace(Guid.NewGuid(), Ws, "Workspace 1");
@@ -162,7 +157,7 @@ namespace SoldeLor.Tests.Sync
 
             // a path locked by another location fails, becomes a problem, and retry clears it
             var expiry = DateTimeOffset.UtcNow.AddHours(1).ToUnixTimeSeconds();
-            File.WriteAllText(Path.Combine(dir, "server", "locks.json"), "[{\"WorkspaceName\":\"ws1\",\"Path\":\"locked.txt\",\"LocationID\":\"loc-B\",\"Expiry\":" + expiry + "}]");
+            File.WriteAllText(Path.Combine(dir, "server", "locks.json"), "[{\"WorkspaceName\":\"" + Ws + "\",\"Path\":\"locked.txt\",\"LocationID\":\"loc-B\",\"Expiry\":" + expiry + "}]");
             local.Write("locked.txt", "wait");
             RunJob();
             Assert.Equal(1, mostProblems);
@@ -195,8 +190,20 @@ namespace SoldeLor.Tests.Sync
             client?.Close();
             host?.Stop();
             local?.Dispose();
-            foreach (var kv in savedEnv)
-                Environment.SetEnvironmentVariable(kv.Key, kv.Value);
+            using (var roaming = new ClientRoamingUnitOfWork())
+            using (var localDb = new ClientLocalUnitOfWork())
+            {
+                var workspace = roaming.Workspaces.GetByName(Ws);
+                if (workspace != null)
+                {
+                    var row = localDb.Workspaces.Get(workspace.ID);
+                    if (row != null)
+                        localDb.Workspaces.Remove(row);
+                    roaming.Workspaces.Remove(workspace);
+                    localDb.Complete();
+                    roaming.Complete();
+                }
+            }
             try { Directory.Delete(dir, true); } catch (IOException) { }
         }
     }
