@@ -119,7 +119,8 @@ namespace Service.Runtime.Business
 
                 // Wait wraps failures in AggregateException. Only ExitException inners raise Exit
                 // here; other inners are swallowed and IsRunning stays true.
-                startTask = StartAsync();
+                // Task.Run hands the task out at once, so Stop can wait for a start under way.
+                startTask = Task.Run(StartAsync);
                 startTask.Wait();
                 // Blocks until Stop sets the handle; if Stop already nulled it, returns at once.
                 InternalRun();
