@@ -6,7 +6,8 @@ using System.Linq;
 namespace SoldeLor.Syncing
 {
     /// <summary>
-    /// Progress and remaining time of one sync job's handlers.
+    /// Progress and remaining time of one sync job's handlers; a finished session leaves the
+    /// manager.
     /// </summary>
     public class EtaAndProgressSession
     {
@@ -47,6 +48,7 @@ namespace SoldeLor.Syncing
             Changed?.Invoke(this, new EtaAndProgressionArgsEventArgs(ETA, Progress));
             lock (handlers)
                 handlers.Clear();
+            EtaAndProgressManager.Instance.RemoveSession(SyncId);
         }
 
         private void Recalculate()
