@@ -86,6 +86,12 @@ namespace SoldeLor.Tests.Data
             {
                 Assert.Empty(context.Settings.ToList());
             }
+            // Deleted while the process runs: the next context creates it again.
+            File.Delete(Roaming.FilePath);
+            using (var context = new global::DB.Client.Context.ClientRoamingContext(Roaming))
+            {
+                Assert.Empty(context.Settings.ToList());
+            }
         }
 
         [Fact]

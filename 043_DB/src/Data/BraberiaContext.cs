@@ -88,17 +88,18 @@ namespace DB.Data
         }
 
         /// <summary>
-        /// Creates the folder and the tables of this context once per file and process; an
-        /// existing file with tables is left as it is.
+        /// Creates the folder and the tables of this context once per file and process, and again
+        /// when the file was deleted since; an existing file with tables is left as it is.
         /// </summary>
         protected void EnsureSchema()
         {
             if (schemaChecked) return;
             string schemaKey = GetType().FullName + "|" + DatabaseInfo.FilePath;
-            if (createdSchemas.ContainsKey(schemaKey)) { schemaChecked = true; return; }
+            bool fileExists = File.Exists(DatabaseInfo.FilePath);
+            if (fileExists && createdSchemas.ContainsKey(schemaKey)) { schemaChecked = true; return; }
             lock (createdSchemas)
             {
-                if (createdSchemas.ContainsKey(schemaKey)) return;
+                if (File.Exists(DatabaseInfo.FilePath) && createdSchemas.ContainsKey(schemaKey)) { schemaChecked = true; return; }
                 string directory = Path.GetDirectoryName(Path.GetFullPath(DatabaseInfo.FilePath));
                 if (!string.IsNullOrEmpty(directory)) Directory.CreateDirectory(directory);
                 Database.EnsureCreated();
