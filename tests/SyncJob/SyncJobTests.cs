@@ -147,13 +147,19 @@ namespace SoldeLor.Tests.Sync
             Assert.False(File.Exists(Server("deleted.txt")));
             Assert.True(Directory.Exists(Server("folder")));
 
-            // both sides change one file: the local side wins (ConflictHandler: neither side new)
+            // both sides change one file: the local side wins; both sides add one: the server's
+            // (ConflictHandler)
             Later();
             File.WriteAllText(Server("changed.txt"), "server edit");
+            File.WriteAllText(Server("both.txt"), "server new");
+            Thread.Sleep(1500);
             File.WriteAllText(Path.Combine(local.Root, "changed.txt"), "local edit");
+            local.Write("both.txt", "local new");
             RunJob();
             Assert.Equal("local edit", File.ReadAllText(Server("changed.txt")));
             Assert.Equal("local edit", File.ReadAllText(Path.Combine(local.Root, "changed.txt")));
+            Assert.Equal("server new", File.ReadAllText(Server("both.txt")));
+            Assert.Equal("server new", File.ReadAllText(Path.Combine(local.Root, "both.txt")));
 
             // a path locked by another location fails, becomes a problem, and retry clears it
             var expiry = DateTimeOffset.UtcNow.AddHours(1).ToUnixTimeSeconds();

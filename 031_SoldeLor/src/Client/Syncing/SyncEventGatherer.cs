@@ -265,9 +265,10 @@ namespace SoldeLor.Client.Syncing
                     change.SetSyncStatus(SoldeLor.DB.SyncStatus.ToSync);
                 }
 
-                if (string.IsNullOrEmpty(change.SyncDirection))
+                if (string.IsNullOrEmpty(change.SyncDirection) || change.GetSyncDirection() == SoldeLor.DB.SyncDirection.None)
                 {
-                    // Remote events default to LocalToRemote as well, the same as local events.
+                    // Remote events default to LocalToRemote as well, the same as local events, so
+                    // a change on both sides meets as a conflict.
                     change.SetSyncDirection(SoldeLor.DB.SyncDirection.Upload);
                 }
 
