@@ -3,7 +3,10 @@ using System.Diagnostics;
 using System.IO;
 using System.Net.Sockets;
 using System.ServiceModel;
+using System.Net;
 using System.Threading;
+using DB.Client.UoW.Local;
+using DB.Data.Connection;
 using Service.datacontracts;
 using SoldeLor.Stubs.Controller;
 
@@ -11,9 +14,10 @@ namespace SoldeLor.Tests.Service
 {
     /// <summary>
     /// Service.windows.exe started as its README says: the controller stand-in with one account
-    /// and one workspace on the default API port (8480), then mono-service with its own HOME (so
-    /// its databases, logs and workspace folder are fresh). Disposing sends SIGTERM to the pid in
-    /// the lock file.
+    /// and one workspace and the sync server stand-in, on free ports that the service's settings
+    /// (ApiUrl, HostPort in its local DB) name, then mono-service with its own HOME (so its
+    /// databases, logs and workspace folder are fresh; its WCF ports are those of its config).
+    /// Disposing sends SIGTERM to the pid in the lock file.
     /// </summary>
     public sealed class ServiceFixture : IDisposable
     {
@@ -47,11 +51,12 @@ namespace SoldeLor.Tests.Service
             LockFile = Path.Combine(Root, "service.lock");
 
             StorePath = Path.Combine(Root, "store.json");
+            var apiPort = FreePort();
             ControllerStore.Change(StorePath, s =>
             {
-                s.Port = 8480;
+                s.Port = apiPort;
                 Program.AddAccount(s, Email, Password, "ann");
-                return Program.AddWorkspace(s, Workspace, "Workspace 1", Email, "http://127.0.0.1:8480/");
+                return Program.AddWorkspace(s, Workspace, "Workspace 1", Email, $"http://127.0.0.1:{apiPort}/");
             });
             Controller = new ControllerServer(StorePath);
             Controller.Start();
@@ -59,12 +64,23 @@ namespace SoldeLor.Tests.Service
             // A file on the server before the first open: the first sync is a full one.
             Directory.CreateDirectory(ServerFolder);
             File.WriteAllText(Path.Combine(ServerFolder, "before.txt"), "there before");
-            SyncServer = Process.Start(new ProcessStartInfo("mono", $"{Path.Combine(Bin, "SoldeLor.SyncServer.exe")} port=8481 root={Path.Combine(Root, "server")} store={StorePath}")
+            var syncPort = FreePort();
+            SyncServer = Process.Start(new ProcessStartInfo("mono", $"{Path.Combine(Bin, "SoldeLor.SyncServer.exe")} port={syncPort} root={Path.Combine(Root, "server")} store={StorePath}")
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true
             });
-            WaitFor(() => PortOpen(8481) ? "open" : null, 30);
+            WaitFor(() => PortOpen(syncPort) ? "open" : null, 30);
+
+            // The service's settings, where it keeps them: its local DB under its HOME.
+            var localDb = Path.Combine(Home, ".local", "share", "SoldeLor", "local.db");
+            Directory.CreateDirectory(Path.GetDirectoryName(localDb));
+            using (var uow = new ClientLocalUnitOfWork(new SqliteInfo(localDb)))
+            {
+                uow.LocalSettings.GetOrUpdateSettingByName("ApiUrl", $"http://127.0.0.1:{apiPort}/");
+                uow.LocalSettings.GetOrUpdateSettingByName("HostPort", syncPort.ToString());
+                uow.Complete();
+            }
 
             StartService();
             Sync.StartPersistantSync();
@@ -111,6 +127,15 @@ namespace SoldeLor.Tests.Service
                     throw new TimeoutException("Waited " + seconds + " s in vain");
                 Thread.Sleep(250);
             }
+        }
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
         }
 
         private static bool PortOpen(int port)
