@@ -117,8 +117,15 @@ namespace SoldeLor.Client.Replica
 
         public void SetSyncId(IIdentifiable pSyncJob) => syncJob = pSyncJob;
 
+        /// <summary>
+        /// A sync waits for a running index (the one a vault starts when it opens) up to a
+        /// minute; it is refused if the index is still running then.
+        /// </summary>
         public Tuple<bool, string> SyncRequest()
         {
+            var until = DateTime.UtcNow.AddMinutes(1);
+            while (Indexer.GetIndexStatus() == IndexStatus.Busy && DateTime.UtcNow < until && !SyncCancellationToken.IsCancellationRequested)
+                Thread.Sleep(200);
             if (Indexer.GetIndexStatus() == IndexStatus.Busy)
                 return new Tuple<bool, string>(false, "Indexing is running");
             return new Tuple<bool, string>(true, "");
