@@ -68,6 +68,7 @@ namespace SoldeLor.Tests.Sync
         private readonly ClientSyncProblems problems;
         private readonly ClientSyncInfo info;
         private int mostProblems;
+        private readonly List<global::Problems.Sync.SyncError> errors = new List<global::Problems.Sync.SyncError>();
 
         public SyncJobTests()
         {
@@ -104,7 +105,12 @@ namespace SoldeLor.Tests.Sync
             DBInfoFactory.Init(Path.Combine(local.Dir, "Archives"));
             var logs = LogManager.GetNamedLoggers(LogTargets.SyncLog(Ws), LogTargets.ProblemLog(Ws));
             problems = new ClientSyncProblems(new ClientSyncProblemSolutionFactory(local.Replica, null, logs));
-            problems.RemainingSyncProblemsChanged += (o, count) => mostProblems = Math.Max(mostProblems, count);
+            problems.RemainingSyncProblemsChanged += (o, count) =>
+            {
+                mostProblems = Math.Max(mostProblems, count);
+                lock (errors)
+                    errors.AddRange(problems.GetAll().Select(p => p.SyncError));
+            };
             info = new ClientSyncInfo(Ws, "Workspace 1", local.Replica, new ClientUnitOfWorkFactory(local.Replica.DbInfo), problems, logs);
         }
 
@@ -167,6 +173,7 @@ namespace SoldeLor.Tests.Sync
             local.Write("locked.txt", "wait");
             RunJob();
             Assert.Equal(1, mostProblems);
+            Assert.Contains(global::Problems.Sync.SyncError.SyncFileLocked, errors);
             Assert.False(File.Exists(Server("locked.txt")));
             File.WriteAllText(Path.Combine(dir, "server", "locks.json"), "[]");
             RunJob();

@@ -15,5 +15,14 @@ namespace SoldeLor.Syncing
             // casting the base local replica.
             ClientLocalReplica = pLocal;
         }
+
+        /// <summary>
+        /// A failure the server answered is reported with the error its response code means.
+        /// </summary>
+        protected override Problems.Sync.SyncError ToSyncError(System.Exception ex)
+        {
+            var syncException = (ex as System.AggregateException)?.InnerException as global::Messaging.SyncException ?? ex as global::Messaging.SyncException;
+            return syncException != null ? SoldeLor.Utilities.Converter.ConvertResponseCodeToSyncError(syncException.Code) : base.ToSyncError(ex);
+        }
     }
 }

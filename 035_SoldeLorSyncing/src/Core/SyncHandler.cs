@@ -116,7 +116,10 @@ namespace SoldeLor.Syncing
             OnComplete?.Invoke(this, SyncHandleEventArgs.GetEventArgs(CompareEvent, result));
         }
 
-        private static SyncError ToSyncError(Exception ex)
+        /// <summary>
+        /// The sync error a failure of this handler is reported with.
+        /// </summary>
+        protected virtual SyncError ToSyncError(Exception ex)
         {
             if (ex is AggregateException ae && ae.InnerException != null)
                 ex = ae.InnerException;
