@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace SoldeLor.Tests.Tunnel
@@ -48,27 +49,38 @@ namespace SoldeLor.Tests.Tunnel
         }
 
         /// <summary>
-        /// Network side that hands out one chunk per read and then waits, as an open connection does.
+        /// Network side that hands out one chunk per read and then stays open without an answer,
+        /// as an idle connection does (no thread waits on it, so nothing is left to fail when the
+        /// test domain unloads: the tunnel exits the process when its network read fails).
         /// </summary>
         private class ChunkStream : Stream
         {
-            private readonly BlockingCollection<byte[]> chunks = new BlockingCollection<byte[]>();
+            private readonly ConcurrentQueue<byte[]> chunks = new ConcurrentQueue<byte[]>();
             public readonly ManualResetEvent AllRead = new ManualResetEvent(false);
 
             public ChunkStream(params byte[][] data)
             {
                 foreach (var chunk in data)
-                    chunks.Add(chunk);
+                    chunks.Enqueue(chunk);
             }
 
-            public override int Read(byte[] buffer, int offset, int count)
+            public override IAsyncResult BeginRead(byte[] buffer, int offset, int count, AsyncCallback callback, object state)
             {
-                if (chunks.Count == 0)
+                var read = new TaskCompletionSource<int>(state);
+                if (!chunks.TryDequeue(out byte[] chunk))
+                {
                     AllRead.Set();
-                var chunk = chunks.Take();
+                    return read.Task;
+                }
                 Array.Copy(chunk, 0, buffer, offset, chunk.Length);
-                return chunk.Length;
+                read.SetResult(chunk.Length);
+                Task.Run(() => callback(read.Task));
+                return read.Task;
             }
+
+            public override int EndRead(IAsyncResult asyncResult) => ((Task<int>)asyncResult).Result;
+
+            public override int Read(byte[] buffer, int offset, int count) => EndRead(BeginRead(buffer, offset, count, _ => { }, null));
 
             public override bool CanRead => true;
             public override bool CanSeek => false;
