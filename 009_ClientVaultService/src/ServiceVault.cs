@@ -76,6 +76,8 @@ namespace Client.Vault.Service
 
         private const string CALLER = "Vault";
 
+        private readonly Task initialIndexing;
+
         private readonly IClientAccounts _accounts;
         private readonly IFilesystem _filesystem;
         private readonly IFilesystemSyncSettings _filesystemSyncSettings;
@@ -108,8 +110,9 @@ namespace Client.Vault.Service
             ClientInfo = new ClientSyncInfo(WorkspaceName, WorkspaceLabel, LocalReplica, UnitOfWorkFactory, SyncProblems, Logger);
             Syncer = new Syncer<IClientSyncInfo>(ClientInfo, Logger.GetLog(LogTargets.SyncLog(WorkspaceName)), pSyncScheduler);
             // Indexing is started but not awaited, so the constructor returns while indexing may
-            // still be running.
-            LocalReplica.Indexer.IndexAsync();
+            // still be running; Open waits for it before its first sync, which the replica would
+            // refuse while indexing runs.
+            initialIndexing = LocalReplica.Indexer.IndexAsync();
         }
 
         ~ServiceVault()
@@ -136,6 +139,7 @@ namespace Client.Vault.Service
                 _syncTimer.Start();
                 // Triggers one sync right away instead of waiting for the first timer tick or file
                 // change.
+                initialIndexing?.Wait();
                 Sync(CALLER, "Vault opened");
             });
         }

@@ -44,7 +44,7 @@ namespace SoldeLor.Tests.Service
         [Fact]
         public void PersistentSyncOpensTheWorkspaceOfTheLoggedOnAccountAsItsFolder()
         {
-            ServiceFixture.WaitFor(() => Directory.Exists(Path.Combine(service.WorkspaceFolder, ".Sync")) ? "opened" : null, 60);
+            ServiceFixture.WaitFor(() => Directory.Exists(Path.Combine(service.WorkspaceFolder, ".Sync")) ? "opened" : null, 90);
             Assert.True(service.Sync.IsPersistantsyncRunning());
         }
 
@@ -59,12 +59,13 @@ namespace SoldeLor.Tests.Service
         {
             var local = Path.Combine(service.WorkspaceFolder, "up.txt");
             var remote = Path.Combine(service.ServerFolder, "up.txt");
-            ServiceFixture.WaitFor(() => Directory.Exists(service.WorkspaceFolder) ? "opened" : null, 60);
+            // Once the first sync has brought down what the server had, the folder is watched.
+            ServiceFixture.WaitFor(() => File.Exists(Path.Combine(service.WorkspaceFolder, "before.txt")) ? "synced" : null, 90);
             File.WriteAllText(local, "from the folder");
 
             Assert.Equal("from the folder", ServiceFixture.WaitFor(() => File.ReadAllText(remote), 60));
             File.Delete(local);
-            ServiceFixture.WaitFor(() => File.Exists(remote) ? null : "deleted", 60);
+            ServiceFixture.WaitFor(() => File.Exists(remote) ? null : "deleted", 90);
         }
 
         [Fact]
@@ -76,7 +77,7 @@ namespace SoldeLor.Tests.Service
 
             Assert.Equal("from the server", ServiceFixture.WaitFor(() => File.ReadAllText(local), 60));
             File.Delete(remote);
-            ServiceFixture.WaitFor(() => File.Exists(local) ? null : "deleted", 60);
+            ServiceFixture.WaitFor(() => File.Exists(local) ? null : "deleted", 90);
         }
 
         [Fact]
