@@ -64,13 +64,13 @@ namespace SoldeLor.Tests.Service
             // A file on the server before the first open: the first sync is a full one.
             Directory.CreateDirectory(ServerFolder);
             File.WriteAllText(Path.Combine(ServerFolder, "before.txt"), "there before");
-            var syncPort = FreePort();
-            SyncServer = Process.Start(new ProcessStartInfo("mono", $"{Path.Combine(Bin, "SoldeLor.SyncServer.exe")} port={syncPort} root={Path.Combine(Root, "server")} store={StorePath}")
+            var serverPort = FreePort();
+            SyncServer = Process.Start(new ProcessStartInfo("mono", $"{Path.Combine(Bin, "SoldeLor.SyncServer.exe")} port={serverPort} root={Path.Combine(Root, "server")} store={StorePath}")
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true
             });
-            WaitFor(() => PortOpen(syncPort) ? "open" : null, 30);
+            WaitFor(() => PortOpen(serverPort) ? "open" : null, 30);
 
             // The service's settings, where it keeps them: its local DB under its HOME.
             var localDb = Path.Combine(Home, ".local", "share", "SoldeLor", "local.db");
@@ -78,7 +78,7 @@ namespace SoldeLor.Tests.Service
             using (var uow = new ClientLocalUnitOfWork(new SqliteInfo(localDb)))
             {
                 uow.LocalSettings.GetOrUpdateSettingByName("ApiUrl", $"http://127.0.0.1:{apiPort}/");
-                uow.LocalSettings.GetOrUpdateSettingByName("HostPort", syncPort.ToString());
+                uow.LocalSettings.GetOrUpdateSettingByName("HostPort", serverPort.ToString());
                 uow.Complete();
             }
 
@@ -88,12 +88,32 @@ namespace SoldeLor.Tests.Service
 
         private static string Bin => Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "bin"));
 
+        /// <summary>
+        /// build/bin linked into the test's folder with its own Service.windows.exe.config, whose
+        /// endpoints are on free ports, so test runs side by side do not meet.
+        /// </summary>
+        private string ServiceBin()
+        {
+            var bin = Path.Combine(Root, "bin");
+            if (Directory.Exists(bin))
+                return bin;
+            Process.Start("cp", $"-rs {Bin}/. {bin}").WaitForExit();
+            var config = Path.Combine(bin, "Service.windows.exe.config");
+            var text = File.ReadAllText(config);
+            File.Delete(config);
+            authPort = FreePort();
+            syncPort = FreePort();
+            File.WriteAllText(config, text.Replace("127.0.0.1:8482/", $"127.0.0.1:{authPort}/").Replace("127.0.0.1:8483/", $"127.0.0.1:{syncPort}/"));
+            return bin;
+        }
+
         public void StartService()
         {
-            var start = new ProcessStartInfo("mono-service", $"-l:{LockFile} -d:{Bin} Service.windows.exe")
+            var bin = ServiceBin();
+            var start = new ProcessStartInfo("mono-service", $"-l:{LockFile} -d:{bin} Service.windows.exe")
             {
                 UseShellExecute = false,
-                WorkingDirectory = Bin
+                WorkingDirectory = bin
             };
             start.EnvironmentVariables["HOME"] = Home;
             start.EnvironmentVariables.Remove("XDG_DATA_HOME");
@@ -101,15 +121,17 @@ namespace SoldeLor.Tests.Service
             Process.Start(start).WaitForExit();
 
             ServicePid = int.Parse(WaitFor(() => File.Exists(LockFile) ? File.ReadAllText(LockFile).Trim() : null, 30));
-            WaitFor(() => PortOpen(8483) ? "open" : null, 30);
+            WaitFor(() => PortOpen(syncPort) ? "open" : null, 30);
 
             // The runtime (crypter, API) is set up 3 s after the start; the account logged on
             // through the service is remembered, so persistent sync keeps running with it.
             WaitFor(() => Auth.Logon(Email, Password) ? "on" : null, 60);
         }
 
-        public static T Channel<T>(string name) =>
-            new ChannelFactory<T>(new BasicHttpBinding(), $"http://127.0.0.1:{(name == "AuthContract" ? 8482 : 8483)}/{name}").CreateChannel();
+        private int authPort, syncPort;
+
+        public T Channel<T>(string name) =>
+            new ChannelFactory<T>(new BasicHttpBinding(), $"http://127.0.0.1:{(name == "AuthContract" ? authPort : syncPort)}/{name}").CreateChannel();
 
         public IAuthContract Auth => Channel<IAuthContract>("AuthContract");
         public ISyncContract Sync => Channel<ISyncContract>("SyncContract");
