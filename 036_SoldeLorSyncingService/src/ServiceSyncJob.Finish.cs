@@ -24,6 +24,8 @@ namespace SoldeLor.Syncing.Service
 				if (_syncType == SyncType.FullSync && _syncResult == SyncResult.Success)
 				{
 					new SoldeLor.Client.ClientReplicaSettings(WorkspaceName).SetByName("LastFullSyncDstamp", DateTime.Now.ToString("o"));
+					// The pending mark DetermineSyncType set is done with.
+					SetWorkspaceFullSyncStatus(global::DB.Client.FullSyncStatus.NotRequired);
 				}
 			}
 			catch (Exception ex)
