@@ -76,8 +76,10 @@ namespace SoldeLor.Tests.Client
 
         static Form MainWindow() => System.Windows.Forms.Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Name == "MainWindow" && f.Visible);
 
-        [Fact]
-        public void RunningClientKeepsTheShellDatabaseForItsWorkspaces()
+        /// <summary>
+        /// The workspace Team with its folder Sync, stored as the service stores it.
+        /// </summary>
+        string AddTeamWorkspace()
         {
             var mountPoint = Path.Combine(dir, "Sync");
             using (var uow = new ClientRoamingWorkspaceUnitOfWork())
@@ -91,6 +93,13 @@ namespace SoldeLor.Tests.Client
                     local.Complete();
                 }
             }
+            return mountPoint;
+        }
+
+        [Fact]
+        public void RunningClientKeepsTheShellDatabaseForItsWorkspaces()
+        {
+            var mountPoint = AddTeamWorkspace();
             new ClientIgnores("Team", new SystemIgnores()).AddUserIgnore("private", UserIgnoreType.permanent, UnisonIgnoreType.partial, true);
 
             var client = new Thread(() => new BelnoZo.Application().Startup(new string[0]));
@@ -121,18 +130,7 @@ namespace SoldeLor.Tests.Client
         [Fact]
         public void PathStatusesTheClientWritesDecideTheResolveItem()
         {
-            var mountPoint = Path.Combine(dir, "Sync");
-            using (var uow = new ClientRoamingWorkspaceUnitOfWork())
-            {
-                var ws = uow.Workspaces.CreateWorkspace(Guid.NewGuid(), "Team", "Team");
-                ws.LocalReplicaID = uow.LocalReplicas.CreateReplica(5, (int)VirtualDriveType.Directory).ID;
-                uow.Complete();
-                using (var local = new ClientLocalUnitOfWork())
-                {
-                    local.LocalReplicas.Add(new global::DB.Client.Entity.Local.LocalReplica { ID = ws.LocalReplicaID, PreferredPath = mountPoint, VirtualDriveType = (int)VirtualDriveType.Directory });
-                    local.Complete();
-                }
-            }
+            var mountPoint = AddTeamWorkspace();
             var writer = new global::Shell.DBWriter();
             var team = BelnoZo.Business.WorkspaceFactory.getInstance().GetObject("Team");
             writer.UpdateWorkspace(team);
