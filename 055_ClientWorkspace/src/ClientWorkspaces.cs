@@ -326,9 +326,14 @@ namespace Client.Workspace
                 workspaces.Remove(workspace.Name);
         }
 
+        /// <summary>
+        /// A workspace update may change permissions (the controller sends one on a grant), so
+        /// they are fetched again.
+        /// </summary>
         protected virtual void OnWorkspaceUpdated(object sender, PipeMessageEventArgs<UpdateWorkspace> args)
         {
             applicationLog.Info("Workspace " + args.PipeMessage.WorkspaceName + " updated");
+            CheckAllLoggedOnAccountsForPermissions();
         }
     }
 }

@@ -1,7 +1,11 @@
 using System;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.ServiceProcess;
+using BelnoZo.Branding;
+using Service.installer.Params;
 using System.Threading.Tasks;
 using Service.installer;
 using Xunit;
@@ -66,6 +70,32 @@ namespace SoldeLor.Tests.Installer
             Assert.Contains("to select LocalSystem press : d", output);
             Assert.Contains("No Credentials needed...", output);
             Assert.Contains("Install [CANCELLED]", output);
+        }
+
+        /// <summary>
+        /// Job 12, as far as it runs without a service manager: the installer that InstallHelper
+        /// finds in Service.windows.exe takes the account the installer's parameters carry (and
+        /// LocalSystem when none or only half the credentials are given), under the name the
+        /// service gives itself.
+        /// </summary>
+        [Fact]
+        public void TheServicesProjectInstallerTakesTheInstallersAccount()
+        {
+            var assembly = Assembly.LoadFrom(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "bin", "Service.windows.exe"));
+            var type = assembly.GetType("Service.windows.ProjectInstaller", true);
+            Assert.True(type.GetCustomAttribute<RunInstallerAttribute>().RunInstaller);
+
+            GlobalInstallerParam.Param = new InstallerParams { ServiceAccount = ServiceAccount.User, UserName = @".\svc", Password = "pw" };
+            var installer = (System.Configuration.Install.Installer)Activator.CreateInstance(type);
+            var process = installer.Installers.OfType<ServiceProcessInstaller>().Single();
+            Assert.Equal(ServiceAccount.User, process.Account);
+            Assert.Equal(@".\svc", process.Username);
+            Assert.Equal(BrandSettings.AppName + "SyncService", installer.Installers.OfType<ServiceInstaller>().Single().ServiceName);
+
+            GlobalInstallerParam.Param = new InstallerParams { UserName = @".\svc" };
+            process = ((System.Configuration.Install.Installer)Activator.CreateInstance(type)).Installers.OfType<ServiceProcessInstaller>().Single();
+            Assert.Equal(ServiceAccount.LocalSystem, process.Account);
+            Assert.Null(process.Username);
         }
     }
 }

@@ -43,6 +43,11 @@ namespace SoldeLor.Tests.Service
         /// </summary>
         public string WorkspaceFolder => Path.Combine(Home, "SoldeLor", Workspace);
 
+        /// <summary>
+        /// The service's roaming store (accounts, workspaces, permissions).
+        /// </summary>
+        public string RoamingDb => Path.Combine(Home, ".config", "SoldeLor", "roaming.db");
+
         public ServiceFixture()
         {
             Root = Path.Combine(Path.GetTempPath(), "soldelor-service-" + Guid.NewGuid().ToString("N"));
@@ -79,6 +84,7 @@ namespace SoldeLor.Tests.Service
             {
                 uow.LocalSettings.GetOrUpdateSettingByName("ApiUrl", $"http://127.0.0.1:{apiPort}/");
                 uow.LocalSettings.GetOrUpdateSettingByName("HostPort", serverPort.ToString());
+                uow.LocalSettings.GetOrUpdateSettingByName("PollInterval", "2000");
                 uow.Complete();
             }
 

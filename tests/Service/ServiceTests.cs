@@ -1,4 +1,10 @@
+using System;
 using System.IO;
+using System.Linq;
+using System.Threading;
+using DB.Client.UoW;
+using DB.Data.Connection;
+using SoldeLor.Stubs.Controller;
 using Xunit;
 
 namespace SoldeLor.Tests.Service
@@ -87,6 +93,76 @@ namespace SoldeLor.Tests.Service
             Assert.False(service.Sync.IsPersistantsyncRunning());
             Assert.True(service.Sync.StartPersistantSync());
             Assert.True(service.Sync.IsPersistantsyncRunning());
+        }
+    
+
+        private void FirstSyncDone() =>
+            ServiceFixture.WaitFor(() => File.Exists(Path.Combine(service.WorkspaceFolder, "before.txt")) ? "synced" : null, 90);
+
+        /// <summary>
+        /// Job 8: changes on both sides while sync was stopped are settled as ConflictHandler
+        /// says: a file changed on both keeps the local edit, one added on both the server's.
+        /// </summary>
+        [Fact]
+        public void ChangesOnBothSidesAreSettledAsTheConflictHandlerSays()
+        {
+            FirstSyncDone();
+            var local = Path.Combine(service.WorkspaceFolder, "both.txt");
+            var remote = Path.Combine(service.ServerFolder, "both.txt");
+            File.WriteAllText(local, "v1");
+            ServiceFixture.WaitFor(() => File.ReadAllText(remote) == "v1" ? "up" : null, 60);
+
+            Assert.True(service.Sync.StopPersistantSync());
+            File.WriteAllText(remote, "server edit");
+            File.WriteAllText(Path.Combine(service.ServerFolder, "added.txt"), "server new");
+            Thread.Sleep(1500);
+            File.WriteAllText(local, "local edit");
+            File.WriteAllText(Path.Combine(service.WorkspaceFolder, "added.txt"), "local new");
+            Assert.True(service.Sync.StartPersistantSync());
+
+            ServiceFixture.WaitFor(() => File.ReadAllText(remote) == "local edit" ? "settled" : null, 90);
+            ServiceFixture.WaitFor(() => File.ReadAllText(Path.Combine(service.WorkspaceFolder, "added.txt")) == "server new" ? "settled" : null, 90);
+            Assert.Equal("local edit", File.ReadAllText(local));
+            Assert.Equal("server new", File.ReadAllText(Path.Combine(service.ServerFolder, "added.txt")));
+        }
+
+        /// <summary>
+        /// Jobs 9 and 11: a file locked on the server by another location fails and stays a
+        /// problem while the lock holds; once the lock has expired the retry takes it up.
+        /// </summary>
+        [Fact]
+        public void AFileLockedByAnotherLocationGoesUpOnlyOnceTheLockHasExpired()
+        {
+            FirstSyncDone();
+            var expiry = DateTimeOffset.UtcNow.AddSeconds(20).ToUnixTimeSeconds();
+            File.WriteAllText(Path.Combine(service.ServerFolder, "..", "locks.json"),
+                "[{\"WorkspaceName\":\"" + ServiceFixture.Workspace + "\",\"Path\":\"locked.txt\",\"LocationID\":\"loc-B\",\"Expiry\":" + expiry + "}]");
+            File.WriteAllText(Path.Combine(service.WorkspaceFolder, "locked.txt"), "waited");
+            File.WriteAllText(Path.Combine(service.WorkspaceFolder, "free.txt"), "free");
+
+            ServiceFixture.WaitFor(() => File.Exists(Path.Combine(service.ServerFolder, "free.txt")) ? "up" : null, 60);
+            Assert.False(File.Exists(Path.Combine(service.ServerFolder, "locked.txt")));
+
+            ServiceFixture.WaitFor(() => DateTimeOffset.UtcNow.ToUnixTimeSeconds() > expiry ? "expired" : null, 30);
+            File.WriteAllText(Path.Combine(service.WorkspaceFolder, "nudge.txt"), "next sync");
+            Assert.Equal("waited", ServiceFixture.WaitFor(() => File.ReadAllText(Path.Combine(service.ServerFolder, "locked.txt")), 90));
+        }
+
+        /// <summary>
+        /// Job 10: a read-only grant made at the controller reaches the running service, which
+        /// stores it for the workspace's path (and hands it to the filesystem filter).
+        /// </summary>
+        [Fact]
+        public void AGrantAtTheControllerReachesTheServicesPermissions()
+        {
+            FirstSyncDone();
+            ControllerStore.Change(service.StorePath, s => Program.Grant(s, ServiceFixture.Email, ServiceFixture.Workspace, "docs", "Read", "User"));
+
+            ServiceFixture.WaitFor(() =>
+            {
+                using (var uow = new ClientRoamingUnitOfWork(new SqliteInfo(service.RoamingDb)))
+                    return uow.Permissions.GetAll().Any(p => p.Path.Trim('\\', '/') == "docs" && p.AccessType == "Read") ? "stored" : null;
+            }, 60);
         }
     }
 }
