@@ -150,7 +150,7 @@ namespace SoldeLor.Tests.Service
 
         /// <summary>
         /// Job 10: a read-only grant made at the controller reaches the running service, which
-        /// stores it for the workspace's path (and hands it to the filesystem filter).
+        /// stores it for the workspace's path.
         /// </summary>
         [Fact]
         public void AGrantAtTheControllerReachesTheServicesPermissions()
