@@ -23,6 +23,25 @@ namespace Logging
             FileName = fileName;
         }
 
+        /// <summary>
+        /// A UTF-8 file target that rolls over at 10 MB and keeps 9 older files.
+        /// </summary>
+        internal static FileTarget RollingFileTarget(string name, string fileName, string layout)
+        {
+            return new FileTarget(name)
+            {
+                FileName = fileName,
+                AutoFlush = true,
+                ArchiveAboveSize = 10000000,
+                ArchiveNumbering = ArchiveNumberingMode.Rolling,
+                MaxArchiveFiles = 9,
+                ConcurrentWrites = true,
+                KeepFileOpen = false,
+                Encoding = Encoding.UTF8,
+                Layout = layout,
+            };
+        }
+
         public ILog Activate()
         {
             lock (syncRoot)
@@ -36,18 +55,7 @@ namespace Logging
                 }
                 config.RemoveTarget(targetName);
 
-                var target = new FileTarget(targetName)
-                {
-                    FileName = FileName,
-                    AutoFlush = true,
-                    ArchiveAboveSize = 10000000,
-                    ArchiveNumbering = ArchiveNumberingMode.Rolling,
-                    MaxArchiveFiles = 9,
-                    ConcurrentWrites = true,
-                    KeepFileOpen = false,
-                    Encoding = Encoding.UTF8,
-                    Layout = @"${longdate} ${level:uppercase=true} ${threadname} ${message}${onexception:${newline}${exception:format=tostring}}",
-                };
+                var target = RollingFileTarget(targetName, FileName, @"${longdate} ${level:uppercase=true} ${threadname} ${message}${onexception:${newline}${exception:format=tostring}}");
                 config.AddTarget(target);
                 config.LoggingRules.Add(new LoggingRule(Name, global::NLog.LogLevel.Debug, global::NLog.LogLevel.Fatal, target));
 

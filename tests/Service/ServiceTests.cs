@@ -66,7 +66,7 @@ namespace SoldeLor.Tests.Service
             var local = Path.Combine(service.WorkspaceFolder, "up.txt");
             var remote = Path.Combine(service.ServerFolder, "up.txt");
             // Once the first sync has brought down what the server had, the folder is watched.
-            ServiceFixture.WaitFor(() => File.Exists(Path.Combine(service.WorkspaceFolder, "before.txt")) ? "synced" : null, 90);
+            FirstSyncDone();
             File.WriteAllText(local, "from the folder");
 
             Assert.Equal("from the folder", ServiceFixture.WaitFor(() => File.ReadAllText(remote), 60));

@@ -1,9 +1,7 @@
 using System;
 using System.IO;
-using System.Text;
 
 using global::NLog.Config;
-using global::NLog.Targets;
 
 namespace Logging.NLog
 {
@@ -25,18 +23,9 @@ namespace Logging.NLog
                     string directory = Path.Combine(
                         Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
                         BelnoZo.Branding.BrandSettings.AppName, "Logs");
-                    var target = new FileTarget("ClassLogger")
-                    {
-                        FileName = Path.Combine(directory, Path.GetFileNameWithoutExtension(AppDomain.CurrentDomain.FriendlyName) + ".log"),
-                        AutoFlush = true,
-                        ArchiveAboveSize = 10000000,
-                        ArchiveNumbering = ArchiveNumberingMode.Rolling,
-                        MaxArchiveFiles = 9,
-                        ConcurrentWrites = true,
-                        KeepFileOpen = false,
-                        Encoding = Encoding.UTF8,
-                        Layout = @"${longdate} ${level:uppercase=true} ${threadname} ${logger} ${message}${onexception:${newline}${exception:format=tostring}}",
-                    };
+                    var target = DedicatedNamedTextLog.RollingFileTarget("ClassLogger",
+                        Path.Combine(directory, Path.GetFileNameWithoutExtension(AppDomain.CurrentDomain.FriendlyName) + ".log"),
+                        @"${longdate} ${level:uppercase=true} ${threadname} ${logger} ${message}${onexception:${newline}${exception:format=tostring}}");
                     config.AddRule(global::NLog.LogLevel.Info, global::NLog.LogLevel.Fatal, target);
                 }
                 global::NLog.LogManager.Configuration = config;
