@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using API;
 using Encryption;
 using Encryption.OS.Win;
@@ -20,10 +18,7 @@ namespace SoldeLor.Tests.Api
         public ControllerFixture()
         {
             StorePath = Path.Combine(Path.GetTempPath(), "soldelor-api-" + Guid.NewGuid().ToString("N"), "store.json");
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            var port = Ports.Free();
 
             ControllerStore.Change(StorePath, s => s.Port = port);
             Server = new ControllerServer(StorePath);

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using ClientConnection.IOCContainers;
 using Connection;
@@ -45,15 +44,6 @@ namespace SoldeLor.Tests.Protocol
         public ConnectionManagerTests()
         {
             SSLTcpLib.ConnectionFactory.SetConnection<ConnectionProvider>();
-        }
-
-        private static int FreePort()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
         }
 
         private global::Messaging.Server.SyncServer StartServer(int port)
@@ -99,7 +89,7 @@ namespace SoldeLor.Tests.Protocol
         [Fact]
         public async Task TheWorkspaceConnectionAuthenticatesSubscribesAndComesBackAfterADrop()
         {
-            int port = FreePort();
+            int port = Ports.Free();
             global::Messaging.Server.SyncServer server = this.StartServer(port);
             IWorkspaceConnectionManager manager = Manager(port);
             var connections = new List<ISyncClient>();
@@ -137,7 +127,7 @@ namespace SoldeLor.Tests.Protocol
         [Fact]
         public async Task AWorkspaceWhoseServerIsDownConnectsWhenTheServerComes()
         {
-            int port = FreePort();
+            int port = Ports.Free();
             IWorkspaceConnectionManager manager = Manager(port);
             var connected = new TaskCompletionSource<bool>();
             manager.Conected += (s, e) => connected.TrySetResult(true);

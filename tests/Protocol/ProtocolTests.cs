@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Threading.Tasks;
 using Connection.Facotry;
@@ -43,10 +42,7 @@ namespace SoldeLor.Tests.Protocol
         public ProtocolTests()
         {
             SSLTcpLib.ConnectionFactory.SetConnection<ConnectionProvider>();
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            this.port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            this.port = Ports.Free();
 
             this.server = new global::Messaging.Server.SyncServer(SSLTcpLib.ConnectionFactory.GetServer());
             this.server.RequestReceived += (client, request) =>

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Net.Sockets;
 using System.ServiceModel;
-using System.Net;
 using System.Threading;
 using DB.Client.UoW.Local;
 using DB.Data.Connection;
@@ -56,7 +55,7 @@ namespace SoldeLor.Tests.Service
             LockFile = Path.Combine(Root, "service.lock");
 
             StorePath = Path.Combine(Root, "store.json");
-            var apiPort = FreePort();
+            var apiPort = Ports.Free();
             ControllerStore.Change(StorePath, s =>
             {
                 s.Port = apiPort;
@@ -69,7 +68,7 @@ namespace SoldeLor.Tests.Service
             // A file on the server before the first open: the first sync is a full one.
             Directory.CreateDirectory(ServerFolder);
             File.WriteAllText(Path.Combine(ServerFolder, "before.txt"), "there before");
-            var serverPort = FreePort();
+            var serverPort = Ports.Free();
             SyncServer = Process.Start(new ProcessStartInfo("mono", $"{Path.Combine(Bin, "SoldeLor.SyncServer.exe")} port={serverPort} root={Path.Combine(Root, "server")} store={StorePath}")
             {
                 UseShellExecute = false,
@@ -107,8 +106,8 @@ namespace SoldeLor.Tests.Service
             var config = Path.Combine(bin, "Service.windows.exe.config");
             var text = File.ReadAllText(config);
             File.Delete(config);
-            authPort = FreePort();
-            syncPort = FreePort();
+            authPort = Ports.Free();
+            syncPort = Ports.Free();
             File.WriteAllText(config, text.Replace("127.0.0.1:8482/", $"127.0.0.1:{authPort}/").Replace("127.0.0.1:8483/", $"127.0.0.1:{syncPort}/"));
             return bin;
         }
@@ -155,15 +154,6 @@ namespace SoldeLor.Tests.Service
                     throw new TimeoutException("Waited " + seconds + " s in vain");
                 Thread.Sleep(250);
             }
-        }
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
 
         private static bool PortOpen(int port)

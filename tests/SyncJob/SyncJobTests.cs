@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using Client.Problems.Sync;
@@ -25,6 +23,7 @@ using SoldeLor.Client.Syncing.Syncing;
 using SoldeLor.Stubs.SyncServer;
 using SoldeLor.Syncing;
 using SoldeLor.Syncing.Service;
+using SoldeLor.Tests.RemoteReplica;
 using Xunit;
 using Requests = SoldeLor.Messaging.Messages.Request;
 
@@ -40,11 +39,6 @@ namespace SoldeLor.Tests.Sync
     public sealed class SyncJobTests : IDisposable
     {
         private readonly string Ws = "ws-" + Guid.NewGuid().ToString("N").Substring(0, 8);
-
-        private class Info : ClientInfoProvider
-        {
-            public override ClientInfo GetClientInfoSettings() => new ClientInfo("loc-A", "1.0", "Service", "test box", global::Messaging.Serialization.MessageSerializer.JsonFormat);
-        }
 
         /// <summary>
         /// The one persistent connection, as the service's connection manager hands it out.
@@ -72,17 +66,11 @@ namespace SoldeLor.Tests.Sync
 
         public SyncJobTests()
         {
-            File.WriteAllText(Path.Combine(Directory.CreateDirectory(dir).FullName, "store.json"), "{\"Tokens\":[{\"Token\":\"tok-1\",\"Email\":\"ann@example.com\",\"ServerUserName\":\"ann\",\"Issued\":0}]}");
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            host = new SyncServerHost(Path.Combine(dir, "server"), Path.Combine(dir, "store.json"));
-            host.Start(port);
+            host = SyncServerStandIn.Start(dir, out int port);
 
             global::Utils.Singleton<SyncManager>.Instance.Initialize(new ClientSyncList());
             new MessageProvider().Load(typeof(SoldeLor.Messaging.Messages.Action.Request.FileDataRequest).Assembly);
-            client = new ConnectionFactory(new Info(), null).Connect("127.0.0.1", port, false, 30, 10).Result;
+            client = new ConnectionFactory(new SyncServerStandIn.LocationA(), null).Connect("127.0.0.1", port, false, 30, 10).Result;
             client.MessageReceived += (c, m) => MessageHandler.Handle(c, m);
             Assert.Equal(global::Messaging.Enum.ResponseCode.OK, client.Send(new Requests.Auth("ann", "tok-1")).Result.Status);
 

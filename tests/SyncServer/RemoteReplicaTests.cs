@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using Connection.Facotry;
 using Connection.Providers;
@@ -27,25 +25,13 @@ namespace SoldeLor.Tests.RemoteReplica
     [Collection("WebSocketServer")]
     public sealed class RemoteReplicaTests : IDisposable
     {
-        private class Info : ClientInfoProvider
-        {
-            public override ClientInfo GetClientInfoSettings() => new ClientInfo("loc-A", "1.0", "Service", "test box", global::Messaging.Serialization.MessageSerializer.JsonFormat);
-        }
-
         private readonly string dir = Path.Combine(Path.GetTempPath(), "soldelor-syncserver-" + Guid.NewGuid().ToString("N"));
         private readonly SyncServerHost host;
         private readonly int port;
 
         public RemoteReplicaTests()
         {
-            Directory.CreateDirectory(dir);
-            File.WriteAllText(Path.Combine(dir, "store.json"), "{\"Tokens\":[{\"Token\":\"tok-1\",\"Email\":\"ann@example.com\",\"ServerUserName\":\"ann\",\"Issued\":0}]}");
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            host = new SyncServerHost(Path.Combine(dir, "server"), Path.Combine(dir, "store.json"));
-            host.Start(port);
+            host = SyncServerStandIn.Start(dir, out port);
         }
 
         [Fact]
@@ -53,7 +39,7 @@ namespace SoldeLor.Tests.RemoteReplica
         {
             using (var local = new LocalReplicaFixture("ws1"))
             {
-                ISyncClient client = new ConnectionFactory(new Info(), null).Connect("127.0.0.1", port, false, 30, 10).Result;
+                ISyncClient client = new ConnectionFactory(new SyncServerStandIn.LocationA(), null).Connect("127.0.0.1", port, false, 30, 10).Result;
                 var remote = new ClientRemoteReplica(client, local.Replica, "ws1");
                 // only a token the controller issued to the account opens the connection
                 Assert.Equal(ResponseCode.NoAccess, client.Send(new Requests.Auth("ann", "forged")).Result.Status);
