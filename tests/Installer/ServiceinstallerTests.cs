@@ -4,10 +4,10 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.ServiceProcess;
-using BelnoZo.Branding;
-using Service.installer.Params;
 using System.Threading.Tasks;
+using BelnoZo.Branding;
 using Service.installer;
+using Service.installer.Params;
 using Xunit;
 
 namespace SoldeLor.Tests.Installer
