@@ -71,6 +71,7 @@ namespace SSLTunnel
 
                     if (!String.IsNullOrWhiteSpace(Environment.GetEnvironmentVariable("AppName")))
                         appname = GetEnvVar("AppName");
+                    Log.AppName = appname;
 
                     if (!String.IsNullOrWhiteSpace(Environment.GetEnvironmentVariable("SNI")) &&
                             Convert.ToBoolean(GetEnvVar("SNI")))
@@ -239,7 +240,8 @@ namespace SSLTunnel
                 X509Certificate2Collection clientCertificates = new X509Certificate2Collection();
                 try
                 {
-                    X509Certificate2 clientCertificate = new X509Certificate2(Convert.FromBase64String(clientCert), clientCertPass);
+                    X509Certificate2 clientCertificate = String.IsNullOrEmpty(clientCert) ? new X509Certificate2(clientCertFile, clientCertPass)
+                        : new X509Certificate2(Convert.FromBase64String(clientCert), clientCertPass);
                     clientCertificates.Add(clientCertificate);
                 }
                 catch (System.Security.Cryptography.CryptographicException pEx)

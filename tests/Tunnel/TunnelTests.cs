@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -46,6 +47,56 @@ namespace SoldeLor.Tests.Tunnel
             Thread.Sleep(200);
             Assert.Equal(new byte[] { 0 }, upstream.ToArray());
             Assert.Equal("hello", Encoding.ASCII.GetString(unison.ToArray()));
+        }
+
+        /// <summary>
+        /// README "SSLTunnel": test certificates, the file-server stand-in and Unison with
+        /// SSLTunnel.exe as its ssh command, the client certificate given as a file (-certfile).
+        /// </summary>
+        [Fact]
+        public void CertFile_UnisonSyncsAFolderThroughTheTunnel()
+        {
+            var root = Path.Combine(Path.GetTempPath(), "soldelor-tunnel-" + Guid.NewGuid().ToString("N"));
+            var bin = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "bin"));
+            Directory.CreateDirectory(Path.Combine(root, "home", "folder"));
+            Directory.CreateDirectory(Path.Combine(root, "fs", "folder"));
+            File.WriteAllText(Path.Combine(root, "home", "folder", "a.txt"), "through the tunnel");
+            File.WriteAllText(Path.Combine(root, "pki.sh"), $@"set -e
+openssl req -x509 -newkey rsa:2048 -nodes -keyout ca.key -out ca.crt -days 1 -subj /CN=CA
+for n in server client; do
+  openssl req -newkey rsa:2048 -nodes -keyout $n.key -out $n.csr -subj /CN=$n
+  echo subjectAltName=DNS:localhost > $n.ext
+  openssl x509 -req -in $n.csr -CA ca.crt -CAkey ca.key -CAcreateserial -out $n.crt -days 1 -extfile $n.ext
+  openssl pkcs12 -export -in $n.crt -inkey $n.key -out $n.pfx -passout pass: -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1
+done
+cert-sync --user ca.crt
+printf '#!/bin/sh\nexec mono {bin}/SSLTunnel.exe ""$@""\n' > ssltunnel && chmod +x ssltunnel
+");
+            // HOME is the test's own, so cert-sync trusts the CA for these processes only.
+            Func<string, string, Process> start = (file, args) =>
+            {
+                var info = new ProcessStartInfo(file, args) { UseShellExecute = false, WorkingDirectory = root, RedirectStandardError = true };
+                info.EnvironmentVariables["HOME"] = Path.Combine(root, "home");
+                return Process.Start(info);
+            };
+            Assert.True(start("sh", "pki.sh").WaitForExit(60000));
+            int port = Ports.Free();
+            var server = start("mono", $"{bin}/FileServer.exe port={port} cert=server.pfx ca=ca.crt root={root}/fs");
+            try
+            {
+                server.StandardError.ReadLine(); // "FileServer listening on ..."
+                var unison = start("unison", $"{root}/home/folder ssh://localhost/folder -sshcmd {root}/ssltunnel -batch -auto " +
+                    $"-sshargs \"-p {port} -certfile {root}/client.pfx -v 1.0 -f fs1 -l loc1 -u 2.52.1 -t token\"");
+                var log = unison.StandardError.ReadToEnd();
+                unison.WaitForExit();
+                Assert.True(unison.ExitCode == 0, log);
+                Assert.Equal("through the tunnel", File.ReadAllText(Path.Combine(root, "fs", "folder", "a.txt")));
+            }
+            finally
+            {
+                server.Kill();
+                try { Directory.Delete(root, true); } catch (Exception) { }
+            }
         }
 
         /// <summary>
