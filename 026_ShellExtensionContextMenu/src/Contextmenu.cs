@@ -97,8 +97,9 @@ namespace ShellExtension.ContextMenu
         }
 
         /// <summary>
-        /// Removes the workspace's ignore patterns that cover the folder and tells the client to
-        /// remove them from the user ignores. System patterns stay.
+        /// Removes the workspace's ignore patterns that cover the folder (itself or a folder above
+        /// it) and tells the client to remove the removed pattern, not the folder, from the user
+        /// ignores. System patterns stay.
         /// </summary>
         protected void RemoveIgnore_Click(object sender, EventArgs e)
         {
@@ -107,6 +108,7 @@ namespace ShellExtension.ContextMenu
                 foreach (var row in Query(connection, "SELECT ID, Pattern FROM Ignore WHERE WorkspaceID = @p0", folder.Workspace).Where(r => Covers(folder.Workspace, Convert.ToString(r[1]), folder.RelativePath)))
                 {
                     Execute(connection, "DELETE FROM Ignore WHERE ID = @p0", row[0]);
+                    folder.RelativePath = Normalize(row[1]);
                 }
             });
         }
