@@ -266,9 +266,9 @@ namespace SoldeLor.Syncing.Service
 		{
 			var syncStatus = GetWorkspaceFullSyncStatus();
 			Tuple<bool, string> localResult;
-			// A client status of ClientIndexed or NoResponse forces a full sync without asking
-			// SyncDecider.
-			if (syncStatus == FullSyncStatus.ClientIndexed || syncStatus == FullSyncStatus.NoResponse)
+			// A client status of Required (set when the workspace opens), ClientIndexed or
+			// NoResponse forces a full sync without asking SyncDecider.
+			if (syncStatus == FullSyncStatus.Required || syncStatus == FullSyncStatus.ClientIndexed || syncStatus == FullSyncStatus.NoResponse)
 			{
 				localResult = new Tuple<bool, string>(true, $"FullSyncStatus on client is set to: {syncStatus}");
 			}
@@ -383,6 +383,11 @@ namespace SoldeLor.Syncing.Service
 				// filtered and ordered list.
 				eventOrderer.SortEvents(compareEvents, _localReplica.SyncCancellationToken);
 				compareEvents = _localReplica.PathFilter.Filter(compareEvents);
+				// A name Windows can't hold is not synced; it becomes a sync problem, which
+				// SolveSyncProblems renames.
+				var invalidCharacters = invalidCharactersFilter.Filter(compareEvents);
+				compareEvents = invalidCharacters.RemainingEvents;
+				invalidCharacters.FilterCauses.ForEach(c => AddSyncProblem(c.Event, SyncError.Invalid_Characters));
 
 				compareEvents = compareEvents.Where(e => !(e.Event.GetEventType() == DB.EventType.SkipProblematicEvents)).ToList();
 
@@ -416,20 +421,27 @@ namespace SoldeLor.Syncing.Service
 				SyncHandlerFactory = SyncHandlerFactory.Instance,
 				SyncHandleActionFactory = SyncHandleActionFactory.Instance
 			};
-			// A failed event becomes a sync problem. Its origin is Server for remote events
-			// and Client for all others.
+			// A failed event becomes a sync problem.
 			eventHandlerExecutor.OnFailedPath += (o, e) =>
 			{
 				_syncLog?.Info($"failed path detected: {e.FailedEvent.Path}");
-				var path = _localReplica.PathFactory.CreateFromRelativePath(e.FailedEvent.Path);
-				var pathOrigin = e.FailedEvent.GetSyncType() == DB.SyncPathType.Remote ? PathOrigin.Server : PathOrigin.Client;
-				_syncProblems.AddSyncProblem(path, e.FailedEvent.GetNodeType(), e.Error, pathOrigin);
+				AddSyncProblem(e.FailedEvent, e.Error);
 			};
 
 			eventHandlerExecutor.OnStart += (o, e) => { StartSyncingPath(e.Event.Event); };
 			eventHandlerExecutor.OnComplete += EndSyncingPath;
 
 			return eventHandlerExecutor;
+		}
+
+		/// <summary>
+		/// The problem's origin is Server for remote events and Client for all others.
+		/// </summary>
+		private void AddSyncProblem(DB.Models.Event pEvent, SyncError pError)
+		{
+			var path = _localReplica.PathFactory.CreateFromRelativePath(pEvent.Path);
+			var pathOrigin = pEvent.GetSyncType() == DB.SyncPathType.Remote ? PathOrigin.Server : PathOrigin.Client;
+			_syncProblems.AddSyncProblem(path, pEvent.GetNodeType(), pError, pathOrigin);
 		}
 
 		private void ExecuteHandlers(EventHandlerExecutor pExecutor)

@@ -17,9 +17,11 @@ using Logging.Targets;
 using Messaging;
 using Messaging.Client;
 using Messaging.Request;
+using SoldeLor.Client;
 using SoldeLor.Client.DB;
 using SoldeLor.Client.Syncing;
 using SoldeLor.Client.Syncing.Syncing;
+using SoldeLor.Stubs.Controller;
 using SoldeLor.Stubs.SyncServer;
 using SoldeLor.Syncing;
 using SoldeLor.Syncing.Service;
@@ -55,8 +57,43 @@ namespace SoldeLor.Tests.Sync
             public void DisconnectAll() { }
         }
 
+        /// <summary>
+        /// What the service's SyncProblemSolutionInfoProvider hands a rename: the storage API and
+        /// ann's token.
+        /// </summary>
+        private class StorageApi : global::Problems.Sync.Solution.ISyncProblemSolutionInfoProvider
+        {
+            public StorageApi(string pWorkspaceName, string pUrl) { WorkspaceName = pWorkspaceName; StorageAPIUrl = pUrl; }
+            public string WorkspaceName { get; }
+            public string LocationID => "loc-A";
+            public string ClientVersion => "1.0";
+            public string StorageAPIUrl { get; }
+            public string AccountToken => "tok-1";
+            public global::Ignores.IIgnores Ignores => null;
+        }
+
+        /// <summary>
+        /// The service's scheduler; each job's runs are noted before the scheduler hears of its end.
+        /// </summary>
+        private class Scheduler : ServiceSyncScheduler
+        {
+            private readonly IWorkspaceConnectionManager connections;
+            public readonly List<string> Runs = new List<string>();
+            public Scheduler(LogGroup pLogs, IWorkspaceConnectionManager pConnections) : base(pLogs, pConnections) { connections = pConnections; }
+
+            protected override ISyncJob CreateSyncJob(IClientSyncInfo syncInfo)
+            {
+                var job = new ServiceSyncJob(syncInfo, connections);
+                job.Started += (o, e) => { lock (Runs) Runs.Add("start"); };
+                job.Finished += (o, e) => { lock (Runs) Runs.Add("end"); };
+                job.Finished += (o, e) => SyncJob_Finished(o, e);
+                return job;
+            }
+        }
+
         private readonly string dir = Path.Combine(Path.GetTempPath(), "soldelor-syncjob-" + Guid.NewGuid().ToString("N"));
         private readonly SyncServerHost host;
+        private readonly ControllerServer controller;
         private readonly ISyncClient client;
         private readonly LocalReplicaFixture local;
         private readonly ClientSyncProblems problems;
@@ -67,6 +104,16 @@ namespace SoldeLor.Tests.Sync
         public SyncJobTests()
         {
             host = SyncServerStandIn.Start(dir, out int port);
+            // the controller's storage API on the store the sync server takes its moves from
+            var storageApi = ControllerStore.Change(Path.Combine(dir, "store.json"), s =>
+            {
+                s.Port = Ports.Free();
+                s.Accounts.Add(new StoredAccount { Email = "ann@example.com", ServerUserName = "ann" });
+                s.Workspaces.Add(new StoredWorkspace { Name = Ws });
+                return $"http://127.0.0.1:{s.Port}/";
+            });
+            controller = new ControllerServer(Path.Combine(dir, "store.json"));
+            controller.Start();
 
             global::Utils.Singleton<SyncManager>.Instance.Initialize(new ClientSyncList());
             new MessageProvider().Load(typeof(SoldeLor.Messaging.Messages.Action.Request.FileDataRequest).Assembly);
@@ -92,7 +139,7 @@ namespace SoldeLor.Tests.Sync
             local.Replica.Indexer.Index();
             DBInfoFactory.Init(Path.Combine(local.Dir, "Archives"));
             var logs = LogManager.GetNamedLoggers(LogTargets.SyncLog(Ws), LogTargets.ProblemLog(Ws));
-            problems = new ClientSyncProblems(new ClientSyncProblemSolutionFactory(local.Replica, null, logs));
+            problems = new ClientSyncProblems(new ClientSyncProblemSolutionFactory(local.Replica, new StorageApi(Ws, storageApi), logs));
             problems.RemainingSyncProblemsChanged += (o, count) =>
             {
                 mostProblems = Math.Max(mostProblems, count);
@@ -186,9 +233,60 @@ namespace SoldeLor.Tests.Sync
             Assert.Equal(content, File.ReadAllText(Path.Combine(local.Root, "big.txt")));
         }
 
+        [Fact]
+        public void NamesWindowsCantHoldAreRenamedOnTheirOwnSide()
+        {
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Server("")).FullName, "report."), "from the server");
+            local.Write("notes.", "from here");
+            RunJob();
+            Assert.Equal("from here", File.ReadAllText(Path.Combine(local.Root, "notes_")));
+            Assert.Contains(global::Problems.Sync.SyncError.Invalid_Characters, errors);
+            // the server carries out the storage API's move within a second
+            Thread.Sleep(2500);
+            RunJob();
+            Assert.Equal("from the server", File.ReadAllText(Path.Combine(local.Root, "report_")));
+            Assert.Equal("from here", File.ReadAllText(Server("notes_")));
+            Assert.False(File.Exists(Server("report.")) || File.Exists(Path.Combine(local.Root, "report.")));
+        }
+
+        [Fact]
+        public void AWaitingJobStartsWhenTheRunningOneEnds()
+        {
+            var scheduler = new Scheduler(info.Logs, new Connections(client));
+            local.Write("long.txt", new string('x', 2000000));
+            Assert.True(scheduler.ScheduleSync(info, "test", null));
+            local.Write("during.txt", "changed during the upload");
+            Assert.True(scheduler.ScheduleSync(info, "test", null));
+            for (var i = 0; i < 1200 && scheduler.Runs.Count(r => r == "end") < 2; i++)
+                Thread.Sleep(100);
+            Assert.Equal(new[] { "start", "end", "start", "end" }, scheduler.Runs);
+            Assert.Equal("changed during the upload", File.ReadAllText(Server("during.txt")));
+        }
+
+        [Fact]
+        public void AnOpenedWorkspaceStartsWithAFullSync()
+        {
+            string LastFullSync() => new ClientReplicaSettings(Ws).GetByName("LastFullSyncDstamp")?.Value;
+            RunJob();
+            var first = LastFullSync();
+            Later();
+            RunJob();
+            Assert.Equal(first, LastFullSync());
+            // what ServiceWorkspace.Open marks
+            using (var roaming = new ClientRoamingUnitOfWork())
+            using (var localDb = new ClientLocalUnitOfWork())
+            {
+                localDb.Workspaces.Get(roaming.Workspaces.GetByName(Ws).ID).SetFullSyncStatus(global::DB.Client.FullSyncStatus.Required);
+                localDb.Complete();
+            }
+            RunJob();
+            Assert.NotEqual(first, LastFullSync());
+        }
+
         public void Dispose()
         {
             client?.Close();
+            controller?.Stop();
             host?.Stop();
             local?.Dispose();
             using (var roaming = new ClientRoamingUnitOfWork())

@@ -47,6 +47,9 @@ namespace SoldeLor.Syncing.Scheduling
             return toReturn;
         }
 
-        public ISyncJob GetNextSyncJob() => _syncs.FirstOrDefault(s => !s.Busy);
+        /// <summary>
+        /// The waiting job, once no job of the workspace is running.
+        /// </summary>
+        public ISyncJob GetNextSyncJob() => _syncs.Any(s => s.Busy) ? null : _syncs.FirstOrDefault(s => !s.Busy);
     }
 }
