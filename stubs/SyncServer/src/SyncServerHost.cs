@@ -431,7 +431,8 @@ namespace SoldeLor.Stubs.SyncServer
             string target = ws.FullPath(pNode.RelativePath);
             bool existed = File.Exists(target);
             Directory.CreateDirectory(Path.GetDirectoryName(target));
-            string temp = target + ".upload-" + id.ToString("N");
+            // Outside the workspace folders, so the rescan doesn't take a half-written upload as a change.
+            string temp = Path.Combine(Directory.CreateDirectory(Path.Combine(root, ".state")).FullName, "upload-" + id.ToString("N"));
             using (var output = File.Create(temp))
             {
                 for (long start = 0; start < pNode.Size; start += ChunkSize)
