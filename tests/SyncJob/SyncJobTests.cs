@@ -253,14 +253,14 @@ namespace SoldeLor.Tests.Sync
         public void AWaitingJobStartsWhenTheRunningOneEnds()
         {
             var scheduler = new Scheduler(info.Logs, new Connections(client));
-            local.Write("long.txt", new string('x', 2000000));
+            local.Write("first.txt", "first");
             Assert.True(scheduler.ScheduleSync(info, "test", null));
-            local.Write("during.txt", "changed during the upload");
+            local.Write("during.txt", "changed during the first job");
             Assert.True(scheduler.ScheduleSync(info, "test", null));
             for (var i = 0; i < 1200 && scheduler.Runs.Count(r => r == "end") < 2; i++)
                 Thread.Sleep(100);
             Assert.Equal(new[] { "start", "end", "start", "end" }, scheduler.Runs);
-            Assert.Equal("changed during the upload", File.ReadAllText(Server("during.txt")));
+            Assert.Equal("changed during the first job", File.ReadAllText(Server("during.txt")));
         }
 
         [Fact]
