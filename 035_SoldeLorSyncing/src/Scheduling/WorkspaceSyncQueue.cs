@@ -50,6 +50,6 @@ namespace SoldeLor.Syncing.Scheduling
         /// <summary>
         /// The waiting job, once no job of the workspace is running.
         /// </summary>
-        public ISyncJob GetNextSyncJob() => _syncs.Any(s => s.Busy) ? null : _syncs.FirstOrDefault(s => !s.Busy);
+        public ISyncJob GetNextSyncJob() => _syncs.Any(s => s.Busy) ? null : _syncs.FirstOrDefault();
     }
 }
