@@ -44,6 +44,7 @@ namespace SoldeLor.Stubs.SyncServer
         private readonly ConcurrentDictionary<Guid, string> lastWorkspace = new ConcurrentDictionary<Guid, string>();
         private global::Messaging.Server.SyncServer server;
         private Timer rescanTimer;
+        private readonly object rescanGate = new object();
         private string lastLocks = "";
 
         public SyncServerHost(string pRoot, string pControllerStore)
@@ -67,7 +68,9 @@ namespace SoldeLor.Stubs.SyncServer
             server.Start(IPAddress.Loopback, pPort, 30);
             foreach (string folder in Directory.GetDirectories(root).Where(d => !Path.GetFileName(d).StartsWith(".")))
                 Workspace(Path.GetFileName(folder));
-            rescanTimer = new Timer(_ => RescanAll(), null, 1000, 1000);
+            // One rescan at a time: while an upload holds a workspace, the waiting rescan is not
+            // joined by one more blocked pool thread each second.
+            rescanTimer = new Timer(_ => { if (Monitor.TryEnter(rescanGate)) try { RescanAll(); } finally { Monitor.Exit(rescanGate); } }, null, 1000, 1000);
             Console.WriteLine("Sync server stand-in on ws://127.0.0.1:" + pPort + "/, workspaces in " + root);
         }
 
