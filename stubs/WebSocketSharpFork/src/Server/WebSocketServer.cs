@@ -15,6 +15,11 @@ namespace WebSocketSharp.Server
 
         public WebSocketServer(IPAddress address, int port, bool secure) : base(address, port, secure)
         {
+            // How long a session's Ping (the library's session sweep, 010's keep-alive monitor)
+            // waits for the pong before the client counts as gone. The served default, 1 s, drops
+            // clients that are alive: a service starting a sync job on a busy machine was seen to
+            // answer 5.5 s late, its thread pool held by the job's waiting handlers.
+            this.WaitTime = TimeSpan.FromSeconds(10);
         }
 
         public new void Start()
