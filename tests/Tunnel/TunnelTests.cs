@@ -72,11 +72,13 @@ done
 cert-sync --user ca.crt
 printf '#!/bin/sh\nexec mono {bin}/SSLTunnel.exe ""$@""\n' > ssltunnel && chmod +x ssltunnel
 ");
-            // HOME is the test's own, so cert-sync trusts the CA for these processes only.
+            // HOME is the test's own (and Mono's user store under it, not XDG_CONFIG_HOME), so
+            // cert-sync trusts the CA for these processes only.
             Func<string, string, Process> start = (file, args) =>
             {
                 var info = new ProcessStartInfo(file, args) { UseShellExecute = false, WorkingDirectory = root, RedirectStandardError = true };
                 info.EnvironmentVariables["HOME"] = Path.Combine(root, "home");
+                info.EnvironmentVariables.Remove("XDG_CONFIG_HOME");
                 return Process.Start(info);
             };
             Assert.True(start("sh", "pki.sh").WaitForExit(60000));
