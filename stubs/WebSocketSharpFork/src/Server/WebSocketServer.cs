@@ -17,8 +17,9 @@ namespace WebSocketSharp.Server
         {
             // How long a session's Ping (the library's session sweep, 010's keep-alive monitor)
             // waits for the pong before the client counts as gone. The served default, 1 s, drops
-            // clients that are alive: a service starting a sync job on a busy machine was seen to
-            // answer 5.5 s late, its thread pool held by the job's waiting handlers.
+            // clients that are alive: the thread pool of a service starting a sync job on a busy
+            // machine, held by the job's waiting handlers, was seen to run a queued item (such as
+            // the read that answers a ping) 5.5 s late.
             this.WaitTime = TimeSpan.FromSeconds(10);
         }
 
