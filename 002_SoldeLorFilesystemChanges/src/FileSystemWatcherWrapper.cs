@@ -122,6 +122,10 @@ namespace SoldeLor.FilesystemChanges
             catch (Exception e)
             {                
                 log.Error("Could not INITIALIZE FileSystemWatcher for vault [" + _localReplica.WorkspaceName + "]: " + e.Message);                
+                // What was built before the failure is released; a later call builds it anew.
+                this._dispatcher?.Dispose();
+                this._watcher?.Dispose();
+                this._unhandledFileSystemEvents?.Dispose();
                 return false;
             }
         }
@@ -141,6 +145,9 @@ namespace SoldeLor.FilesystemChanges
             }catch(Exception e)
             {
                 log.Error("Could not replay the stored FileSystem events for vault [" + _localReplica.WorkspaceName + "]: " + e.Message);
+                // Without Initialize there is no watcher to start.
+                if (!initialized)
+                    return false;
             }
             try
             {                
@@ -168,9 +175,18 @@ namespace SoldeLor.FilesystemChanges
             }).ToList<IFilesystemEvent>();
             // This is raised directly rather than through OnPathsChanged, so replayed events are
             // not stored again, whatever the cancellation state. Nothing stored, nothing raised.
+            // If a listener throws, the cleared events are stored again for the next Start.
             if (uhfs.Count > 0)
             {
-                this.PathsChanged?.Invoke(this, new FSChangeEventArgs(uhfs));
+                try
+                {
+                    this.PathsChanged?.Invoke(this, new FSChangeEventArgs(uhfs));
+                }
+                catch (Exception)
+                {
+                    this._unhandledFileSystemEvents.Create(uhfs);
+                    throw;
+                }
             }
         }
 

@@ -65,7 +65,9 @@ namespace SoldeLor.FilesystemChanges
         public bool OpenContinuousDatabaseConnection()
         {
             lock (this.uowLock) {
-                this.continuousDatabaseConnection = this.GetUnitOfWork();
+                // An open shared unit of work is kept, not replaced and left open.
+                if (this.continuousDatabaseConnection == null)
+                    this.continuousDatabaseConnection = this.GetUnitOfWork();
                 return true;
             }
         }
@@ -91,8 +93,9 @@ namespace SoldeLor.FilesystemChanges
             {
                 var uof = this.GetPersistentUnitOfWork();
                 // A using block on null disposes nothing, so an open shared connection stays open
-                // and only a per-call unit of work is disposed.
-                using (this.continuousDatabaseConnection == null ? uof : null)
+                // and only a per-call unit of work is disposed, even if the shared one is opened
+                // meanwhile.
+                using (uof == this.continuousDatabaseConnection ? null : uof)
                 {
                     return uof.UnhandledFileSystemEvents.GetAll().ToList();
                 }
@@ -111,7 +114,7 @@ namespace SoldeLor.FilesystemChanges
             try
             {
                 var uof = this.GetPersistentUnitOfWork();
-                using (this.continuousDatabaseConnection == null ? uof : null)
+                using (uof == this.continuousDatabaseConnection ? null : uof)
                 {
                     var e = uof.UnhandledFileSystemEvents.Create(fsEvent);
                     // Complete runs only after the write succeeded; an exception skips it and is
@@ -133,7 +136,7 @@ namespace SoldeLor.FilesystemChanges
             {
                 var unhandledEvents = new List<UnhandledFileSystemEvent>();
                 var uof = this.GetPersistentUnitOfWork();
-                using (this.continuousDatabaseConnection == null ? uof : null)
+                using (uof == this.continuousDatabaseConnection ? null : uof)
                 {                    
                     // The whole batch goes through one unit of work and Complete is called once,
                     // after the last event. An empty list still calls Complete and returns an
@@ -181,7 +184,7 @@ namespace SoldeLor.FilesystemChanges
             try
             {
                 var uof = this.GetPersistentUnitOfWork();
-                using (this.continuousDatabaseConnection == null ? uof : null)
+                using (uof == this.continuousDatabaseConnection ? null : uof)
                 {
                     // Complete runs after the clear, through the same unit of work that returned
                     // the events.

@@ -142,6 +142,15 @@ namespace SoldeLor.Tests.Filesystem
             }
             Assert.Empty(received);
 
+            // A start whose listener throws on the replay keeps the stored changes.
+            using (var failing = new WindowsFileSystemWatcherWrapper(replica, 0.2))
+            {
+                Assert.True(failing.Initialize());
+                failing.PathsChanged += (o, e) => throw new InvalidOperationException("listener fails");
+                Assert.True(failing.Start());
+                Assert.True(failing.Stop());
+            }
+
             using (var next = new WindowsFileSystemWatcherWrapper(replica, 0.2))
             {
                 Assert.True(next.Initialize());

@@ -76,9 +76,10 @@ namespace IO.filesystem.Locking
         {
             // Any previous timer is disposed first, so only one expiry timer is live.
             StopExpiryTimer();
-            // The due time is clamped to zero when the expiry has already passed. An expiry 90
-            // seconds away gives 90000 ms.
-            int dueTime = Math.Max(0, (int)(ExpiryDateTime - DateTime.Now).TotalMilliseconds);
+            // The due time is clamped to zero when the expiry has already passed, and to
+            // int.MaxValue ms (about 24.8 days) beyond that; the callback then starts the timer
+            // again. An expiry 90 seconds away gives 90000 ms.
+            int dueTime = (int)Math.Max(0, Math.Min(int.MaxValue, (ExpiryDateTime - DateTime.Now).TotalMilliseconds));
             // Fires only once; Timeout.Infinite disables any repeat.
             expiryTimer = new Timer(ExpiryTimerCallBack, null, dueTime, Timeout.Infinite);
         }
@@ -93,6 +94,13 @@ namespace IO.filesystem.Locking
 
         protected void ExpiryTimerCallBack(object state)
         {
+            // A due time cut to int.MaxValue ms ends before the expiry, and the rest is waited
+            // again; a timer on time (give or take a millisecond) does not start over.
+            if (ExpiryDateTime > DateTime.Now.AddSeconds(1))
+            {
+                StartExpiryTimer();
+                return;
+            }
             // Only the event is raised; the lock state is not changed here.
             LockExpired?.Invoke(this, EventArgs.Empty);
         }

@@ -42,7 +42,7 @@ namespace IO.filesystem.windows.Path
                 // Check if the short path is really starting path segment
                 if (pShortName.Contains(System.IO.Path.DirectorySeparatorChar.ToString()))
                 {
-                    var filename = pShortName.Substring(pShortName.LastIndexOf(System.IO.Path.DirectorySeparatorChar));
+                    var filename = pShortName.Substring(pShortName.LastIndexOf(System.IO.Path.DirectorySeparatorChar) + 1);
                     if (filename.StartsWith("~", StringComparison.Ordinal))
                     {
                         log.Warn("Don't expand shortname on " + pShortName + " filename = " + filename + " because it starts with a ~");

@@ -63,7 +63,7 @@ namespace IO.filesystem.windows.Path
             // (that happens on the mac server where the path should be absolute from the unix perspective, but could then never be reached on windows side because it is not absolute from windows perspective)
             if (!string.IsNullOrEmpty(defaultDriveLetter) && !root.Contains(@":\") && !absolutePath.Contains(@":\"))
             {
-                absolutePath = DefaultDriveLetter + @":\\" + absolutePath;
+                absolutePath = DefaultDriveLetter + @":\" + absolutePath;
             }
 
             WindowsPath windowsPath = new WindowsPath();
