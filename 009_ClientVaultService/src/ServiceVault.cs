@@ -154,13 +154,15 @@ namespace Client.Vault.Service
         }
 
         /// <summary>
-        /// Detaches the watcher and event sources, then cancels any sync that is running.
+        /// Detaches the watcher and event sources, stops the sync timer (Open starts it again),
+        /// then cancels any sync that is running.
         /// </summary>
         private void Cleanup()
         {
             StopFileSystemWatcher();
             WorkspaceUpdated.OnWorkspaceUpdated -= WorkspaceUpdated_OnWorkspaceUpdated;
             _syncTimer.Elapsed -= SyncTimer_Elapsed;
+            _syncTimer.Stop();
 
             Syncer.CancelSync(CALLER, "Cleanup");
         }
@@ -418,10 +420,11 @@ namespace Client.Vault.Service
                 applicationLog.Debug(ToString() + " Start file system watcher ");
 
                 // A watcher that is already running is kept. Otherwise a new wrapper replaces the
-                // old one and is subscribed to SyncRequired.
+                // old one, which is released, and is subscribed to SyncRequired.
                 if (_FSWatcherWrapper != null && _FSWatcherWrapper.IsRunning)
                     return;
 
+                _FSWatcherWrapper?.Dispose();
                 _FSWatcherWrapper = new ServiceFilesystemWatcherWrapper(LocalReplica, 3);
                 _FSWatcherWrapper.Initialize();
                 _FSWatcherWrapper.SyncRequired += OnFSWatcherWrapperSyncRequired;
@@ -535,6 +538,9 @@ namespace Client.Vault.Service
 
             if (disposing)
             {
+                // The static event would keep this vault alive.
+                WorkspaceUpdated.OnWorkspaceUpdated -= WorkspaceUpdated_OnWorkspaceUpdated;
+                _syncTimer?.Dispose();
                 Syncer?.Dispose();
                 _FSWatcherWrapper?.Dispose();
             }

@@ -96,14 +96,15 @@ namespace Service.Workspace
                                         if(CreateVaultsFrorWorkspace(w, out vault))
                                         {
                                             w.SetVault(vault);
-                                            // Open returns a task that is not awaited, so its
-                                            // failures are not caught here.
-                                            w.Open();
+                                            // Open returns a task that is not awaited; its
+                                            // failure is logged when it ends, and the next
+                                            // pass opens the workspace again.
+                                            w.Open().ContinueWith(t => applicationLog.Error("Opening " + w + " failed", t.Exception), TaskContinuationOptions.OnlyOnFaulted);
                                         }
                                     }
                                     else
                                     {
-                                        w.Open();
+                                        w.Open().ContinueWith(t => applicationLog.Error("Opening " + w + " failed", t.Exception), TaskContinuationOptions.OnlyOnFaulted);
                                     }
                                     opened = true;
                                 }
@@ -169,7 +170,7 @@ namespace Service.Workspace
 
         /// <summary>
         /// Sets up the four per-workspace text logs, then builds the vault; returns false with a
-        /// null vault if anything throws, and the exception itself is not logged.
+        /// null vault if anything throws, and logs the exception.
         /// </summary>
         private bool CreateVaultsFrorWorkspace(WorkspaceType workspace, out VaultType vault)
         {
@@ -222,9 +223,9 @@ namespace Service.Workspace
                 vault = vaultFactory.Create(vaultDescriptor);
                 return true;
             }
-            catch (Exception)
+            catch (Exception e)
             {
-                applicationLog.Error("Creating vault " + workspace.Name + " for folder synced workspaces failed");
+                applicationLog.Error("Creating vault " + workspace.Name + " for folder synced workspaces failed", e);
                 return false;
             }
         }

@@ -13,7 +13,7 @@ namespace SoldeLor.FilesystemChanges.Service
         static private readonly ILog log = LogManager.GetClassLogger(typeof(ServiceFilesystemWatcherWrapper));
         
         public ServiceFilesystemWatcherWrapper(IClientLocalReplica pLocalReplica, double pDelayInSeconds): base(pLocalReplica, pDelayInSeconds) { }
-        public ServiceFilesystemWatcherWrapper(IClientLocalReplica pLocalReplica, double pDelayInSeconds, int pBuffer) : base(pLocalReplica, pDelayInSeconds) { }
+        public ServiceFilesystemWatcherWrapper(IClientLocalReplica pLocalReplica, double pDelayInSeconds, int pBuffer) : base(pLocalReplica, pDelayInSeconds, pBuffer) { }
         
         ~ServiceFilesystemWatcherWrapper()
         {
