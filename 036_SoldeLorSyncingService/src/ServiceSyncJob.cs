@@ -184,12 +184,12 @@ namespace SoldeLor.Syncing.Service
 				return;
 			}
 			// Also catches a denial from SyncRequest; the result it already set (SyncNotAllowedByLocal or
-			// SyncNotAllowedByRemote) is overwritten with NoConnection.
+			// SyncNotAllowedByRemote) is kept.
 			if (syncRequestResult == null || !syncRequestResult.Item1)
 			{
 				_syncLog
 					?.Info("Sync for vault [" + WorkspaceName + ", " + WorkspaceLabel + "] is not allowed, terminating sync.");
-				_syncResult = SyncResult.NoConnection;
+				if (syncRequestResult == null) { _syncResult = SyncResult.NoConnection; }
 				return;
 			}
 
@@ -207,8 +207,7 @@ namespace SoldeLor.Syncing.Service
 				var events = CompareAndOrderEvents();
 				var eventHandler = GetExecutor();
 				eventHandler.AddEvents(events);
-				// Called without waiting, so this method may reach the timing output before
-				// handlers finish.
+				// Blocks until no handler is queued or running, or until the job is cancelled.
 				ExecuteHandlers(eventHandler);
 			}
 			catch (Exception ex)
