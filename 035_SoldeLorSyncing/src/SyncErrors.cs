@@ -110,6 +110,8 @@ namespace SoldeLor.Syncing
         {
             try
             {
+                // Counted per path for the auto handling, the first error included.
+                errorsOnPath.GetOrAdd(path.Key, k => new ConcurrentDictionary<ResponseCode, int>()).AddOrUpdate(error, 1, (k, v) => v + 1);
                 // The first error for a key creates a SyncError with a count of 1 and does not run
                 // the auto handling. Only repeat errors reach the update delegate.
                 // ConcurrentDictionary may run that delegate more than once under contention, so
@@ -174,7 +176,7 @@ namespace SoldeLor.Syncing
 
         /// <summary>
         /// The per-path code counts that the auto handling reads. This dictionary is separate from
-        /// pathErrors, and AddError does not write to it.
+        /// pathErrors and counts both sides of a path together; AddError counts each error here.
         /// </summary>
         private readonly ConcurrentDictionary<string, ConcurrentDictionary<ResponseCode, int>> errorsOnPath = new ConcurrentDictionary<string, ConcurrentDictionary<ResponseCode, int>>();
 
@@ -202,11 +204,11 @@ namespace SoldeLor.Syncing
 
         /// <summary>
         /// A LOCAL error reindexes the remote replica, and a REMOTE error reindexes the local
-        /// replica and returns. Any other side type reindexes both replicas and ignores failures.
+        /// replica; each returns. Any other side type reindexes both replicas and ignores failures.
         /// </summary>
         private void OndReindexPathSolution(IPath path, SyncPathType syncPathType)
         {
-            if (syncPathType == SyncPathType.Local) { remoteReplica.ReindexPath(path); }
+            if (syncPathType == SyncPathType.Local) { remoteReplica.ReindexPath(path); return; }
             if (syncPathType == SyncPathType.Remote) { localReplica.ReindexPath(path); return; }
             try { localReplica.ReindexPath(path); }
             catch { }

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using SoldeLor.DB;
+using SoldeLor.Syncing;
 using Xunit;
 
 namespace SoldeLor.Tests.Sync
@@ -32,6 +33,22 @@ namespace SoldeLor.Tests.Sync
                 Assert.Equal(nameof(EventType.New), Type(ws, Path.Combine("docs", "a.txt")));
                 Assert.All(ws.Replica.GetNewEvents(), e => Assert.Equal(nameof(SyncPathType.Local), e.SyncType));
                 Assert.DoesNotContain(ws.Replica.GetNewEvents(), e => e.Path.StartsWith(".Sync"));
+            }
+        }
+
+        /// <summary>
+        /// A path the server keeps reporting missing is indexed again here (SyncErrors).
+        /// </summary>
+        [Fact]
+        public void RepeatedPathErrorsReindexThePath()
+        {
+            using (var ws = new LocalReplicaFixture())
+            {
+                ws.Write("lost.txt", "x");
+                var errors = new SyncErrors(ws.Replica, null);
+                for (var i = 0; i < SyncErrors.MAX_ERROR_COUNT; i++)
+                    Assert.True(errors.AddError(ws.Replica.PathFactory.CreateFromRelativePath("lost.txt"), global::Messaging.Enum.ResponseCode.PathDoesntExist, SyncPathType.Remote));
+                Assert.Equal(nameof(EventType.New), Type(ws, "lost.txt"));
             }
         }
     }
