@@ -121,34 +121,47 @@ namespace SoldeLor.Syncing
         }
 
         /// <summary>
-        /// Returns null when the path is not cached. The lookups take no lock.
+        /// Returns null when the path is not cached. The lookups take the lock of their dictionary,
+        /// as the adds do.
         /// </summary>
         public IFileNode GetLocalFile(IPath path)
         {
-            if (_LocalFileNodes.ContainsKey(path.Key))
-                return _LocalFileNodes[path.Key];
-            return null;
+            lock (_LocalFileNodes)
+            {
+                if (_LocalFileNodes.ContainsKey(path.Key))
+                    return _LocalFileNodes[path.Key];
+                return null;
+            }
         }
         public IDirectoryNode GetLocalDirectory(IPath path)
         {
-            if (_LocalDirectoryNodes.ContainsKey(path.Key))
-                return _LocalDirectoryNodes[path.Key];
+            lock (_LocalDirectoryNodes)
+            {
+                if (_LocalDirectoryNodes.ContainsKey(path.Key))
+                    return _LocalDirectoryNodes[path.Key];
 
-            return null;
+                return null;
+            }
         }
         public IFileNode GetRemoteFile(IPath path)
         {
-            if (_RemoteFileNodes.ContainsKey(path.Key))
-                return _RemoteFileNodes[path.Key];
+            lock (_RemoteFileNodes)
+            {
+                if (_RemoteFileNodes.ContainsKey(path.Key))
+                    return _RemoteFileNodes[path.Key];
 
-            return null;
+                return null;
+            }
         }
         public IDirectoryNode GetRemoteDirectory(IPath path)
         {
-            if (_RemoteDirectoryNodes.ContainsKey(path.Key))
-                return _RemoteDirectoryNodes[path.Key];
+            lock (_RemoteDirectoryNodes)
+            {
+                if (_RemoteDirectoryNodes.ContainsKey(path.Key))
+                    return _RemoteDirectoryNodes[path.Key];
 
-            return null;
+                return null;
+            }
         }
 
         public enum NodeLocation

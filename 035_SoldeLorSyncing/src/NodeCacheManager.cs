@@ -53,8 +53,8 @@ namespace SoldeLor.Syncing
                 {
                     _nodeCacheManagers.Add(pId, new NodeCache(root));
                 }
+                return _nodeCacheManagers[pId];
             }
-            return _nodeCacheManagers[pId];
         }
         /// <summary>
         /// Throws KeyNotFoundException if no cache was created for pId, or if it was already
@@ -62,7 +62,10 @@ namespace SoldeLor.Syncing
         /// </summary>
         public NodeCache Get(Guid pId)
         {
-            return _nodeCacheManagers[pId];
+            lock (_nodeCacheManagers)
+            {
+                return _nodeCacheManagers[pId];
+            }
         }
         /// <summary>
         /// Adds the node to the job's cache before returning that cache. Like Get, it throws if the

@@ -118,37 +118,50 @@ namespace SoldeLor.Syncing
         }
 
         /// <summary>
-        /// Returns null when the path is not cached. The lookups take no lock.
+        /// Returns null when the path is not cached. The lookups take the lock of their dictionary,
+        /// as the adds do.
         /// </summary>
         public IFileNode GetLocalFile(IPath path)
         {
-            if (localFileNodes.ContainsKey(path.Key))
-                return localFileNodes[path.Key];
-            return null;
+            lock (localFileNodes)
+            {
+                if (localFileNodes.ContainsKey(path.Key))
+                    return localFileNodes[path.Key];
+                return null;
+            }
         }
 
         public IDirectoryNode GetLocalDirectory(IPath path)
         {
-            if (localDirectoryNodes.ContainsKey(path.Key))
-                return localDirectoryNodes[path.Key];
+            lock (localDirectoryNodes)
+            {
+                if (localDirectoryNodes.ContainsKey(path.Key))
+                    return localDirectoryNodes[path.Key];
 
-            return null;
+                return null;
+            }
         }
 
         public IFileNode GetRemoteFile(IPath path)
         {
-            if (remoteFileNodes.ContainsKey(path.Key))
-                return remoteFileNodes[path.Key];
+            lock (remoteFileNodes)
+            {
+                if (remoteFileNodes.ContainsKey(path.Key))
+                    return remoteFileNodes[path.Key];
 
-            return null;
+                return null;
+            }
         }
 
         public IDirectoryNode GetRemoteDirectory(IPath path)
         {
-            if (remoteDirectoryNodes.ContainsKey(path.Key))
-                return remoteDirectoryNodes[path.Key];
+            lock (remoteDirectoryNodes)
+            {
+                if (remoteDirectoryNodes.ContainsKey(path.Key))
+                    return remoteDirectoryNodes[path.Key];
 
-            return null;
+                return null;
+            }
         }
     }
 }
