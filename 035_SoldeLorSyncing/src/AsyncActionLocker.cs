@@ -40,44 +40,51 @@ namespace SoldeLor.Syncing
 
        public AsyncActionLockerBlock TrackAction(ISyncHandleAction action)
         {
-            // A UniqueId may be tracked once; tracking it again throws instead of overwriting its
-            // block.
-            if(_trackedActions.ContainsKey(action.UniqueId))
+            // Tracking and untracking take one lock, so the count check, the add and the queueing
+            // of a blocked action happen together for each caller.
+            lock (_waitingActions)
             {
-                throw new ArgumentException("handler " + action.Handler.CompareEvent.Event.EventType.ToString() + ":" + action.Handler.CompareEvent.Event.SyncDirection.ToString() + " path " +  action.Handler.CompareEvent.Event.Path + " already tracked");
-            }            
-            // The count includes waiting actions, so with 10 tracked, the 11th and every later one
-            // start blocked and queue.
-            bool lockEvent = _trackedActions.Count >= MaxParallelHandlers;
-            AsyncActionLockerBlock block = new AsyncActionLockerBlock(action.UniqueId, lockEvent);
-            // The add is not atomic with the count check, so concurrent callers can both see room
-            // below the limit.
-            _trackedActions.TryAdd(action.UniqueId, block);
-            if(lockEvent)
-            {
-                _waitingActions.Enqueue(action.UniqueId);
+                // A UniqueId may be tracked once; tracking it again throws instead of overwriting its
+                // block.
+                if(_trackedActions.ContainsKey(action.UniqueId))
+                {
+                    throw new ArgumentException("handler " + action.Handler.CompareEvent.Event.EventType.ToString() + ":" + action.Handler.CompareEvent.Event.SyncDirection.ToString() + " path " +  action.Handler.CompareEvent.Event.Path + " already tracked");
+                }            
+                // The count includes waiting actions, so with 10 tracked, the 11th and every later one
+                // start blocked and queue.
+                bool lockEvent = _trackedActions.Count >= MaxParallelHandlers;
+                AsyncActionLockerBlock block = new AsyncActionLockerBlock(action.UniqueId, lockEvent);
+                _trackedActions.TryAdd(action.UniqueId, block);
+                if(lockEvent)
+                {
+                    _waitingActions.Enqueue(action.UniqueId);
+                }
+                return block; 
             }
-            return block; 
         }
 
         public void UntrackAction(ISyncHandleAction action)
         {
-            if(!_trackedActions.ContainsKey(action.UniqueId))
+            lock (_waitingActions)
             {
-                throw new ArgumentException("handler  " + action.Handler.CompareEvent.Event.EventType.ToString() + ":" + action.Handler.CompareEvent.Event.SyncDirection.ToString() + " path " + action.Handler.CompareEvent.Event.Path + " is not tracked");
-            }
-            // Each finished action releases at most one waiting action, in arrival order, keeping
-            // throughput at the limit.
-            if(_waitingActions.Count > 0)
-            {
-                if(_waitingActions.TryDequeue(out Guid result))
+                if(!_trackedActions.ContainsKey(action.UniqueId))
                 {
-                    _trackedActions[result].LiftWait();
+                    throw new ArgumentException("handler  " + action.Handler.CompareEvent.Event.EventType.ToString() + ":" + action.Handler.CompareEvent.Event.SyncDirection.ToString() + " path " + action.Handler.CompareEvent.Event.Path + " is not tracked");
                 }
+                // Each finished action releases at most one waiting action, in arrival order, keeping
+                // throughput at the limit.
+                if(_waitingActions.Count > 0)
+                {
+                    if(_waitingActions.TryDequeue(out Guid result))
+                    {
+                        _trackedActions[result].LiftWait();
+                    }
+                }
+                // The finished action is removed only after releasing a waiter, so the count does not
+                // drop while a waiter is freed. Its wait handle is released with it.
+                _trackedActions.TryRemove(action.UniqueId, out AsyncActionLockerBlock actionBlock);
+                actionBlock?.Dispose();
             }
-            // The finished action is removed only after releasing a waiter, so the count does not
-            // drop while a waiter is freed.
-            _trackedActions.TryRemove(action.UniqueId, out AsyncActionLockerBlock actionBlock);
         }
     }
 }

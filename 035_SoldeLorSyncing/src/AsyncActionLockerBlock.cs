@@ -7,7 +7,7 @@ namespace SoldeLor.Syncing
     /// <summary>
     /// Per-action gate; Wait returns at once unless the action was created blocked.
     /// </summary>
-    public  class AsyncActionLockerBlock : IIdentifiable
+    public  class AsyncActionLockerBlock : IIdentifiable, IDisposable
     {
         private bool _lockHandler;
         private AutoResetEvent _autoResetEvent;
@@ -37,5 +37,7 @@ namespace SoldeLor.Syncing
             _lockHandler = false;
             _autoResetEvent.Set();
         }
+
+        public void Dispose() => _autoResetEvent.Dispose();
     }
 }

@@ -338,6 +338,7 @@ namespace SoldeLor.Syncing
             }
             catch (Exception)
             {
+                _Executing = false;
                 throw;
             }
 

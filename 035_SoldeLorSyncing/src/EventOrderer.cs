@@ -76,7 +76,8 @@ namespace SoldeLor.Syncing
                 syncLog?.Error("Cancelled sorting events: " + oeEx.Message);
                 throw;
             }
-            catch (ArgumentException aeEx)
+            // Wait wraps the comparer's failure in an AggregateException.
+            catch (AggregateException agEx) when (agEx.InnerException is ArgumentException aeEx)
             {
                 if (aeEx.Message.Contains("IComparer.Compare()"))
                 {

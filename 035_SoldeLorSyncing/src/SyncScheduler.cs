@@ -31,22 +31,25 @@ namespace SoldeLor.Syncing
         {
             bool wasAdded = false;
 
-            // ContainsKey followed by TryAdd is not atomic; concurrent first calls for the same
-            // workspace can both pass this check.
-            if (!_currentSyncs.ContainsKey(syncInfo.WorkspaceName))
+            // The check and the add are made under one lock, so concurrent first calls for the
+            // same workspace add one job.
+            lock (_currentSyncs)
             {
-                _currentSyncs.TryAdd(syncInfo.WorkspaceName, new WorkspaceSyncQueue());
-                _currentSyncs[syncInfo.WorkspaceName].Add(CreateSyncJob(syncInfo));
-                wasAdded = true;
-            }
-            else if (_currentSyncs[syncInfo.WorkspaceName].AlreadyScheduled())
-            {
-                wasAdded = false;
-            }
-            else
-            {
-                _currentSyncs[syncInfo.WorkspaceName].Add(CreateSyncJob(syncInfo));
-                wasAdded = true;
+                if (!_currentSyncs.ContainsKey(syncInfo.WorkspaceName))
+                {
+                    _currentSyncs.TryAdd(syncInfo.WorkspaceName, new WorkspaceSyncQueue());
+                    _currentSyncs[syncInfo.WorkspaceName].Add(CreateSyncJob(syncInfo));
+                    wasAdded = true;
+                }
+                else if (_currentSyncs[syncInfo.WorkspaceName].AlreadyScheduled())
+                {
+                    wasAdded = false;
+                }
+                else
+                {
+                    _currentSyncs[syncInfo.WorkspaceName].Add(CreateSyncJob(syncInfo));
+                    wasAdded = true;
+                }
             }
 
             if (wasAdded)
@@ -74,14 +77,14 @@ namespace SoldeLor.Syncing
         /// </summary>
         public bool CancelSync(T syncInfo, string caller, string? reason)
         {
-            if (_currentSyncs.ContainsKey(syncInfo.WorkspaceName))
+            if (_currentSyncs.TryGetValue(syncInfo.WorkspaceName, out IWorkspaceSyncQueue queue))
             {
                 reason = string.IsNullOrEmpty(reason) ? "" : "reason: " + reason;
                 syncInfo.Logs.GetLog(LogTargets.AllSyncLogTag)?.Info("Start cancelling sync by " + caller + " " + reason);
 
-                var result = _currentSyncs[syncInfo.WorkspaceName].Cancel(caller, reason);
+                var result = queue.Cancel(caller, reason);
 
-                if (_currentSyncs[syncInfo.WorkspaceName].Count == 0)
+                if (queue.Count == 0)
                 {
                     IWorkspaceSyncQueue removedQueue;
                     _currentSyncs.TryRemove(syncInfo.WorkspaceName, out removedQueue);
