@@ -66,9 +66,10 @@ namespace SoldeLor.Client.DB
         public override void DeleteTreeByPathKey(string pPathKey, string pWorkspaceName)
         {
             // The separator is appended so a sibling sharing the prefix survives. For "a/b" the
-            // pattern is "a/b/%", which matches "a/b/c" but not "a/bc".
-            Context.ExecuteSqlCommand("DELETE FROM Nodes WHERE PathKey like @pathkey;",
-                new SqliteParameter("@pathkey", pPathKey + System.IO.Path.DirectorySeparatorChar + "%"));
+            // pattern is "a/b/%", which matches "a/b/c" but not "a/bc". "%" and "_" in the key are
+            // escaped with "!", so "a_b" does not also match "axb/c".
+            Context.ExecuteSqlCommand("DELETE FROM Nodes WHERE PathKey like @pathkey ESCAPE '!';",
+                new SqliteParameter("@pathkey", pPathKey.Replace("!", "!!").Replace("%", "!%").Replace("_", "!_") + System.IO.Path.DirectorySeparatorChar + "%"));
             // The LIKE pattern never matches the folder itself, so its own row is deleted
             // separately.
             DeleteByPathKey(pPathKey, pWorkspaceName);

@@ -195,5 +195,20 @@ namespace SoldeLor.Tests.Data
             Assert.Equal(EventType.DataUpdated, kept.GetEventType());
             Assert.Equal(kept.ID, Assert.Single(OpenEvents().GetAll()).ID);
         }
+
+        [Fact]
+        public void Deleting_a_folder_tree_keeps_nodes_its_name_matches_only_as_a_wildcard()
+        {
+            using (var uow = new SoldeLor.Client.DB.ClientUnitOfWork(dbInfo))
+            {
+                foreach (var key in new[] { "a_b", "a_b/x", "acb/y", "c%/z", "cd/w" })
+                    uow.Nodes.Add(new SoldeLor.DB.Models.Node { WorkspaceName = "ws", Path = key, PathKey = key, Type = "File" });
+                uow.Complete();
+                uow.Nodes.DeleteTreeByPathKey("a_b", "ws");
+                uow.Nodes.DeleteTreeByPathKey("c%", "ws");
+            }
+            using (var uow = new SoldeLor.Client.DB.ClientUnitOfWork(dbInfo))
+                Assert.Equal(new[] { "acb/y", "cd/w" }, uow.Nodes.GetAll().Select(n => n.PathKey).OrderBy(k => k));
+        }
     }
 }
