@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using IO.filesystem.windows.Path;
 using IO.Filter;
+using IO.Helpers;
 using IO.Path;
 using Xunit;
 
@@ -56,6 +58,27 @@ namespace SoldeLor.Tests.Foundation
             Assert.Equal("root2/a", PathHelper.GetRelativePath("/srv", "/srv/root2/a"));
             Assert.Equal("srv/root2/a", PathHelper.GetRelativePath("/srv/root", "/srv/root2/a"));
             Assert.Equal("x/srv/root/a", PathHelper.GetRelativePath("/srv/root", "/x/srv/root/a"));
+        }
+
+        [Fact]
+        public void AFolderEqualToTheTrunkARootFolderWidensToIsKeptOnce()
+        {
+            var factory = new WindowsPathFactory("/srv/root");
+            var relative = factory.GetRelativePathFactory();
+
+            var paths = new PathPrioritizer(factory).KeepRelevantRecursivePaths(new Dictionary<IPath, PathPrioritizerOptions>
+            {
+                [factory.CreateFromRelativePath("a")] = PathPrioritizerOptions.Folder,
+                [factory.CreateFromRelativePath("a/b")] = PathPrioritizerOptions.RootFolder
+            });
+            var relativePaths = new RelativePathPrioritizer(relative).KeepRelevantRecursivePaths(new Dictionary<IRelativePath, PathPrioritizerOptions>
+            {
+                [relative.Create("a")] = PathPrioritizerOptions.Folder,
+                [relative.Create("a/b")] = PathPrioritizerOptions.RootFolder
+            });
+
+            Assert.Equal("a", Assert.Single(paths).Key);
+            Assert.Equal("a", Assert.Single(relativePaths).Key);
         }
     }
 }

@@ -49,12 +49,12 @@ namespace IO.Helpers
             return trunkPaths;
          }
 
-         // Trunk keys get a trailing separator before the prefix test, so trunk "ab" does not
-         // cover "abc\x".
+         // Both keys get a trailing separator before the prefix test, so trunk "ab" does not
+         // cover "abc\x" but covers "ab" itself.
          foreach (var path in distinctPaths)
          {
             //is path covered in trunk paths
-            if (trunkPaths.FirstOrDefault(tl => path.Key.StartsWith(IO.Path.PathHelper.EnsurePathEndsWithDirectorySeparatorIfNotEmpty(tl.Key))) == null)
+            if (trunkPaths.FirstOrDefault(tl => IO.Path.PathHelper.EnsurePathEndsWithDirectorySeparatorIfNotEmpty(path.Key).StartsWith(IO.Path.PathHelper.EnsurePathEndsWithDirectorySeparatorIfNotEmpty(tl.Key))) == null)
             {
                //path is not covered by trunk path - add it
                result.Add(path);
