@@ -128,6 +128,22 @@ namespace SoldeLor.Tests.Protocol
             }
         }
 
+        [Fact]
+        public async Task StoppingAServerTellsTheListenersOfItsClients()
+        {
+            SSLTcpLib.Server.IServerConnection stopping = SSLTcpLib.ConnectionFactory.GetServer();
+            var told = new TaskCompletionSource<string>();
+            stopping.ClientConnected += c => c.disconnected += (x, reason) => told.TrySetResult(reason);
+            int stoppingPort = Ports.Free();
+            stopping.Start(IPAddress.Loopback, stoppingPort, 300);
+            ISyncClient client = await new ConnectionFactory(new Info(), null).Connect("127.0.0.1", stoppingPort, false, 30, 10);
+
+            stopping.Stop();
+
+            Assert.Same(told.Task, await Task.WhenAny(told.Task, Task.Delay(10000)));
+            client.Close();
+        }
+
         public void Dispose()
         {
             this.server.Stop();

@@ -133,6 +133,12 @@ namespace Connection.WebSocketSharp.Client
             this.Connection.OnError += (object sender, global::WebSocketSharp.ErrorEventArgs ex) =>
             {
                 this.Connection.Close();
+                // Once the token is cancelled, OnClose (raised by this Close or before it) tells
+                // the listeners.
+                if (this.CancellationToken.IsCancellationRequested)
+                {
+                    return;
+                }
                 this.CancellationSource.Cancel();
 
                 String ExceptionMessage = ex != null ? $": {ex.Message}\n{ex.Exception?.Message}\n{ex.Exception?.StackTrace}" : ($"");
@@ -143,6 +149,13 @@ namespace Connection.WebSocketSharp.Client
             this.Connection.OnClose += (object sender, CloseEventArgs e) =>
             {
                 this.CancellationSource.Cancel();
+                // Close skips a cancelled connection, so the keep-alive monitor ends here when the
+                // other side or an error closed it.
+                lock (CloseLock)
+                {
+                    _objKeepAliveMonitor?.Dispose();
+                    _objKeepAliveMonitor = null;
+                }
                     this.disconnected?.Invoke(this, $"SSLTcpClient raised onClose: {e.Reason}");
             };
 

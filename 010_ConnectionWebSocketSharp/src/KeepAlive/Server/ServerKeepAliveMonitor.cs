@@ -54,12 +54,13 @@ namespace Connection.WebSocketSharp.KeepAlive.Server
         }
 
         /// <summary>
-        /// Removing the last client stops the timer; the next AddConnection starts it again.
+        /// Removing the last client stops the timer; the next AddConnection starts it again. After
+        /// Dispose the timer is gone, and clients that disconnect then are only removed.
         /// </summary>
         private void RemoveConnection(SSLTcpLib.Client.IClientConnection client)
         {
             this.expirations.TryRemove(client.ID, out _);
-            if (this.expirations.IsEmpty == true && this.keepAliveTimer.Enabled == true)
+            if (this.expirations.IsEmpty == true && this.keepAliveTimer?.Enabled == true)
             {
                 this.Stop();
             }
