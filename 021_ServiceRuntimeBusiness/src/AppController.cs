@@ -160,7 +160,14 @@ namespace Service.Runtime.Business
 
         private void InternalRun()
         {
-            waitHandle?.WaitOne();
+            try
+            {
+                waitHandle?.WaitOne();
+            }
+            catch (ObjectDisposedException)
+            {
+                // Stop set and disposed the handle between the read and the wait: the run is over.
+            }
         }
 
         public void Stop()

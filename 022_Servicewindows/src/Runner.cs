@@ -56,7 +56,7 @@ namespace Service.windows
 			LogManager.ClassLoggerSetup(new ServiceNLogManagerClassLoggerInitializer());
 			// The logger is re-fetched after setup so it uses the NLog configuration just
 			// installed.
-			log = LogManager.GetClassLogger(typeof(WindowsService));
+			log = LogManager.GetClassLogger(typeof(Runner));
 		}
 
 		internal void Start()

@@ -34,13 +34,14 @@ namespace Service.windows
 
 		private void Setup()
 		{
-			// Refuses to run alongside the client executable; Stop is requested but construction
-			// continues.
+			// Refuses to run alongside the client executable: Stop runs OnStop before the hosts
+			// exist, then the process exits with code 1, as the console runner's does.
 			if (ClientAppAlreadyRunning())
 			{
 				log.Error("Quit " + BrandSettings.AppName + " service: " + BrandSettings.AppName +
 				          " client already running");
 				Stop();
+				System.Environment.Exit(1);
 			}
 
 			// Must equal the name registered by ProjectInstaller, otherwise the service control
@@ -96,8 +97,9 @@ namespace Service.windows
 		{
 			base.OnStop();
 			log?.Info($"Service stopping");
-			authHost.Close();
-			syncHost.Close();
+			// Null when Setup stops the service before creating them.
+			authHost?.Close();
+			syncHost?.Close();
 			SyncContract sync = new SyncContract();
 			sync.StopPersistantSync();
 			log?.Info($"Serviced stopped");

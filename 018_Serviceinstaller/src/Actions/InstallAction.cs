@@ -204,9 +204,8 @@ namespace Service.installer.Actions
 
                 result2 = GetPasswordValue();
 
-                // When the two entries are equal but empty, the loop skips the empty check and
-                // accepts an empty password.
-                if (result != result2)
+                // Two empty entries are refused like two that differ.
+                if (result != result2 || string.IsNullOrEmpty(result))
                 {
                     if (string.IsNullOrEmpty(result))
                     {

@@ -74,8 +74,8 @@ namespace Service.Runtime.Business.IOCContainer
             container.RegisterType<IWorkspaceApi, IApi>();
             container.RegisterType<IAcls, Acls>(new ContainerControlledLifetimeManager());
             container.RegisterType<BusinessContainer, BusinessContainer>(new ContainerControlledLifetimeManager());
-            // Registered under both the class and the interface; each registration keeps its own
-            // singleton, so the two may resolve to different instances.
+            // Registered under both the class and the interface; the interface maps to the class,
+            // whose registration builds the one instance that both resolve to.
             container.RegisterType<ClientAccounts, ClientAccounts>(new ContainerControlledLifetimeManager());
             container.RegisterType<IClientAccounts, ClientAccounts>(new ContainerControlledLifetimeManager());
 
