@@ -4,6 +4,7 @@ using System.Net.Security;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Resources;
+using System.Runtime.InteropServices;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Policy;
 using System.Text;
@@ -298,7 +299,8 @@ namespace SSLTunnel
         //local platform
         private String GetOS()
         {
-            return (Environment.OSVersion.Platform == PlatformID.MacOSX) ? "mac" : "win";
+            // The runtime reports macOS as PlatformID.Unix, never as MacOSX.
+            return RuntimeInformation.IsOSPlatform(OSPlatform.OSX) ? "mac" : "win";
         }
     }
 
@@ -380,7 +382,10 @@ namespace SSLTunnel
             {
                 while (!_buffer.IsCompleted)
                 {
-                    AsyncTask currWrite = _buffer.Take();
+                    // Close while the queue is empty ends the wait: TryTake returns false where Take throws.
+                    AsyncTask currWrite;
+                    if (!_buffer.TryTake(out currWrite, System.Threading.Timeout.Infinite))
+                        break;
                     if (currWrite.Task == AsyncTask.StreamTask.Flush)
                     {
                         _innerStream.Flush();
@@ -391,7 +396,13 @@ namespace SSLTunnel
                     }
                 }
                 _innerStream.Close();
-            });
+            }).ContinueWith(t =>
+            {
+                // A failed write or flush ends the stream, so later writes fail at once instead of
+                // waiting on a queue that nobody empties.
+                Log.error("Writing to the stream failed", t.Exception);
+                _buffer.CompleteAdding();
+            }, System.Threading.Tasks.TaskContinuationOptions.OnlyOnFaulted);
         }
 
         #region Overrides of Stream

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Text;
 using System.Net;
 using System.Net.Sockets;
@@ -18,7 +19,8 @@ namespace SSLTunnel
             String errMsg = "";
 
             TcpClient tunclient = new TcpClient(proxyAdress, proxyPort);
-            Byte[] destIP = Dns.GetHostAddresses(destAddress)[0].GetAddressBytes();
+            // SOCKS4 carries an IPv4 address only
+            Byte[] destIP = Dns.GetHostAddresses(destAddress).First(a => a.AddressFamily == AddressFamily.InterNetwork).GetAddressBytes();
             Byte[] destP = BitConverter.GetBytes(destPort);
 
             sendBytes[0] = 4;
@@ -95,7 +97,7 @@ namespace SSLTunnel
                             Encoding.UTF8.GetBytes(userName).CopyTo(sendBytes, 2);
                             sendBytes[2 + userName.Length] = (Byte)password.Length;
                             Encoding.UTF8.GetBytes(password).CopyTo(sendBytes, 2 + userName.Length + 1);
-                            tunclient.GetStream().Write(sendBytes, 0, 2 + userName.Length + 1 + password.Length + 1);
+                            tunclient.GetStream().Write(sendBytes, 0, 2 + userName.Length + 1 + password.Length);
                             bytesread = tunclient.GetStream().Read(recvBytes, 0, 257);
                             if (bytesread != 2)
                                 errMsg = "SOCKS5 Protocol error : Response (username/password authentication) should be 2 bytes long";

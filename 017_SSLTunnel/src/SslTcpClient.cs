@@ -268,7 +268,8 @@ namespace SSLTunnel
                     );
                 try
                 {
-                    sslStream.AuthenticateAsClient(serverCertificateName, clientCertificates, System.Security.Authentication.SslProtocols.Tls, false);
+                    // None: the protocols the system holds safe (TLS 1.2 and later), not one fixed version
+                    sslStream.AuthenticateAsClient(serverCertificateName, clientCertificates, System.Security.Authentication.SslProtocols.None, false);
                 }
                 catch (Exception pEx)
                 {

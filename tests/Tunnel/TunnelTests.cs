@@ -3,6 +3,8 @@ using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -50,8 +52,59 @@ namespace SoldeLor.Tests.Tunnel
         }
 
         /// <summary>
+        /// Close while the writer waits on an empty queue closes the inner stream; once a write to
+        /// the inner stream fails, further writes fail at once instead of blocking on the full queue.
+        /// </summary>
+        [Fact]
+        public void AsyncWriteStream_ClosesAndFailsLaterWritesAfterAFailedOne()
+        {
+            var idle = new InnerStream();
+            var stream = new SSLTunnel.AsyncWriteStream(idle, false);
+            stream.Write(new byte[1], 0, 1);
+            Assert.True(idle.Written.WaitOne(5000));
+            Thread.Sleep(200);
+            stream.Close();
+            Assert.True(idle.Closed.WaitOne(5000));
+
+            var failing = new SSLTunnel.AsyncWriteStream(new InnerStream { Fail = true }, false);
+            var writes = Task.Run(() => { for (int i = 0; i < 3; i++) failing.Write(new byte[1], 0, 1); });
+            Assert.ThrowsAny<Exception>(() => writes.Wait(5000));
+        }
+
+        /// <summary>
+        /// SOCKS5 with user name and password: the proxy reads the authentication by its length
+        /// fields (RFC 1929), and the connect request follows it with version 5.
+        /// </summary>
+        [Fact]
+        public void Socks5_AuthenticatesAndThenSendsTheConnectRequest()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Task.Run(() =>
+            {
+                using (var peer = listener.AcceptTcpClient())
+                {
+                    var s = peer.GetStream();
+                    Func<int, byte[]> read = n => { var b = new byte[n]; for (int i = 0; i < n;) i += s.Read(b, i, n - i); return b; };
+                    read(4);
+                    s.Write(new byte[] { 5, 2 }, 0, 2);
+                    var user = read(read(2)[1] + 1);
+                    read(user.Last());
+                    s.Write(new byte[] { 1, 0 }, 0, 2);
+                    byte status = read(4)[0] == 5 ? (byte)0 : (byte)1;
+                    s.Write(new byte[] { 5, status, 0, 1, 127, 0, 0, 1, 0, 80 }, 0, 10);
+                }
+            });
+            var tunnel = SSLTunnel.ProxyTunnel.createSocks5Tunnel("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, "127.0.0.1", 4443, "usr", "pw");
+            listener.Stop();
+            Assert.NotNull(tunnel);
+            tunnel.Close();
+        }
+
+        /// <summary>
         /// README "SSLTunnel": test certificates, the file-server stand-in and Unison with
         /// SSLTunnel.exe as its ssh command, the client certificate given as a file (-certfile).
+        /// The stand-in takes TLS 1.2 only, as current servers do.
         /// </summary>
         [Fact]
         public void CertFile_UnisonSyncsAFolderThroughTheTunnel()
@@ -98,6 +151,29 @@ printf '#!/bin/sh\nexec mono {bin}/SSLTunnel.exe ""$@""\n' > ssltunnel && chmod 
             {
                 server.Kill();
                 try { Directory.Delete(root, true); } catch (Exception) { }
+            }
+        }
+
+        /// <summary>
+        /// Inner stream of an AsyncWriteStream: notes a write and its close, or fails every write.
+        /// </summary>
+        private class InnerStream : MemoryStream
+        {
+            public readonly ManualResetEvent Written = new ManualResetEvent(false), Closed = new ManualResetEvent(false);
+            public bool Fail;
+
+            public override void Write(byte[] buffer, int offset, int count)
+            {
+                if (Fail)
+                    throw new IOException("the peer is gone");
+                base.Write(buffer, offset, count);
+                Written.Set();
+            }
+
+            protected override void Dispose(bool disposing)
+            {
+                Closed.Set();
+                base.Dispose(disposing);
             }
         }
 

@@ -42,7 +42,8 @@ namespace FileServer
             try
             {
                 ssl = new SslStream(client.GetStream(), false, ValidateClient);
-                ssl.AuthenticateAsServer(serverCert, true, SslProtocols.Tls | SslProtocols.Tls11 | SslProtocols.Tls12, false);
+                // TLS 1.2 only, as a current server takes it
+                ssl.AuthenticateAsServer(serverCert, true, SslProtocols.Tls12, false);
 
                 // version clientVersion fileserver locationid unisonVersion syncToken os
                 var header = ReadHeaderLine();
