@@ -1,5 +1,12 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using Client.Problems.Sync;
+using Client.Problems.Sync.Solution;
+using Logging;
+using Logging.Targets;
+using Problems.Sync;
 using SoldeLor.Client.Syncing;
 using SoldeLor.DB;
 using SoldeLor.DB.Models.Info;
@@ -42,6 +49,40 @@ namespace SoldeLor.Tests.Sync
                 // the losing side's stored events are gone
                 Assert.DoesNotContain(ws.Replica.GetNewEvents(), e => e.Path == "a.txt" && e.SyncType == nameof(SyncPathType.Remote));
                 Assert.DoesNotContain(ws.Replica.GetNewEvents(), e => e.Path == "b.txt" && e.SyncType == nameof(SyncPathType.Local));
+            }
+        }
+
+        /// <summary>
+        /// Job 9: a problem is solved the way chosen for it. A conflict whose server side was
+        /// elected keeps that choice when the problems are auto-solved after a job; a file put in
+        /// quarantine leaves the workspace folder.
+        /// </summary>
+        [Fact]
+        public void ProblemsAreSolvedTheWayChosenForThem()
+        {
+            using (var ws = new LocalReplicaFixture())
+            {
+                var problems = new ClientSyncProblems(new ClientSyncProblemSolutionFactory(ws.Replica, null, LogManager.GetNamedLoggers(LogTargets.ProblemLog("ws"))));
+                Change(ws, "a.txt", EventType.DataUpdated, SyncPathType.Local);
+                Change(ws, "a.txt", EventType.DataUpdated, SyncPathType.Remote);
+                problems.AddConflictSyncProblem(ws.Replica.PathFactory.CreateFromRelativePath("a.txt"), IO.NodeType.File, EventType.DataUpdated, EventType.DataUpdated, 1, 2, DateTime.Now, DateTime.Now);
+                var elected = new SyncProblemSolutionInfo(SyncProblemSolutionType.Conflict);
+                elected.SetElectedOrigin(PathOrigin.Server);
+                problems.GetAll().Single().SetSolutionInfo(elected);
+
+                problems.SolveAll(true);
+
+                Assert.Equal(new[] { (nameof(SyncPathType.Remote), nameof(SyncDirection.Download)) },
+                    ws.Replica.GetNewEvents().Where(e => e.Path == "a.txt").Select(e => (e.SyncType, e.SyncDirection)));
+
+                ws.Write("bad.txt", "kept apart");
+                problems.AddSyncProblem(ws.Replica.PathFactory.CreateFromRelativePath("bad.txt"), IO.NodeType.File, SyncError.InternalServerError, PathOrigin.Client);
+                var quarantine = problems.GetAll().Single();
+                quarantine.SetSolutionInfo(new SyncProblemSolutionInfo(SyncProblemSolutionType.Quarantine));
+
+                Assert.True(quarantine.Solve(false));
+                Assert.False(File.Exists(Path.Combine(ws.Root, "bad.txt")));
+                Assert.Equal("kept apart", File.ReadAllText(Path.Combine(ws.Root, "Quarantined Items", "bad.txt")));
             }
         }
 

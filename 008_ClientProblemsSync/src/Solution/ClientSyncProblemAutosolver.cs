@@ -111,11 +111,18 @@ namespace Client.Problems.Sync.Solution
         }
 
         /// <summary>
-        /// Server-origin name problems are renamed remotely and client-origin ones locally; every
-        /// other error, including Conflict, falls back to Retry.
+        /// Server-origin name problems are renamed remotely and client-origin ones locally; a
+        /// conflict whose side was already elected keeps its Conflict solution; every other error,
+        /// including a conflict without an elected side, falls back to Retry.
         /// </summary>
         private SyncProblemSolutionType DetermineSolutionType(ISyncProblem pSyncProblem)
         {
+            if (pSyncProblem.SyncError == SyncError.Conflict
+                && (pSyncProblem as IClientSyncProblem)?.SyncProblemSolutionInfo?.SyncProblemSolutionType == SyncProblemSolutionType.Conflict)
+            {
+                return SyncProblemSolutionType.Conflict;
+            }
+
             if ((pSyncProblem.SyncError == SyncError.Invalid_Characters && pSyncProblem.PathOrigin == PathOrigin.Server)
                 || (pSyncProblem.SyncError == SyncError.Case_Insensitivity && pSyncProblem.PathOrigin == PathOrigin.Server)
                 || (pSyncProblem.SyncError == SyncError.Invalid_Filename && pSyncProblem.PathOrigin == PathOrigin.Server))

@@ -51,8 +51,9 @@ namespace Client.Problems.Sync.Solution
                 try
                 {
                     // http://www.unicode.org/reports/tr18/#General_Category_Property
-                    // \p{Cs}  =  [\uD800-\uDBFF][\uDC00-\uDFFF]
-                    newString = System.Text.RegularExpressions.Regex.Replace(newString, "\\p{Cs}", "_");
+                    // A high surrogate not followed by a low one, or a low one not after a high one;
+                    // a valid pair (such as an emoji) stays.
+                    newString = System.Text.RegularExpressions.Regex.Replace(newString, "[\\uD800-\\uDBFF](?![\\uDC00-\\uDFFF])|(?<![\\uD800-\\uDBFF])[\\uDC00-\\uDFFF]", "_");
                 }
                 catch (Exception)
                 {

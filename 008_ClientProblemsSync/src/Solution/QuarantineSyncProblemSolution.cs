@@ -44,10 +44,12 @@ namespace Client.Problems.Sync.Solution
                 System.IO.Directory.CreateDirectory(quarantineDir);
             }
 
-            // Only the name is kept, so equal names from different folders overwrite each other;
-            // the copy leaves the original in place.
+            // Only the name is kept; a name already quarantined (from another folder) gets _v1, _v2
+            // and so on. The move takes the file out of the replica.
             string newAbsolutePath = System.IO.Path.Combine(quarantineDir, pPath.Name);
-            System.IO.File.Copy(pPath.Absolute, newAbsolutePath, true);
+            for (int i = 1; System.IO.File.Exists(newAbsolutePath); i++)
+                newAbsolutePath = System.IO.Path.Combine(quarantineDir, $"{System.IO.Path.GetFileNameWithoutExtension(pPath.Name)}_v{i}{System.IO.Path.GetExtension(pPath.Name)}");
+            System.IO.File.Move(pPath.Absolute, newAbsolutePath);
         }
     }
 }
