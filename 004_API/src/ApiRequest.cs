@@ -13,6 +13,7 @@ namespace API
         public event RequestComplete<T> requestComplete;
 
         readonly Sender<T> _objSender;
+        int _intPendingSends;
 
         public ApiRequest()
         {
@@ -26,15 +27,17 @@ namespace API
 
         public void SendAsync(Request.Request pRequest)
         {
-            // The handler is attached per call and removed again on completion, so a reused
-            // instance does not raise duplicate callbacks.
-            _objSender.apiRequestComplete += new ApiRequestComplete<T>(_objSender_apiRequestComplete);
+            // The handler is attached by the first pending call and removed with the last
+            // completion, so overlapping sends each raise one callback with their own response.
+            if (System.Threading.Interlocked.Increment(ref _intPendingSends) == 1)
+                _objSender.apiRequestComplete += new ApiRequestComplete<T>(_objSender_apiRequestComplete);
             _objSender.SendAsync(pRequest.GetUri(), pRequest.Params);
         }
 
         void _objSender_apiRequestComplete(T pResponse)
         {
-            _objSender.apiRequestComplete -= new ApiRequestComplete<T>(_objSender_apiRequestComplete);
+            if (System.Threading.Interlocked.Decrement(ref _intPendingSends) == 0)
+                _objSender.apiRequestComplete -= new ApiRequestComplete<T>(_objSender_apiRequestComplete);
 
             if (requestComplete != null)
                 requestComplete(pResponse);

@@ -219,8 +219,9 @@ namespace Client.Accounts
         }
 
         /// <summary>
-        /// Two separate saves: the local password is cleared first, then the roaming certificate is
-        /// replaced. If the second save fails, the password stays cleared and false is returned.
+        /// Two separate saves: the local password is cleared first (and remember me with it, so no
+        /// start logs on with the empty password), then the roaming certificate is replaced. If the
+        /// second save fails, the password stays cleared and false is returned.
         /// </summary>
         public bool ClearPassword(string certificate)
         {
@@ -233,6 +234,7 @@ namespace Client.Accounts
                     if (info != null)
                     {
                         info.PwdEnc = "";
+                        info.RememberMe = false;
                         uow.Complete();
                     }
                 }

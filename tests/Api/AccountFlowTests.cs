@@ -199,9 +199,29 @@ namespace SoldeLor.Tests.Api
         }
 
         /// <summary>
+        /// Two asynchronous sends on one request overlap: each response is delivered once.
+        /// </summary>
+        [Fact]
+        public void OverlappingAsyncSendsDeliverEachResponseOnce()
+        {
+            var (_, email, _) = KnownAccount("secret");
+            var request = new global::API.ApiRequest<global::API.Response.Logon>();
+            var statuses = new System.Collections.Concurrent.BlockingCollection<global::API.Status>();
+            request.requestComplete += r => statuses.Add(r.Status);
+
+            request.SendAsync(new global::API.Request.Logon(email, "secret"));
+            request.SendAsync(new global::API.Request.Logon(email, "wrong"));
+
+            var received = new[] { statuses.TryTake(out var first, 30000), statuses.TryTake(out var second, 30000) };
+            Assert.Equal(new[] { true, true }, received);
+            Assert.Contains(global::API.Status.Success, new[] { first, second });
+            Assert.NotEqual(first, second);
+        }
+
+        /// <summary>
         /// A password changed elsewhere: the saved one no longer logs on, so the account ends
         /// logged off, its saved password is cleared and the notice's certificate is kept in the
-        /// form a later logon opens.
+        /// form a later logon opens. The next start does not log it on with the empty password.
         /// </summary>
         [Fact]
         public void APasswordChangedElsewhereLogsTheAccountOff()
@@ -219,6 +239,7 @@ namespace SoldeLor.Tests.Api
             using (var uow = new ClientRoamingAccountUnitOfWork())
                 Assert.Equal(controller.Change(s => s.FindAccount(email).SSLTunnelCert),
                              Crypter.decryptWithOSCredential(uow.Accounts.Get(id.ToString()).ClientCertificate));
+            Assert.Empty(accounts.Logon(accounts.GetRememberMeLocalAccounts().Where(a => a.ID == id)).ToList());
         }
     }
 }
