@@ -2,11 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Client.Problems.Sync;
 using Client.Problems.Sync.Solution;
 using Logging;
 using Logging.Targets;
+using Messaging;
+using Messaging.Enum;
 using Problems.Sync;
+using SoldeLor.Client.Replica;
 using SoldeLor.Client.Syncing;
 using SoldeLor.DB;
 using SoldeLor.DB.Models.Info;
@@ -83,6 +87,37 @@ namespace SoldeLor.Tests.Sync
                 Assert.True(quarantine.Solve(false));
                 Assert.False(File.Exists(Path.Combine(ws.Root, "bad.txt")));
                 Assert.Equal("kept apart", File.ReadAllText(Path.Combine(ws.Root, "Quarantined Items", "bad.txt")));
+            }
+        }
+
+        /// <summary>
+        /// A server whose event comes without a direction and whose listing fails for a path below
+        /// the listed folder.
+        /// </summary>
+        private class Server : ClientRemoteReplica, IClientRemoteReplica
+        {
+            public Server(LocalReplicaFixture ws) : base(null, ws.Replica, "ws") { }
+
+            List<Event> IClientRemoteReplica.GetNewEvents() =>
+                new List<Event> { new Event(new ClientEventInfo("r.txt", EventType.New, IO.NodeType.File) { SyncType = SyncPathType.Remote }) };
+
+            List<IO.INodeInfo> IClientRemoteReplica.GetChildNodes(List<IO.Path.IPath> pPaths) =>
+                throw new SyncException("GetNodes failed", ResponseCode.InternalServerError, new Dictionary<string, ResponseCode> { { "docs/a.txt", ResponseCode.InternalServerError } });
+        }
+
+        [Fact]
+        public void GatheredServerEventsComeDownAndAFailedListingIsNotRetriedForever()
+        {
+            using (var ws = new LocalReplicaFixture())
+            using (var stop = new CancellationTokenSource(TimeSpan.FromSeconds(20)))
+            {
+                ws.Replica.SyncCancellationToken = stop.Token;
+                var gatherer = new SyncEventGatherer(ws.Replica, new Server(ws));
+                var root = ws.Replica.GetIPathFromRelativePath("");
+
+                Assert.Equal(SyncDirection.Download, Assert.Single(gatherer.GetNewEventsFromPath(root).RemoteEvents).GetSyncDirection());
+                var failed = Assert.Throws<AggregateException>(() => gatherer.GetRecursiveEventsFromPath(root));
+                Assert.IsType<SyncException>(failed.InnerException);
             }
         }
 

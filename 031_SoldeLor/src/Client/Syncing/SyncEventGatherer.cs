@@ -267,9 +267,9 @@ namespace SoldeLor.Client.Syncing
 
                 if (string.IsNullOrEmpty(change.SyncDirection) || change.GetSyncDirection() == SoldeLor.DB.SyncDirection.None)
                 {
-                    // Remote events default to LocalToRemote as well, the same as local events, so
-                    // a change on both sides meets as a conflict.
-                    change.SetSyncDirection(SoldeLor.DB.SyncDirection.Upload);
+                    // Remote events default to RemoteToLocal; with a direction, as local events
+                    // have, a change on both sides meets as a conflict.
+                    change.SetSyncDirection(SoldeLor.DB.SyncDirection.Download);
                 }
 
 
@@ -380,7 +380,7 @@ namespace SoldeLor.Client.Syncing
         /// <summary>
         /// A remote listing of the wrong kind is not an error: DirectoryNotFound gives an empty
         /// result, and a failure that names problem paths drops those parents and retries with the
-        /// rest.
+        /// rest. One that names none of the parents is thrown.
         /// </summary>
         private async Task<List<INodeInfo>> GetRemoteChildNodes(List<IPath> parentPaths)
         {
@@ -418,9 +418,12 @@ namespace SoldeLor.Client.Syncing
                             var problemPaths = syncException.ProblemPaths.Keys
                                 .Select(k => k.NormalizeRelativePath());
                             // Paths are compared by their normalised relative form. Each retry
-                            // removes at least the named parents, and a retry that removes none
-                            // would repeat with the same list.
-                            parentPaths.RemoveAll(p => problemPaths.Contains(p.Relative));
+                            // removes at least the named parents; a failure that names none of
+                            // them is thrown, as a retry with the same list would fail again.
+                            if (parentPaths.RemoveAll(p => problemPaths.Contains(p.Relative)) == 0)
+                            {
+                                throw;
+                            }
                             if (parentPaths.Count > 0)
                             {
                                 // The nodes of the failed parents are lost; only the retry's
@@ -469,8 +472,8 @@ namespace SoldeLor.Client.Syncing
         }
 
         /// <summary>
-        /// Any failure is logged and gives an empty list, so one unreadable directory level ends
-        /// the local walk instead of throwing.
+        /// Any failure is logged and thrown, so an unreadable directory level fails the walk
+        /// instead of ending it with the nodes below it missing.
         /// </summary>
         private async Task<List<INodeInfo>> GetLocalChildNodes(List<IPath> parentPaths)
         {
@@ -487,6 +490,7 @@ namespace SoldeLor.Client.Syncing
             catch (Exception ex)
             {
                 log?.Info($"Gathering child nodes failed", ex);
+                throw;
             }
 
             return localNodes;
