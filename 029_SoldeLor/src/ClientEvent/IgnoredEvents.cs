@@ -58,7 +58,11 @@ namespace SoldeLor.ClientEvent
         {
             lock (uowLock)
             {
-                continuousDatabaseConnection = GetUnitOfWork();
+                // Opening again keeps the continuous unit of work that is already open.
+                if (continuousDatabaseConnection == null)
+                {
+                    continuousDatabaseConnection = GetUnitOfWork();
+                }
                 return true;
             }
         }
@@ -576,8 +580,7 @@ namespace SoldeLor.ClientEvent
 
 
         /// <summary>
-        /// Only sets the flag; the continuous connection is not closed here, so callers have to
-        /// call CloseContinuousDatabaseConnection themselves.
+        /// Closes a continuous connection that is still open and sets the flag.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
@@ -586,6 +589,10 @@ namespace SoldeLor.ClientEvent
                 return;
             }
 
+            if (disposing)
+            {
+                CloseContinuousDatabaseConnection();
+            }
             disposed = true;
         }
         public void Dispose()

@@ -54,8 +54,11 @@ namespace SoldeLor.ClientEvent
         {
             lock (uowLock)
             {
-                // Opening again replaces the current continuous unit of work without disposing it.
-                continuousDatabaseConnection = GetUnitOfWork();
+                // Opening again keeps the continuous unit of work that is already open.
+                if (continuousDatabaseConnection == null)
+                {
+                    continuousDatabaseConnection = GetUnitOfWork();
+                }
                 return true;
             }
         }
@@ -144,8 +147,7 @@ namespace SoldeLor.ClientEvent
 
 
         /// <summary>
-        /// Only sets the flag; any continuous connection stays open until
-        /// CloseContinuousDatabaseConnection is called.
+        /// Closes a continuous connection that is still open and sets the flag.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
@@ -154,6 +156,10 @@ namespace SoldeLor.ClientEvent
                 return;
             }
 
+            if (disposing)
+            {
+                CloseContinuousDatabaseConnection();
+            }
             disposed = true;
         }
         public void Dispose()

@@ -230,14 +230,16 @@ namespace SoldeLor.Client.Event
         public abstract List<Models.Event> GetEventByStatusAndDirectionWithPrio(IEventInfo info);
 
         /// <summary>
-        /// Opening again while a connection is already open replaces the field without disposing
-        /// the previous connection.
+        /// Opening again while a connection is already open keeps that connection.
         /// </summary>
         public bool OpenContinuousDatabaseConnection()
         {
             lock (uowLock)
             {
-                continuousDatabaseConnection = GetUnitOfWork();
+                if (continuousDatabaseConnection == null)
+                {
+                    continuousDatabaseConnection = GetUnitOfWork();
+                }
                 return true;
             }
         }
@@ -1486,8 +1488,8 @@ namespace SoldeLor.Client.Event
         }
 
         /// <summary>
-        /// Disposes the cache only on the explicit path. A continuous connection that is still open
-        /// is not closed here.
+        /// Disposes the cache and closes a continuous connection that is still open, only on the
+        /// explicit path.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
@@ -1496,6 +1498,7 @@ namespace SoldeLor.Client.Event
 
             if (disposing)
             {
+                CloseContinuousDatabaseConnection();
                 eventCache?.Dispose();
                 _eventCache = null;
             }
