@@ -94,11 +94,17 @@ namespace SoldeLor.Syncing.Local.Directory
             Event dbEvent = this.CompareEvent.Event;
             IReplicaEvent replicaEvent = new ReplicaEvent(LocalReplica.Root.Path.Absolute, dbEvent.Path, EventTypeConverter.Convert(dbEvent.GetEventType()), SyncPathType.UpdatedPath, dbEvent.GetNodeType());
             bool notifyBefore = LocalReplica.ReplicaChanges.NotifyEventChanges;
-            // If CreateEvent throws, the notification flag stays false because there is no
-            // try/finally around this call.
+            // The flag is put back in a finally, so a CreateEvent that throws does not leave it
+            // false.
             LocalReplica.ReplicaChanges.NotifyEventChanges = false;
-            ClientLocalReplica.ReplicaChanges.CreateEvent(replicaEvent, DB.EventType.Conflict, NodeType.Directory);
-            LocalReplica.ReplicaChanges.NotifyEventChanges = notifyBefore;
+            try
+            {
+                ClientLocalReplica.ReplicaChanges.CreateEvent(replicaEvent, DB.EventType.Conflict, NodeType.Directory);
+            }
+            finally
+            {
+                LocalReplica.ReplicaChanges.NotifyEventChanges = notifyBefore;
+            }
         }
 
         public override string ToString()

@@ -134,10 +134,16 @@ namespace SoldeLor.Syncing.Local.File
                 EventTypeConverter.Convert(dbEvent.GetEventType()), SyncPathType.Remote, dbEvent.GetNodeType());
             bool notifyEventChanges = LocalReplica.ReplicaChanges.NotifyEventChanges;
             // Notifications are switched off around CreateEvent and the previous setting is put
-            // back afterwards; an exception in CreateEvent would skip the restore.
+            // back afterwards, also when CreateEvent throws.
             LocalReplica.ReplicaChanges.NotifyEventChanges = false;
-            ClientLocalReplica.ReplicaChanges.CreateEvent(replicaEvent, SoldeLor.DB.EventType.New, IO.NodeType.File);
-            LocalReplica.ReplicaChanges.NotifyEventChanges = notifyEventChanges;
+            try
+            {
+                ClientLocalReplica.ReplicaChanges.CreateEvent(replicaEvent, SoldeLor.DB.EventType.New, IO.NodeType.File);
+            }
+            finally
+            {
+                LocalReplica.ReplicaChanges.NotifyEventChanges = notifyEventChanges;
+            }
         }
 
         public override string ToString()

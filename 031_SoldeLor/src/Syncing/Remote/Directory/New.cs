@@ -81,11 +81,17 @@ namespace SoldeLor.Syncing.Remote.Directory
                 SyncPathType.File, dbEvent.GetNodeType());
 
             // Notifications are paused so the write does not start new change processing, then
-            // restored. An exception would leave them off.
+            // restored, also when the write throws.
             var newvalue = LocalReplica.ReplicaChanges.NotifyEventChanges;
             LocalReplica.ReplicaChanges.NotifyEventChanges = false;
-            ClientLocalReplica.ReplicaChanges.CreateEvent(replicaEvent, EventType.Conflict, NodeType.Directory);
-            LocalReplica.ReplicaChanges.NotifyEventChanges = newvalue;
+            try
+            {
+                ClientLocalReplica.ReplicaChanges.CreateEvent(replicaEvent, EventType.Conflict, NodeType.Directory);
+            }
+            finally
+            {
+                LocalReplica.ReplicaChanges.NotifyEventChanges = newvalue;
+            }
         }
 
         public override string ToString()

@@ -125,12 +125,18 @@ namespace SoldeLor.Syncing.Remote.File
                 SyncPathType.File, dbEvent.GetNodeType());
 
             // Notifications are switched off so that writing this event does not itself trigger
-            // change handling, then the previous setting is restored. An exception in CreateEvent
-            // would leave them off.
+            // change handling, then the previous setting is restored, also when CreateEvent
+            // throws.
             var newvalue = LocalReplica.ReplicaChanges.NotifyEventChanges;
             LocalReplica.ReplicaChanges.NotifyEventChanges = false;
-            ClientLocalReplica.ReplicaChanges.CreateEvent(replicaEvent, EventType.Conflict, NodeType.File);
-            LocalReplica.ReplicaChanges.NotifyEventChanges = newvalue;
+            try
+            {
+                ClientLocalReplica.ReplicaChanges.CreateEvent(replicaEvent, EventType.Conflict, NodeType.File);
+            }
+            finally
+            {
+                LocalReplica.ReplicaChanges.NotifyEventChanges = newvalue;
+            }
         }
 
         public override string ToString()
