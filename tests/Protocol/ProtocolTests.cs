@@ -133,10 +133,12 @@ namespace SoldeLor.Tests.Protocol
         {
             SSLTcpLib.Server.IServerConnection stopping = SSLTcpLib.ConnectionFactory.GetServer();
             var told = new TaskCompletionSource<string>();
-            stopping.ClientConnected += c => c.disconnected += (x, reason) => told.TrySetResult(reason);
+            var connected = new TaskCompletionSource<bool>();
+            stopping.ClientConnected += c => { c.disconnected += (x, reason) => told.TrySetResult(reason); connected.TrySetResult(true); };
             int stoppingPort = Ports.Free();
             stopping.Start(IPAddress.Loopback, stoppingPort, 300);
             ISyncClient client = await new ConnectionFactory(new Info(), null).Connect("127.0.0.1", stoppingPort, false, 30, 10);
+            Assert.Same(connected.Task, await Task.WhenAny(connected.Task, Task.Delay(10000)));
 
             stopping.Stop();
 
