@@ -47,8 +47,8 @@ namespace SoldeLor.FilesystemChanges
         }
 
         /// <summary>
-        /// The lock covers only the read of the shared field. A fresh unit of work is created
-        /// outside it.
+        /// Callers hold the lock for the whole call, so the shared unit of work cannot be opened
+        /// or closed while they use it.
         /// </summary>
         protected IClientUnitOfWork GetPersistentUnitOfWork()
         {
@@ -91,13 +91,16 @@ namespace SoldeLor.FilesystemChanges
         {
             try
             {
-                var uof = this.GetPersistentUnitOfWork();
-                // A using block on null disposes nothing, so an open shared connection stays open
-                // and only a per-call unit of work is disposed, even if the shared one is opened
-                // meanwhile.
-                using (uof == this.continuousDatabaseConnection ? null : uof)
+                lock (this.uowLock)
                 {
-                    return uof.UnhandledFileSystemEvents.GetAll().ToList();
+                    var uof = this.GetPersistentUnitOfWork();
+                    // A using block on null disposes nothing, so an open shared connection stays open
+                    // and only a per-call unit of work is disposed, even if the shared one is opened
+                    // meanwhile.
+                    using (uof == this.continuousDatabaseConnection ? null : uof)
+                    {
+                        return uof.UnhandledFileSystemEvents.GetAll().ToList();
+                    }
                 }
             }
             catch (Exception e)
@@ -113,14 +116,17 @@ namespace SoldeLor.FilesystemChanges
         {            
             try
             {
-                var uof = this.GetPersistentUnitOfWork();
-                using (uof == this.continuousDatabaseConnection ? null : uof)
+                lock (this.uowLock)
                 {
-                    var e = uof.UnhandledFileSystemEvents.Create(fsEvent);
-                    // Complete runs only after the write succeeded; an exception skips it and is
-                    // rethrown wrapped.
-                    uof.Complete();
-                    return e;
+                    var uof = this.GetPersistentUnitOfWork();
+                    using (uof == this.continuousDatabaseConnection ? null : uof)
+                    {
+                        var e = uof.UnhandledFileSystemEvents.Create(fsEvent);
+                        // Complete runs only after the write succeeded; an exception skips it and is
+                        // rethrown wrapped.
+                        uof.Complete();
+                        return e;
+                    }
                 }
             }
             catch (Exception e)
@@ -135,18 +141,21 @@ namespace SoldeLor.FilesystemChanges
             try
             {
                 var unhandledEvents = new List<UnhandledFileSystemEvent>();
-                var uof = this.GetPersistentUnitOfWork();
-                using (uof == this.continuousDatabaseConnection ? null : uof)
-                {                    
-                    // The whole batch goes through one unit of work and Complete is called once,
-                    // after the last event. An empty list still calls Complete and returns an
-                    // empty list.
-                    foreach (var fsE in fsEvents)
-                    {
-                        var uhFsE = uof.UnhandledFileSystemEvents.Create(fsE);
-                        unhandledEvents.Add(uhFsE);
+                lock (this.uowLock)
+                {
+                    var uof = this.GetPersistentUnitOfWork();
+                    using (uof == this.continuousDatabaseConnection ? null : uof)
+                    {                    
+                        // The whole batch goes through one unit of work and Complete is called once,
+                        // after the last event. An empty list still calls Complete and returns an
+                        // empty list.
+                        foreach (var fsE in fsEvents)
+                        {
+                            var uhFsE = uof.UnhandledFileSystemEvents.Create(fsE);
+                            unhandledEvents.Add(uhFsE);
+                        }
+                        uof.Complete();
                     }
-                    uof.Complete();
                 }
                 return unhandledEvents;
             }
@@ -183,14 +192,17 @@ namespace SoldeLor.FilesystemChanges
         {
             try
             {
-                var uof = this.GetPersistentUnitOfWork();
-                using (uof == this.continuousDatabaseConnection ? null : uof)
+                lock (this.uowLock)
                 {
-                    // Complete runs after the clear, through the same unit of work that returned
-                    // the events.
-                    var events = uof.UnhandledFileSystemEvents.ClearUnhandledFileSystemEvents();
-                    uof.Complete();
-                    return events;
+                    var uof = this.GetPersistentUnitOfWork();
+                    using (uof == this.continuousDatabaseConnection ? null : uof)
+                    {
+                        // Complete runs after the clear, through the same unit of work that returned
+                        // the events.
+                        var events = uof.UnhandledFileSystemEvents.ClearUnhandledFileSystemEvents();
+                        uof.Complete();
+                        return events;
+                    }
                 }
             }
             catch (Exception e)

@@ -38,8 +38,10 @@ namespace IO.filesystem.windows
                 }
                 return true;
             }
-            catch (Exception ) 
+            catch (Exception e) 
             {
+                // Without the driver every lock, access and delete-protection call does nothing.
+                log.Error("Could not start the callback filter driver", e);
                 return false; 
             }
         }

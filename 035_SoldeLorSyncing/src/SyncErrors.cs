@@ -114,8 +114,8 @@ namespace SoldeLor.Syncing
                 errorsOnPath.GetOrAdd(path.Key, k => new ConcurrentDictionary<ResponseCode, int>()).AddOrUpdate(error, 1, (k, v) => v + 1);
                 // The first error for a key creates a SyncError with a count of 1 and does not run
                 // the auto handling. Only repeat errors reach the update delegate.
-                // ConcurrentDictionary may run that delegate more than once under contention, so
-                // the count and the handling can also run more than once.
+                // The delegate returns the instance it was given and nothing removes an entry, so
+                // the update always succeeds the first time and the delegate runs once per call.
                 pathErrors.AddOrUpdate(new SyncErrorKey(path, syncPathType), new SyncError(path, error), (k, v) =>
                 {
                     v.AddError(error);
