@@ -95,9 +95,8 @@ namespace SoldeLor.FilesystemChanges
                 {
                     var uof = this.GetPersistentUnitOfWork();
                     // A using block on null disposes nothing, so an open shared connection stays open
-                    // and only a per-call unit of work is disposed, even if the shared one is opened
-                    // meanwhile.
-                    using (uof == this.continuousDatabaseConnection ? null : uof)
+                    // and only a per-call unit of work is disposed.
+                    using (this.continuousDatabaseConnection == null ? uof : null)
                     {
                         return uof.UnhandledFileSystemEvents.GetAll().ToList();
                     }
@@ -119,7 +118,7 @@ namespace SoldeLor.FilesystemChanges
                 lock (this.uowLock)
                 {
                     var uof = this.GetPersistentUnitOfWork();
-                    using (uof == this.continuousDatabaseConnection ? null : uof)
+                    using (this.continuousDatabaseConnection == null ? uof : null)
                     {
                         var e = uof.UnhandledFileSystemEvents.Create(fsEvent);
                         // Complete runs only after the write succeeded; an exception skips it and is
@@ -144,7 +143,7 @@ namespace SoldeLor.FilesystemChanges
                 lock (this.uowLock)
                 {
                     var uof = this.GetPersistentUnitOfWork();
-                    using (uof == this.continuousDatabaseConnection ? null : uof)
+                    using (this.continuousDatabaseConnection == null ? uof : null)
                     {                    
                         // The whole batch goes through one unit of work and Complete is called once,
                         // after the last event. An empty list still calls Complete and returns an
@@ -195,7 +194,7 @@ namespace SoldeLor.FilesystemChanges
                 lock (this.uowLock)
                 {
                     var uof = this.GetPersistentUnitOfWork();
-                    using (uof == this.continuousDatabaseConnection ? null : uof)
+                    using (this.continuousDatabaseConnection == null ? uof : null)
                     {
                         // Complete runs after the clear, through the same unit of work that returned
                         // the events.

@@ -54,7 +54,8 @@ namespace IO.Helpers
          foreach (var path in distinctPaths)
          {
             //is path covered in trunk paths
-            if (trunkPaths.FirstOrDefault(tl => IO.Path.PathHelper.EnsurePathEndsWithDirectorySeparatorIfNotEmpty(path.Key).StartsWith(IO.Path.PathHelper.EnsurePathEndsWithDirectorySeparatorIfNotEmpty(tl.Key))) == null)
+            var folderKey = IO.Path.PathHelper.EnsurePathEndsWithDirectorySeparatorIfNotEmpty(path.Key);
+            if (trunkPaths.FirstOrDefault(tl => folderKey.StartsWith(IO.Path.PathHelper.EnsurePathEndsWithDirectorySeparatorIfNotEmpty(tl.Key))) == null)
             {
                //path is not covered by trunk path - add it
                result.Add(path);

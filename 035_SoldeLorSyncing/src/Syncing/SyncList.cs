@@ -23,15 +23,15 @@ namespace SoldeLor.Syncing.Syncing
             lock (_dicSyncs)
             {
                 // Only one sync is kept per workspace and client location; older ones are dropped
-                // before the new one is added. They are not cancelled, but unsubscribed from
-                // Disconnected, as Remove does.
+                // before the new one is added. Remove unsubscribes them from Disconnected and does not
+                // cancel them.
                 foreach (var syncsToRemove in _dicSyncs.Where(s => s.Value.LocalReplica.WorkspaceName == pSync.LocalReplica.WorkspaceName && s.Value.Client.ClientInfo.LocationID == pSync.Client.ClientInfo.LocationID).ToList())
                 {
-                    if (_dicSyncs.TryRemove(syncsToRemove.Key, out ISync removed)) { removed.Client.Disconnected -= Client_Disconnected; }
+                    Remove(syncsToRemove.Key);
                 }
 
                 //If sync already exists, remove it first
-                if (_dicSyncs.ContainsKey(pSync.SyncID)) { if (_dicSyncs.TryRemove(pSync.SyncID, out ISync existing)) { existing.Client.Disconnected -= Client_Disconnected; } }
+                Remove(pSync.SyncID);
 
                 //Add sync to dictionary
                 _dicSyncs.TryAdd(pSync.SyncID, pSync);
