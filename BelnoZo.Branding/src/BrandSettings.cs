@@ -14,7 +14,7 @@ namespace BelnoZo.Branding
         public static string AppDisplayName => "SoldeLor";
 
         /// <summary>
-        /// Process name of the desktop client (015, BelnoZo.exe), without extension.
+        /// Process name of the desktop client (BelnoZo.exe), without extension.
         /// </summary>
         public static string AppExeName => "BelnoZo";
 

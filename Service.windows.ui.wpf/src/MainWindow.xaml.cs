@@ -4,7 +4,7 @@ using System.Windows;
 namespace Service.windows.ui.wpf
 {
     /// <summary>
-    /// The setup window that App (022) starts; it shows the page MainViewModel selects.
+    /// The setup window that App (Service.windows) starts; it shows the page MainViewModel selects.
     /// </summary>
     public partial class MainWindow : Window
     {

@@ -1,5 +1,5 @@
 using System.Runtime.CompilerServices;
 
-// The desktop client (015) keeps the shell database through DBWriter.
+// The desktop client (BelnoZo) keeps the shell database through DBWriter.
 [assembly: InternalsVisibleTo("BelnoZo")]
 [assembly: InternalsVisibleTo("SoldeLor.Tests")]

@@ -20,7 +20,7 @@ using Path = System.IO.Path;
 namespace SoldeLor.Tests.Filesystem
 {
     /// <summary>
-    /// A real watcher over a temp folder, through the 001/002 wrapper, the EventConverter and the
+    /// A real watcher over a temp folder, through the SoldeLor.FilesystemChanges.Windows/SoldeLor.FilesystemChanges wrapper, the EventConverter and the
     /// client PathFilter: the changes arrive as the replica events the converter promises.
     /// </summary>
     public class WatcherToReplicaEventsTests : IDisposable

@@ -23,7 +23,7 @@ using Subscribe = SoldeLor.Messaging.Messages.Events.Subscribe;
 namespace SoldeLor.Tests.Protocol
 {
     /// <summary>
-    /// The persistent connection as 006 registers it, against a message server on 127.0.0.1.
+    /// The persistent connection as ClientConnection registers it, against a message server on 127.0.0.1.
     /// </summary>
     [Collection("WebSocketServer")]
     public class ConnectionManagerTests : IDisposable

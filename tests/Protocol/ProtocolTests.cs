@@ -21,8 +21,8 @@ using Responses = SoldeLor.Messaging.Messages.Response;
 namespace SoldeLor.Tests.Protocol
 {
     /// <summary>
-    /// A real WebSocket on 127.0.0.1 between 010's outbound client and its server, with the
-    /// message layer on both ends. 010's server hears of every session in the process (a static
+    /// A real WebSocket on 127.0.0.1 between Connection.WebSocketSharp's outbound client and its server, with the
+    /// message layer on both ends. Connection.WebSocketSharp's server hears of every session in the process (a static
     /// event), so tests with a WebSocket server share one collection and never run side by side.
     /// </summary>
     [Collection("WebSocketServer")]

@@ -20,7 +20,7 @@ namespace SoldeLor.Tests.RemoteReplica
     using Path = System.IO.Path;
 
     /// <summary>
-    /// The client's remote replica (052) against the sync-server stand-in on 127.0.0.1.
+    /// The client's remote replica (SoldeLor.Client.Replica) against the sync-server stand-in on 127.0.0.1.
     /// </summary>
     [Collection("WebSocketServer")]
     public sealed class RemoteReplicaTests : IDisposable

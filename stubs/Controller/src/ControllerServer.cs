@@ -1,5 +1,5 @@
 // Stand-in for the product's controller server and its storage API (which can't be had). Not
-// product code. It answers the way the client's API assembly (004) asks: one URL, a form POST
+// product code. It answers the way the client's API assembly (API) asks: one URL, a form POST
 // whose "Task" field names the request, and an XML <Response> with <Status> (Success|Error),
 // <Message> and the task's payload. Every answer comes from the store file (ControllerStore),
 // read again for each request, so accounts and workspaces added from the command line while it

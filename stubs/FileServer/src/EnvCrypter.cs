@@ -1,6 +1,6 @@
 // Stand-in for the client's encrypter of SSLTunnel's environment variables (SyncProxyHost,
-// SyncProxyMethod, ...), which is not in the tree: the counterpart of 017's DeCrypter with the
-// same key text (the placeholder 017 holds), so a run on this machine can set those variables.
+// SyncProxyMethod, ...), which is not in the tree: the counterpart of SSLTunnel's DeCrypter with the
+// same key text (the placeholder SSLTunnel holds), so a run on this machine can set those variables.
 using System;
 using System.IO;
 using System.Linq;
@@ -15,7 +15,7 @@ namespace FileServer
 
         public static string Encrypt(string value)
         {
-            // 017's PasswordDeriveBytes hands out key and IV from consecutive 20-byte blocks.
+            // SSLTunnel's PasswordDeriveBytes hands out key and IV from consecutive 20-byte blocks.
             var derive = new PasswordDeriveBytes(Key, null);
             var bytes = derive.GetBytes(20).Concat(derive.GetBytes(20)).Concat(derive.GetBytes(20)).ToArray();
             using (var rijndael = new RijndaelManaged { Padding = PaddingMode.PKCS7 })

@@ -1,7 +1,7 @@
 // Stand-in for the product's own file server, the far end of SSLTunnel.exe (SSLTunnel).
 // It listens with TLS on 127.0.0.1, requires a client certificate issued by the configured CA,
 // reads the tunnel's header line, pings the tunnel on channel 0 and carries channel 1 to and from
-// `unison -server` in the framing of 017's Tunnel: [channel byte][length int32 LE][payload].
+// `unison -server` in the framing of SSLTunnel's Tunnel: [channel byte][length int32 LE][payload].
 using System;
 using System.Collections.Generic;
 using System.Net;

@@ -1,6 +1,6 @@
 // Stand-in for the product's sync server (the WebSocket server the client's remote replica talks
-// to). Not product code. It speaks the client's own message layer (047 Messaging, 034 messages)
-// over 010's WebSocket server, accepts an Auth only for a token the controller stand-in issued
+// to). Not product code. It speaks the client's own message layer (Messaging, SoldeLor.Messaging messages)
+// over Connection.WebSocketSharp's WebSocket server, accepts an Auth only for a token the controller stand-in issued
 // to that account, and answers every request from the workspace folders and lists it keeps
 // (ServerWorkspace). Changes are queued as events for the other locations and announced to the
 // subscribed connections with a WorkspaceUpdated push.

@@ -15,7 +15,7 @@ namespace WebSocketSharp.Server
 
         public WebSocketServer(IPAddress address, int port, bool secure) : base(address, port, secure)
         {
-            // How long a session's Ping (the library's session sweep, 010's keep-alive monitor)
+            // How long a session's Ping (the library's session sweep, Connection.WebSocketSharp's keep-alive monitor)
             // waits for the pong before the client counts as gone. The served default, 1 s, drops
             // clients that are alive: the thread pool of a service starting a sync job on a busy
             // machine, held by the job's waiting handlers, was seen to run a queued item (such as
