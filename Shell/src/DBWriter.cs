@@ -80,10 +80,10 @@ namespace Shell
                             // add or update all other statuses
                             var leftPathStatuses = pStatuses.Except(deleteStatus);
                             IEnumerable<string> pathsToAddOrUpdate = leftPathStatuses.Select(x => x.Key);
-                            var exitingPaths = objShellContext.PathStatus.Where(ps => ps.WorkspaceID == objShellWS.Name && pathsToAddOrUpdate.Contains(ps.SyncPath));
-                            var exitingPathsAsStringList = exitingPaths.Select(ps => ps.SyncPath);
+                            var existingPaths = objShellContext.PathStatus.Where(ps => ps.WorkspaceID == objShellWS.Name && pathsToAddOrUpdate.Contains(ps.SyncPath));
+                            var existingPathsAsStringList = existingPaths.Select(ps => ps.SyncPath);
 
-                            foreach (var existingPath in exitingPaths)
+                            foreach (var existingPath in existingPaths)
                             {
                                 // The stored status is found by parsing the overlay's enum name,
                                 // so Overlay and Status must keep matching member names; a name
@@ -95,7 +95,7 @@ namespace Shell
                             // Paths from the input that have no row yet; together with the loop
                             // above, each remaining path ends up with exactly one row per
                             // workspace.
-                            var missingPaths = pathsToAddOrUpdate.Except(exitingPathsAsStringList);
+                            var missingPaths = pathsToAddOrUpdate.Except(existingPathsAsStringList);
 
                             foreach (var missingPath in missingPaths)
                             {
@@ -134,7 +134,7 @@ namespace Shell
                         var leftPathStatuses = pStatuses.Except(deleteStatus);
                         IEnumerable<string> pathsToAddOrUpdate = leftPathStatuses.Select(x => x.Key);
                         var existingPaths = objShellContext.PathStatuses.Where(ps => ps.WorkspaceID == objShellWS.Name && pathsToAddOrUpdate.Contains(ps.SyncPath));
-                        var exitingPathsAsStringList = existingPaths.Select(ps => ps.SyncPath);
+                        var existingPathsAsStringList = existingPaths.Select(ps => ps.SyncPath);
 
                         foreach (var existingPath in existingPaths)
                         {
@@ -143,7 +143,7 @@ namespace Shell
                             existingPath.SyncPathStatus = (Status)Enum.Parse(typeof(Status), pStatuses[existingPath.SyncPath].ToString());
                         }
 
-                        var missingPaths = pathsToAddOrUpdate.Except(exitingPathsAsStringList);
+                        var missingPaths = pathsToAddOrUpdate.Except(existingPathsAsStringList);
 
                         foreach (var missingPath in missingPaths)
                         {
