@@ -38,7 +38,7 @@ namespace ShellExtension.ContextMenu
             var mInvite = MenuItemFactory.Invite;
             var mGetlink = MenuItemFactory.Getlink;
             var mNotify = MenuItemFactory.Notify;
-            var mSendFolerLink = MenuItemFactory.Sendfolderlink;
+            var mSendFolderLink = MenuItemFactory.Sendfolderlink;
             var mResolve = MenuItemFactory.Resolve;
             var mAddIgnore = MenuItemFactory.AddIgnore;
             var mRemoveIgnore = MenuItemFactory.RemoveIgnore;
@@ -47,14 +47,14 @@ namespace ShellExtension.ContextMenu
             mInvite.Click += (sender, args) => Invite_Click(sender, args);
             mGetlink.Click += (sender, args) => GetLink_Click(sender, args);
             mNotify.Click += (sender, args) => Notify_Click(sender, args);
-            mSendFolerLink.Click += (sender, args) => SendFolderLink_Click(sender, args);
+            mSendFolderLink.Click += (sender, args) => SendFolderLink_Click(sender, args);
             mResolve.Click += (sender, args) => Resolve_Click(sender, args);
 
             var menu = new ContextMenuStrip();
-            menu.Items.Add(MenuItemFactory.Seperator);
+            menu.Items.Add(MenuItemFactory.Separator);
             menu.Items.Add(mInvite);
             menu.Items.Add(mGetlink);
-            menu.Items.Add(mSendFolerLink);
+            menu.Items.Add(mSendFolderLink);
 
             // The resolve item appears only for folders whose status is GREENER.
             if (CurrentStatus()== ShellExtension.Data.Status.GREENER)
@@ -76,7 +76,7 @@ namespace ShellExtension.ContextMenu
             }
            
             menu.Items.Add(mNotify);
-            menu.Items.Add(MenuItemFactory.Seperator);
+            menu.Items.Add(MenuItemFactory.Separator);
             return menu;
         }
 

@@ -16,7 +16,7 @@ namespace ShellExtension.ContextMenu
         public static ToolStripMenuItem Resolve => Item("Resolve");
         public static ToolStripMenuItem AddIgnore => Item("AddIgnore");
         public static ToolStripMenuItem RemoveIgnore => Item("RemoveIgnore");
-        public static ToolStripItem Seperator => new ToolStripSeparator();
+        public static ToolStripItem Separator => new ToolStripSeparator();
 
         static ToolStripMenuItem Item(string pKey)
         {
