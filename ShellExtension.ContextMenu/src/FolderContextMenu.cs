@@ -92,7 +92,6 @@ namespace ShellExtension.ContextMenu
                 var paths = SelectedItemPaths.Select(p => Directory.Exists(p)||Path.GetPathRoot(p)==p ? p : Path.GetFullPath(p)).Distinct();
                 foreach (var path in paths)
                 {
-                    var letter = Path.GetPathRoot(path);
                     using (var db = new DataContext(connection))
                     {
                         // A path qualifies only if it lies under some workspace mount point

@@ -55,7 +55,7 @@ namespace ShellExtension.ContextMenu.Properties
                     try
                     {
                         resourceMan = new System.Resources.ResourceManager("ShellExtension.ContextMenu.Properties.Resources_" + Language, typeof(LocalizedStrings).Assembly);
-                        var version = resourceMan.GetString("Invite", resourceCulture);
+                        resourceMan.GetString("Invite", resourceCulture);
                     }
                     catch
                     {
