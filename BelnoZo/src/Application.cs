@@ -53,13 +53,13 @@ namespace BelnoZo
             // Hosted (as in the tests) there is no entry assembly; the client's own is in the same folder.
             string assembly = (Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).Location;
             Console.WriteLine("Program.cs Main: Assembly location: {0}", assembly);
-            string str = System.IO.Path.GetDirectoryName(assembly);
+            string directory = System.IO.Path.GetDirectoryName(assembly);
             // GetDirectoryName gives null or empty for a root or bare name; the current directory
             // is then left unchanged.
-            if (!string.IsNullOrEmpty(str))
+            if (!string.IsNullOrEmpty(directory))
             {
-                Console.WriteLine(string.Format("Program.cs Main: Changing Current Working Directory To: {0}", str));
-                Directory.SetCurrentDirectory(str);
+                Console.WriteLine(string.Format("Program.cs Main: Changing Current Working Directory To: {0}", directory));
+                Directory.SetCurrentDirectory(directory);
             }
         }
 
