@@ -92,28 +92,28 @@ namespace ShellExtension.Installer
             }
         }
 
-        static void DoProcess(Process installProcess)
+        static void DoProcess(Process process)
         {
             // With UseShellExecute false the verb is ignored, so no elevation prompt appears; the
             // tool itself must run elevated.
-            installProcess.StartInfo.Verb = "runas";
-            installProcess.StartInfo.FileName = REGASM;
-            installProcess.StartInfo.UseShellExecute = false;
-            installProcess.StartInfo.RedirectStandardOutput = true;
-            installProcess.StartInfo.RedirectStandardError = true;
-            installProcess.StartInfo.CreateNoWindow = true;
-            installProcess.ErrorDataReceived += new DataReceivedEventHandler(exec_ErrorDataReceived);
-            installProcess.OutputDataReceived += new DataReceivedEventHandler(exec_DataReceived);
-            installProcess.EnableRaisingEvents = true;
-            installProcess.Start();
-            installProcess.BeginOutputReadLine();
-            installProcess.BeginErrorReadLine();
+            process.StartInfo.Verb = "runas";
+            process.StartInfo.FileName = REGASM;
+            process.StartInfo.UseShellExecute = false;
+            process.StartInfo.RedirectStandardOutput = true;
+            process.StartInfo.RedirectStandardError = true;
+            process.StartInfo.CreateNoWindow = true;
+            process.ErrorDataReceived += new DataReceivedEventHandler(exec_ErrorDataReceived);
+            process.OutputDataReceived += new DataReceivedEventHandler(exec_DataReceived);
+            process.EnableRaisingEvents = true;
+            process.Start();
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
             // This overload also waits for redirected output to be drained before the exit code is
             // checked.
-            installProcess.WaitForExit();
-            if (installProcess.ExitCode != 0)
+            process.WaitForExit();
+            if (process.ExitCode != 0)
             {
-                throw new Exception(string.Format("Unexpected result ({2}) from {0} {1}", installProcess.StartInfo.FileName, installProcess.StartInfo.Arguments, installProcess.ExitCode));
+                throw new Exception(string.Format("Unexpected result ({2}) from {0} {1}", process.StartInfo.FileName, process.StartInfo.Arguments, process.ExitCode));
             }
         }
 
@@ -133,11 +133,11 @@ namespace ShellExtension.Installer
             {
                 try
                 {
-                    using (var installProcess = new Process())
+                    using (var uninstallProcess = new Process())
                     {
                         Console.Write("Uninstalling {0}", overlay);
-                        installProcess.StartInfo.Arguments = string.Format("/u {0}", overlay);
-                        DoProcess(installProcess);
+                        uninstallProcess.StartInfo.Arguments = string.Format("/u {0}", overlay);
+                        DoProcess(uninstallProcess);
                     }
                 }
                 catch (Exception e)
