@@ -120,11 +120,11 @@ namespace IO.Helpers
                      bool foundParent = false;
                      foreach (var basePath in baseFoldersWithMatch)
                      {
-                        var paret = basePath.Value;
+                        var parent = basePath.Value;
 
                         // Skipped when an existing entry is an ancestor; otherwise a sibling under
                         // the same top folder is added.
-                        if (pathWithSeparator.StartsWith(IO.Path.PathHelper.EnsurePathEndsWithDirectorySeparatorIfNotEmpty(paret.Key)))
+                        if (pathWithSeparator.StartsWith(IO.Path.PathHelper.EnsurePathEndsWithDirectorySeparatorIfNotEmpty(parent.Key)))
                         {
                            foundParent = true;
                            break;

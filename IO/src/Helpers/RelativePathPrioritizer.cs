@@ -118,11 +118,11 @@ namespace IO.Helpers
                      bool foundParent = false;
                      foreach (var basePath in baseFoldersWithMatch)
                      {
-                        var paret = basePath.Value;
+                        var parent = basePath.Value;
 
                         // An existing entry that prefixes this path is its ancestor, so the path
                         // is redundant and is not added.
-                        if (pathWithSeparator.StartsWith(IO.Path.PathHelper.EnsurePathEndsWithDirectorySeparatorIfNotEmpty(paret.Key)))
+                        if (pathWithSeparator.StartsWith(IO.Path.PathHelper.EnsurePathEndsWithDirectorySeparatorIfNotEmpty(parent.Key)))
                         {
                            foundParent = true;
                            break;
