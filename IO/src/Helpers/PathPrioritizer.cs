@@ -111,7 +111,7 @@ namespace IO.Helpers
                   int firstSep = pathWithSeparator.IndexOf(System.IO.Path.DirectorySeparatorChar);
                   // firstSep is never -1 here, because the key was given a trailing separator.
                   string baseFolder = pathWithSeparator.Substring(0, firstSep);
-                  baseFolder = baseFolder = IO.Path.PathHelper.EnsurePathEndsWithDirectorySeparatorIfNotEmpty(baseFolder);
+                  baseFolder = IO.Path.PathHelper.EnsurePathEndsWithDirectorySeparatorIfNotEmpty(baseFolder);
 
                   var baseFoldersWithMatch = distinctPaths.Where(kv => kv.Key.StartsWith(baseFolder)).ToList();
 

@@ -109,7 +109,7 @@ namespace IO.Helpers
                   // A separator is always present because it was appended above, so firstSep is at
                   // least zero.
                   string baseFolder = pathWithSeparator.Substring(0, firstSep);
-                  baseFolder = baseFolder = IO.Path.PathHelper.EnsurePathEndsWithDirectorySeparatorIfNotEmpty(baseFolder);
+                  baseFolder = IO.Path.PathHelper.EnsurePathEndsWithDirectorySeparatorIfNotEmpty(baseFolder);
 
                   var baseFoldersWithMatch = distinctPaths.Where(kv => kv.Key.StartsWith(baseFolder)).ToList();
 
