@@ -83,8 +83,7 @@ namespace IO.Filter
 
             // Compiled costs more to build but speeds the repeated matching done over large path
             // lists.
-            Regex regex = new Regex(combinedIgnores, RegexOptions.Compiled | RegexOptions.IgnoreCase);
-            return regex;
+            return new Regex(combinedIgnores, RegexOptions.Compiled | RegexOptions.IgnoreCase);
         }
 
         #region User ignores
