@@ -166,23 +166,23 @@ namespace IO.filesystem.Monitor
                 {
                     lock (diskMonitorObjects)
                     {
-                        foreach (string muonitoredDisk in diskMonitorObjects.Select(o => o.PhysicalDiskPath).Distinct())
+                        foreach (string monitoredDisk in diskMonitorObjects.Select(o => o.PhysicalDiskPath).Distinct())
                         {
                             //Get a list of workspaces that need to be updated with the state
                             List<DiskspaceMonitorObjects> affectedCollection = new List<DiskspaceMonitorObjects>();
 
                             //The local diskspace has reached the minimum threshold that is higher then the minimum settings
-                            bool thresholdReached = settings.LocalDiskSpaceThresholdPercentage >= filesystemInfo.GetAvailableSpacePercentage(muonitoredDisk);
+                            bool thresholdReached = settings.LocalDiskSpaceThresholdPercentage >= filesystemInfo.GetAvailableSpacePercentage(monitoredDisk);
 
                             //Collect a list o workspaces that needs to updated with the current state
-                            bool hasAffargted = MonitoredObjectsContainsResult(muonitoredDisk, thresholdReached, affectedCollection);
+                            bool hasAffected = MonitoredObjectsContainsResult(monitoredDisk, thresholdReached, affectedCollection);
                             
                             //If the local diskspace has reached the threshold, and a workspaces is located on that local diskspace this watcher needs to be
                             //updated with the thresholdReached state 
-                            if (thresholdReached && hasAffargted)
+                            if (thresholdReached && hasAffected)
                             {
                                 //Local diskspace threshold reached, need to pauze the watcher synchronisation.
-                                log.Info($"Disk {muonitoredDisk} has {filesystemInfo.GetAvailableSpacePercentage(muonitoredDisk)}% space left and contains {affectedCollection.Count} vaults that needs to be disconected.");
+                                log.Info($"Disk {monitoredDisk} has {filesystemInfo.GetAvailableSpacePercentage(monitoredDisk)}% space left and contains {affectedCollection.Count} vaults that needs to be disconected.");
                                 foreach (DiskspaceMonitorObjects monitorObject in affectedCollection)
                                 {
                                     monitorObject.LocalDiskSpaceThresholdReached = true;
@@ -193,9 +193,9 @@ namespace IO.filesystem.Monitor
                                 }
                             }
                             //If there was still a threshold reached, but the local diskspace minimum value exceeded the threshold for the given disk again
-                            else if (!thresholdReached && hasAffargted)
+                            else if (!thresholdReached && hasAffected)
                             {
-                                log.Info($"Disk {muonitoredDisk} has again sufficiant space left and contains {affectedCollection.Count} vaults that needs to be conected.");
+                                log.Info($"Disk {monitoredDisk} has again sufficiant space left and contains {affectedCollection.Count} vaults that needs to be conected.");
                                 foreach (DiskspaceMonitorObjects monitorObject in affectedCollection)
                                 {
                                     monitorObject.LocalDiskSpaceThresholdReached = false;
@@ -206,12 +206,12 @@ namespace IO.filesystem.Monitor
                             }
 
                             //There are workspaces for this given disk and the event can be raised.
-                            if (hasAffargted && LocalDiskSpaceChanged != null)
+                            if (hasAffected && LocalDiskSpaceChanged != null)
                             {
                                 try
                                 {
                                     //Within the given affectedCollection, all entries have the same state in LocalDiskSpaceThreholdReached, pickup the first one.
-                                    LocalDiskSpaceChanged?.Invoke(this, new LocalDiskSpaceChangedEventArgs(affectedCollection.Select(o=>o.Name).ToList(), affectedCollection.First().LocalDiskSpaceThresholdReached, muonitoredDisk));
+                                    LocalDiskSpaceChanged?.Invoke(this, new LocalDiskSpaceChangedEventArgs(affectedCollection.Select(o=>o.Name).ToList(), affectedCollection.First().LocalDiskSpaceThresholdReached, monitoredDisk));
                                 }
                                 catch
                                 {
