@@ -36,7 +36,7 @@ namespace IO.filesystem.Watcher
             };
             // Subscribing in the constructor means events are forwarded as soon as the object
             // exists; Dispose undoes it.
-            Subscibe();
+            Subscribe();
         }
 
         #endregion Constructor
@@ -115,7 +115,7 @@ namespace IO.filesystem.Watcher
 
         #region Private
 
-        private void Subscibe()
+        private void Subscribe()
         {
             watcher.PathsChanged += OnPathsChanged;
             watcher.Started += OnStart;
