@@ -52,7 +52,7 @@ namespace IO.filesystem.windows.Watcher
         /// 66 s. Once retries reach MaxRetriesOnError the failure is reported and logged as fatal,
         /// not thrown.
         /// </summary>
-        private void Setup(int reties)
+        private void Setup(int retries)
         {
             try
             {
@@ -71,16 +71,16 @@ namespace IO.filesystem.windows.Watcher
             }
             catch (Exception e)
             {
-                if (reties == MaxRetriesOnError)
+                if (retries == MaxRetriesOnError)
                 {
                     ErrorManager.Report(Log.TAG, LogCode.FSW_FailedToStart, string.Format("Enableling windows filesysten watcher failed after {0} tries", MaxRetriesOnError), e);
                     log.Fatal(string.Format("Enableling windows filesysten watcher failed after {0} tries", MaxRetriesOnError), e);
                 }
                 else
                 {
-                    log.Debug(string.Format("Enableling windows filesysten watcher failed retry for {0} time(s)", reties), e);
-                    Thread.Sleep(100 + (reties * 50));
-                    Setup(reties = reties + 1);
+                    log.Debug(string.Format("Enableling windows filesysten watcher failed retry for {0} time(s)", retries), e);
+                    Thread.Sleep(100 + (retries * 50));
+                    Setup(retries + 1);
                 }
             }
         }
