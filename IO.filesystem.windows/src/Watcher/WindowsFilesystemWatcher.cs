@@ -184,9 +184,9 @@ namespace IO.filesystem.windows.Watcher
                 }
 
                 string expandedFullPath = PathUtil.ExpandShortPathName(e.FullPath); //we need to expand short paths that are keys to the cache
-                string expandedOldFulPath = PathUtil.ExpandShortPathName(e.OldFullPath);
+                string expandedOldFullPath = PathUtil.ExpandShortPathName(e.OldFullPath);
                 string expandedRelativePath = PathHelper.GetRelativePath(rootPath.Absolute, expandedFullPath);
-                string expandedOldRelativePath = PathHelper.GetRelativePath(rootPath.Absolute, expandedOldFulPath);
+                string expandedOldRelativePath = PathHelper.GetRelativePath(rootPath.Absolute, expandedOldFullPath);
                 NodeType nodeType = GetNodeType(expandedFullPath);
                 // Only the new path is reported, as SyncRename.
                 if (expandedOldRelativePath.Contains(".unison.tmp") || expandedRelativePath.Contains(".unison.tmp"))
@@ -194,7 +194,7 @@ namespace IO.filesystem.windows.Watcher
                     SendChange(new FilesystemEvent(WindowsPath.CreateFromRelativePath(rootPath.Absolute, expandedRelativePath), FilesystemEventType.SyncRename) { NodeType = nodeType });
                     WindowsExplorer.Refresh(expandedFullPath);
                 }
-                else if (expandedOldFulPath.Contains(".Sync") && expandedOldRelativePath.EndsWith(".sync"))
+                else if (expandedOldFullPath.Contains(".Sync") && expandedOldRelativePath.EndsWith(".sync"))
                 {
                     WindowsExplorer.Refresh(expandedFullPath);
                 }
