@@ -136,14 +136,14 @@ namespace IO.filesystem.windows.Watcher
                     // 2000.
                     default:
                         ErrorManager.Report(Log.TAG, LogCode.FileSystemWatcher, "An unknown file action occurred on the file \"" + expandedRelativePath + "\"");
-                        OnError(2000, "An unknown file action occurred on the file \"" + expandedRelativePath + "\"");
+                        OnError((int)LogCode.FileSystemWatcher, "An unknown file action occurred on the file \"" + expandedRelativePath + "\"");
                         break;
                 }
             }
             catch (Exception ex)
             {
                 ErrorManager.Report(Log.TAG, LogCode.FileSystemWatcher, "An error occurred on the file \"" + e.Name + "\"", ex);
-                OnError(2000, "An error occurred on the file \"" + e.Name + "\"", ex);
+                OnError((int)LogCode.FileSystemWatcher, "An error occurred on the file \"" + e.Name + "\"", ex);
             }
          }
 
@@ -208,7 +208,7 @@ namespace IO.filesystem.windows.Watcher
             catch (Exception ex)
             {
                 ErrorManager.Report(Log.TAG, LogCode.FileSystemWatcher, "Error occurred while detecting renamed file.", ex);
-                OnError(2000, "Error occurred while detecting renamed file.");
+                OnError((int)LogCode.FileSystemWatcher, "Error occurred while detecting renamed file.");
             }
         }
 
@@ -218,7 +218,7 @@ namespace IO.filesystem.windows.Watcher
         private void HandleError(object sender, System.IO.ErrorEventArgs e)
         {
             ErrorManager.Report(Log.TAG, LogCode.FSW_BufferOverflow, "An error occurred in the FileSystemWatcher. Probably just too many files changed. A fullSync will be scheduled.", e.GetException());
-            OnError(2002, "An error occurred in the FileSystemWatcher. Probably just too many files changed. A fullSync will be scheduled.");
+            OnError((int)LogCode.FSW_BufferOverflow, "An error occurred in the FileSystemWatcher. Probably just too many files changed. A fullSync will be scheduled.");
         }
         #endregion
 
