@@ -54,8 +54,7 @@ namespace IO.filesystem.windows.Path
                 if(!IO.File.File.Exists(pShortName) && !IO.Directory.Directory.Exists(pShortName))
                     return pShortName;
 
-                var path = System.IO.Path.GetFullPath(pShortName);
-                return path;
+                return System.IO.Path.GetFullPath(pShortName);
             }
             catch (Exception ) { }
             return pShortName;
