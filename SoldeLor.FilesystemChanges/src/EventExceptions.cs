@@ -13,8 +13,8 @@ namespace SoldeLor.FilesystemChanges
     /// <summary>
     /// Filesystem events could not be stored in the workspace database.
     /// </summary>
-    public class EventSCreateExceptions : Exception
+    public class EventCreateExceptions : Exception
     {
-        public EventSCreateExceptions(string message, Exception innerException) : base(message, innerException) { }
+        public EventCreateExceptions(string message, Exception innerException) : base(message, innerException) { }
     }
 }

@@ -131,7 +131,7 @@ namespace SoldeLor.FilesystemChanges
             catch (Exception e)
             {
                 log.Error(string.Format("Could not create FileSystem event for path {0}", fsEvent.Path));
-                throw new EventSCreateExceptions($"Could Create FileSystem event for path {fsEvent.Path}", e);
+                throw new EventCreateExceptions($"Could Create FileSystem event for path {fsEvent.Path}", e);
             }
         }
 
@@ -161,7 +161,7 @@ namespace SoldeLor.FilesystemChanges
             catch (Exception e)
             {
                 log.Error("Could not create FileSystem events");
-                throw new EventSCreateExceptions("Could Create FileSystem events", e);
+                throw new EventCreateExceptions("Could Create FileSystem events", e);
             }
         }
 
