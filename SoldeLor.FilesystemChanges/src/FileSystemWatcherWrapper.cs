@@ -168,7 +168,7 @@ namespace SoldeLor.FilesystemChanges
         {
             // Stored paths are relative and are rebuilt against the replica. The rename-candidate
             // flag and node type are carried over.
-            var uhfs = this._unhandledFileSystemEvents.ClearAllFileSystemEvents().Select(c => new FilesystemEvent(_localReplica.GetIPathFromRelativePath(c.Path), c.GetEventType())
+            var unhandledEvents = this._unhandledFileSystemEvents.ClearAllFileSystemEvents().Select(c => new FilesystemEvent(_localReplica.GetIPathFromRelativePath(c.Path), c.GetEventType())
             {
                 IsRenameCandidate = c.IsRenameCandidate,
                 NodeType = c.GetNodeType()
@@ -176,15 +176,15 @@ namespace SoldeLor.FilesystemChanges
             // This is raised directly rather than through OnPathsChanged, so replayed events are
             // not stored again, whatever the cancellation state. Nothing stored, nothing raised.
             // If a listener throws, the cleared events are stored again for the next Start.
-            if (uhfs.Count > 0)
+            if (unhandledEvents.Count > 0)
             {
                 try
                 {
-                    this.PathsChanged?.Invoke(this, new FSChangeEventArgs(uhfs));
+                    this.PathsChanged?.Invoke(this, new FSChangeEventArgs(unhandledEvents));
                 }
                 catch (Exception)
                 {
-                    this._unhandledFileSystemEvents.Create(uhfs);
+                    this._unhandledFileSystemEvents.Create(unhandledEvents);
                     throw;
                 }
             }
