@@ -148,10 +148,10 @@ namespace SoldeLor.FilesystemChanges
                         // The whole batch goes through one unit of work and Complete is called once,
                         // after the last event. An empty list still calls Complete and returns an
                         // empty list.
-                        foreach (var fsE in fsEvents)
+                        foreach (var fsEvent in fsEvents)
                         {
-                            var uhFsE = uof.UnhandledFileSystemEvents.Create(fsE);
-                            unhandledEvents.Add(uhFsE);
+                            var unhandledEvent = uof.UnhandledFileSystemEvents.Create(fsEvent);
+                            unhandledEvents.Add(unhandledEvent);
                         }
                         uof.Complete();
                     }
