@@ -45,7 +45,7 @@ namespace IO.filesystem.Watcher
                     eventChanges.Add(obj);
                 }
                 // Every accepted change moves the timestamp forward and restarts the timer.
-                lastChangetimeStamp = DateTime.Now;
+                lastChangeTimeStamp = DateTime.Now;
                 base.StartTimer();
             }
             catch (Exception ex)

@@ -16,7 +16,7 @@ namespace Utils.Delay
         private static readonly ILog log = LogManager.GetClassLogger(typeof(DelayedQueueComponent<T>));
 
         protected readonly List<T> eventChanges = new List<T>();
-        protected DateTime lastChangetimeStamp = DateTime.MinValue;
+        protected DateTime lastChangeTimeStamp = DateTime.MinValue;
         protected Timer delayTimer;
 
         private readonly object notifyLock = new object();
@@ -42,7 +42,7 @@ namespace Utils.Delay
             {
                 eventChanges.Add(obj);
             }
-            lastChangetimeStamp = DateTime.Now;
+            lastChangeTimeStamp = DateTime.Now;
             StartTimer();
         }
 
@@ -100,7 +100,7 @@ namespace Utils.Delay
             try
             {
                 // A change that came in while the timer fired moves the deadline on.
-                var remaining = lastChangetimeStamp.AddSeconds(ProcessChangesDelay) - DateTime.Now;
+                var remaining = lastChangeTimeStamp.AddSeconds(ProcessChangesDelay) - DateTime.Now;
                 if (remaining.TotalMilliseconds > 1)
                 {
                     lock (delayTimer)
