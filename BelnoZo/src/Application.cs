@@ -93,7 +93,7 @@ namespace BelnoZo
             // that is 10 percent free.
             var monitorSettings = new LocalDiskSpaceSettings()
             {
-                ElapesInMinutes = 1,
+                ElapseInMinutes = 1,
                 LocalDiskSpaceThresholdPercentage = 10
             };
 

@@ -18,7 +18,7 @@ namespace SoldeLor.Tests.Filesystem
             string root = Path.GetTempPath();
             var changes = new BlockingCollection<LocalDiskSpaceChangedEventArgs>();
             var filesystem = new WindowsFilesystem();
-            var monitor = new WindowsLocalDiskSpaceMonitor(filesystem, new LocalDiskSpaceSettings { ElapesInMinutes = 10, LocalDiskSpaceThresholdPercentage = 100 });
+            var monitor = new WindowsLocalDiskSpaceMonitor(filesystem, new LocalDiskSpaceSettings { ElapseInMinutes = 10, LocalDiskSpaceThresholdPercentage = 100 });
             monitor.LocalDiskSpaceChanged += (o, e) => changes.Add(e);
             using (var watcher = new WindowsFilesystemWatcher("ws", WindowsPath.CreateFromAbsolutePath(root, root), 0))
             {
@@ -29,7 +29,7 @@ namespace SoldeLor.Tests.Filesystem
                 Assert.Equal(filesystem.GetDriveRoot(root), reached.DiskRoot);
                 Assert.True(monitor.IsThresholdReached("ws"));
 
-                monitor.UpdateSettings(new LocalDiskSpaceSettings { ElapesInMinutes = 10, LocalDiskSpaceThresholdPercentage = 0 });
+                monitor.UpdateSettings(new LocalDiskSpaceSettings { ElapseInMinutes = 10, LocalDiskSpaceThresholdPercentage = 0 });
                 monitor.Check();
                 Assert.True(changes.TryTake(out var recovered, 5000));
                 Assert.False(recovered.ThresholdReached);

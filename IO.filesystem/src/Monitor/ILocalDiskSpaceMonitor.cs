@@ -50,7 +50,7 @@ namespace IO.filesystem.Monitor
         /// <summary>
         /// Interval in minutes between periodic checks.
         /// </summary>
-        public double ElapesInMinutes;
+        public double ElapseInMinutes;
         /// <summary>
         /// Free-space percentage at or below which the threshold counts as reached.
         /// </summary>

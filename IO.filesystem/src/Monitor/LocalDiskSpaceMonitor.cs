@@ -57,7 +57,7 @@ namespace IO.filesystem.Monitor
         private void StartTimer()
         {
             //Minutes to miliseconds
-            checkTimer.Interval = (settings.ElapesInMinutes * 60) * 1000;
+            checkTimer.Interval = (settings.ElapseInMinutes * 60) * 1000;
             checkTimer.Start();
         }
 
