@@ -25,9 +25,9 @@ namespace MelneVel.Extensions.Byte
             return String.Join(",", byteStrings);
         }
 
-        public static string ToHexString(this Byte[] bytes)
+        public static string ToBase64String(this Byte[] bytes)
         {
-            // Produces Base64 rather than hex digits, so {0x0A, 0xFF} becomes "Cv8=".
+            // Gives {0x0A, 0xFF} as "Cv8=".
             return Convert.ToBase64String(bytes);
         }
     }
