@@ -19,19 +19,19 @@ namespace IO.filesystem.windows.Locking
             // This makes it possible to open a file on so that the content is locked to only be readonly
             if (LockLocationID != LocalLocationID)
             {
-                lockedPath?.Unlock();
-                lockedPath = new PathLocker(filesystemLocking, Path);
-                lockedPath.Lock();
+                pathLocker?.Unlock();
+                pathLocker = new PathLocker(filesystemLocking, Path);
+                pathLocker.Lock();
             }
             StartExpiryTimer();
             IsLocked = true;
         }
         public override void Unlock()
         {
-            // lockedPath stays null after a local lock, so only the timer is stopped.
-            if (lockedPath != null)
+            // pathLocker stays null after a local lock, so only the timer is stopped.
+            if (pathLocker != null)
             {
-                lockedPath.Unlock();
+                pathLocker.Unlock();
             }
             StopExpiryTimer();
             IsLocked = false;

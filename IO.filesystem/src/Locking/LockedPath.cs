@@ -11,7 +11,7 @@ namespace IO.filesystem.Locking
     {
         #region Fields
 
-        protected IPathLocker lockedPath;
+        protected IPathLocker pathLocker;
         protected Timer expiryTimer;
         protected string LocalLocationID;
 
