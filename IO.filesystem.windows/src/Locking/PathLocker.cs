@@ -6,7 +6,7 @@ namespace IO.filesystem.windows.Locking
 {
     public class PathLocker : IPathLocker
     {
-        IPathLocker lockedPath;
+        IPathLocker pathLocker;
         public IPath Path { get; private set; }
 
         public PathLocker(IFilesystemLocking filesystemLocking, IPath path)
@@ -20,26 +20,26 @@ namespace IO.filesystem.windows.Locking
             }
             if (PathHelper.IsFile(path.Absolute))
             {
-                lockedPath = new FileLocker(path, filesystemLocking);
+                pathLocker = new FileLocker(path, filesystemLocking);
             }
             else
             {
-                lockedPath = new DirectoryLocker(path);
+                pathLocker = new DirectoryLocker(path);
             }
         }
 
         public void Lock()
         {
-            if (lockedPath == null)
+            if (pathLocker == null)
                 return;
-            lockedPath.Lock();
+            pathLocker.Lock();
         }
 
         public void Unlock()
         {
-            if (lockedPath == null)
+            if (pathLocker == null)
                 return;
-            lockedPath.Unlock();
+            pathLocker.Unlock();
         }
     }
 }
