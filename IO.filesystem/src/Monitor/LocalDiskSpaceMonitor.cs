@@ -100,13 +100,13 @@ namespace IO.filesystem.Monitor
                 // running Check from seeing the list change.
                 lock (diskMonitorObjects)
                 {
-                    DiskspaceMonitorObjects obj = diskMonitorObjects.FirstOrDefault(o => o.Name.Equals(name));
-                    if (obj != null)
+                    DiskspaceMonitorObjects monitorObject = diskMonitorObjects.FirstOrDefault(o => o.Name.Equals(name));
+                    if (monitorObject != null)
                     {
                         //Unsubscribe
-                        obj.ReplicaWatcher.PathsChanged -= OnReplicaWatcherFilesChanged;
+                        monitorObject.ReplicaWatcher.PathsChanged -= OnReplicaWatcherFilesChanged;
                         //Remove from collection
-                        diskMonitorObjects.Remove(obj);
+                        diskMonitorObjects.Remove(monitorObject);
                     }
                 }
             }
