@@ -24,25 +24,25 @@ namespace IO.filesystem.Watcher
 
         #region AddChange
 
-        public override void AddChange(T obj)
+        public override void AddChange(T change)
         {
             try
             {
                 // Paths containing ".unison.tmp" are dropped and never start or reset the delay.
-                if (obj.Path.Relative.Contains(".unison.tmp"))
+                if (change.Path.Relative.Contains(".unison.tmp"))
                 {
                     return;
                 }
 
                 // Ends in ".sync" inside a ".Sync" location; both conditions must hold for the
                 // event to be dropped.
-                if (obj.Path.Absolute.Contains(".Sync") && obj.Path.Relative.EndsWith(".sync"))
+                if (change.Path.Absolute.Contains(".Sync") && change.Path.Relative.EndsWith(".sync"))
                 {
                     return;
                 }
                 lock (eventChanges)
                 {
-                    eventChanges.Add(obj);
+                    eventChanges.Add(change);
                 }
                 // Every accepted change moves the timestamp forward and restarts the timer.
                 lastChangeTimeStamp = DateTime.Now;

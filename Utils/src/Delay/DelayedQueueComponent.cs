@@ -36,11 +36,11 @@ namespace Utils.Delay
         public event EventHandler<DelayedQueueChangedEventArgs<T>> DelayElapsed;
         public event EventHandler Flushed;
 
-        public virtual void AddChange(T obj)
+        public virtual void AddChange(T change)
         {
             lock (eventChanges)
             {
-                eventChanges.Add(obj);
+                eventChanges.Add(change);
             }
             lastChangeTimeStamp = DateTime.Now;
             StartTimer();
