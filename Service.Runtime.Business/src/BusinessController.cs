@@ -150,7 +150,7 @@ namespace Service.Runtime.Business
             try
             {
                 applicationLog.Debug("Connect to  " + settings.HostName + " ");
-                workspaceConnectionManager.Conected += OnWorkspaceConnectionManager_Conected;
+                workspaceConnectionManager.Connected += OnWorkspaceConnectionManager_Conected;
                 workspaceConnectionManager.Disconnected += OnWorkspaceConnectionManager_Disconnected;
             }
             catch (Exception ex)

@@ -95,7 +95,7 @@ namespace SoldeLor.Tests.Protocol
             var connections = new List<ISyncClient>();
             var dropped = new TaskCompletionSource<bool>();
             var reconnected = new TaskCompletionSource<bool>();
-            manager.Conected += (s, e) => { connections.Add(e.Connection); if (connections.Count == 2) reconnected.TrySetResult(true); };
+            manager.Connected += (s, e) => { connections.Add(e.Connection); if (connections.Count == 2) reconnected.TrySetResult(true); };
             manager.Disconnected += (s, e) => dropped.TrySetResult(true);
 
             ISyncClient client = await manager.ConnectWorkspace("ws", new[] { "", "docs" });
@@ -130,7 +130,7 @@ namespace SoldeLor.Tests.Protocol
             int port = Ports.Free();
             IWorkspaceConnectionManager manager = Manager(port);
             var connected = new TaskCompletionSource<bool>();
-            manager.Conected += (s, e) => connected.TrySetResult(true);
+            manager.Connected += (s, e) => connected.TrySetResult(true);
 
             await Assert.ThrowsAsync<SoldeLor.Messaging.ClientDisconnectedException>(() => manager.ConnectWorkspace("ws", new[] { "" }));
             Assert.Throws<ConnectionNotFoundProviderException>(() => manager.GetExistingConnectionForWorkspace("ws"));

@@ -49,7 +49,7 @@ namespace SoldeLor.Tests.Sync
         {
             private readonly ISyncClient client;
             public Connections(ISyncClient pClient) { client = pClient; }
-            public event EventHandler<ConnectedEventArgs> Conected { add { } remove { } }
+            public event EventHandler<ConnectedEventArgs> Connected { add { } remove { } }
             public event EventHandler<DisconnectedEventArgs> Disconnected { add { } remove { } }
             public Task<ISyncClient> ConnectWorkspace(string pWorkspaceName, IEnumerable<string> pPaths) => Task.FromResult(client);
             public void DisconnectWorkspace(string pWorkspaceName) { }

@@ -23,7 +23,7 @@ namespace Connection.Workspace.Manager
         /// Raised when the persistent connection opens (also after a reconnect), before the accounts
         /// authenticate and the workspaces subscribe.
         /// </summary>
-        event EventHandler<ConnectedEventArgs> Conected;
+        event EventHandler<ConnectedEventArgs> Connected;
 
         event EventHandler<DisconnectedEventArgs> Disconnected;
 
@@ -62,7 +62,7 @@ namespace Connection.Workspace.Manager
         private Timer reconnectTimer;
         private bool closing;
 
-        public event EventHandler<ConnectedEventArgs> Conected;
+        public event EventHandler<ConnectedEventArgs> Connected;
 
         public event EventHandler<DisconnectedEventArgs> Disconnected;
 
@@ -164,7 +164,7 @@ namespace Connection.Workspace.Manager
                 client.TimeoutInSeconds = this.settings.TimeoutInSeconds;
                 client.Disconnected += this.OnDisconnected;
                 this.connection = client;
-                this.Conected?.Invoke(this, new ConnectedEventArgs(client));
+                this.Connected?.Invoke(this, new ConnectedEventArgs(client));
 
                 List<AuthInfo> accounts = this.authInfo.GetAuthInfo();
                 List<AuthInfo> accepted = await this.authorizer.Authorize(client, accounts).ConfigureAwait(false);
