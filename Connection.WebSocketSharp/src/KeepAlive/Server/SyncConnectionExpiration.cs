@@ -18,7 +18,7 @@ namespace Connection.WebSocketSharp.KeepAlive.Server
         /// <summary>
         /// Starts at creation, so a new client gets a full interval.
         /// </summary>
-        public DateTime LastAliveSingal { get; private set; } = DateTime.Now;
+        public DateTime LastAliveSignal { get; private set; } = DateTime.Now;
 
         public SyncConnectionExpiration(IWebSocketSharpClientConnection client)
         {
@@ -29,10 +29,10 @@ namespace Connection.WebSocketSharp.KeepAlive.Server
         /// The check is strictly greater. With 300 s and a signal at t, the client is not expired
         /// at exactly t+300 s, but is just after.
         /// </summary>
-        public bool HasExpired(DateTime now) => (now - this.LastAliveSingal) > ExpirationInterval;
+        public bool HasExpired(DateTime now) => (now - this.LastAliveSignal) > ExpirationInterval;
 
-        public void Update() => this.LastAliveSingal = DateTime.Now;
+        public void Update() => this.LastAliveSignal = DateTime.Now;
 
-        public void Update(DateTime dateTime) => this.LastAliveSingal = dateTime;
+        public void Update(DateTime dateTime) => this.LastAliveSignal = dateTime;
     }
 }
