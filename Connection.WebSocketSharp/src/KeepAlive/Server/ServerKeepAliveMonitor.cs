@@ -94,11 +94,11 @@ namespace Connection.WebSocketSharp.KeepAlive.Server
         /// <summary>
         /// Moves the client's last alive signal to now; unknown IDs are ignored.
         /// </summary>
-        public void KeepClientAlive(Guid unique)
+        public void KeepClientAlive(Guid id)
         {
             //We want to keep track of active clients
 
-            if (this.expirations.TryGetValue(unique, out SyncConnectionExpiration objExpiration))
+            if (this.expirations.TryGetValue(id, out SyncConnectionExpiration objExpiration))
             {
                 objExpiration.Update();
             }
