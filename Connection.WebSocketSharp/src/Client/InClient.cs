@@ -65,8 +65,8 @@ namespace Connection.WebSocketSharp.Client
         {
             if (e.IsText)
             {
-                byte[] ABuf = Encoding.UTF8.GetBytes(e.Data);
-                this.dataReceived?.Invoke(this, ABuf);
+                byte[] data = Encoding.UTF8.GetBytes(e.Data);
+                this.dataReceived?.Invoke(this, data);
             }
             else if (e.IsPing) { }
             else if (e.IsBinary)
