@@ -40,7 +40,7 @@ namespace Connection.WebSocketSharp
             this.StartKeepAliveMonitor();
             // The event is static, so every server in the process receives each new InClient; Stop
             // unsubscribes.
-            InClient.clientConnected += MessageHandler_ClientConnected;
+            InClient.clientConnected += InClient_ClientConnected;
 
             this._objServer.Start();
 
@@ -58,7 +58,7 @@ namespace Connection.WebSocketSharp
         {
             // Must follow Start, because _objServer is only created there.
             _objServer.StateChanged -= _objServer_StateChanged;
-            InClient.clientConnected -= MessageHandler_ClientConnected;
+            InClient.clientConnected -= InClient_ClientConnected;
             if (KeepAliveMonitor != null)
             {
                 KeepAliveMonitor.Stop();
@@ -68,7 +68,7 @@ namespace Connection.WebSocketSharp
             _objServer.Stop();
         }
 
-        private void MessageHandler_ClientConnected(object sender, EventArgs e)
+        private void InClient_ClientConnected(object sender, EventArgs e)
         {
             // The raw InClient is registered with the monitor.
             this.KeepAliveMonitor.AddConnection(sender as IWebSocketSharpClientConnection);
