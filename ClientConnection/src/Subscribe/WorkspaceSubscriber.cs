@@ -38,11 +38,11 @@ namespace ClientConnection.Subscribe
 
           // Waits for every subscription sent so far, so earlier responses are checked again on
           // each later path.
-          var tempTask = Task.WhenAll(tasks);
+          var allReplies = Task.WhenAll(tasks);
 
-          tempTask.Wait();
+          allReplies.Wait();
 
-          if (tempTask.Result.Any(
+          if (allReplies.Result.Any(
               (t) =>
                 {
                   return (StatusResponse)t.Status != StatusResponse.OK;
