@@ -111,11 +111,11 @@ namespace SSLTunnel
 				int len = readUnisonToClient(buf);
 				while (len > 0)
 				{
-					byte[] buf2 = new Byte[len + 5];
-					buf2[0] = 1; // channel
-					Array.Copy(BitConverter.GetBytes(len), 0, buf2, 1, 4);
-					Array.Copy(buf, 0, buf2, 5, len);
-					writeClientToNetwork(buf2, 0, buf2.Length);
+					byte[] packet = new Byte[len + 5];
+					packet[0] = 1; // channel
+					Array.Copy(BitConverter.GetBytes(len), 0, packet, 1, 4);
+					Array.Copy(buf, 0, packet, 5, len);
+					writeClientToNetwork(packet, 0, packet.Length);
 
 					len = readUnisonToClient(buf);
 				}
@@ -265,14 +265,14 @@ namespace SSLTunnel
 		}
 
         //write to network
-        private void writeClientToNetwork(Byte[] tempArray, int idx, int length)
+        private void writeClientToNetwork(Byte[] buffer, int idx, int length)
 		{
 			try
 			{
                 lock (objSyncBlock)
 				{
-					ClientToNetworkStream.Write(tempArray, idx, length);
-					Log.traceClientToNetwork(tempArray, length);
+					ClientToNetworkStream.Write(buffer, idx, length);
+					Log.traceClientToNetwork(buffer, length);
 				}
 			}
 			catch (Exception e)
