@@ -24,7 +24,7 @@ namespace SSLTunnel
                     DisplayUsage();
                 }
                 int serverPort = 443;
-                string proxy = args.Length > 0 ? args[0] : "";
+                string serverName = args.Length > 0 ? args[0] : "";
                 string _strProxyHost = "";
                 string _strProxyUser = "";
                 string _strProxyPass = "";
@@ -45,7 +45,7 @@ namespace SSLTunnel
                 {
 
                     if (!String.IsNullOrWhiteSpace(Environment.GetEnvironmentVariable("STunnelHostname")))
-                                       proxy = GetEnvVar("STunnelHostname");
+                                       serverName = GetEnvVar("STunnelHostname");
 
                     if (!String.IsNullOrWhiteSpace(Environment.GetEnvironmentVariable("STunnelPort")))
                         serverPort = Convert.ToInt32(GetEnvVar("STunnelPort"));
@@ -126,7 +126,7 @@ namespace SSLTunnel
                             Log.DebugMessages = true;
                     }
                 }
-                serverCertificateName = proxy;
+                serverCertificateName = serverName;
 
                 string clientCertPass = GetEnvVar("SyncClientCertPass");
                 _strProxyHost = GetEnvVar("SyncProxyHost");
@@ -142,7 +142,7 @@ namespace SSLTunnel
 
                 SslTcpClient client = new SslTcpClient();
                 client.SetProxy(_strProxyHost, _intProxyPort, _strProxyUser, _strProxyPass, _strProxyMethod, _strProxyAuthMethod);
-                client.Run(_strProxyHost, proxy, serverCertificateName, serverPort, clientCert, clientCertFile, clientCertPass, clientVersion, fileserver, locationid, unisonVersion, syncToken, UseSNI, appname);
+                client.Run(_strProxyHost, serverName, serverCertificateName, serverPort, clientCert, clientCertFile, clientCertPass, clientVersion, fileserver, locationid, unisonVersion, syncToken, UseSNI, appname);
 
                 return 0;
             }
