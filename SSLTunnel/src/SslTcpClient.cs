@@ -25,11 +25,11 @@ namespace SSLTunnel
                 }
                 int serverPort = 443;
                 string serverName = args.Length > 0 ? args[0] : "";
-                string _strProxyHost = "";
-                string _strProxyUser = "";
-                string _strProxyPass = "";
-                string _strProxyMethod = "";
-                string _strProxyAuthMethod = "";
+                string proxyHost = "";
+                string proxyUser = "";
+                string proxyPass = "";
+                string proxyMethod = "";
+                string proxyAuthMethod = "";
                 String destPort = "";
                 String clientCert = "";
                 String clientCertFile = "";
@@ -129,20 +129,20 @@ namespace SSLTunnel
                 serverCertificateName = serverName;
 
                 string clientCertPass = GetEnvVar("SyncClientCertPass");
-                _strProxyHost = GetEnvVar("SyncProxyHost");
-                int _intProxyPort = 0;
+                proxyHost = GetEnvVar("SyncProxyHost");
+                int proxyPort = 0;
                 string strPort = GetEnvVar("SyncProxyPort");
                 if (!String.IsNullOrEmpty(strPort))
-                    _intProxyPort = Int32.Parse(strPort);
+                    proxyPort = Int32.Parse(strPort);
 
-                _strProxyUser = GetEnvVar("SyncProxyUser");
-                _strProxyPass = GetEnvVar("SyncProxyPass");
-                _strProxyMethod = GetEnvVar("SyncProxyMethod");
-                _strProxyAuthMethod = GetEnvVar("SyncProxyAuthMethod");
+                proxyUser = GetEnvVar("SyncProxyUser");
+                proxyPass = GetEnvVar("SyncProxyPass");
+                proxyMethod = GetEnvVar("SyncProxyMethod");
+                proxyAuthMethod = GetEnvVar("SyncProxyAuthMethod");
 
                 SslTcpClient client = new SslTcpClient();
-                client.SetProxy(_strProxyHost, _intProxyPort, _strProxyUser, _strProxyPass, _strProxyMethod, _strProxyAuthMethod);
-                client.Run(_strProxyHost, serverName, serverCertificateName, serverPort, clientCert, clientCertFile, clientCertPass, clientVersion, fileserver, locationid, unisonVersion, syncToken, UseSNI, appname);
+                client.SetProxy(proxyHost, proxyPort, proxyUser, proxyPass, proxyMethod, proxyAuthMethod);
+                client.Run(proxyHost, serverName, serverCertificateName, serverPort, clientCert, clientCertFile, clientCertPass, clientVersion, fileserver, locationid, unisonVersion, syncToken, UseSNI, appname);
 
                 return 0;
             }
