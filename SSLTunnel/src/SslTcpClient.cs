@@ -202,7 +202,7 @@ namespace SSLTunnel
 
                 TcpClient client = null;
 
-                Boolean proxyTunnnelSetupAttempted = true;
+                Boolean proxyTunnelSetupAttempted = true;
 
                 switch (_strProxyMethod)
                 {
@@ -218,17 +218,17 @@ namespace SSLTunnel
                     default:
                         Log.info("Setting up direct server connection..");
                         client = new TcpClient(serverName, serverPort);
-                        proxyTunnnelSetupAttempted = false;
+                        proxyTunnelSetupAttempted = false;
                         break;
                 }
 
                 if (client == null)
                 {
-                    if (proxyTunnnelSetupAttempted == true)
+                    if (proxyTunnelSetupAttempted == true)
                     {
                         Log.info("Creating proxy tunnel failed. Trying to setup direct connection..");
                         client = new TcpClient(serverName, serverPort);
-                        proxyTunnnelSetupAttempted = false;
+                        proxyTunnelSetupAttempted = false;
                     }
                 }
 
@@ -282,7 +282,7 @@ namespace SSLTunnel
                     {
                         Log.debug("Exception occurred while setting up the connection");
                         // try again with the default values
-                        if (proxyTunnnelSetupAttempted == true)
+                        if (proxyTunnelSetupAttempted == true)
                         {
                             Log.info("Retry without the proxy..");
                             client.Close();
