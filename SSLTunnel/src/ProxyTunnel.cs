@@ -10,7 +10,7 @@ namespace SSLTunnel
     {
         public ProxyTunnel() { }
 
-        public static TcpClient createSocks4Tunnel(string proxyAdress, UInt16 proxyPort, string destAddress, UInt16 destPort, string userName, string password)
+        public static TcpClient createSocks4Tunnel(string proxyAddress, UInt16 proxyPort, string destAddress, UInt16 destPort, string userName, string password)
         {
             Log.info("creating Socks4 Proxy tunnel..");
 
@@ -18,7 +18,7 @@ namespace SSLTunnel
             Byte[] recvBytes = new Byte[257];
             String errMsg = "";
 
-            TcpClient tunclient = new TcpClient(proxyAdress, proxyPort);
+            TcpClient tunclient = new TcpClient(proxyAddress, proxyPort);
             // SOCKS4 carries an IPv4 address only
             Byte[] destIP = Dns.GetHostAddresses(destAddress).First(a => a.AddressFamily == AddressFamily.InterNetwork).GetAddressBytes();
             Byte[] destP = BitConverter.GetBytes(destPort);
@@ -61,7 +61,7 @@ namespace SSLTunnel
             return null;
         }
 
-        public static TcpClient createSocks5Tunnel(string proxyAdress, int proxyPort, string destAddress, UInt16 destPort, string userName, string password)
+        public static TcpClient createSocks5Tunnel(string proxyAddress, int proxyPort, string destAddress, UInt16 destPort, string userName, string password)
         {
             Log.info("creating Socks5 Proxy tunnel..");
 
@@ -69,7 +69,7 @@ namespace SSLTunnel
             Byte[] recvBytes = new Byte[257];
             String errMsg = "";
 
-            TcpClient tunclient = new TcpClient(proxyAdress, proxyPort);
+            TcpClient tunclient = new TcpClient(proxyAddress, proxyPort);
 
             sendBytes[0] = 5; // version
             sendBytes[1] = 2; // nmethods
