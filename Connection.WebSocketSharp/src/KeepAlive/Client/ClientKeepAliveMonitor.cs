@@ -16,7 +16,7 @@ namespace Connection.WebSocketSharp.KeepAlive.Client
         {
             this._objKeepAliveTimer = new Timer(pTimeOut);
             this._objKeepAliveTimer.AutoReset = false;
-            this._objKeepAliveTimer.Elapsed += this._objKeepAliveTimerSender_Elapsed;
+            this._objKeepAliveTimer.Elapsed += this._objKeepAliveTimer_Elapsed;
         }
 
         /// <summary>
@@ -38,7 +38,7 @@ namespace Connection.WebSocketSharp.KeepAlive.Client
             }
         }
 
-        private void _objKeepAliveTimerSender_Elapsed(object sender, ElapsedEventArgs e)
+        private void _objKeepAliveTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
             this.TimeoutReceived?.Invoke(this, new EventArgs());
         }
@@ -91,7 +91,7 @@ namespace Connection.WebSocketSharp.KeepAlive.Client
                 try
                 {
                     // The handler is unhooked first so the timer no longer calls into this object.
-                    this._objKeepAliveTimer.Elapsed -= this._objKeepAliveTimerSender_Elapsed;
+                    this._objKeepAliveTimer.Elapsed -= this._objKeepAliveTimer_Elapsed;
                     this._objKeepAliveTimer.Stop();
                     this._objKeepAliveTimer.Dispose();
                     this._objKeepAliveTimer = null;
