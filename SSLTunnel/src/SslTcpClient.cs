@@ -101,28 +101,28 @@ namespace SSLTunnel
                     int i = 1;
                     while (i < args.Length)
                     {
-                        string x = args[i++];
-                        if (x.Equals("-e"))
+                        string option = args[i++];
+                        if (option.Equals("-e"))
                             i++;
-                        if (x.Equals("-p"))
+                        if (option.Equals("-p"))
                             serverPort = Int32.Parse(args[i++]);
-                        if (x.Equals("-cert"))
+                        if (option.Equals("-cert"))
                             clientCert = args[i++];
-                        if (x.Equals("-certfile"))
+                        if (option.Equals("-certfile"))
                             clientCertFile = args[i++];
-                        if (x.Equals("-u"))
+                        if (option.Equals("-u"))
                             unisonVersion = args[i++];
-                        if (x.Equals("-v"))
+                        if (option.Equals("-v"))
                             clientVersion = args[i++];
-                        if (x.Equals("-f"))
+                        if (option.Equals("-f"))
                             fileserver = args[i++];
-                        if (x.Equals("-l"))
+                        if (option.Equals("-l"))
                             locationid = args[i++];
-                        if (x.Equals("-t"))
+                        if (option.Equals("-t"))
                             syncToken = args[i++];
-                        if (x.Equals("-s"))
+                        if (option.Equals("-s"))
                             UseSNI = true;
-                        if (x.Equals("-d"))
+                        if (option.Equals("-d"))
                             Log.DebugMessages = true;
                     }
                 }
