@@ -10,15 +10,15 @@ namespace Connection.WebSocketSharp
         {
             // Values are mapped by member name. If a name has no counterpart, TryParse fails and
             // the out value stays default(enum), which is 0.
-            Enum.TryParse( pProxySettings.Method.ToString(), out global::WebSocketSharp.ProxyMethods ProxyMethod);
-            Enum.TryParse( pProxySettings.AuthMethod.ToString(), out global::WebSocketSharp.ProxyAuthMethod AuthenticationMethod);
+            Enum.TryParse( pProxySettings.Method.ToString(), out global::WebSocketSharp.ProxyMethods method);
+            Enum.TryParse( pProxySettings.AuthMethod.ToString(), out global::WebSocketSharp.ProxyAuthMethod authMethod);
             return new global::WebSocketSharp.ProxySettings(
                 pProxySettings.Host,
                 pProxySettings.Port,
                 pProxySettings.User, 
                 pProxySettings.Password, 
-                ProxyMethod, 
-                AuthenticationMethod);
+                method, 
+                authMethod);
         }
     }
 }
