@@ -23,8 +23,8 @@ namespace SoldeLor.Event
     /// <summary>
     /// The database and the event cache changed by different amounts.
     /// </summary>
-    public class EvenDbAndCacheMightMeIncorrectExceptions : Exception
+    public class EventDbAndCacheMightBeIncorrectExceptions : Exception
     {
-        public EvenDbAndCacheMightMeIncorrectExceptions(string message) : base(message) { }
+        public EventDbAndCacheMightBeIncorrectExceptions(string message) : base(message) { }
     }
 }

@@ -292,7 +292,7 @@ namespace SoldeLor.Client.Event
                             // EventUpdateExceptions.
                             if (deleteEvents.Count != removedEvents.Count)
                             {
-                                throw new EvenDbAndCacheMightMeIncorrectExceptions($"Deleted {deleteEvents.Count} from DB but deleted {removedEvents.Count} from cache");
+                                throw new EventDbAndCacheMightBeIncorrectExceptions($"Deleted {deleteEvents.Count} from DB but deleted {removedEvents.Count} from cache");
                             }
                         }
                         
@@ -340,7 +340,7 @@ namespace SoldeLor.Client.Event
                             List<KeyValuePair<bool, Models.Event>> removedEvents = eventCache.RemoveAllForAltKey(status.ToString(), SYNCSTATUS_KEYSTORE_NAME);
                             if (deletedEvents.Count != removedEvents.Count)
                             {
-                                throw new EvenDbAndCacheMightMeIncorrectExceptions($"Deleted {deletedEvents.Count} from DB but deleted {removedEvents.Count} from cache");
+                                throw new EventDbAndCacheMightBeIncorrectExceptions($"Deleted {deletedEvents.Count} from DB but deleted {removedEvents.Count} from cache");
                             }
                         }
 
@@ -378,7 +378,7 @@ namespace SoldeLor.Client.Event
                             List<KeyValuePair<bool, Models.Event>> removedEvents = eventCache.RemoveAllForAltKey<string>(syncPathType.ToString(), SYNCPATHTYPE_KEYSTORE_NAME);
                             if (deletedEvents.Count != removedEvents.Count)
                             {
-                                throw new EvenDbAndCacheMightMeIncorrectExceptions($"Deleted {deletedEvents.Count} from DB but deleted {removedEvents.Count} from cache");
+                                throw new EventDbAndCacheMightBeIncorrectExceptions($"Deleted {deletedEvents.Count} from DB but deleted {removedEvents.Count} from cache");
                             }
                         }
 
@@ -416,7 +416,7 @@ namespace SoldeLor.Client.Event
                             List<KeyValuePair<bool, Models.Event>> removedEvents = eventCache.RemoveAllForAltKey<string>(recursiveMode.ToString(), RECURSIVE_MODE_KEYSTORE_NAME);
                             if (deletedEvents.Count != removedEvents.Count)
                             {
-                                throw new EvenDbAndCacheMightMeIncorrectExceptions($"Deleted {deletedEvents.Count} from DB but deleted {removedEvents.Count} from cache");
+                                throw new EventDbAndCacheMightBeIncorrectExceptions($"Deleted {deletedEvents.Count} from DB but deleted {removedEvents.Count} from cache");
                             }
                         }
 
@@ -464,7 +464,7 @@ namespace SoldeLor.Client.Event
                             }
                             if (deletedEvents.Count != removedEvents.Count)
                             {
-                                throw new EvenDbAndCacheMightMeIncorrectExceptions($"Deleted {deletedEvents.Count} from DB but deleted {removedEvents.Count} from cache");
+                                throw new EventDbAndCacheMightBeIncorrectExceptions($"Deleted {deletedEvents.Count} from DB but deleted {removedEvents.Count} from cache");
                             }
                         }
 
@@ -511,7 +511,7 @@ namespace SoldeLor.Client.Event
                             
                             if (deletedEvents.Count != removedEvents.Count)
                             {
-                                throw new EvenDbAndCacheMightMeIncorrectExceptions($"Deleted {deletedEvents.Count} from DB but deleted {removedEvents.Count} from cache");
+                                throw new EventDbAndCacheMightBeIncorrectExceptions($"Deleted {deletedEvents.Count} from DB but deleted {removedEvents.Count} from cache");
                             }
 
                         }
@@ -1460,7 +1460,7 @@ namespace SoldeLor.Client.Event
                                 List<KeyValuePair<bool, Models.Event>> removedEvents = eventCache.RemoveAllForAltKey<string>($"{pRelativePath}{pSyncStatus}", PATH_AND_SYNCSTATUS_KEYSTORE_NAME);
                                 if (deletedEvents.Count != removedEvents.Count)
                                 {
-                                    throw new EvenDbAndCacheMightMeIncorrectExceptions($"Deleted {deletedEvents.Count} from DB but deleted {removedEvents.Count} from cache");
+                                    throw new EventDbAndCacheMightBeIncorrectExceptions($"Deleted {deletedEvents.Count} from DB but deleted {removedEvents.Count} from cache");
                                 }
                             }
                         }
