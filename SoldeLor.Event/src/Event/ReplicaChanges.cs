@@ -146,7 +146,7 @@ namespace SoldeLor.Event
             ref Dictionary<string, EventSyncTypeLink> eventsSyncTypeList,
             ref Dictionary<string, Event> nonFilteredRenameEvents,
             ref Dictionary<string, Event> nonFilteredOutsideRenameEvents,
-            ref Dictionary<string, Event> nonFilteredOutsiedeReverseEvents,
+            ref Dictionary<string, Event> nonFilteredOutsideReverseEvents,
             ref Dictionary<string, Event> filteredRenameEvents)
         {
             Dictionary<string, Event> remainingEvents = new Dictionary<string, Event>();
@@ -180,7 +180,7 @@ namespace SoldeLor.Event
 
                 if (storedType == EventType.New && incomingType == EventType.Deleted)
                 {
-                    RemoveStored(key, stored, storedIsPending, remainingEvents, nonFilteredOutsideRenameEvents, nonFilteredOutsiedeReverseEvents);
+                    RemoveStored(key, stored, storedIsPending, remainingEvents, nonFilteredOutsideRenameEvents, nonFilteredOutsideReverseEvents);
                     link.Remove(syncType);
                     continue;
                 }
@@ -210,7 +210,7 @@ namespace SoldeLor.Event
                 }
                 else
                 {
-                    RemoveStored(key, stored, storedIsPending, remainingEvents, nonFilteredOutsideRenameEvents, nonFilteredOutsiedeReverseEvents);
+                    RemoveStored(key, stored, storedIsPending, remainingEvents, nonFilteredOutsideRenameEvents, nonFilteredOutsideReverseEvents);
                     incoming.ID = null;
                     nonFilteredOutsideRenameEvents[key] = incoming;
                 }

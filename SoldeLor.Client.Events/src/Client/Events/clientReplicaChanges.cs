@@ -433,7 +433,7 @@ namespace SoldeLor.Client.Events
             Dictionary<string, EventSyncTypeLink> eventsSyncTypeList = new Dictionary<string, EventSyncTypeLink>();
             Dictionary<string, Event> nonFilteredRenameEvents = new Dictionary<string, Event>();
             Dictionary<string, Event> nonFilteredOutsideRenameEvents = new Dictionary<string, Event>();
-            Dictionary<string, Event> nonFilteredOutsiedeReverseEvents = new Dictionary<string, Event>();
+            Dictionary<string, Event> nonFilteredOutsideReverseEvents = new Dictionary<string, Event>();
             Dictionary<string, Event> filteredRenameEvents = new Dictionary<string, Event>();
 
             List<string> pathKeyList = pEvents.Select(e => e.PathKey).ToList();
@@ -457,10 +457,10 @@ namespace SoldeLor.Client.Events
             }
 
             Dictionary<string, Event> remainingEvents = AddEventToCorrectLists(pEvents, ref eventsSyncTypeList, ref nonFilteredRenameEvents,
-                ref nonFilteredOutsideRenameEvents, ref nonFilteredOutsiedeReverseEvents, ref filteredRenameEvents);
+                ref nonFilteredOutsideRenameEvents, ref nonFilteredOutsideReverseEvents, ref filteredRenameEvents);
 
             List<Event> createUpdateIgnoredEvents = remainingEvents.Select(e => e.Value).ToList();
-            List<Event> deleteIgnoredEvents = nonFilteredOutsiedeReverseEvents.Select(e => e.Value).ToList();
+            List<Event> deleteIgnoredEvents = nonFilteredOutsideReverseEvents.Select(e => e.Value).ToList();
             List<Event> ignoreEvents = nonFilteredOutsideRenameEvents.Select(e => e.Value).ToList();
 
             // The order is update, then remove, then add, and it follows the three lists built by
