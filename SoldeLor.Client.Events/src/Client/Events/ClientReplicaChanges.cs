@@ -36,12 +36,12 @@ namespace SoldeLor.Client.Events
         private readonly ConcurrentDictionary<Guid, List<Event>> pendingSavesAndUpdates = new ConcurrentDictionary<Guid, List<Event>>();
 
 
-        public ClientReplicaChanges(IClientReplicaEvents clientRplicaEvents, Client.Filter.IPathFilter pathFilter, IIgnoredEvents ignoredEvents,
-            IUnhandledEvents unhandledEvents, string WorkspaceName) : base(clientRplicaEvents)
+        public ClientReplicaChanges(IClientReplicaEvents clientReplicaEvents, Client.Filter.IPathFilter pathFilter, IIgnoredEvents ignoredEvents,
+            IUnhandledEvents unhandledEvents, string WorkspaceName) : base(clientReplicaEvents)
         {
             this.ignoredEvents = ignoredEvents;
             this.WorkspaceName = WorkspaceName;
-            this.clientReplicaEvents = clientRplicaEvents;
+            this.clientReplicaEvents = clientReplicaEvents;
             this.unhandledEvents = unhandledEvents;
             this.pathFilter = pathFilter;
         }
