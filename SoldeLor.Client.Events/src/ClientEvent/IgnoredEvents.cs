@@ -118,7 +118,7 @@ namespace SoldeLor.ClientEvent
                 throw new EventSaveExceptions("Could not find ignored event for path " + path, ex);
             }
         }
-        public List<IgnoredEvent> GetFromPathKeys(List<string> pathKeyss)
+        public List<IgnoredEvent> GetFromPathKeys(List<string> pathKeys)
         {
             string path = "";
             try
@@ -129,7 +129,7 @@ namespace SoldeLor.ClientEvent
                 // this call is disposed.
                 using (continuousDatabaseConnection == null ? uow : null)
                 {
-                    foreach (var p in pathKeyss)
+                    foreach (var p in pathKeys)
                     {
                         path = p;
                         evnts.AddRange(uow.IgnoreEvents.GetByPathKey(p));
