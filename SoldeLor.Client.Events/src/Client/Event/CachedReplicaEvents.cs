@@ -1222,8 +1222,8 @@ namespace SoldeLor.Client.Event
                         log?.Error("Could not createAndExclude a range of events");
                         // currentEvt is the last event handled by the loop, which is not
                         // necessarily the one the database rejected.
-                        string evtExeption = currentEvt != null ? " current event is " + currentEvt.ToString() : "";
-                        throw new EventSaveExceptions("Failed to createAndExclude a range of events, these nodes cannot be synced " + evtExeption);
+                        string currentEventText = currentEvt != null ? " current event is " + currentEvt.ToString() : "";
+                        throw new EventSaveExceptions("Failed to createAndExclude a range of events, these nodes cannot be synced " + currentEventText);
                     }
                 }
             }
