@@ -1232,7 +1232,7 @@ namespace SoldeLor.Client.Event
         private static void UpdateEvent(IClientEventInfo clientInfo, Models.Event dbEvent)
         {
             dbEvent.SyncStatus = SyncStatus.ToSync.ToString();
-            dbEvent.EventType = ((IEventInfo)clientInfo).EventType.ToString();
+            dbEvent.EventType = clientInfo.EventType.ToString();
             dbEvent.SyncDirection = clientInfo.SyncDirection.ToString();
             dbEvent.SyncType = clientInfo.SyncType.ToString();
             if (clientInfo.HighPriority)
