@@ -200,7 +200,7 @@ namespace SoldeLor.ClientEvent
                     }
                     // When the batch was split, results stays 0, so the outcome depends only on
                     // whether the recursive calls threw.
-                    return results >= 0 ? true : false;
+                    return results >= 0;
 
                 }
 
