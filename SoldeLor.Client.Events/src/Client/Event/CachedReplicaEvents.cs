@@ -1173,7 +1173,7 @@ namespace SoldeLor.Client.Event
                     {
                         foreach (var evt in eventInfoToCreate)
                         {
-                            string relativePath = evt.Value.PathKey;
+                            string pathKey = evt.Value.PathKey;
                             currentEvt = evt.Value;
 
                             if (!(currentEvt is IClientEventInfo))
@@ -1183,7 +1183,7 @@ namespace SoldeLor.Client.Event
                             
                             IClientEventInfo info = currentEvt as IClientEventInfo;
                             // ignoreEvents is keyed by PathKey, not by Path.
-                            if (ignoreEvents.ContainsKey(relativePath) && info.SyncType == ignoreEvents[relativePath].GetSyncType())
+                            if (ignoreEvents.ContainsKey(pathKey) && info.SyncType == ignoreEvents[pathKey].GetSyncType())
                             {
                                 continue;
                             }
