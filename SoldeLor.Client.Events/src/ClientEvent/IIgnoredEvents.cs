@@ -17,14 +17,11 @@ namespace SoldeLor.ClientEvent
         List<IgnoredEvent> Create(List<IClientEventInfo> InfoList);
         List<IgnoredEvent> Create(Dictionary<string, IClientEventInfo> InfoDict);
         List<IgnoredEvent> Create(List<string> paths, IClientEventInfo info);
-        List<IgnoredEvent> Create(List<Event> evnt);
+        List<IgnoredEvent> Create(List<Event> events);
         void Clear();
         List<IgnoredEvent> GetAll();
         List<IgnoredEvent> GetFromPaths(List<string> paths);
-        /// <summary>
-        /// Takes path keys, although the parameter is named paths.
-        /// </summary>
-        List<IgnoredEvent> GetFromPathKeys(List<string> paths);
+        List<IgnoredEvent> GetFromPathKeys(List<string> pathKeys);
         List<IgnoredEvent> GetEventAndAllChildren(string relativePath);
         IEnumerable<IgnoredEvent> GetByPath(string relativePath);
         /// <summary>
