@@ -501,11 +501,11 @@ namespace SoldeLor.Client.Events
 
                 // Ignored events at the path are always deleted, even when there is no active
                 // event, and the return value reflects only the active event.
-                IEnumerable<IgnoredEvent> ignoredEvent = ignoredEvents.GetByPath(pRelativePath);
+                IEnumerable<IgnoredEvent> ignoredEventsAtPath = ignoredEvents.GetByPath(pRelativePath);
 
-                if (ignoredEvent != null)
+                if (ignoredEventsAtPath != null)
                 {
-                    foreach (IgnoredEvent item in ignoredEvent)
+                    foreach (IgnoredEvent item in ignoredEventsAtPath)
                     {
                         ignoredEvents.Delete(item);
                     }
@@ -537,11 +537,11 @@ namespace SoldeLor.Client.Events
             {
                 Event @event = replicaEvents.GetByPath(relativePath);
 
-                IEnumerable<IgnoredEvent> ignoredEvent = ignoredEvents.GetByPath(relativePath);
+                IEnumerable<IgnoredEvent> ignoredEventsAtPath = ignoredEvents.GetByPath(relativePath);
 
-                if (ignoredEvent != null)
+                if (ignoredEventsAtPath != null)
                 {
-                    foreach (IgnoredEvent item in ignoredEvent)
+                    foreach (IgnoredEvent item in ignoredEventsAtPath)
                     {
                         // Only ignored events whose type matches are deleted, and the active event
                         // is deleted only when its type matches too.
