@@ -10,7 +10,7 @@ namespace SoldeLor.Client.DB
     public interface IUnhandledFileSystemEventRepository : IRepository<UnhandledFileSystemEvent>
     {
         UnhandledFileSystemEvent Create(IFilesystemEvent fsEvent);
-        List<UnhandledFileSystemEvent> Create(List<IFilesystemEvent> fsEvets);
+        List<UnhandledFileSystemEvent> Create(List<IFilesystemEvent> fsEvents);
         /// <summary>
         /// Empties the queue and returns the removed events.
         /// </summary>

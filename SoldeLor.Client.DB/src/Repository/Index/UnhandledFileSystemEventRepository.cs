@@ -31,10 +31,10 @@ namespace SoldeLor.Client.DB.Repository.Index
         /// Wraps each event in order and returns the stored entities, so an empty input yields an
         /// empty list.
         /// </summary>
-        public List<UnhandledFileSystemEvent> Create(List<IFilesystemEvent> fsEvets)
+        public List<UnhandledFileSystemEvent> Create(List<IFilesystemEvent> fsEvents)
         {
             var ufsEvents = new List<UnhandledFileSystemEvent>();
-            foreach (var fsEvent in fsEvets)
+            foreach (var fsEvent in fsEvents)
             {
                 var ufsEvent = new UnhandledFileSystemEvent(fsEvent);
                 Add(ufsEvent);
