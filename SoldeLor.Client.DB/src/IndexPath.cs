@@ -40,12 +40,12 @@ namespace SoldeLor.Client.DB
         /// Only this constructor fills in the event details, and it always marks the entry as
         /// EventIndex.
         /// </summary>
-        public IndexPath(IPath path, NodeType nodeType, SyncPathType syncPathType, ReplicaEventType eventTyep, bool isRenameCandidate)
+        public IndexPath(IPath path, NodeType nodeType, SyncPathType syncPathType, ReplicaEventType eventType, bool isRenameCandidate)
         {
             this.Path = path.Relative;
             this.Action = IndexPathType.EventIndex;
             this.NodeType = nodeType;
-            this.EventType = eventTyep;
+            this.EventType = eventType;
             this.SyncPathType = syncPathType;
             this.IsRenameCandidate = isRenameCandidate;
         }
