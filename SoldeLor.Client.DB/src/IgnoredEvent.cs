@@ -174,16 +174,16 @@ namespace SoldeLor.Client.DB
             this.SyncDirection = evnt.SyncDirection;
         }
 
-        public void CloneMembersFrom(string path, IClientEventInfo ino)
+        public void CloneMembersFrom(string path, IClientEventInfo info)
         {
             this.Path = path;
             this.PathKey = path.ToLower();
-            this.NodeType = ino.NodeType.ToString();
-            this.EventType = ino.EventType.ToString();
+            this.NodeType = info.NodeType.ToString();
+            this.EventType = info.EventType.ToString();
             this.Parent = PathHelper.GetParent(path);
-            this.Revert = ino.Revert.ToString();
-            this.SyncType = ino.SyncType.ToString();
-            this.SyncDirection = ino.SyncDirection.ToString();
+            this.Revert = info.Revert.ToString();
+            this.SyncType = info.SyncType.ToString();
+            this.SyncDirection = info.SyncDirection.ToString();
         }
 
         public SoldeLor.DB.Models.Event ToEvent()
