@@ -23,6 +23,6 @@ namespace SoldeLor.Client.DB
         /// Returns the ignored events that the recursive delete removes.
         /// </summary>
         IEnumerable<IgnoredEvent> DeleteRecursive(string relativePath);
-        IgnoredEvent GetByPathAndSyncPath(string relativePath, SyncPathType SyncPath);
+        IgnoredEvent GetByPathAndSyncPath(string relativePath, SyncPathType syncPathType);
     }
 }

@@ -110,9 +110,9 @@ namespace SoldeLor.Client.DB
         /// Matches the exact path, so differences in case count. Use GetByPathKey for a lookup that
         /// ignores case.
         /// </summary>
-        public IgnoredEvent GetByPathAndSyncPath(string path, SyncPathType SyncPath)
+        public IgnoredEvent GetByPathAndSyncPath(string path, SyncPathType syncPathType)
         {
-            return base.Find(e => e.Path == path && e.SyncType == SyncPath.ToString()).FirstOrDefault();
+            return base.Find(e => e.Path == path && e.SyncType == syncPathType.ToString()).FirstOrDefault();
         }
     }
 }
