@@ -9,8 +9,8 @@ namespace SoldeLor.Client.DB
     /// </summary>
     public interface IUnhandledEventRepository : IRepository<UnhandledEvent>
     {
-        UnhandledEvent Create(UnhandledEvent path);
-        List<UnhandledEvent> Create(List<UnhandledEvent> paths);
+        UnhandledEvent Create(UnhandledEvent @event);
+        List<UnhandledEvent> Create(List<UnhandledEvent> events);
         /// <summary>
         /// Deletes the whole queue and returns its previous contents.
         /// </summary>
