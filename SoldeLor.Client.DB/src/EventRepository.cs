@@ -59,28 +59,28 @@ namespace SoldeLor.Client.DB
             // The path is normalised before the lookup so that different spellings of one path
             // find the same row.
             path = PathHelper.NormalizeRelativePath(path);
-            SoldeLor.DB.Models.Event p = GetByPathAndSyncPath(path, clientInfo.SyncType);
+            SoldeLor.DB.Models.Event evnt = GetByPathAndSyncPath(path, clientInfo.SyncType);
 
-            if (p == null)
+            if (evnt == null)
             {
                 info.Path = path;
                 clientInfo.SyncStatus = SyncStatus.ToSync;
-                p = new SoldeLor.DB.Models.Event(clientInfo);
-                Add(p);
+                evnt = new SoldeLor.DB.Models.Event(clientInfo);
+                Add(evnt);
             }
-            else if (p.GetEventType() != EventType.Deleted)
+            else if (evnt.GetEventType() != EventType.Deleted)
             {
-                p.SyncStatus = SyncStatus.ToSync.ToString();
-                p.EventType = clientInfo.EventType.ToString();
-                p.SyncDirection = clientInfo.SyncDirection.ToString();
-                p.SyncType = clientInfo.SyncType.ToString();
+                evnt.SyncStatus = SyncStatus.ToSync.ToString();
+                evnt.EventType = clientInfo.EventType.ToString();
+                evnt.SyncDirection = clientInfo.SyncDirection.ToString();
+                evnt.SyncType = clientInfo.SyncType.ToString();
                 if (clientInfo.HighPriority)
                 {
-                    p.IsHighPriority = true;
+                    evnt.IsHighPriority = true;
                 }
-                Update(p);
+                Update(evnt);
             }
-            return p;
+            return evnt;
         }
 
         /// <summary>
@@ -95,15 +95,15 @@ namespace SoldeLor.Client.DB
             }
             IClientEventInfo clientInfo = info as IClientEventInfo;
             path = PathHelper.NormalizeRelativePath(path);
-            SoldeLor.DB.Models.Event p = GetByPathAndSyncPath(path, clientInfo.SyncType);
+            SoldeLor.DB.Models.Event evnt = GetByPathAndSyncPath(path, clientInfo.SyncType);
 
-            if (p == null)
+            if (evnt == null)
             {
                 info.Path = path;
                 clientInfo.SyncStatus = SyncStatus.ToSync;
-                p = new SoldeLor.DB.Models.Event(clientInfo);
-                Add(p);
-                return p;
+                evnt = new SoldeLor.DB.Models.Event(clientInfo);
+                Add(evnt);
+                return evnt;
             }
             return null;
         }
@@ -115,25 +115,25 @@ namespace SoldeLor.Client.DB
         public override SoldeLor.DB.Models.Event CreateAndExcludeProvidedEvents(string path, IEventInfo info, Dictionary<string, SoldeLor.DB.Models.Event> excludeEvents)
         {
             path = PathHelper.NormalizeRelativePath(path);
-            SoldeLor.DB.Models.Event p = null;
+            SoldeLor.DB.Models.Event evnt = null;
             if (excludeEvents.ContainsKey(path))
             {
                 SoldeLor.DB.Models.Event e = excludeEvents[path];
 
                 if (e != null)
                 {
-                    p = Get(e.ID);
+                    evnt = Get(e.ID);
                 }
             }
 
-            if (p == null)
+            if (evnt == null)
             {
                 info.Path = path;
                 if (info is IClientEventInfo)
                 {
                     (info as IClientEventInfo).SyncStatus = SyncStatus.ToSync;
-                    p = new SoldeLor.DB.Models.Event(info as IClientEventInfo);
-                    Add(p);
+                    evnt = new SoldeLor.DB.Models.Event(info as IClientEventInfo);
+                    Add(evnt);
                 }
                 else
                 {
@@ -143,22 +143,22 @@ namespace SoldeLor.Client.DB
             else if (info is IClientEventInfo)
             {
                 IClientEventInfo clientInfo = info as IClientEventInfo;
-                p.SyncStatus = SyncStatus.ToSync.ToString();
-                p.EventType = clientInfo.EventType.ToString();
-                p.SyncDirection = clientInfo.SyncDirection.ToString();
-                p.SyncType = clientInfo.SyncType.ToString();
+                evnt.SyncStatus = SyncStatus.ToSync.ToString();
+                evnt.EventType = clientInfo.EventType.ToString();
+                evnt.SyncDirection = clientInfo.SyncDirection.ToString();
+                evnt.SyncType = clientInfo.SyncType.ToString();
                 if (clientInfo.HighPriority)
                 {
-                    p.IsHighPriority = true;
+                    evnt.IsHighPriority = true;
                 }
-                Update(p);
+                Update(evnt);
             }
             else if (info is IClientEventInfo == false)
             {
                 throw new System.InvalidCastException("IServerEventInfo instead of IClientEventInfo");
             }
 
-            return p;
+            return evnt;
         }
 
         /// <summary>
@@ -190,12 +190,12 @@ namespace SoldeLor.Client.DB
         /// </summary>
         public override SoldeLor.DB.Models.Event SetEventStatus(string pPath, SyncStatus pStatus)
         {
-            SoldeLor.DB.Models.Event p = GetByPath(pPath);
-            if (p != null && p.SyncStatus.Equals(pStatus.ToString()) == false)
+            SoldeLor.DB.Models.Event evnt = GetByPath(pPath);
+            if (evnt != null && evnt.SyncStatus.Equals(pStatus.ToString()) == false)
             {
-                p.SyncStatus = pStatus.ToString();
-                Update(p);
-                return p;
+                evnt.SyncStatus = pStatus.ToString();
+                Update(evnt);
+                return evnt;
             }
 
             return null;
