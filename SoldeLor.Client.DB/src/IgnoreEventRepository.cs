@@ -24,9 +24,9 @@ namespace SoldeLor.Client.DB
             IgnoredEvent iEvent = GetByPathAndSyncPath(@event.Path, @event.GetSyncType());
             if (iEvent == null)
             {
-                IgnoredEvent i = new IgnoredEvent(@event);
-                base.Add(i);
-                return i;
+                IgnoredEvent created = new IgnoredEvent(@event);
+                base.Add(created);
+                return created;
             }
             else
             {
@@ -68,9 +68,9 @@ namespace SoldeLor.Client.DB
                 IgnoredEvent iEvent = GetByPathAndSyncPath(p, info.SyncType);
                 if (iEvent == null)
                 {
-                    var i = new IgnoredEvent(p, info);
-                    base.Add(i);
-                    yield return i;
+                    var created = new IgnoredEvent(p, info);
+                    base.Add(created);
+                    yield return created;
                     
                 }
                 else
