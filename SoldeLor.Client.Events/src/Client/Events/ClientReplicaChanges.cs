@@ -649,9 +649,9 @@ namespace SoldeLor.Client.Events
             List<Event> events = clientReplicaEvents.GetAll();
             // A temporary filter built only from the given regular expressions selects the events
             // to move. The events it filters out are the ones moved.
-            SoldeLor.Filter.PathFilter pathFilter = new Client.Filter.PathFilter(new List<string>(), regexList.ToList());
+            SoldeLor.Filter.PathFilter regexFilter = new Client.Filter.PathFilter(new List<string>(), regexList.ToList());
 
-            pathFilter.Filter(events, out List<Event> removedEvents);
+            regexFilter.Filter(events, out List<Event> removedEvents);
             clientReplicaEvents.RemoveRange(removedEvents);
             ignoredEvents.Create(removedEvents);
         }
@@ -691,9 +691,9 @@ namespace SoldeLor.Client.Events
         public void MoveFromIgnoresToEventsRegex(IEnumerable<string> regexList)
         {
             List<IgnoredEvent> ignores = ignoredEvents.GetAll();
-            Client.Filter.PathFilter pathFilter = new Client.Filter.PathFilter(new List<string>(), regexList.ToList());
+            Client.Filter.PathFilter regexFilter = new Client.Filter.PathFilter(new List<string>(), regexList.ToList());
 
-            pathFilter.Filter(ignores, out List<IgnoredEvent> removedEvents);
+            regexFilter.Filter(ignores, out List<IgnoredEvent> removedEvents);
 
             List<IEventInfo> removedEventsAsEvents = removedEvents.Select(e =>
             {
