@@ -39,7 +39,7 @@ namespace SoldeLor
 
         public bool Equals(INodeInfo p)
         {
-            return p is IFileNode f ? Equals(f) : false;
+            return p is IFileNode f && Equals(f);
         }
 
         public override bool Equals(object obj) => obj is INodeInfo n && Equals(n);
