@@ -383,7 +383,7 @@ namespace Client.Vault.Service
             container.RegisterInstance<ILocalReplica>(localReplica, new ContainerControlledLifetimeManager());
 
             // The event supplier is installed before the access filter is activated.
-            localReplica.InitializeEventSuply(new ClientEventSupplier(localReplica, LogManager.GetNamedLogger(LogTargets.SyncLog(pWorkspaceName))));
+            localReplica.InitializeEventSupply(new ClientEventSupplier(localReplica, LogManager.GetNamedLogger(LogTargets.SyncLog(pWorkspaceName))));
             var pathPermissionUpdater = container.Resolve<IPathPermissionUpdater>();
             pathPermissionUpdater.ActivateAccessFilter(container.Resolve<IPathFactory>(), container.Resolve<IFilesystem>(), container.Resolve<IFilesystemSyncSettings>());
             // Only stores the updater if none is registered for this workspace yet, so an updater

@@ -131,7 +131,7 @@ namespace SoldeLor.Client.Replica
             return new Tuple<bool, string>(true, "");
         }
 
-        public void InitializeEventSuply(IEventSupplier pEventSupplier)
+        public void InitializeEventSupply(IEventSupplier pEventSupplier)
         {
             eventSupplier?.Stop();
             eventSupplier = pEventSupplier;
@@ -144,7 +144,7 @@ namespace SoldeLor.Client.Replica
 
         public List<INodeInfo> GetChildNodes(List<IPath> pPaths) => pPaths.SelectMany(p => fileSystem.GetChildren(p)).ToList();
 
-        public bool IndexReplicEvents(List<IReplicaEvent> pEvents)
+        public bool IndexReplicaEvents(List<IReplicaEvent> pEvents)
         {
             if (pEvents == null || pEvents.Count == 0)
                 return false;
@@ -161,7 +161,7 @@ namespace SoldeLor.Client.Replica
         /// <summary>
         /// The whole folder is indexed before each sync, once the event store has loaded.
         /// </summary>
-        public (bool, IndexType) GetPreferedIndexMethod()
+        public (bool, IndexType) GetPreferredIndexMethod()
         {
             if (!IsLoaded)
                 throw new CacheNotLoadedExceptions("Events of " + WorkspaceName + " are not loaded yet");

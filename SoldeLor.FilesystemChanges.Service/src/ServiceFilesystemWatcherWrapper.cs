@@ -31,7 +31,7 @@ namespace SoldeLor.FilesystemChanges.Service
                 if (mSortedEvents.Count > 0)
                 {
                     // A sync is requested only when the replica accepts the indexed events.
-                    if (_localReplica.IndexReplicEvents(mSortedEvents))
+                    if (_localReplica.IndexReplicaEvents(mSortedEvents))
                     {
                         InvokeSyncRequired();
                     }

@@ -517,7 +517,7 @@ namespace SoldeLor.Syncing.Service
 			{
 				try
 				{
-					(hasPreferredIndexing, preferredIndexing) = _localReplica.GetPreferedIndexMethod();
+					(hasPreferredIndexing, preferredIndexing) = _localReplica.GetPreferredIndexMethod();
 					break;
 				}
 				catch (CacheNotLoadedExceptions)

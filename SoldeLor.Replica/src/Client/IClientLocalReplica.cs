@@ -46,14 +46,14 @@ namespace SoldeLor.Client.Replica
 
         IPath GetIPathFromRelativePath(string pRelativePath);
 
-        void InitializeEventSuply(IEventSupplier pEventSupplier);
+        void InitializeEventSupply(IEventSupplier pEventSupplier);
 
         /// <summary>
         /// Turns watcher events into replica events; true when any was stored.
         /// </summary>
-        bool IndexReplicEvents(List<IReplicaEvent> pEvents);
+        bool IndexReplicaEvents(List<IReplicaEvent> pEvents);
 
-        (bool, IndexType) GetPreferedIndexMethod();
+        (bool, IndexType) GetPreferredIndexMethod();
 
         void IndexFullArchive();
 
