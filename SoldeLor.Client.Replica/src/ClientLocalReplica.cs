@@ -164,7 +164,7 @@ namespace SoldeLor.Client.Replica
         public (bool, IndexType) GetPreferredIndexMethod()
         {
             if (!IsLoaded)
-                throw new CacheNotLoadedExceptions("Events of " + WorkspaceName + " are not loaded yet");
+                throw new CacheNotLoadedException("Events of " + WorkspaceName + " are not loaded yet");
             return (true, IndexType.WholeDrive);
         }
 

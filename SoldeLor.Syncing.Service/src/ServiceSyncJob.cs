@@ -520,7 +520,7 @@ namespace SoldeLor.Syncing.Service
 					(hasPreferredIndexing, preferredIndexing) = _localReplica.GetPreferredIndexMethod();
 					break;
 				}
-				catch (CacheNotLoadedExceptions)
+				catch (CacheNotLoadedException)
 				{
 					System.Threading.Tasks.Task.Delay(500).Wait();
 				}

@@ -6,9 +6,9 @@ namespace SoldeLor.Client.Replica
     /// Thrown by a local replica asked for something its node cache holds before the cache has
     /// loaded; the caller waits and asks again (SoldeLor.Syncing.Service's ServiceSyncJob.FullIndexVaultWhenNeeded).
     /// </summary>
-    public class CacheNotLoadedExceptions : Exception
+    public class CacheNotLoadedException : Exception
     {
-        public CacheNotLoadedExceptions(string message) : base(message)
+        public CacheNotLoadedException(string message) : base(message)
         {
         }
     }
