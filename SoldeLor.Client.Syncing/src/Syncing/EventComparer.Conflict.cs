@@ -13,7 +13,7 @@ namespace SoldeLor.Syncing
         /// Equal folders and files give no conflict. The conflict has a checksum change on both
         /// sides, under the path of keyNode.
         /// </summary>
-        private bool CreateConflictWenNeeded(INodeInfo local, INodeInfo remote, INodeInfo keyNode, out ICompareInfo conflict)
+        private bool CreateConflictWhenNeeded(INodeInfo local, INodeInfo remote, INodeInfo keyNode, out ICompareInfo conflict)
         {
             conflict = null;
             bool differs = local.Type != remote.Type

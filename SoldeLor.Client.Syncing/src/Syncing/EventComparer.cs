@@ -47,7 +47,7 @@ namespace SoldeLor.Syncing
             syncLog?.Info("Start comparing new path entries...");
             // Must run before merging so a local stale copy of a remote event does not compete
             // with the real remote event in CompareEvents.
-            RemoveOldRemoteEvemts(remoteEvents, localEvents);
+            RemoveOldRemoteEvents(remoteEvents, localEvents);
             List<Models.Event> events = new List<Models.Event>();
             events.AddRange(localEvents);
             events.AddRange(remoteEvents);
@@ -339,7 +339,7 @@ namespace SoldeLor.Syncing
                 INodeInfo rNode = pRemoteNodesDict[conflictingNode.Key];
                 // Matched nodes that need no conflict are kept only in recursive mode; otherwise
                 // they produce no result.
-                if (CreateConflictWenNeeded(lNode, rNode, conflictingNode.Value, out ICompareInfo conflict))
+                if (CreateConflictWhenNeeded(lNode, rNode, conflictingNode.Value, out ICompareInfo conflict))
                 {
                     conflicts.Add(conflict);
                 }
@@ -362,7 +362,7 @@ namespace SoldeLor.Syncing
             return (lNode, rNode);
         }
 
-        private void RemoveOldRemoteEvemts(List<Models.Event> remoteEvents, List<Models.Event> localEvents)
+        private void RemoveOldRemoteEvents(List<Models.Event> remoteEvents, List<Models.Event> localEvents)
         {
             // IgnoreEvents entries are never counted here, so they stay in the local list.
             List<string> remoteMarkedAsLocal = localEvents.Where(e => e.GetSyncType() == SyncPathType.Remote && e.GetEventType() != EventType.IgnoreEvents).Select(e => e.PathKey).ToList();
