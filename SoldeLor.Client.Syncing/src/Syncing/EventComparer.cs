@@ -106,10 +106,9 @@ namespace SoldeLor.Syncing
         private IEnumerable<KeyValuePair<string, INodeInfo>> FindDuplicateNodesByPathKey(Dictionary<string, INodeInfo> pLocalNodesDict, Dictionary<string, INodeInfo> pRemoteNodesDict)
         {
             // find common nodes, conflict marked
-            var commonNodes = pLocalNodesDict.Count <= pRemoteNodesDict.Count
+            return pLocalNodesDict.Count <= pRemoteNodesDict.Count
                 ? pLocalNodesDict.Where(localNodeKv => pRemoteNodesDict.ContainsKey(localNodeKv.Key))
                 : pRemoteNodesDict.Where(remoteNodeKv => pLocalNodesDict.ContainsKey(remoteNodeKv.Key));
-            return commonNodes;
         }
 
         private Dictionary<string, INodeInfo> ConvertToDictionaryByPathKey(List<INodeInfo> pNodes, PathOrigin pPathOrigin)
@@ -372,14 +371,13 @@ namespace SoldeLor.Syncing
             {
                 ThrowWhenCancelled();
                 var keyMarkedAsLocal = remoteMarkedAsLocal.FirstOrDefault(e => e == remoteEvent.PathKey);
-                string keyTodelete = keyMarkedAsLocal;
 
 
                 // Any local remote-typed event whose path also has a real remote event is deleted,
                 // so the remote list's event is the one compared.
-                if (!string.IsNullOrEmpty(keyTodelete))
+                if (!string.IsNullOrEmpty(keyMarkedAsLocal))
                 {
-                    localEvents.RemoveAll(e => e.PathKey == keyTodelete && e.GetSyncType() == SyncPathType.Remote && e.GetEventType() != EventType.IgnoreEvents);
+                    localEvents.RemoveAll(e => e.PathKey == keyMarkedAsLocal && e.GetSyncType() == SyncPathType.Remote && e.GetEventType() != EventType.IgnoreEvents);
                 }
             }
         }
@@ -408,9 +406,7 @@ namespace SoldeLor.Syncing
                 CreateOrUpdateCompareEvent(e, ref dctEvents);
             }
 
-            var compareEvents = dctEvents.Select(e => e.Value).ToList();
-
-            return compareEvents;
+            return dctEvents.Select(e => e.Value).ToList();
         }
         private void CreateOrUpdateCompareEvent(Models.Event @event, ref Dictionary<string, ICompareEvent> compareEvents)
         {
