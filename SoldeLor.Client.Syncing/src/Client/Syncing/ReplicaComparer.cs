@@ -26,7 +26,7 @@ namespace SoldeLor.Client.Syncing
 
     public class ReplicaComparer : CancellableByToken, IReplicaComparer
     {
-        private readonly PathPrioritizer pathOptimizer;
+        private readonly PathPrioritizer pathPrioritizer;
         private static readonly ILog log = LogManager.GetClassLogger(typeof(ReplicaComparer));
 
         private const string CALLER = "ReplicaComparer";
@@ -50,7 +50,7 @@ namespace SoldeLor.Client.Syncing
             this.syncNodeCache = syncNodeCache;
             this.eventComparer = eventComparer;
             this.syncEventGatherer = syncEventGatherer;
-            this.pathOptimizer = new PathPrioritizer(localReplica.PathFactory);
+            this.pathPrioritizer = new PathPrioritizer(localReplica.PathFactory);
         }
         public ReplicaComparer(IClientLocalReplica local, IClientRemoteReplica remote, IPathPermissions permissions, ISyncNodeCache syncNodeCache, IEventComparer eventComparer, ISyncEventGatherer syncEventGatherer, ILog externalLog) : this(local, remote, permissions, syncNodeCache, eventComparer, syncEventGatherer)
         {
@@ -94,7 +94,7 @@ namespace SoldeLor.Client.Syncing
         {
             // ToDictionary throws on duplicate path keys. A RecursiveMode with no mapping throws
             // InvalidCastException and aborts the whole comparison.
-            Dictionary<IPath, PathPrioritizerOptions> recusivePaths = resultEntries.RecursivePaths.ToDictionary(kv => kv.Key, kv =>
+            Dictionary<IPath, PathPrioritizerOptions> recursivePaths = resultEntries.RecursivePaths.ToDictionary(kv => kv.Key, kv =>
             {
                 switch (kv.Value.Mode)
                 {
@@ -114,7 +114,7 @@ namespace SoldeLor.Client.Syncing
 
             // The prioritizer reduces the set of recursive paths, so each remaining path is
             // scanned only once in the loop below.
-            List<IPath> correctRecursivePaths = pathOptimizer.KeepRelevantRecursivePaths(recusivePaths);
+            List<IPath> correctRecursivePaths = pathPrioritizer.KeepRelevantRecursivePaths(recursivePaths);
 
             if (correctRecursivePaths.Count != 0)
             {
@@ -134,13 +134,13 @@ namespace SoldeLor.Client.Syncing
 
                 // ToList forces the lazy UpdateCompareEventsEventType. The event types are only
                 // changed once the sequence is enumerated.
-                List<ICompareEvent> recursiveCompaersWithUpdatedEventType = UpdateCompareEventsEventType(recursiveCompares, eventType).ToList();
+                List<ICompareEvent> recursiveComparesWithUpdatedEventType = UpdateCompareEventsEventType(recursiveCompares, eventType).ToList();
 
                 // Drops recursive results for paths already present in the new changes, so an item
                 // is never returned twice by FindNewChanges.
-                recursiveCompaersWithUpdatedEventType.RemoveAll(re => newChanges.Any(nc => nc.Event.PathKey == re.Event.PathKey));
+                recursiveComparesWithUpdatedEventType.RemoveAll(re => newChanges.Any(nc => nc.Event.PathKey == re.Event.PathKey));
 
-                compareEvents.AddRange(recursiveCompaersWithUpdatedEventType);
+                compareEvents.AddRange(recursiveComparesWithUpdatedEventType);
             }
 
             return compareEvents;
@@ -236,7 +236,7 @@ namespace SoldeLor.Client.Syncing
 
             syncLog?.Info("Saving new local and remote events...");
 
-            var (eventsToCreateInDictionaryLocal, eventsToCreateInDictionaryRemote) = GetEventsToGreateList(compareInfos);
+            var (eventsToCreateInDictionaryLocal, eventsToCreateInDictionaryRemote) = GetEventsToCreateList(compareInfos);
             ThrowWhenCancelled();
 
             var localEventDictionary = GetEventsToIgnoreInCreation(resultEntries.LocalEvents);
@@ -357,7 +357,7 @@ namespace SoldeLor.Client.Syncing
         /// type and direction. A non-conflict goes only to the dictionary that matches its
         /// SyncType. For duplicate keys the first entry is kept and the rest are logged.
         /// </summary>
-        private (Dictionary<string, IClientEventInfo> createLocalDictionary, Dictionary<string, IClientEventInfo> createRemoteDictionary) GetEventsToGreateList(List<ICompareInfo> eventsToCreate)
+        private (Dictionary<string, IClientEventInfo> createLocalDictionary, Dictionary<string, IClientEventInfo> createRemoteDictionary) GetEventsToCreateList(List<ICompareInfo> eventsToCreate)
         {
             Dictionary<string, IClientEventInfo> createLocalDictionary = new Dictionary<string, IClientEventInfo>();
             Dictionary<string, IClientEventInfo> createRemoteDictionary = new Dictionary<string, IClientEventInfo>();
