@@ -82,7 +82,7 @@ namespace SoldeLor.Syncing.Remote.Directory
 
             // Notifications are paused so the write does not start new change processing, then
             // restored, also when the write throws.
-            var newvalue = LocalReplica.ReplicaChanges.NotifyEventChanges;
+            var notifyBefore = LocalReplica.ReplicaChanges.NotifyEventChanges;
             LocalReplica.ReplicaChanges.NotifyEventChanges = false;
             try
             {
@@ -90,7 +90,7 @@ namespace SoldeLor.Syncing.Remote.Directory
             }
             finally
             {
-                LocalReplica.ReplicaChanges.NotifyEventChanges = newvalue;
+                LocalReplica.ReplicaChanges.NotifyEventChanges = notifyBefore;
             }
         }
 

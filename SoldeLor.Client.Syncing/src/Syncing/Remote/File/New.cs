@@ -127,7 +127,7 @@ namespace SoldeLor.Syncing.Remote.File
             // Notifications are switched off so that writing this event does not itself trigger
             // change handling, then the previous setting is restored, also when CreateEvent
             // throws.
-            var newvalue = LocalReplica.ReplicaChanges.NotifyEventChanges;
+            var notifyBefore = LocalReplica.ReplicaChanges.NotifyEventChanges;
             LocalReplica.ReplicaChanges.NotifyEventChanges = false;
             try
             {
@@ -135,7 +135,7 @@ namespace SoldeLor.Syncing.Remote.File
             }
             finally
             {
-                LocalReplica.ReplicaChanges.NotifyEventChanges = newvalue;
+                LocalReplica.ReplicaChanges.NotifyEventChanges = notifyBefore;
             }
         }
 
