@@ -25,15 +25,15 @@ namespace SoldeLor.Syncing.Local.File
             // TotalDataSize is zero here, so the ETA below is 0 seconds whenever a bandwidth
             // figure is available, and 600 seconds otherwise.
             RemainingDataSize = TotalDataSize = 0;
-            int fEta = 600;
+            int seconds = 600;
             // Item1 of the bandwidth usage tuple is used as bytes per second; zero or negative
             // keeps the 600 second default and avoids dividing by zero.
             long speed = SSLTcpLib.ConnectionFactory.GetBandwidthManager().GetBandwidthUsage().Item1;
             if (speed > 0)
             {
-                fEta = (int)Math.Ceiling(TotalDataSize / (decimal)speed);
+                seconds = (int)Math.Ceiling(TotalDataSize / (decimal)speed);
             }
-            ETA = TimeSpan.FromSeconds(fEta);
+            ETA = TimeSpan.FromSeconds(seconds);
         }
 
         protected override SyncHandleResult Handle()

@@ -56,13 +56,13 @@ namespace SoldeLor.Syncing.Remote.File
                 RemainingDataSize = TotalDataSize;
 
                 // calculate initial ETA
-                int defaultBandwidth = 600;
+                int seconds = 600;
                 // Item1 is taken as bytes per second; with no measured usage the estimate falls
                 // back to 600 seconds.
                 long currentBandwidth = SSLTcpLib.ConnectionFactory.GetBandwidthManager().GetBandwidthUsage().Item1;
                 if (currentBandwidth > 0)
-                    defaultBandwidth = (int)Math.Ceiling((decimal) TotalDataSize / currentBandwidth);
-                ETA = TimeSpan.FromSeconds(defaultBandwidth);
+                    seconds = (int)Math.Ceiling((decimal) TotalDataSize / currentBandwidth);
+                ETA = TimeSpan.FromSeconds(seconds);
             }
             catch (Exception)
             {

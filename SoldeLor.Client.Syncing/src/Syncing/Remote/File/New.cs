@@ -43,11 +43,11 @@ namespace SoldeLor.Syncing.Remote.File
                 RemainingDataSize = TotalDataSize;
 
                 // calculate initial ETA
-                int defaultBandwidth = 600;
+                int seconds = 600;
                 long currentBandwidth = SSLTcpLib.ConnectionFactory.GetBandwidthManager().GetBandwidthUsage().Item1;
                 if (currentBandwidth > 0)
-                    defaultBandwidth = (int)Math.Ceiling((decimal) TotalDataSize / currentBandwidth);
-                ETA = TimeSpan.FromSeconds(defaultBandwidth);
+                    seconds = (int)Math.Ceiling((decimal) TotalDataSize / currentBandwidth);
+                ETA = TimeSpan.FromSeconds(seconds);
             }
             catch (Exception)
             {
