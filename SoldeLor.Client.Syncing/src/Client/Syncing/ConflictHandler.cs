@@ -117,7 +117,7 @@ namespace SoldeLor.Client.Syncing
                         break;
                     default:
                         this.ProvideConflictSolution(pEvents, pConflicts, conflict, conflict.ConflictTypes.RemoteEventType, SyncDirection.Download, SyncPathType.Remote);
-                        break; ;
+                        break;
                 }
             }
 
@@ -141,7 +141,7 @@ namespace SoldeLor.Client.Syncing
                         break;
                     default:
                         this.ProvideConflictSolution(pEvents, pConflicts, conflict, conflict.ConflictTypes.LocalEventType, SyncDirection.Upload, SyncPathType.Local);
-                        break; ;
+                        break;
                 }
             }
 
