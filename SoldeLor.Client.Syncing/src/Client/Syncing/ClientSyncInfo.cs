@@ -22,18 +22,13 @@ namespace SoldeLor.Client.Syncing
         
 
        
-        /// <summary>
-        /// SyncInfoNotifier is not a parameter; it is assigned to itself here, so it stays null
-        /// until it is set from outside.
-        /// </summary>
-        public ClientSyncInfo(string workspaceName, string workspaceLabel, IClientLocalReplica localReplica, IUnitOfWorkFactory unitOfWorkFactory, ISyncProblems<IClientSyncProblem> SyncProblems, LogGroup logs)
+        public ClientSyncInfo(string workspaceName, string workspaceLabel, IClientLocalReplica localReplica, IUnitOfWorkFactory unitOfWorkFactory, ISyncProblems<IClientSyncProblem> syncProblems, LogGroup logs)
         {
             WorkspaceName = workspaceName;
             WorkspaceLabel = workspaceLabel;
             LocalReplica = localReplica;
             UnitOfWorkFactory = unitOfWorkFactory;
-            this.SyncProblems = SyncProblems;
-            SyncInfoNotifier = SyncInfoNotifier;
+            SyncProblems = syncProblems;
             Logs = logs;
         }
     }
