@@ -22,7 +22,6 @@ namespace SoldeLor.Syncing.Remote.Directory
             IDirectoryNode localDir = nodeCache.GetLocalDirectory(path);
             if (localDir == null)
                 LocalReplica.TryGetDirectoryNode(path, out localDir);
-#pragma warning disable 1717 
 
             // check if conn our cancel was OOC
             if (localDir == null)
@@ -35,7 +34,6 @@ namespace SoldeLor.Syncing.Remote.Directory
             syncLog.Info("-----> Deleted local directory " + CompareEvent.Event.Path);
 
             return SyncHandleResult.Success;
-#pragma warning restore 1717 
         }
 
         public override string ToString()

@@ -37,7 +37,6 @@ namespace SoldeLor.Syncing.Remote.Directory
             IDirectoryNode localDir;
             // Local lookup skips the cache and reads the replica directly.
             LocalReplica.TryGetDirectoryNode(path, out localDir);
-#pragma warning disable 1717             
 
             if (remoteDir == null)
             {
@@ -58,7 +57,6 @@ namespace SoldeLor.Syncing.Remote.Directory
             syncLog.Info("-----> Updated local directory " + CompareEvent.Event.Path);
 
             return SyncHandleResult.Success;
-#pragma warning restore 1717 
         }
 
         public override string ToString()

@@ -87,8 +87,6 @@ namespace SoldeLor.Syncing.Remote.File
             if (remoteFile == null)
                 RemoteReplica.TryGetFileNode(path, out remoteFile);
 
-#pragma warning disable 1717
-
             // check if conn our cancel was OOC
             if (remoteFile == null)
             {
@@ -111,16 +109,12 @@ namespace SoldeLor.Syncing.Remote.File
                     localFile = LocalReplica.CalculateFileHash(localFile.Path);
             }
 
-#pragma warning disable 1718
-
             // check if nothing is to do
             if (localFile != null && localFile.Equals(remoteFile))
             {
                 syncLog.Info("-----> Updating local file: local and remote file node are already the same, nothing to do for " + CompareEvent.Event.Path);
                 return SyncHandleResult.Success;
             }
-
-#pragma warning restore 1718
 
             var rsyncConf = MelneVel.RSyncConfigurations.Instance.GetConfig(RSyncConfigurationKeys.File);
             // Delta transfer needs an existing local copy to diff against; without one the whole
@@ -151,14 +145,12 @@ namespace SoldeLor.Syncing.Remote.File
                 RemainingDataSize = TotalDataSize - ProcessedDataSize;
                 Progress = 66.66;
                 EtaAndProgressManager.Instance.GetSessionByGuid(SyncId).UpdateHandler(this);
-#pragma warning disable 1718
                 // An empty delta means the contents already match, so nothing is written.
                 if (delta.Size == 0)
                 {
                     syncLog.Info("-----> Update for " + CompareEvent.Event.Path + " aborted no rsync changes -> return success");
                     return SyncHandleResult.Success;
                 }
-#pragma warning restore 1718
                 // Applies the delta only if it is worth it against the local size; otherwise falls
                 // back to a full download.
                 if (rsyncConf.RequiresRsync(localFile.Size, delta))
@@ -195,7 +187,6 @@ namespace SoldeLor.Syncing.Remote.File
 
             syncLog.Info("-----> Updated local file data " + CompareEvent.Event.Path);
             return SyncHandleResult.Success;
-#pragma warning restore 1717
             }
             catch (Exception e)
             {

@@ -70,14 +70,12 @@ namespace SoldeLor.Syncing.Remote.File
             if (remoteFile == null)
                 RemoteReplica.TryGetFileNode(path, out remoteFile);
 
-#pragma warning disable 1717
             // check if conn our cancel was OOC
             if (remoteFile == null)
             {
                 syncLog.Info("-----> Creating local file: remote file does not exist anymore, nothing to do for " + CompareEvent.Event.Path);
                 return SyncHandleResult.Success;
             }
-#pragma warning restore 1717
 
             if (localFile != null)
             {

@@ -22,7 +22,6 @@ namespace SoldeLor.Syncing.Remote.File
             IFileNode remoteFile = nodeCache.GetRemoteFile(path);
             if (remoteFile == null)
                 RemoteReplica.TryGetFileNode(path, out remoteFile);
-#pragma warning disable 1717 
 
             // check if conn our cancel was OOC
             if (remoteFile == null)
@@ -50,7 +49,6 @@ namespace SoldeLor.Syncing.Remote.File
             syncLog.Info("-----> Updated local file properties " + CompareEvent.Event.Path);
 
             return SyncHandleResult.Success;
-#pragma warning restore 1717 
         }
 
         public override string ToString()
