@@ -123,10 +123,10 @@ namespace SoldeLor.Syncing.Remote.File
             {
                 // Progress is split into three equal stages: signature, delta and apply. Example:
                 // 900 bytes gives steps of 300, 600, 900.
-                var tempsize = TotalDataSize/3;
+                var sizePart = TotalDataSize/3;
 
                 var sig = LocalReplica.GetFileSignature(localFile.Path);
-                ProcessedDataSize = tempsize;
+                ProcessedDataSize = sizePart;
                 RemainingDataSize = TotalDataSize - ProcessedDataSize;
                 Progress = 33.33;
                 EtaAndProgressManager.Instance.GetSessionByGuid(SyncId).UpdateHandler(this);
@@ -141,7 +141,7 @@ namespace SoldeLor.Syncing.Remote.File
                 else
                     delta = RemoteReplica.GetFileDelta(localFile.Path, sig);
 
-                ProcessedDataSize = tempsize*2;
+                ProcessedDataSize = sizePart*2;
                 RemainingDataSize = TotalDataSize - ProcessedDataSize;
                 Progress = 66.66;
                 EtaAndProgressManager.Instance.GetSessionByGuid(SyncId).UpdateHandler(this);
