@@ -132,7 +132,6 @@ namespace SoldeLor.Syncing
         // inorder for comparisons to work correctly
         private void AddRemoteEventsToTheCorrectLists(List<Models.Event> localEvents, List<Models.Event> remoteEvents)
         {
-            List<Models.Event> remotesMarkedAsLocalCache = new List<Models.Event>();
             List<Models.Event> remotes = new List<Models.Event>();
             List<Models.Event> remoteEventMarkedAsLocal = localEvents.Where(e => e.GetSyncType() == SyncPathType.Remote).ToList();
             // Removal happens before the loop, so every remote-typed event leaves the local list
