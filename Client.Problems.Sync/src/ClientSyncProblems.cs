@@ -34,7 +34,7 @@ namespace Client.Problems.Sync
             IClientSyncProblem problem = new ClientSyncProblem(pPath, pNodeType, pSyncError, pPathOrigin, 3, syncProblemSolutionFactory);
             // Only success is subscribed, so failures leave the problem in the list for later
             // attempts.
-            problem.SolveSucces += SyncProblem_SolveSucces;
+            problem.SolveSuccess += SyncProblem_SolveSuccess;
             syncProblems.Add(problem);
             OnNotifyRemainingSyncProblems();
             return true;
@@ -54,7 +54,7 @@ namespace Client.Problems.Sync
             // the two sides.
             IConflictSyncProblem problem = new ConflictSyncProblem(pPath, pNodeType, 3, syncProblemSolutionFactory, pLocalEventType, pRemoteEventType, pLocalSize,
                 pRemoteSize, pLocalModifyDate, pRemoteModifyDate);
-            problem.SolveSucces += SyncProblem_SolveSucces;
+            problem.SolveSuccess += SyncProblem_SolveSuccess;
             syncProblems.Add(problem);
             OnNotifyRemainingSyncProblems();
             return true;

@@ -18,7 +18,7 @@ namespace Problems.Sync
 
         int MaxRetries { get; }
 
-        event EventHandler<SyncProblemEventArgs> SolveSucces;
+        event EventHandler<SyncProblemEventArgs> SolveSuccess;
 
         event EventHandler<SyncProblemEventArgs> SolveFailed;
 

@@ -28,12 +28,12 @@ namespace Problems.Sync
         public int Retries => retries;
         public int MaxRetries { get; }
 
-        public event EventHandler<SyncProblemEventArgs> SolveSucces;
+        public event EventHandler<SyncProblemEventArgs> SolveSuccess;
         public event EventHandler<SyncProblemEventArgs> SolveFailed;
 
         public virtual bool Solve(bool autoSolve) => false;
 
-        protected void OnSolveSuccess(SyncProblemEventArgs e) => SolveSucces?.Invoke(this, e);
+        protected void OnSolveSuccess(SyncProblemEventArgs e) => SolveSuccess?.Invoke(this, e);
 
         protected void OnSolveFailed(SyncProblemEventArgs e) => SolveFailed?.Invoke(this, e);
 

@@ -47,11 +47,11 @@ namespace Problems.Sync
             }
         }
 
-        protected void SyncProblem_SolveSucces(object sender, SyncProblemEventArgs e)
+        protected void SyncProblem_SolveSuccess(object sender, SyncProblemEventArgs e)
         {
             lock (syncProblems)
                 syncProblems.Remove((T)e.SyncProblem);
-            e.SyncProblem.SolveSucces -= SyncProblem_SolveSucces;
+            e.SyncProblem.SolveSuccess -= SyncProblem_SolveSuccess;
             OnNotifyRemainingSyncProblems();
         }
 
