@@ -19,7 +19,7 @@ namespace AccessControl.Path
         IEnumerable<PermissionInfo> RemoveAccount(Guid accountID);
         void SetAccountsDirty(List<Guid> accountIDs);
         IEnumerable<Permission> CleanUp();
-        IEnumerable<PermissionInfo> GetCildPermissionForPath(IRelativePath path);
+        IEnumerable<PermissionInfo> GetChildPermissionForPath(IRelativePath path);
         bool HasChildPermissionForPath(IRelativePath path);
         IEnumerable<PermissionInfo> GetPermissions();
         AccessType HighestAccessType(IRelativePath path, SearchOptions options = SearchOptions.Self);
@@ -132,7 +132,7 @@ namespace AccessControl.Path
             }
         }
 
-        public IEnumerable<PermissionInfo> GetCildPermissionForPath(IRelativePath path)
+        public IEnumerable<PermissionInfo> GetChildPermissionForPath(IRelativePath path)
         {
             lock (sync)
             {

@@ -432,7 +432,7 @@ namespace AccessControl.Client.Path
                     newPermission.AccountType == AccountType.LoggedOff ||
                     newPermission.AccountType == AccountType.Everyone)
                 {
-                    var childPermissions = PathPermissionInstance.GetCildPermissionForPath(newPermission.Path).ToList();
+                    var childPermissions = PathPermissionInstance.GetChildPermissionForPath(newPermission.Path).ToList();
                     foreach (var childPermission in childPermissions)
                     {
                         if (childPermission.IsEmpty)
@@ -452,7 +452,7 @@ namespace AccessControl.Client.Path
                     updatedPermission.Info.AccountType == AccountType.LoggedOff ||
                     updatedPermission.Info.AccountType == AccountType.Everyone)
                 {
-                    var childPermissions = PathPermissionInstance.GetCildPermissionForPath(updatedPermission.Info.Path).ToList();
+                    var childPermissions = PathPermissionInstance.GetChildPermissionForPath(updatedPermission.Info.Path).ToList();
                     foreach (var childPermission in childPermissions)
                     {
                         if (childPermission.IsEmpty)
@@ -472,7 +472,7 @@ namespace AccessControl.Client.Path
                     !PathPermissionInstance.HasChildPermissionForPath(removedPermission.Path))
                 {
                     outRemoved.Add(removedPermission);
-                    var childPermissions = PathPermissionInstance.GetCildPermissionForPath(removedPermission.Path).ToList();
+                    var childPermissions = PathPermissionInstance.GetChildPermissionForPath(removedPermission.Path).ToList();
                     foreach (var childPermission in childPermissions)
                     {
                         if (childPermission.IsEmpty)
