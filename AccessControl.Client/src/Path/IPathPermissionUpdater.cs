@@ -21,8 +21,8 @@ namespace AccessControl.Client.Path
 
         IPathPermissions PathPermissionInstance { get; }
 
-        void ApplyAccesFilters();
-        void RemoveAccesFilters();
+        void ApplyAccessFilters();
+        void RemoveAccessFilters();
         void ActivateAccessFilter(IPathFactory pathFactory, IFilesystemAccessibility filesystemsOperations, IFilesystemSyncSettings settings);
         IEnumerable<PermissionInfo> CleanUpPermissions();
         void Set(PathPermissionUpdater.PermissionData data);

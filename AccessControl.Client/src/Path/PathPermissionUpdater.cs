@@ -175,7 +175,7 @@ namespace AccessControl.Client.Path
                 // Status is set after the permissions exist, so it reaches the accounts just
                 // loaded, and the filters then see it.
                 UpdateLoggedOnstatus();
-                ApplyAccesFilters();
+                ApplyAccessFilters();
 
                 stopwatch.Stop();
                 IsLoaded = true;
@@ -201,7 +201,7 @@ namespace AccessControl.Client.Path
         public void SetAccountLoggedOnStatus(Guid accountID, bool status)
         {
             PathPermissionInstance.SetAccountLoggedOnStatus(accountID, status);
-            ApplyAccesFilters();
+            ApplyAccessFilters();
         }
 
         /// <summary>
@@ -214,7 +214,7 @@ namespace AccessControl.Client.Path
                 PathPermissionInstance.SetAccountLoggedOnStatus(accountID, status);
             }
 
-            ApplyAccesFilters();
+            ApplyAccessFilters();
         }
 
         public async Task LoadAsync()
@@ -270,7 +270,7 @@ namespace AccessControl.Client.Path
             // lower-cased too.
             List<string> removeIds = removedPermissions.Select(p => p.Permission.ToEntity().ID.ToLower()).ToList();
 
-            ApplyAccesFilters();
+            ApplyAccessFilters();
             RemoveIdsFromDatabase(removeIds);
 
             var result =  new PermissionUpdateResult
@@ -298,7 +298,7 @@ namespace AccessControl.Client.Path
             return HandleChanges(dataList);
         }
 
-        public void ApplyAccesFilters()
+        public void ApplyAccessFilters()
         {
             // Status is refreshed from the provider first, so the filter is built from the current
             // logged-on accounts.
@@ -306,7 +306,7 @@ namespace AccessControl.Client.Path
             accessFilter?.AddFilter(PathPermissionInstance);
         }
 
-        public void RemoveAccesFilters()
+        public void RemoveAccessFilters()
         {
             UpdateLoggedOnstatus();
             accessFilter?.RemoveFilter();
@@ -378,7 +378,7 @@ namespace AccessControl.Client.Path
 
             var removedPermissions = CleanUpPermissions().ToList();
 
-            ApplyAccesFilters();
+            ApplyAccessFilters();
 
             var result = new PermissionUpdateResult
             {
