@@ -101,7 +101,7 @@ namespace AccessControl.Client.Path
             // seconds.
             dataDelay = new DelayedQueueComponent<PermissionData>{ ProcessChangesDelay = delaySeconds};
 
-            Subscibe();
+            Subscribe();
         }
       
         ~PathPermissionUpdater()
@@ -113,7 +113,7 @@ namespace AccessControl.Client.Path
 
         #region Subscribtion
 
-        private void Subscibe()
+        private void Subscribe()
         {
             dataDelay.DelayElapsed += OnDelayElapsed;
         }
