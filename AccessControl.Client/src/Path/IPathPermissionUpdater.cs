@@ -23,7 +23,7 @@ namespace AccessControl.Client.Path
 
         void ApplyAccessFilters();
         void RemoveAccessFilters();
-        void ActivateAccessFilter(IPathFactory pathFactory, IFilesystemAccessibility filesystemsOperations, IFilesystemSyncSettings settings);
+        void ActivateAccessFilter(IPathFactory pathFactory, IFilesystemAccessibility filesystemAccessibility, IFilesystemSyncSettings settings);
         IEnumerable<PermissionInfo> CleanUpPermissions();
         void Set(PathPermissionUpdater.PermissionData data);
         PermissionUpdateResult RemoveAccount(Guid accountID);
