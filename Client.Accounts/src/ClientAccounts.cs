@@ -125,7 +125,7 @@ namespace Client.Accounts
             return accounts.Values.FirstOrDefault(a => a.Email == pEmail);
         }
 
-        public IClientAccount GetAccountByServerServerName(string pServerUserName)
+        public IClientAccount GetAccountByServerUserName(string pServerUserName)
         {
             return accounts.Values.FirstOrDefault(a => a.ServerUserName == pServerUserName);
         }

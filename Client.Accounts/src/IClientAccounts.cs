@@ -17,7 +17,7 @@ namespace Client.Accounts
         List<IClientAccount> GetLoggedOnAccounts();
         List<IClientAccount> GetLoggedOffAccounts();
         IClientAccount GetAccountByEmail(string pEmail);
-        IClientAccount GetAccountByServerServerName(string pServerUserName);
+        IClientAccount GetAccountByServerUserName(string pServerUserName);
         IClientAccount GetAccountById(Guid id);
         List<string> GetPathPermissionsForWorkspace(string workspaceName);
         bool Confirm(Guid accountID);

@@ -314,7 +314,7 @@ namespace Client.Workspace
             var workspace = GetByName(args.PipeMessage.WorkspaceName);
             if (workspace == null)
                 return;
-            var account = accounts.GetAccountByServerServerName(args.PipeMessage.AccountName);
+            var account = accounts.GetAccountByServerUserName(args.PipeMessage.AccountName);
             if (account != null)
                 acls.AddOrUpdate(workspace.ID, account.ID, AclState.Inactive);
             if (acls.GetByWorkspaceAndStatus(workspace.ID, AclState.Accepted).Any())
