@@ -306,13 +306,13 @@ namespace Client.Accounts
 
         public virtual IEnumerable<IClientAccount> Logon(IEnumerable<LocalAccount> accounts)
         {
-            var acciuntProviders = accounts.Select(a => new AccountProvider(a.ID,
+            var accountProviders = accounts.Select(a => new AccountProvider(a.ID,
                                                                 a.Email,
                                                                 a.Password,
                                                                 a.ServerUserName,
                                                                 a.CryptKey,
                                                                 a.EncryptedClientCertificate));
-            var loggedOnAccounts = logoncontroller.LogonAccounts(acciuntProviders);
+            var loggedOnAccounts = logoncontroller.LogonAccounts(accountProviders);
 
             foreach (var ac in loggedOnAccounts)
                 yield return ApplyLogon(ac);
@@ -326,13 +326,13 @@ namespace Client.Accounts
         public virtual IEnumerable<IClientAccount> Logon(IEnumerable<IClientAccount> accounts)
         {
             var storedKeys = GetLocalAccounts().ToDictionary(l => l.ID, l => l.CryptKey);
-            var acciuntProviders = accounts.Select(a => new AccountProvider(a.ID,
+            var accountProviders = accounts.Select(a => new AccountProvider(a.ID,
                                                                 a.Email,
                                                                 a.EncryptedPassword,
                                                                 a.ServerUserName,
                                                                 storedKeys.TryGetValue(a.ID, out string key) ? key : "",
                                                                 a.EncryptedClientCertificate));
-            var loggedOnAccounts = logoncontroller.LogonAccounts(acciuntProviders);
+            var loggedOnAccounts = logoncontroller.LogonAccounts(accountProviders);
 
             foreach (var ac in loggedOnAccounts)
                 yield return ApplyLogon(ac);
