@@ -43,7 +43,7 @@ namespace Client.Accounts
 
         protected X509Certificate2 clientCertificate { get; set; }
 
-        protected string passwordSaltl;
+        protected string passwordSalt;
 
         /// <summary>
         /// Loads nothing and opens no certificate, so CryptKey stays "" and the trial and
