@@ -173,9 +173,9 @@ namespace Client.Accounts
                 var accounts = new List<Entity.Account>();
                 foreach (var acc in this.GetAll())
                 {
-                    var n = uow.Accounts.GetAccountByServerUserName(acc.ServerUserName);
-                    if (n != null)
-                        accounts.Add(n);
+                    var storedAccount = uow.Accounts.GetAccountByServerUserName(acc.ServerUserName);
+                    if (storedAccount != null)
+                        accounts.Add(storedAccount);
                 }
 
                 //find permissions for workspace
