@@ -25,8 +25,8 @@ namespace Client.Logon
         /// </summary>
         public IEnumerable<AccountProvider> LogonAccounts(IEnumerable<AccountProvider> pAccounts)
         {
-            foreach (AccountProvider ah in pAccounts)
-                yield return LogonAccount(ah);
+            foreach (AccountProvider account in pAccounts)
+                yield return LogonAccount(account);
         }
 
         public async Task<List<AccountProvider>> LogonAccountsAsync(IEnumerable<AccountProvider> pAccounts)
@@ -53,8 +53,8 @@ namespace Client.Logon
 
         public IEnumerable<AccountProvider> LogoutAccounts(IEnumerable<AccountProvider> pAccounts)
         {
-            foreach (AccountProvider ah in pAccounts)
-                yield return LogoutAccount(ah);
+            foreach (AccountProvider account in pAccounts)
+                yield return LogoutAccount(account);
 
         }
 
