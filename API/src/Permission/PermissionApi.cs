@@ -4,12 +4,12 @@ using API.Response;
 
 namespace API.Permission
 {
-    public interface IPermissionAPi
+    public interface IPermissionApi
     {
         List<Permission> GetPermissions(string token, string email, string workspaceName, string path = null);
     }
 
-    public class PermissionAPi : IPermissionAPi
+    public class PermissionApi : IPermissionApi
     {
         /// <summary>
         /// Sends synchronously; on failure the returned list is empty and the error status is lost.
