@@ -77,7 +77,7 @@ namespace API.Response
             public Uri WebDAVUrl { get; private set; }
 
             public Fileserver(string pLabel, string pName, string pNode, int pQuota, int pQuotaWarningLevel, string pInstallStatus,
-                bool pSendUserList, string pOwnerEmail, bool pOpenEmail2Folder, Uri SptorageApiUrl, Uri pWebDAVUrl)
+                bool pSendUserList, string pOwnerEmail, bool pOpenEmail2Folder, Uri pStorageApiUrl, Uri pWebDAVUrl)
             {
                 Label = pLabel;
                 Name = pName;
@@ -88,7 +88,7 @@ namespace API.Response
                 SendUserList = pSendUserList;
                 OwnerEmail = pOwnerEmail;
                 OpenEmail2Folder = pOpenEmail2Folder;
-                StorageApiUrl = SptorageApiUrl;
+                StorageApiUrl = pStorageApiUrl;
                 WebDAVUrl = pWebDAVUrl;
             }
 
