@@ -51,10 +51,10 @@ namespace API.Response
                     bOpenEmail2Folder = flag2;
                 }
                 string strOwnerEmail = objFileserverNode.SelectSingleNode("OwnerEmail").InnerText;
-                Uri strStorageApiUrl = new Uri(objFileserverNode.SelectSingleNode("StorageApiUrl").InnerText);
-                Uri strWebDAVUrl = new Uri(objFileserverNode.SelectSingleNode("WebDAVUrl").InnerText);
+                Uri objStorageApiUrl = new Uri(objFileserverNode.SelectSingleNode("StorageApiUrl").InnerText);
+                Uri objWebDAVUrl = new Uri(objFileserverNode.SelectSingleNode("WebDAVUrl").InnerText);
 
-                Fileservers.Add(new Fileserver(strLabel, strName, strNode, intQuota, intQuotaWarningLevel, strInstallStatus, bSendUserList, strOwnerEmail, bOpenEmail2Folder, strStorageApiUrl, strWebDAVUrl));
+                Fileservers.Add(new Fileserver(strLabel, strName, strNode, intQuota, intQuotaWarningLevel, strInstallStatus, bSendUserList, strOwnerEmail, bOpenEmail2Folder, objStorageApiUrl, objWebDAVUrl));
             }
         }
 
