@@ -29,26 +29,26 @@ namespace API.Response
                 string strInstallStatus = objFileserverNode.SelectSingleNode("InstallStatus").InnerText;
                 // Unparseable values fall back to a quota of 1024 and a warning level of 512.
                 int intQuota = 1024;
-                if (int.TryParse(objFileserverNode.SelectSingleNode("Quota")?.InnerText, out int result))
+                if (int.TryParse(objFileserverNode.SelectSingleNode("Quota")?.InnerText, out int quota))
                 {
-                    intQuota = result;
+                    intQuota = quota;
                 }
                 int intQuotaWarningLevel = 512;
-                if (int.TryParse(objFileserverNode.SelectSingleNode("QuotaWarningLevel")?.InnerText, out int val))
+                if (int.TryParse(objFileserverNode.SelectSingleNode("QuotaWarningLevel")?.InnerText, out int quotaWarningLevel))
                 {
-                    intQuotaWarningLevel = val;
+                    intQuotaWarningLevel = quotaWarningLevel;
                 }
                 // Unparseable flags default to true here, unlike permission flags, which default
                 // to false.
                 bool bSendUserList = true;
-                if (bool.TryParse(objFileserverNode.SelectSingleNode("SendUserList")?.InnerText, out bool flag1))
+                if (bool.TryParse(objFileserverNode.SelectSingleNode("SendUserList")?.InnerText, out bool sendUserList))
                 {
-                    bSendUserList = flag1;
+                    bSendUserList = sendUserList;
                 }
                 bool bOpenEmail2Folder = true;
-                if (bool.TryParse(objFileserverNode.SelectSingleNode("OpenEmail2Folder")?.InnerText, out bool flag2))
+                if (bool.TryParse(objFileserverNode.SelectSingleNode("OpenEmail2Folder")?.InnerText, out bool openEmail2Folder))
                 {
-                    bOpenEmail2Folder = flag2;
+                    bOpenEmail2Folder = openEmail2Folder;
                 }
                 string strOwnerEmail = objFileserverNode.SelectSingleNode("OwnerEmail").InnerText;
                 Uri objStorageApiUrl = new Uri(objFileserverNode.SelectSingleNode("StorageApiUrl").InnerText);
