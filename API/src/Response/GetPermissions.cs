@@ -21,24 +21,24 @@ namespace API.Response
                 // Missing or unparseable boolean values default to false, so a permission is
                 // denied unless stated.
                 bool bAllowInvite = false;
-                if (bool.TryParse(objPermissionNode.SelectSingleNode("AllowInvite")?.InnerText, out bool result))
+                if (bool.TryParse(objPermissionNode.SelectSingleNode("AllowInvite")?.InnerText, out bool allowInvite))
                 {
-                    bAllowInvite = result;
+                    bAllowInvite = allowInvite;
                 }
                 bool bAllowFolderLink = false;
-                if (bool.TryParse(objPermissionNode.SelectSingleNode("AllowFolderLink")?.InnerText, out bool val))
+                if (bool.TryParse(objPermissionNode.SelectSingleNode("AllowFolderLink")?.InnerText, out bool allowFolderLink))
                 {
-                    bAllowFolderLink = val;
+                    bAllowFolderLink = allowFolderLink;
                 }
                 bool bAllowWidget = false;
-                if (bool.TryParse(objPermissionNode.SelectSingleNode("AllowWidget")?.InnerText, out bool flag1))
+                if (bool.TryParse(objPermissionNode.SelectSingleNode("AllowWidget")?.InnerText, out bool allowWidget))
                 {
-                    bAllowWidget = flag1;
+                    bAllowWidget = allowWidget;
                 }
                 bool bAllowEmail2Folder = false;
-                if (bool.TryParse(objPermissionNode.SelectSingleNode("AllowEmail2Folder")?.InnerText, out bool flag2))
+                if (bool.TryParse(objPermissionNode.SelectSingleNode("AllowEmail2Folder")?.InnerText, out bool allowEmail2Folder))
                 {
-                    bAllowEmail2Folder = flag2;
+                    bAllowEmail2Folder = allowEmail2Folder;
                 }
 
                 // Email, Path, Access and Status are required children; a missing one throws
