@@ -26,7 +26,7 @@ namespace API.Response
                     strMessage = objXmlResponse.SelectSingleNode("Message").InnerText;
 
                     // An unknown status text counts as Error.
-                    if (!Enum.TryParse(strStatus.ToString(), out objStatus))
+                    if (!Enum.TryParse(strStatus, out objStatus))
                         objStatus = Status.Error;
                 }
                 catch (Exception objException)
