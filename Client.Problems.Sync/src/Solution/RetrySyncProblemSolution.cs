@@ -43,7 +43,7 @@ namespace Client.Problems.Sync.Solution {
             // key keep their status.
             var eventToUpdate = localReplica.ReplicaEvents.GetAllByPathKey(pPath.Key).FirstOrDefault();
 
-            if ((object)eventToUpdate == null) {
+            if (eventToUpdate == null) {
 
                 problemLog.Info("No event found for [" + syncProblem.Path.Relative + "] - retrying not necessary anymore.");
                 return;
