@@ -19,30 +19,30 @@ namespace Client.Problems.Sync.Solution
         /// Writes the solution info into the problem; for Conflict the existing info is left
         /// untouched, so an elected origin must already be set.
         /// </summary>
-        public void SetAutoSolveSolution(IClientSyncProblem pSyncProblems)
+        public void SetAutoSolveSolution(IClientSyncProblem pSyncProblem)
         {
-            var solutionType = DetermineSolutionType(pSyncProblems);
+            var solutionType = DetermineSolutionType(pSyncProblem);
             switch (solutionType)
             {
                 case SyncProblemSolutionType.Rename:
-                    SetRenameSolution(pSyncProblems);
+                    SetRenameSolution(pSyncProblem);
                     break;
                 case SyncProblemSolutionType.RenameLocal:
-                    SetRenameLocalSolution(pSyncProblems);
+                    SetRenameLocalSolution(pSyncProblem);
                     break;
                 case SyncProblemSolutionType.Conflict:
                     break;
                 case SyncProblemSolutionType.Ignore:
-                    SetIgnoreSolution(pSyncProblems);
+                    SetIgnoreSolution(pSyncProblem);
                     break;
                 case SyncProblemSolutionType.Quarantine:
-                    SetQuarantineSolution(pSyncProblems);
+                    SetQuarantineSolution(pSyncProblem);
                     break;
                 case SyncProblemSolutionType.Retry:
-                    SetRetrySolution(pSyncProblems);
+                    SetRetrySolution(pSyncProblem);
                     break;
                 default:
-                    throw new Exception($"Unknown SyncProblemSolutionType, can't create SyncProblemSolution for [{solutionType}] on path [{pSyncProblems.Path.Relative}]");
+                    throw new Exception($"Unknown SyncProblemSolutionType, can't create SyncProblemSolution for [{solutionType}] on path [{pSyncProblem.Path.Relative}]");
             }
         }
 

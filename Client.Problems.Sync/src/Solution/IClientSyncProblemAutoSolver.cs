@@ -7,7 +7,7 @@ namespace Client.Problems.Sync.Solution {
     /// </summary>
     public interface IClientSyncProblemAutoSolver {
 
-        void SetAutoSolveSolution(IClientSyncProblem pSyncProblems);
+        void SetAutoSolveSolution(IClientSyncProblem pSyncProblem);
 
         void SetAutoSolveSolutions(List<IClientSyncProblem> pSyncProblems);
     }
