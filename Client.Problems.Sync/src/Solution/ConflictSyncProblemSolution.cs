@@ -44,10 +44,10 @@ namespace Client.Problems.Sync.Solution
         {
             // Deletes the event of the side that lost: choosing Client removes the remote event,
             // choosing Server removes the local one.
-            SyncPathType versionOrigin = pElectedOrigin == PathOrigin.Client ? SyncPathType.Remote : SyncPathType.Local;
-            localReplica.ReplicaEvents.Delete(pPath.Relative, versionOrigin); // delete version that wasn't chosen
+            SyncPathType toDelete = pElectedOrigin == PathOrigin.Client ? SyncPathType.Remote : SyncPathType.Local;
+            localReplica.ReplicaEvents.Delete(pPath.Relative, toDelete); // delete version that wasn't chosen
 
-            SyncPathType toKeep = versionOrigin == SyncPathType.Local ? SyncPathType.Remote : SyncPathType.Local;
+            SyncPathType toKeep = toDelete == SyncPathType.Local ? SyncPathType.Remote : SyncPathType.Local;
             SoldeLor.DB.Models.Event toSolve = localReplica.ReplicaEvents.GetAllByPathKey(pPath.Key).Where(e => e.GetSyncType() == toKeep).FirstOrDefault(); // Get other version
             // If no event remains on the kept side, the conflict counts as already solved and the
             // call still reports success.
