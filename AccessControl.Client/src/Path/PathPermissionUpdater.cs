@@ -174,7 +174,7 @@ namespace AccessControl.Client.Path
                 
                 // Status is set after the permissions exist, so it reaches the accounts just
                 // loaded, and the filters then see it.
-                UpdateLoggedOnstatus();
+                UpdateLoggedOnStatus();
                 ApplyAccessFilters();
 
                 stopwatch.Stop();
@@ -302,17 +302,17 @@ namespace AccessControl.Client.Path
         {
             // Status is refreshed from the provider first, so the filter is built from the current
             // logged-on accounts.
-            UpdateLoggedOnstatus();
+            UpdateLoggedOnStatus();
             accessFilter?.AddFilter(PathPermissionInstance);
         }
 
         public void RemoveAccessFilters()
         {
-            UpdateLoggedOnstatus();
+            UpdateLoggedOnStatus();
             accessFilter?.RemoveFilter();
         }
 
-        private void UpdateLoggedOnstatus()
+        private void UpdateLoggedOnStatus()
         {
             var loggedOnAccountIDs = accountIdProvider.GetLoggedOnAccountIDs().ToList();
             var loggedOffAccountIDs = accountIdProvider.GetLoggedOffAccountIDs().ToList();
@@ -353,7 +353,7 @@ namespace AccessControl.Client.Path
 
             PathPermissionInstance.SetAccountsDirty(GetAllAccountsFromChanges(changes));
 
-            UpdateLoggedOnstatus();
+            UpdateLoggedOnStatus();
 
             foreach (var change in changes)
             {
