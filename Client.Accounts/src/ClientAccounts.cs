@@ -93,11 +93,11 @@ namespace Client.Accounts
         /// </summary>
         public void Remove(string pEmail)
         {
-            var DeleteList = accounts.Values.Where(a => a.Email == pEmail).Select(ac => ac.ID)?.ToList();
+            var deleteList = accounts.Values.Where(a => a.Email == pEmail).Select(ac => ac.ID)?.ToList();
 
-            foreach(var Id in DeleteList)
+            foreach(var id in deleteList)
             {
-                accounts.TryRemove(Id, out IClientAccount acc);
+                accounts.TryRemove(id, out IClientAccount acc);
             }
         }
 
