@@ -87,7 +87,7 @@ namespace Service.Runtime.Business.IOCContainer
             container.RegisterType<ILogonController, LogonController>();
             container.RegisterType<IServiceSyncer, ServiceSyncer>(new ContainerControlledLifetimeManager());
             container.RegisterType<IServiceWorkspaces<IServiceWorkspace<IServiceVault>, IServiceVault>, ServiceWorkspaces<IServiceWorkspace<IServiceVault>, IServiceVault>>(new ContainerControlledLifetimeManager());
-            container.RegisterType<IVaultFactory<IServiceVault>, ServiceVaultFatory<IServiceVault>>(new ContainerControlledLifetimeManager());
+            container.RegisterType<IVaultFactory<IServiceVault>, ServiceVaultFactory<IServiceVault>>(new ContainerControlledLifetimeManager());
 
             //register our local instances
             container.RegisterInstance<ILog>(log, new ContainerControlledLifetimeManager());

@@ -15,7 +15,7 @@ using LocalPath = System.IO.Path;
 
 namespace Client.Vault.Service
 {
-    public class ServiceVaultFatory<IVaultType> : global::Vault.IVaultFactory<IVaultType>
+    public class ServiceVaultFactory<IVaultType> : global::Vault.IVaultFactory<IVaultType>
         where IVaultType : class, IServiceVault
     {
         IFilesystem filesystem;
@@ -24,7 +24,7 @@ namespace Client.Vault.Service
         ISettings settings;
         ISyncScheduler<SoldeLor.Client.Syncing.IClientSyncInfo> syncScheduler;
 
-        public ServiceVaultFatory(IClientAccounts accounts, ISettings controller, IServiceSyncer serviceSyncer)
+        public ServiceVaultFactory(IClientAccounts accounts, ISettings controller, IServiceSyncer serviceSyncer)
         {
             // Runs on every factory construction, before the WindowsFilesystem instance below is
             // created.
