@@ -24,7 +24,7 @@ namespace Client.Vault.Service
         ISettings settings;
         ISyncScheduler<SoldeLor.Client.Syncing.IClientSyncInfo> syncScheduler;
 
-        public ServiceVaultFactory(IClientAccounts accounts, ISettings controller, IServiceSyncer serviceSyncer)
+        public ServiceVaultFactory(IClientAccounts accounts, ISettings settings, IServiceSyncer serviceSyncer)
         {
             // Runs on every factory construction, before the WindowsFilesystem instance below is
             // created.
@@ -33,7 +33,7 @@ namespace Client.Vault.Service
             filesystem = new WindowsFilesystem();
             filesystemSyncSettings = new WindowsFilesystemSyncSettings();
 
-            this.settings = controller;
+            this.settings = settings;
             this.accounts = accounts;
             // The scheduler is read once here, so later changes to serviceSyncer.SyncScheduler do
             // not reach new vaults.
