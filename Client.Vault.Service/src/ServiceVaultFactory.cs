@@ -10,8 +10,7 @@ using SoldeLor.Syncing.Scheduling;
 using SoldeLor.Syncing.Service;
 using System;
 using System.Runtime.CompilerServices;
-using Local = System.Environment;
-using LocalPath = System.IO.Path;
+using System.IO;
 
 namespace Client.Vault.Service
 {
@@ -44,7 +43,7 @@ namespace Client.Vault.Service
         {
             // The per-user data folder is rebuilt on each Create, so every vault gets the same
             // local path under the brand's app name.
-            var dataPath = LocalPath.Combine(Local.GetFolderPath(Local.SpecialFolder.LocalApplicationData), BrandSettings.AppName);
+            var dataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), BrandSettings.AppName);
 
             // The "as" cast yields null instead of throwing when IVaultType is an IServiceVault
             // type that ServiceVault cannot be cast to, so callers get null for such type
