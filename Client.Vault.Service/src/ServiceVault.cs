@@ -179,16 +179,16 @@ namespace Client.Vault.Service
 
             using (var roamingUnitOfWork = new ClientRoamingUnitOfWork())
             {
-                Workspace pWorkspace = roamingUnitOfWork.Workspaces.GetByName(WorkspaceName);
+                Workspace workspace = roamingUnitOfWork.Workspaces.GetByName(WorkspaceName);
 
-                if (pWorkspace == null)
+                if (workspace == null)
                 {
                     return;
                 }
 
                 using (var localUnitOfWork = new ClientLocalUnitOfWork())
                 {
-                    DB.Client.Entity.Local.LocalReplica localReplica = localUnitOfWork.LocalReplicas.Get(pWorkspace.LocalReplicaID);
+                    DB.Client.Entity.Local.LocalReplica localReplica = localUnitOfWork.LocalReplicas.Get(workspace.LocalReplicaID);
 
                     if (localReplica == null)
                     {
@@ -200,16 +200,16 @@ namespace Client.Vault.Service
 
             var initializer = GetInitializer(WorkspaceName, vaultDataPath, pLocationID, UnitOfWorkFactory as ClientUnitOfWorkFactory);
 
-            IClientLocalReplica localReplica2 = GetClientLocalReplicaContainer(Logger, WorkspaceName, vaultDataPath, initializer, _accounts, _filesystem, _filesystemSyncSettings).Resolve<IClientLocalReplica>();
+            IClientLocalReplica clientLocalReplica = GetClientLocalReplicaContainer(Logger, WorkspaceName, vaultDataPath, initializer, _accounts, _filesystem, _filesystemSyncSettings).Resolve<IClientLocalReplica>();
 
             // InitialiseFileSystemActions exists only on the concrete ClientLocalReplica, so other
             // IClientLocalReplica implementations skip it.
-            if (localReplica2 is ClientLocalReplica)
+            if (clientLocalReplica is ClientLocalReplica)
             {
-                ((ClientLocalReplica)localReplica2).InitialiseFileSystemActions();
+                ((ClientLocalReplica)clientLocalReplica).InitialiseFileSystemActions();
             }
 
-            base.LocalReplica = localReplica2;
+            base.LocalReplica = clientLocalReplica;
         }
 
         private void InitializeUnitOfWork(string pLocalAppPath)
@@ -232,7 +232,7 @@ namespace Client.Vault.Service
         {
             // Adds a trailing separator if one is missing, so "C:\data" becomes "C:\data\" and the
             // temp path below becomes "C:\data\.Sync\".
-            var vd = pVaultDataPath.EndsWith(Path.DirectorySeparatorChar.ToString()) ? pVaultDataPath
+            var dataPathWithSeparator = pVaultDataPath.EndsWith(Path.DirectorySeparatorChar.ToString()) ? pVaultDataPath
                     : pVaultDataPath + Path.DirectorySeparatorChar.ToString();
 
             // User ignores are passed on as regex patterns, while system ignores are passed on as
@@ -251,7 +251,7 @@ namespace Client.Vault.Service
                 LocationId = new Guid(pLocationID),
                 WorkspaceName = pWorkspaceName,
                 Filter = new PathFilter(systemIgnores, userIgnores),
-                TempDirectoryPath = string.Format("{0}.Sync{1}", vd, Path.DirectorySeparatorChar),
+                TempDirectoryPath = string.Format("{0}.Sync{1}", dataPathWithSeparator, Path.DirectorySeparatorChar),
                 UnitOfWorkFactory = unitOfWorkFactory
             };
 
@@ -336,9 +336,9 @@ namespace Client.Vault.Service
 
             // A permission updater already held by PermissionManager for this workspace is reused
             // instead of being created again.
-            if (PermissionManager.Instance.TryGetPermissionUpdater(pWorkspaceName, out IPathPermissionUpdater pUpdater))
+            if (PermissionManager.Instance.TryGetPermissionUpdater(pWorkspaceName, out IPathPermissionUpdater existingUpdater))
             {
-                container.RegisterInstance(pUpdater, new ContainerControlledLifetimeManager());
+                container.RegisterInstance(existingUpdater, new ContainerControlledLifetimeManager());
             }
             else container.RegisterFactory<IPathPermissionUpdater>
                         (c => new PathPermissionUpdater(pWorkspaceName
@@ -404,8 +404,8 @@ namespace Client.Vault.Service
 
             // The provider receives the Ignores and accounts, so InitializeIgnores must have run
             // first.
-            var facturyInfoProvider = new SyncProblemSolutionInfoProvider(WorkspaceName, pLocationID, pClientVersion, storageApiUrl, _accounts, Ignores);
-            SyncProblems = new ClientSyncProblems(new ClientSyncProblemSolutionFactory(LocalReplica, facturyInfoProvider, Logger));
+            var solutionInfoProvider = new SyncProblemSolutionInfoProvider(WorkspaceName, pLocationID, pClientVersion, storageApiUrl, _accounts, Ignores);
+            SyncProblems = new ClientSyncProblems(new ClientSyncProblemSolutionFactory(LocalReplica, solutionInfoProvider, Logger));
         }
 
         private void InitializeIgnores()
@@ -469,12 +469,12 @@ namespace Client.Vault.Service
             // Five minutes is the default when no workspace or local replica row is found.
             int syncInterval = 5;
 
-            using (var ru = new ClientRoamingUnitOfWork())
+            using (var roamingUnitOfWork = new ClientRoamingUnitOfWork())
             {
-                Workspace pWorkspace = ru.Workspaces.GetByName(WorkspaceName);
-                if (pWorkspace != null)
+                Workspace workspace = roamingUnitOfWork.Workspaces.GetByName(WorkspaceName);
+                if (workspace != null)
                 {
-                    DB.Client.Entity.LocalReplica localReplica = ru.LocalReplicas.Get(pWorkspace.LocalReplicaID);
+                    DB.Client.Entity.LocalReplica localReplica = roamingUnitOfWork.LocalReplicas.Get(workspace.LocalReplicaID);
                     if (localReplica != null)
                     {
                         syncInterval = localReplica.AutoSyncInterval;
