@@ -244,7 +244,7 @@ namespace Client.Vault.Service
 
             // new Guid(pLocationID) throws a FormatException if the location ID is not a valid
             // GUID string.
-            var retVal = new ClientLocalReplicaInitializer
+            return new ClientLocalReplicaInitializer
             {
                 Info = unitOfWorkFactory.SqlLiteInfo,
                 Root = fileSystem.DirectoryInfo.FromDirectoryName(pVaultDataPath),
@@ -254,8 +254,6 @@ namespace Client.Vault.Service
                 TempDirectoryPath = string.Format("{0}.Sync{1}", dataPathWithSeparator, Path.DirectorySeparatorChar),
                 UnitOfWorkFactory = unitOfWorkFactory
             };
-
-            return retVal;
         }
 
         /// <summary>
