@@ -163,7 +163,7 @@ namespace Service.Runtime.Business
         {
             // The returned value is discarded; the provider reads the live accounts object, so
             // later logons are seen by the poller.
-            _ = poller.Initialize(new IServiceAccountInfoProvider(accounts));
+            _ = poller.Initialize(new ServiceAccountInfoProvider(accounts));
             // Unsubscribe before subscribing so repeated starts never attach the handler twice.
             poller.SettingsUpdated -= UpdateSettings;
             poller.SettingsUpdated += UpdateSettings;

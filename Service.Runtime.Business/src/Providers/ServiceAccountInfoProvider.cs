@@ -10,7 +10,7 @@ namespace Service.Runtime.Business.Providers
     /// Gives the poller account data read live from the accounts object, so each call reflects
     /// current logon state.
     /// </summary>
-    public class IServiceAccountInfoProvider : IAccountInfoProvider
+    public class ServiceAccountInfoProvider : IAccountInfoProvider
     {
         #region Fields
 
@@ -20,7 +20,7 @@ namespace Service.Runtime.Business.Providers
 
         #region Constructors
 
-        public IServiceAccountInfoProvider(IClientAccounts accounts)
+        public ServiceAccountInfoProvider(IClientAccounts accounts)
         {
             this.accounts = accounts;
         }
