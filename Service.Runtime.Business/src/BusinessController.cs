@@ -150,7 +150,7 @@ namespace Service.Runtime.Business
             try
             {
                 applicationLog.Debug("Connect to  " + settings.HostName + " ");
-                workspaceConnectionManager.Connected += OnWorkspaceConnectionManager_Conected;
+                workspaceConnectionManager.Connected += OnWorkspaceConnectionManager_Connected;
                 workspaceConnectionManager.Disconnected += OnWorkspaceConnectionManager_Disconnected;
             }
             catch (Exception ex)
@@ -179,7 +179,7 @@ namespace Service.Runtime.Business
             _ = accounts.Logon(localAccounts).ToList();
         }
 
-        private void OnWorkspaceConnectionManager_Conected(object sender, ConnectedEventArgs e)
+        private void OnWorkspaceConnectionManager_Connected(object sender, ConnectedEventArgs e)
         {
             // Remove then add keeps exactly one handler per connection even if Connected fires
             // again for the same connection.
