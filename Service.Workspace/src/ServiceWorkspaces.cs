@@ -53,8 +53,8 @@ namespace Service.Workspace
             LogonController logonController,
             IApiWorkspacePoller workspaceApiEvents,
             IWorkspaceConnectionManager workspaceConnectionManager,
-            IWorkspaceFactory<WorkspaceType, VaultType, IClientWorkspaceCreateDescriptor> facory) : 
-                base(acls, settings, applicationLog, accounts, workspaceApi, logonController, workspaceApiEvents, workspaceConnectionManager, facory)
+            IWorkspaceFactory<WorkspaceType, VaultType, IClientWorkspaceCreateDescriptor> factory) : 
+                base(acls, settings, applicationLog, accounts, workspaceApi, logonController, workspaceApiEvents, workspaceConnectionManager, factory)
         {
             this.vaultFactory = vaultFactory;
             this.clientAccounts = accounts;
@@ -93,7 +93,7 @@ namespace Service.Workspace
                                     if (!w.HasVault) 
                                     {
                                         VaultType vault;
-                                        if(CreateVaultsFrorWorkspace(w, out vault))
+                                        if(CreateVaultForWorkspace(w, out vault))
                                         {
                                             w.SetVault(vault);
                                             // Open returns a task that is not awaited; its
@@ -172,7 +172,7 @@ namespace Service.Workspace
         /// Sets up the four per-workspace text logs, then builds the vault; returns false with a
         /// null vault if anything throws, and logs the exception.
         /// </summary>
-        private bool CreateVaultsFrorWorkspace(WorkspaceType workspace, out VaultType vault)
+        private bool CreateVaultForWorkspace(WorkspaceType workspace, out VaultType vault)
         {
             vault = default(VaultType);
             try
