@@ -74,7 +74,7 @@ namespace Service.Workspace
                         dbWorkspace = uow.Workspaces.CreateWorkspace(id, desc.Name, desc.Label);
                         // A new workspace always gets a fresh replica made from the default
                         // auto-sync interval.
-                        localReplica = uow.LocalReplicas.CreateReplica(desc.Settings.DefaultAutoSyncInterval, 3);
+                        localReplica = uow.LocalReplicas.CreateReplica(desc.Settings.DefaultAutoSyncInterval, (int)DB.Client.VirtualDriveType.SolFS);
                     }
                     else //use existing
                     {
