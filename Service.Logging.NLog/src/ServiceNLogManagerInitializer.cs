@@ -44,7 +44,7 @@ namespace Service.Logging.NLog
 
 				// KeepFileOpen is false and ConcurrentWrites is true, so the file is opened per
 				// write and the target can share the file.
-				var asyncFileLogger = new FileTarget("ClassTextLogger")
+				var fileTarget = new FileTarget("ClassTextLogger")
 				{
 					AutoFlush = true,
 					FileName = fileName,
@@ -56,11 +56,11 @@ namespace Service.Logging.NLog
 					ArchiveFileKind = FilePathKind.Absolute,
 					Encoding = Encoding.UTF8,
 				};
-				asyncFileLogger.Layout = @"${longdate} ${level:uppercase=true} ${threadname} ${logger} ${message}${onexception:${newline}${exception:format=tostring}}";
+				fileTarget.Layout = @"${longdate} ${level:uppercase=true} ${threadname} ${logger} ${message}${onexception:${newline}${exception:format=tostring}}";
 
 				// The rule's lower bound comes from the level string; Fatal is always the upper
 				// bound.
-				config.AddRule(LogLevelConverter.ToMaxNLogLevel(LogLevelTag.ToEnum(logLevel)), LogLevel.Fatal, asyncFileLogger);
+				config.AddRule(LogLevelConverter.ToMaxNLogLevel(LogLevelTag.ToEnum(logLevel)), LogLevel.Fatal, fileTarget);
 
 				LogManager.Configuration = config;
 				LogManager.Configuration.Reload();
