@@ -16,7 +16,7 @@ namespace Service.windows.ui.wpf.Commands
     public class InstallServiceCommand:ViewSwitchableCommand
     {
         
-        public InstallServiceCommand(IViewModdelSwitcher switcher)
+        public InstallServiceCommand(IViewModelSwitcher switcher)
             : base(switcher, ViewEnum.ServicePage, ViewEnum.InstallPage)
         {
 

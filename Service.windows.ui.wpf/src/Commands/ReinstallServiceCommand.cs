@@ -18,7 +18,7 @@ namespace Service.windows.ui.wpf.Commands
     {
         public event EventHandler CanExecuteChanged;
 
-        public ReinstallServiceCommand(IViewModdelSwitcher switcher)
+        public ReinstallServiceCommand(IViewModelSwitcher switcher)
             : base(switcher, ViewEnum.ServicePage, ViewEnum.UninstallPage)
         {
 

@@ -17,7 +17,7 @@ namespace Service.windows.ui.wpf.Commands
     {
         public event EventHandler CanExecuteChanged;
 
-        public UninstallServiceCommand(IViewModdelSwitcher switcher)
+        public UninstallServiceCommand(IViewModelSwitcher switcher)
             : base(switcher, ViewEnum.ServicePage, ViewEnum.UninstallPage)
         {
 

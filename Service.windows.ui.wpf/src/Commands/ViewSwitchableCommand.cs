@@ -10,7 +10,7 @@ namespace Service.windows.ui.wpf.Commands
     /// </summary>
     public abstract class ViewSwitchableCommand: ICommand
     {
-        protected IViewModdelSwitcher switcher;
+        protected IViewModelSwitcher switcher;
         private ViewEnum success;
         private ViewEnum failed;
 
@@ -22,7 +22,7 @@ namespace Service.windows.ui.wpf.Commands
         public abstract void Execute(object parameter);
         public event EventHandler CanExecuteChanged;
 
-        public ViewSwitchableCommand(IViewModdelSwitcher switcher,ViewEnum success, ViewEnum failed)
+        public ViewSwitchableCommand(IViewModelSwitcher switcher,ViewEnum success, ViewEnum failed)
         {
             this.switcher = switcher;
             this.success = success;

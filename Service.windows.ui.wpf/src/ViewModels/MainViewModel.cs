@@ -3,7 +3,7 @@ namespace Service.windows.ui.wpf.ViewModels
     /// <summary>
     /// View model of MainWindow: holds the page shown and switches it for the commands.
     /// </summary>
-    public class MainViewModel : BaseViewModel, IViewModdelSwitcher, IViewModelSelection
+    public class MainViewModel : BaseViewModel, IViewModelSwitcher, IViewModelSelection
     {
         private ViewEnum activeView;
         private BaseViewModel selectedViewModel;

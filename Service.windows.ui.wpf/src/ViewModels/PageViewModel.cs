@@ -9,7 +9,7 @@ namespace Service.windows.ui.wpf.ViewModels
     /// </summary>
     public abstract class PageViewModel : BaseViewModel
     {
-        protected PageViewModel(IViewModdelSwitcher switcher, string message)
+        protected PageViewModel(IViewModelSwitcher switcher, string message)
         {
             Message = message;
             InstallCommand = new InstallServiceCommand(switcher);
@@ -28,7 +28,7 @@ namespace Service.windows.ui.wpf.ViewModels
     /// </summary>
     public class ServiceViewModel : PageViewModel
     {
-        public ServiceViewModel(IViewModdelSwitcher switcher, string message) : base(switcher, message) { }
+        public ServiceViewModel(IViewModelSwitcher switcher, string message) : base(switcher, message) { }
     }
 
     /// <summary>
@@ -36,7 +36,7 @@ namespace Service.windows.ui.wpf.ViewModels
     /// </summary>
     public class InstallViewModel : PageViewModel
     {
-        public InstallViewModel(IViewModdelSwitcher switcher) : base(switcher, "Installing the service failed. Enter your Windows password and try again.") { }
+        public InstallViewModel(IViewModelSwitcher switcher) : base(switcher, "Installing the service failed. Enter your Windows password and try again.") { }
     }
 
     /// <summary>
@@ -44,6 +44,6 @@ namespace Service.windows.ui.wpf.ViewModels
     /// </summary>
     public class UninstallViewModel : PageViewModel
     {
-        public UninstallViewModel(IViewModdelSwitcher switcher) : base(switcher, "Uninstalling the service failed. Try again or reinstall it.") { }
+        public UninstallViewModel(IViewModelSwitcher switcher) : base(switcher, "Uninstalling the service failed. Try again or reinstall it.") { }
     }
 }

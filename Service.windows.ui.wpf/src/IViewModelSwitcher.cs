@@ -3,7 +3,7 @@ namespace Service.windows.ui.wpf
     /// <summary>
     /// Changes the page shown by the setup screens.
     /// </summary>
-    public interface IViewModdelSwitcher
+    public interface IViewModelSwitcher
     {
         /// <summary>
         /// Returns a ViewEnum value.
