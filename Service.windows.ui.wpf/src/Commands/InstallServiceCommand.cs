@@ -30,13 +30,13 @@ namespace Service.windows.ui.wpf.Commands
         {
             // The parameter must be the PasswordBox. It is passed as the control rather than its
             // text because PasswordBox.Password cannot be data-bound.
-            PasswordBox pb = (PasswordBox)parameter;
+            PasswordBox passwordBox = (PasswordBox)parameter;
             InstallerParams param = new InstallerParams()
             {
                 ServicePath = GetServicePath(),
                 ServiceName = GetServiceName(),
                 UserName = GetUserName(),
-                Password = pb.Password,
+                Password = passwordBox.Password,
                 ServiceAccount = ServiceAccount.User,
                 AutoAccept = true,
 

@@ -33,13 +33,13 @@ namespace Service.windows.ui.wpf.Commands
         {
             // The command parameter must be the PasswordBox itself. Any other object makes this
             // cast throw before anything is shown to the user.
-            PasswordBox pb = (PasswordBox)parameter;
+            PasswordBox passwordBox = (PasswordBox)parameter;
             InstallerParams param = new InstallerParams()
             {
                 ServicePath = GetServicePath(),
                 ServiceName = GetServiceName(),
                 UserName = GetUserName(),
-                Password = pb.Password,
+                Password = passwordBox.Password,
                 ServiceAccount = ServiceAccount.User,
                 AutoAccept = true,
 

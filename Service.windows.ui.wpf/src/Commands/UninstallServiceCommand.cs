@@ -32,7 +32,7 @@ namespace Service.windows.ui.wpf.Commands
         {
             // The cast still requires a PasswordBox parameter even though the password is not used
             // for uninstalling.
-            PasswordBox pb = (PasswordBox)parameter;
+            PasswordBox passwordBox = (PasswordBox)parameter;
             // No credentials are needed to remove the service, so the user name and password are
             // left empty.
             InstallerParams param = new InstallerParams()
