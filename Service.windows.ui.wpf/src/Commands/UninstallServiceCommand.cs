@@ -86,9 +86,7 @@ namespace Service.windows.ui.wpf.Commands
         private string GetServiceName()
         {
             UriBuilder uri = new UriBuilder(Assembly.GetEntryAssembly().CodeBase);
-            string executablename = Path.GetFileName(Uri.UnescapeDataString(uri.Path));
-
-            return executablename;
+            return Path.GetFileName(Uri.UnescapeDataString(uri.Path));
         }
     }
 }
