@@ -97,14 +97,14 @@ namespace Service.windows
 
 		private void ProjectInstaller_AfterInstall(object sender, InstallEventArgs e)
 		{
-			WriteFirsLog();
+			WriteFirstLog();
 		}
 
 		/// <summary>
 		/// Writes a first entry to the branded log to confirm installation; failures are written to
 		/// the console and do not abort the install.
 		/// </summary>
-		private void WriteFirsLog()
+		private void WriteFirstLog()
 		{
 			try
 			{
