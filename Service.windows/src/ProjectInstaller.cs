@@ -26,7 +26,7 @@ namespace Service.windows
 		/// Event log name and source are derived from the brand name, so each brand gets its own
 		/// log and source.
 		/// </summary>
-		private readonly string eLog = BrandSettings.AppName + "ServiceLog";
+		private readonly string logName = BrandSettings.AppName + "ServiceLog";
 		private readonly string source = BrandSettings.AppName + "SyncService";
 
 		public ProjectInstaller()
@@ -76,13 +76,13 @@ namespace Service.windows
 		{
 			try
 			{
-				foreach (var e in serviceInstaller.Installers)
+				foreach (var installer in serviceInstaller.Installers)
 				{
-					if (e is EventLogInstaller ai)
+					if (installer is EventLogInstaller eventLogInstaller)
 					{
-						ai.Source = source;
-						ai.Log = eLog;
-						ai.UninstallAction = UninstallAction.Remove;
+						eventLogInstaller.Source = source;
+						eventLogInstaller.Log = logName;
+						eventLogInstaller.UninstallAction = UninstallAction.Remove;
 						break;
 					}
 				}
@@ -113,10 +113,10 @@ namespace Service.windows
 
 				// The entry is written under the branded source into the branded log on the local
 				// machine.
-				using (var elog = new EventLog(eLog, ".", source))
+				using (var eventLog = new EventLog(logName, ".", source))
 				{
-					elog.Source = source;
-					elog.WriteEntry("SUCCESS: Installing service", EventLogEntryType.Information);
+					eventLog.Source = source;
+					eventLog.WriteEntry("SUCCESS: Installing service", EventLogEntryType.Information);
 				}
 			}
 			catch (Exception ex)
