@@ -55,7 +55,7 @@ namespace Service.installer.Actions
                 return @params.AllowedServiceAccounts[0];
             }
 
-            var (message, optios) = GetAvailableUsers(@params.AllowedServiceAccounts);
+            var (message, options) = GetAvailableUsers(@params.AllowedServiceAccounts);
             while (true)
             {
                 Console.WriteLine("Select a user... c to cancel");
@@ -71,7 +71,7 @@ namespace Service.installer.Actions
 
                 // The letter "c" never gets here, because GetUserValue turns it into a cancel, so
                 // the options skip it.
-                var index = optios.IndexOf(userInput.ToLower());
+                var index = options.IndexOf(userInput.ToLower());
 
                 if (index == -1)
 				{
@@ -98,18 +98,18 @@ namespace Service.installer.Actions
         {
             // 97 is the char code of 'a', so options are labelled a, b, d, ... ("c" cancels).
             int index = 97;
-            var optios = new List<string>();
+            var options = new List<string>();
             var result = allowedAccounts.Select(a =>
             {
                 if (index == 'c')
                     index++;
-                optios.Add(((char)index).ToString());
+                options.Add(((char)index).ToString());
                 var userSelect = $"to select {a.ToString()} press : {(char)index}";
                 index++;
                 return userSelect;
             }).Aggregate((current, next) => current + Environment.NewLine + next);
 
-            return (result, optios);
+            return (result, options);
         }
 
         private static void InstallWithPassword(ref InstallerParams @params)
