@@ -193,7 +193,7 @@ namespace Service.installer.Actions
         private static string GetPasswordFromUser(bool accept)
         {
             string result = "";
-            string result2 = "";
+            string confirmation = "";
             while (true)
             {
                 Console.WriteLine("Enter password... c to cancel");
@@ -202,10 +202,10 @@ namespace Service.installer.Actions
 
                 Console.WriteLine("Confirm password... c to cancel");
 
-                result2 = GetPasswordValue();
+                confirmation = GetPasswordValue();
 
                 // Two empty entries are refused like two that differ.
-                if (result != result2 || string.IsNullOrEmpty(result))
+                if (result != confirmation || string.IsNullOrEmpty(result))
                 {
                     if (string.IsNullOrEmpty(result))
                     {
