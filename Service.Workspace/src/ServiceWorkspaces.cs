@@ -72,17 +72,17 @@ namespace Service.Workspace
                 {
                     // The list is copied first, so the loop works on a snapshot.
                     var workspaces = GetFolderSyncWorkspaces().ToList();
-                    foreach (var w in workspaces)
+                    foreach (var workspace in workspaces)
                     {
                         // Only accepted ACLs count; a workspace with none, or whose accounts are
                         // unknown, is treated as having no logged-on users.
-                        var workspaceAcls = acls.GetByWorkspaceAndStatus(w.ID, AclState.Accepted).ToList();
+                        var workspaceAcls = acls.GetByWorkspaceAndStatus(workspace.ID, AclState.Accepted).ToList();
                         bool opened = false;
                         // Every logged-on member triggers Open again; the loop does not stop at
                         // the first one.
-                        foreach (var a in workspaceAcls)
+                        foreach (var acl in workspaceAcls)
                         {
-                            var account = clientAccounts.GetAccountById(a.AccountID);
+                            var account = clientAccounts.GetAccountById(acl.AccountID);
                             if (account != null)
                             {
                                 if (account.IsLoggedOn)
@@ -90,21 +90,21 @@ namespace Service.Workspace
                                     // The vault is made only once per workspace; if it cannot be
                                     // made the workspace stays unopened but is still counted as
                                     // opened, so it is not closed either.
-                                    if (!w.HasVault) 
+                                    if (!workspace.HasVault) 
                                     {
                                         VaultType vault;
-                                        if(CreateVaultForWorkspace(w, out vault))
+                                        if(CreateVaultForWorkspace(workspace, out vault))
                                         {
-                                            w.SetVault(vault);
+                                            workspace.SetVault(vault);
                                             // Open returns a task that is not awaited; its
                                             // failure is logged when it ends, and the next
                                             // pass opens the workspace again.
-                                            w.Open().ContinueWith(t => applicationLog.Error("Opening " + w + " failed", t.Exception), TaskContinuationOptions.OnlyOnFaulted);
+                                            workspace.Open().ContinueWith(t => applicationLog.Error("Opening " + workspace + " failed", t.Exception), TaskContinuationOptions.OnlyOnFaulted);
                                         }
                                     }
                                     else
                                     {
-                                        w.Open().ContinueWith(t => applicationLog.Error("Opening " + w + " failed", t.Exception), TaskContinuationOptions.OnlyOnFaulted);
+                                        workspace.Open().ContinueWith(t => applicationLog.Error("Opening " + workspace + " failed", t.Exception), TaskContinuationOptions.OnlyOnFaulted);
                                     }
                                     opened = true;
                                 }
@@ -114,8 +114,8 @@ namespace Service.Workspace
                         // or not a vault exists.
                         if(!opened)
                         {
-                            w.Cancel(new CancellationInfo(CALLER, "No logged on users"));
-                            w.Close();
+                            workspace.Cancel(new CancellationInfo(CALLER, "No logged on users"));
+                            workspace.Close();
                         }
                     }
                 }
