@@ -274,21 +274,19 @@ namespace Service.Runtime.Business
 
                 #region Initializing Plan B class instance provision
 
-                // This local hides the field; the field is set later from a different container
-                // built below.
-                IUnityContainer setupContainer = SoldelorContainer.Get();
+                IUnityContainer processContainer = SoldelorContainer.Get();
 
-                setupContainer.RegisterType<IFileSystemActions, ClientFileSystemActions>();
-                setupContainer.RegisterType<IPathFactory, WindowsPathFactory>();
+                processContainer.RegisterType<IFileSystemActions, ClientFileSystemActions>();
+                processContainer.RegisterType<IPathFactory, WindowsPathFactory>();
                 // Named registrations let callers pick a ClientLocalFileNode constructor by name:
                 // "info", "node_info" or "info_info".
-                _ = setupContainer.RegisterType<ILocalFileNode, ClientLocalFileNode>(
+                _ = processContainer.RegisterType<ILocalFileNode, ClientLocalFileNode>(
                     "info",
                     new InjectionConstructor(typeof(IRootNode)));
-                _ = setupContainer.RegisterType<ILocalFileNode, ClientLocalFileNode>(
+                _ = processContainer.RegisterType<ILocalFileNode, ClientLocalFileNode>(
                     "node_info",
                     new InjectionConstructor(typeof(IRootNode), typeof(System.IO.Abstractions.IFileInfo)));
-                _ = setupContainer.RegisterType<ILocalFileNode, ClientLocalFileNode>(
+                _ = processContainer.RegisterType<ILocalFileNode, ClientLocalFileNode>(
                     "info_info",
                     new InjectionConstructor(typeof(INodeInfo), typeof(IRootNode), typeof(System.IO.Abstractions.IFileSystem)));
 
