@@ -43,7 +43,7 @@ namespace Service.windows
 		private void SetBrandSpecificData(InstallerParams @params)
 		{
 			serviceProcessInstaller.Account = @params.ServiceAccount.HasValue
-				? (ServiceAccount) @params.ServiceAccount.Value
+				? @params.ServiceAccount.Value
 				: ServiceAccount.LocalSystem;
 			if (@params.CredentialsProvided)
 			{
