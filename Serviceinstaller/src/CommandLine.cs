@@ -212,10 +212,10 @@ namespace Service.installer
             {
                 if (arg.StartsWith(ACCOUNT_ARG))
                 {
-                    var authValue = arg.Replace(ACCOUNT_ARG, "");
+                    var accountName = arg.Replace(ACCOUNT_ARG, "");
                     serviceAccount
                         = (ServiceAccount)Enum.Parse
-                        (typeof(ServiceAccount), authValue);
+                        (typeof(ServiceAccount), accountName);
                 }
                 else
                 {
