@@ -350,8 +350,8 @@ namespace Client.Vault.Service
             var root = fileSystem.DirectoryInfo.FromDirectoryName(pVaultDataPath);
             // ILocalRootNode and IRootNode get two separate LocalRootNode objects that wrap the
             // same directory.
-            var local = new LocalRootNode(root);
-            container.RegisterInstance<ILocalRootNode>(local, new ContainerControlledLifetimeManager());
+            var localRoot = new LocalRootNode(root);
+            container.RegisterInstance<ILocalRootNode>(localRoot, new ContainerControlledLifetimeManager());
             container.RegisterInstance<IRootNode>(new LocalRootNode(root), new ContainerControlledLifetimeManager());
             // The path factory comes from the global SoldeLor container, with its "root" parameter
             // set to this vault's root path.
