@@ -10,23 +10,23 @@ namespace SoldeLor.Cancellation
     public abstract class Cancellable : ICancellable, IDisposable
     {
         private readonly object cancelLock = new object();
-        private volatile CanellationState status = CanellationState.NotInitiated;
+        private volatile CancellationState status = CancellationState.NotInitiated;
 
         /// <summary>
         /// The confirmation of the cancellation under way, null before Cancel.
         /// </summary>
         protected ConfirmCancel currentConfirm;
 
-        public CanellationState Status => status;
+        public CancellationState Status => status;
 
         public virtual void Cancel(CancellationInfo info)
         {
             ConfirmCancel confirm;
             lock (cancelLock)
             {
-                if (status != CanellationState.NotInitiated) return;
-                status = CanellationState.Initiated;
-                confirm = new ConfirmCancel(() => status = CanellationState.Cancelled);
+                if (status != CancellationState.NotInitiated) return;
+                status = CancellationState.Initiated;
+                confirm = new ConfirmCancel(() => status = CancellationState.Cancelled);
                 currentConfirm = confirm;
             }
             DoCancel(confirm, info);

@@ -4,7 +4,7 @@ namespace SoldeLor.Cancellation
 {
     public interface ICancellable
     {
-        CanellationState Status { get; }
+        CancellationState Status { get; }
 
         void Cancel(CancellationInfo info);
     }

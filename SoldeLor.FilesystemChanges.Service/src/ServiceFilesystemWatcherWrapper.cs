@@ -24,7 +24,7 @@ namespace SoldeLor.FilesystemChanges.Service
         {
             // Changes that arrive while not active are dropped entirely, and listeners are not
             // notified of them either.
-            if (Status == CanellationState.active)
+            if (Status == CancellationState.active)
             {
                 var mSortedEvents = _localReplica.PathFilter.FilterBySystemIgnores(EventConverter.Convert(e.Changes));
                 // Skip indexing when the system-ignore filter leaves nothing.

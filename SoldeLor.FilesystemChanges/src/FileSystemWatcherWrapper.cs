@@ -295,7 +295,7 @@ namespace SoldeLor.FilesystemChanges
         {
             // Any state other than Idle stores the batch instead of raising it. Those events come
             // back on the next Start.
-            if (this.Status != CanellationState.Idle)
+            if (this.Status != CancellationState.Idle)
             {
                 // The batch is copied into a list before it is written to the database.
                 var changes = e.Changes.Select(ev => ev);

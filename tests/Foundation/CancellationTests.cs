@@ -33,7 +33,7 @@ namespace SoldeLor.Tests.Foundation
             using (var worker = new Worker())
             {
                 var token = worker.GetToken();
-                Assert.Equal(CanellationState.NotInitiated, worker.Status);
+                Assert.Equal(CancellationState.NotInitiated, worker.Status);
 
                 worker.Cancel(new CancellationInfo("test", "first"));
                 worker.Cancel(new CancellationInfo("test", "second"));
@@ -41,10 +41,10 @@ namespace SoldeLor.Tests.Foundation
                 Assert.Equal(1, worker.DoCancelCalls);
                 Assert.True(token.IsCancellationRequested);
                 Assert.Throws<OperationCanceledException>(() => worker.ThrowWhenCancelled());
-                Assert.Equal(CanellationState.Initiated, worker.Status);
+                Assert.Equal(CancellationState.Initiated, worker.Status);
 
                 worker.Pending.Confirm();
-                Assert.Equal(CanellationState.Cancelled, worker.Status);
+                Assert.Equal(CancellationState.Cancelled, worker.Status);
             }
         }
 
@@ -53,7 +53,7 @@ namespace SoldeLor.Tests.Foundation
         {
             var critical = new Critical();
             critical.Cancel(new CancellationInfo("test", "stop"));
-            Assert.Equal(CanellationState.Cancelled, critical.Status);
+            Assert.Equal(CancellationState.Cancelled, critical.Status);
         }
     }
 }

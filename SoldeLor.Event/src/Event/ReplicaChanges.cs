@@ -69,7 +69,7 @@ namespace SoldeLor.Event
         /// </summary>
         protected void ThrowWhenCancelled(List<Event> pendingEvents)
         {
-            if (Status != CanellationState.NotInitiated)
+            if (Status != CancellationState.NotInitiated)
             {
                 throw new OperationCanceledException($"Cancelled while saving {pendingEvents?.Count ?? 0} events");
             }

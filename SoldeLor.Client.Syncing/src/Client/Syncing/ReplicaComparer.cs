@@ -479,7 +479,7 @@ namespace SoldeLor.Client.Syncing
             }
             catch (Exception)
             {
-                if (Status == CanellationState.NotInitiated)
+                if (Status == CancellationState.NotInitiated)
                 {
                     Task.Run(() => Cancel(new CancellationInfo(CALLER, "cancellation token expired")));
                 }

@@ -4,7 +4,7 @@ namespace SoldeLor.Cancellation
     /// Where an object stands in its cancellation. Until Cancel is called it is NotInitiated,
     /// which callers also name Idle and active (the object is running normally).
     /// </summary>
-    public enum CanellationState
+    public enum CancellationState
     {
         NotInitiated = 0,
         Idle = NotInitiated,
