@@ -19,7 +19,7 @@ namespace SoldeLor.Syncing
         private T syncInfo;
         private ILog syncLog;
         private readonly ISyncScheduler<T> syncScheduler;
-        private SyncInfoHandler infoHanlder = new SyncInfoHandler();
+        private SyncInfoHandler infoHandler = new SyncInfoHandler();
 
         #endregion
         public SyncInfo SyncInfo = new SyncInfo(new Eta());
@@ -32,9 +32,9 @@ namespace SoldeLor.Syncing
             this.syncScheduler = syncScheduler;
             // The handler is attached to the sync info here, so notifications that the sync raises
             // reach this syncer.
-            syncInfo.SyncInfoNotifier = infoHanlder;
-            infoHanlder.EtaChanged += OnEtaChanged;
-            infoHanlder.SyncStatusChanged += OnSyncStatusChanged;
+            syncInfo.SyncInfoNotifier = infoHandler;
+            infoHandler.EtaChanged += OnEtaChanged;
+            infoHandler.SyncStatusChanged += OnSyncStatusChanged;
         }
 
         public void ScheduleSync(string caller,string reason)
@@ -81,9 +81,9 @@ namespace SoldeLor.Syncing
             if (disposed) { return; }
             if (disposing)
             {
-                infoHanlder.EtaChanged -= OnEtaChanged;
-                infoHanlder.SyncStatusChanged -= OnSyncStatusChanged;
-                infoHanlder = null;
+                infoHandler.EtaChanged -= OnEtaChanged;
+                infoHandler.SyncStatusChanged -= OnSyncStatusChanged;
+                infoHandler = null;
             }
             disposed = true;
             base.Dispose(disposing);
