@@ -26,7 +26,7 @@ namespace SoldeLor.Syncing
         /// <summary>
         /// Returns every sync registered for the workspace.
         /// </summary>
-        List<ISync> Get(string pWorkpsaceName);
+        List<ISync> Get(string pWorkspaceName);
 
         /// <summary>
         /// Removes a synchronization instance for a specific replica.

@@ -7,7 +7,7 @@ namespace SoldeLor.Syncing
         /// <summary>
         /// Adds the sync outcome to the workspace name.
         /// </summary>
-        public SyncFinishedEventArgs(string pWorkpaceName, SyncResult pSyncResult) : base(pWorkpaceName )
+        public SyncFinishedEventArgs(string pWorkspaceName, SyncResult pSyncResult) : base(pWorkspaceName )
         {
             this.SyncResult = pSyncResult;
         }

@@ -56,9 +56,9 @@ namespace SoldeLor.Syncing
             return syncList.Get(pTaskID);
         }
 
-        public List<ISync> Get(string pWorkpsaceName)
+        public List<ISync> Get(string pWorkspaceName)
         {
-            return syncList.Get(pWorkpsaceName);
+            return syncList.Get(pWorkspaceName);
 
         }
 

@@ -26,7 +26,7 @@ namespace SoldeLor.Syncing
         /// </summary>
         public ISync Get(Guid pTaskID) => Singleton<SyncManager>.Instance.Get(pTaskID);
 
-        public List<ISync> Get(string pWorkpsaceName) => Singleton<SyncManager>.Instance.Get(pWorkpsaceName);
+        public List<ISync> Get(string pWorkspaceName) => Singleton<SyncManager>.Instance.Get(pWorkspaceName);
 
 
         public void Clear() => Singleton<SyncManager>.Instance.Clear();

@@ -14,7 +14,7 @@ namespace SoldeLor.Syncing.Syncing
         /// <summary>
         /// Lookup by workspace name may return several syncs.
         /// </summary>
-        List<ISync> Get(string pWorkpsaceName);
+        List<ISync> Get(string pWorkspaceName);
 
         void Clear();
     }

@@ -94,9 +94,9 @@ namespace SoldeLor.Syncing.Syncing
             }
         }
 
-        public List<ISync> Get(string pWorkpsaceName)
+        public List<ISync> Get(string pWorkspaceName)
         {
-            lock (_dicSyncs) { return _dicSyncs.Where(s => s.Value.LocalReplica.WorkspaceName == pWorkpsaceName).Select(s => s.Value).ToList(); }
+            lock (_dicSyncs) { return _dicSyncs.Where(s => s.Value.LocalReplica.WorkspaceName == pWorkspaceName).Select(s => s.Value).ToList(); }
         }
         /// <summary>
         /// Remove sync from dictionary
