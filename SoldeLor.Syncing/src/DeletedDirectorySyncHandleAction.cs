@@ -70,7 +70,7 @@ namespace SoldeLor.Syncing
         /// <summary>
         /// Adds a path only once, so a repeated path needs one completion rather than two.
         /// </summary>
-        public void AddDepeningPath(string path)
+        public void AddDependingPath(string path)
         {
             if(!_DependingPaths.Contains(path))
             {
@@ -109,7 +109,7 @@ namespace SoldeLor.Syncing
         public void LinkChild(ISyncHandleActionBeforeParent action)
         {
             Linked = true;
-            // Unlike AddDepeningPath, this adds without a duplicate check.
+            // Unlike AddDependingPath, this adds without a duplicate check.
             _DependingPaths.Add(action.Handler.CompareEvent.Event.Path);
             action.AddToChildActions(this);              
         }

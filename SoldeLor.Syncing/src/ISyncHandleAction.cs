@@ -60,7 +60,7 @@ namespace SoldeLor.Syncing
         int DependingPathCount { get; }
         void ParentCompleted(ISyncHandleAction action);
 
-        void AddDepeningPath(string path);
+        void AddDependingPath(string path);
 
         /// <summary>
         /// Called as each linked child finishes, with its outcome.

@@ -70,7 +70,7 @@ namespace SoldeLor.Syncing
         /// <summary>
         /// Adds a path only once, so a repeated path is waited for only once.
         /// </summary>
-        public void AddDepeningPath(string path)
+        public void AddDependingPath(string path)
         {
             if (!_DependingPaths.Contains(path))
             {
