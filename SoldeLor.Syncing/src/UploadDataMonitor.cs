@@ -16,7 +16,7 @@ namespace SoldeLor.Syncing
         public override void Stop()
         {
             base.Stop();
-            DataUploadDownloadManager.Instace.ProcessMonitorData(this);
+            DataUploadDownloadManager.Instance.ProcessMonitorData(this);
         }
     }
 }

@@ -103,7 +103,7 @@ namespace SoldeLor.Syncing
     /// </summary>
     public class DataUploadDownloadManager
     {
-        public static DataUploadDownloadManager Instace { get; } = new DataUploadDownloadManager();
+        public static DataUploadDownloadManager Instance { get; } = new DataUploadDownloadManager();
 
         /// <summary>Bytes per second of the last measured upload, 0 when none was measured.</summary>
         public long UploadBytesPerSecond { get; private set; }
