@@ -192,12 +192,12 @@ namespace SoldeLor.Syncing
                 if (kv == null || kv.Count == 0) { return; }
                 if (kv.ContainsKey(ResponseCode.PathDoesntExist) && kv[ResponseCode.PathDoesntExist] >= MAX_ERROR_COUNT)
                 {
-                    OndReindexPathSolution(path,syncPathType);
+                    ReindexPathSolution(path,syncPathType);
                 }
 
                 if (kv.ContainsKey(ResponseCode.PathAlreadyExist) && kv[ResponseCode.PathAlreadyExist] >= MAX_ERROR_COUNT)
                 {
-                    OndReindexPathSolution(path, syncPathType);
+                    ReindexPathSolution(path, syncPathType);
                 }
             }
         }
@@ -206,7 +206,7 @@ namespace SoldeLor.Syncing
         /// A LOCAL error reindexes the remote replica, and a REMOTE error reindexes the local
         /// replica; each returns. Any other side type reindexes both replicas and ignores failures.
         /// </summary>
-        private void OndReindexPathSolution(IPath path, SyncPathType syncPathType)
+        private void ReindexPathSolution(IPath path, SyncPathType syncPathType)
         {
             if (syncPathType == SyncPathType.Local) { remoteReplica.ReindexPath(path); return; }
             if (syncPathType == SyncPathType.Remote) { localReplica.ReindexPath(path); return; }
