@@ -81,26 +81,26 @@ namespace SoldeLor.Syncing
             }
             public IPath Path { get; private set; }
 
-            private readonly ConcurrentDictionary<ResponseCode, int> condAndCount = new ConcurrentDictionary<ResponseCode, int>();
+            private readonly ConcurrentDictionary<ResponseCode, int> codeAndCount = new ConcurrentDictionary<ResponseCode, int>();
 
 
-            public List<ResponseCode> GetCodes() => condAndCount.Select(kv => kv.Key).ToList();
-            public Dictionary<ResponseCode, int> GetCodesWithCount() => condAndCount.ToDictionary(kv => kv.Key, kv => kv.Value);
+            public List<ResponseCode> GetCodes() => codeAndCount.Select(kv => kv.Key).ToList();
+            public Dictionary<ResponseCode, int> GetCodesWithCount() => codeAndCount.ToDictionary(kv => kv.Key, kv => kv.Value);
 
-            public bool ContainsErrorCode(ResponseCode code) => condAndCount.Any(kv => kv.Key == code);
+            public bool ContainsErrorCode(ResponseCode code) => codeAndCount.Any(kv => kv.Key == code);
 
 
             public int GetErrorCount(ResponseCode code)
             {
-                if (!condAndCount.ContainsKey(code)) { return 0; }
-                if (condAndCount.TryGetValue(code, out int count)) { return count; }
+                if (!codeAndCount.ContainsKey(code)) { return 0; }
+                if (codeAndCount.TryGetValue(code, out int count)) { return count; }
                 return 0;
             }
 
             /// <summary>
             /// Inserts 1 for a new code; otherwise adds one to the existing count atomically.
             /// </summary>
-            public void AddError(ResponseCode code) => condAndCount.AddOrUpdate(code, 1, (k, v) => v = (v + 1));
+            public void AddError(ResponseCode code) => codeAndCount.AddOrUpdate(code, 1, (k, v) => v = (v + 1));
 
         }
 
