@@ -289,8 +289,8 @@ namespace SoldeLor.Syncing
                 }
                 catch (Exception ex)
                 {
-                    var obj = handler.CompareEvent.Event.GetSyncType() == SyncPathType.Local ? "server" : "client";
-                    this.syncLog?.Error("Failed processing " + obj + " event '" + handler.CompareEvent.Event.GetObjectState() + "'", ex);
+                    var eventOrigin = handler.CompareEvent.Event.GetSyncType() == SyncPathType.Local ? "server" : "client";
+                    this.syncLog?.Error("Failed processing " + eventOrigin + " event '" + handler.CompareEvent.Event.GetObjectState() + "'", ex);
                     // A throwing handler is reported as completed with FailedHandler, and the loop
                     // moves on to the next one.
                     this.OnComplete?.Invoke(this, SyncHandleEventArgs.GetEventArgs(handler.CompareEvent, SyncHandleResult.FailedHandler));
