@@ -62,9 +62,9 @@ namespace SoldeLor.Syncing
             this.nodeCache = nodeCache;
         }
 
-        public EventHandlerExecutor(ILog logger, ILocalReplica local, IRemoteReplica remote, ISyncNodeCache nodeCache, IIdentifiable uniqueSyncIde, CancellationToken cancellationSource) : this(logger, local, remote, nodeCache, uniqueSyncIde)
+        public EventHandlerExecutor(ILog logger, ILocalReplica local, IRemoteReplica remote, ISyncNodeCache nodeCache, IIdentifiable uniqueSyncIde, CancellationToken cancellationToken) : this(logger, local, remote, nodeCache, uniqueSyncIde)
         {
-            SetToken(cancellationSource);
+            SetToken(cancellationToken);
         }
 
         #region Events Management
