@@ -155,11 +155,11 @@ namespace SoldeLor.Syncing
         {
             // Rounds up, so 12001 events with a batch of 5000 gives 3 batches: 5000, 5000 and
             // 1001. An empty list gives 0 batches.
-            double quotient = Math.Ceiling((double)pEvents.Count / pBatchSize);
+            double batchCount = Math.Ceiling((double)pEvents.Count / pBatchSize);
 
-            for (int i = 0; i < quotient; i++)
+            for (int i = 0; i < batchCount; i++)
             {
-                if (quotient > 1) { syncLog?.Info($"Getting Nodes for Events: Batch {i + 1}/{quotient}"); }
+                if (batchCount > 1) { syncLog?.Info($"Getting Nodes for Events: Batch {i + 1}/{batchCount}"); }
                 int seed = i * pBatchSize;
                 // Shrinks the last batch to the remainder. pBatchSize is changed here, which is
                 // safe only because this is the final iteration.
