@@ -48,8 +48,7 @@ namespace SoldeLor.Syncing
         {
             using (CancellationTokenSource source = new CancellationTokenSource())
             {
-                CancellationToken token = source.Token;
-                return SortEvents(pEvents, token);
+                return SortEvents(pEvents, source.Token);
             }
         }
 
@@ -175,8 +174,7 @@ namespace SoldeLor.Syncing
 
         public void ThrowWhenCancelled()
         {
-            var token = cancellationToken;
-            token.ThrowIfCancellationRequested();
+            cancellationToken.ThrowIfCancellationRequested();
         }
     }
 }
