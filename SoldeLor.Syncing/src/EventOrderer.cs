@@ -30,7 +30,6 @@ namespace SoldeLor.Syncing
 
         public EventOrderer()
         {
-            CancellationTokenSource cancellationTokenSource = new CancellationTokenSource();
         }
 
         public EventOrderer(ILog externalLog)
