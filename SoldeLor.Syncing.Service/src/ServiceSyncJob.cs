@@ -80,14 +80,14 @@ namespace SoldeLor.Syncing.Service
 		/// <summary>
 		/// Initializes a new instance of the <see cref="ServiceSyncJob"/> class.
 		/// </summary>
-		internal ServiceSyncJob(IClientSyncInfo pSyncIfo, IWorkspaceConnectionManager pWorkspaceConnectionManager)
+		internal ServiceSyncJob(IClientSyncInfo pSyncInfo, IWorkspaceConnectionManager pWorkspaceConnectionManager)
 		{
-			WorkspaceName = pSyncIfo.WorkspaceName;
-			WorkspaceLabel = pSyncIfo.WorkspaceLabel;
-			_syncProblems = pSyncIfo.SyncProblems;
-			_logger = pSyncIfo.Logs;
+			WorkspaceName = pSyncInfo.WorkspaceName;
+			WorkspaceLabel = pSyncInfo.WorkspaceLabel;
+			_syncProblems = pSyncInfo.SyncProblems;
+			_logger = pSyncInfo.Logs;
 			_workspaceConnectionManager = pWorkspaceConnectionManager;
-			_localReplica = pSyncIfo.LocalReplica;
+			_localReplica = pSyncInfo.LocalReplica;
 			// Called before the null check below, so a null local replica throws here.
 			_localReplica.SetSyncId(this);
 			if (_localReplica != null && _localReplica is ILoadable)
@@ -104,10 +104,10 @@ namespace SoldeLor.Syncing.Service
 			{
 				// A workspace without an open connection is not an error; the remote replica gets
 				// a null connection instead.
-				persistentConnection = _workspaceConnectionManager.GetExistingConnectionForWorkspace(pSyncIfo.WorkspaceName);
+				persistentConnection = _workspaceConnectionManager.GetExistingConnectionForWorkspace(pSyncInfo.WorkspaceName);
 			}
 			catch (ConnectionNotFoundProviderException) { }
-			_remoteReplica = new ClientRemoteReplica(persistentConnection, _localReplica, pSyncIfo.WorkspaceName);
+			_remoteReplica = new ClientRemoteReplica(persistentConnection, _localReplica, pSyncInfo.WorkspaceName);
 
 			// Both replicas share this job's token, so cancelling the job stops work on both
 			// sides.
@@ -119,7 +119,7 @@ namespace SoldeLor.Syncing.Service
 		}
 
 		/// <summary>
-		/// Starts syncing the vault described in the pSyncIfo
+		/// Starts syncing the vault described in the pSyncInfo
 		/// </summary>
 		public void Start()
 		{
