@@ -27,10 +27,10 @@ namespace SoldeLor.Syncing.Service
 		public ServiceSyncer(ILog applicationLog, IWorkspaceConnectionManager pWorkspaceConnectionManager)
 		{
 			// The scheduler logs to the named application loggers, not to the log passed in.
-			var contacts = LogManager.GetNamedLoggers(LogTargets.ApplicationLog);
+			var applicationLoggers = LogManager.GetNamedLoggers(LogTargets.ApplicationLog);
 			_applicationLog = applicationLog;
 			_workspaceConnectionManager = pWorkspaceConnectionManager ?? throw new ArgumentNullException("pWorkspaceConnectionManager");
-			SyncScheduler = new ServiceSyncScheduler(contacts, _workspaceConnectionManager);
+			SyncScheduler = new ServiceSyncScheduler(applicationLoggers, _workspaceConnectionManager);
 		}
 
 		public void Stop()
