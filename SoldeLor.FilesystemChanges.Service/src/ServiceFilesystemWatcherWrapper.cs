@@ -26,12 +26,12 @@ namespace SoldeLor.FilesystemChanges.Service
             // notified of them either.
             if (Status == CancellationState.active)
             {
-                var mSortedEvents = _localReplica.PathFilter.FilterBySystemIgnores(EventConverter.Convert(e.Changes));
+                var filteredEvents = _localReplica.PathFilter.FilterBySystemIgnores(EventConverter.Convert(e.Changes));
                 // Skip indexing when the system-ignore filter leaves nothing.
-                if (mSortedEvents.Count > 0)
+                if (filteredEvents.Count > 0)
                 {
                     // A sync is requested only when the replica accepts the indexed events.
-                    if (_localReplica.IndexReplicaEvents(mSortedEvents))
+                    if (_localReplica.IndexReplicaEvents(filteredEvents))
                     {
                         InvokeSyncRequired();
                     }
