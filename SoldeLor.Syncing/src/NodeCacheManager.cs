@@ -11,7 +11,7 @@ namespace SoldeLor.Syncing
     /// </summary>
     public class NodeCacheManager
     {
-        private static readonly object _syncRooth = new object();
+        private static readonly object _syncRoot = new object();
         private static NodeCacheManager _Instance = null;
 
         public static NodeCacheManager Instance
@@ -22,7 +22,7 @@ namespace SoldeLor.Syncing
                 // concurrent first access.
                 if (_Instance == null)
                 {
-                    lock (_syncRooth)
+                    lock (_syncRoot)
                     {
                         if (_Instance == null)
                         {
