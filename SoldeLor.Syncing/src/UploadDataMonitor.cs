@@ -6,7 +6,7 @@ namespace SoldeLor.Syncing
 {
     public class UploadDataMonitor : DataMonitor, IUploadDataMonitor
     {
-        public UploadDataMonitor(Guid pSyncId, long pBytesToTransfered) : base(pSyncId, pBytesToTransfered)
+        public UploadDataMonitor(Guid pSyncId, long pBytesToTransfer) : base(pSyncId, pBytesToTransfer)
         {
         }
 
