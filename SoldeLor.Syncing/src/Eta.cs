@@ -17,7 +17,7 @@ namespace SoldeLor.Syncing
 
         public override string ToString()
         {
-            if (TimeSpan.Equals(TimeSpan.MaxValue) || TimeSpan.Equals(TimeSpan.MaxValue))
+            if (TimeSpan.Equals(TimeSpan.MaxValue))
             {
                 return naEtaValue;
             }
@@ -27,7 +27,7 @@ namespace SoldeLor.Syncing
 
         public string ToString(string format)
         {
-            if (TimeSpan.Equals(TimeSpan.MaxValue) || TimeSpan.Equals(TimeSpan.MaxValue))
+            if (TimeSpan.Equals(TimeSpan.MaxValue))
             {
                 return naEtaValue;
             }
@@ -61,7 +61,7 @@ namespace SoldeLor.Syncing
 
         public override string ToString()
         {
-            if (eta.Equals(TimeSpan.MaxValue) || eta.Equals(TimeSpan.MaxValue))
+            if (eta.Equals(TimeSpan.MaxValue))
             {
                 return naEtaValue;
             }
@@ -71,7 +71,7 @@ namespace SoldeLor.Syncing
 
         public string ToString(string format)
         {
-            if (eta.Equals(TimeSpan.MaxValue) || eta.Equals(TimeSpan.MaxValue))
+            if (eta.Equals(TimeSpan.MaxValue))
             {
                 return naEtaValue;
             }
