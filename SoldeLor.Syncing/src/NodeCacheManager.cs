@@ -35,7 +35,7 @@ namespace SoldeLor.Syncing
         }
 
 
-        private readonly Dictionary<Guid, NodeCache> _nodeCacheManagers = new Dictionary<Guid, NodeCache>();
+        private readonly Dictionary<Guid, NodeCache> _nodeCaches = new Dictionary<Guid, NodeCache>();
 
         private NodeCacheManager()
         {
@@ -47,13 +47,13 @@ namespace SoldeLor.Syncing
         /// </summary>
         public NodeCache Create(IRootNode root, Guid pId)
         {
-            lock (_nodeCacheManagers)
+            lock (_nodeCaches)
             {
-                if (!_nodeCacheManagers.ContainsKey(pId))
+                if (!_nodeCaches.ContainsKey(pId))
                 {
-                    _nodeCacheManagers.Add(pId, new NodeCache(root));
+                    _nodeCaches.Add(pId, new NodeCache(root));
                 }
-                return _nodeCacheManagers[pId];
+                return _nodeCaches[pId];
             }
         }
         /// <summary>
@@ -62,9 +62,9 @@ namespace SoldeLor.Syncing
         /// </summary>
         public NodeCache Get(Guid pId)
         {
-            lock (_nodeCacheManagers)
+            lock (_nodeCaches)
             {
-                return _nodeCacheManagers[pId];
+                return _nodeCaches[pId];
             }
         }
         /// <summary>
@@ -93,9 +93,9 @@ namespace SoldeLor.Syncing
         public void RemoveFromCache(Guid pId)
         {
 
-            lock (_nodeCacheManagers)
+            lock (_nodeCaches)
             {
-                _nodeCacheManagers.Remove(pId);
+                _nodeCaches.Remove(pId);
             }
         }
     }
