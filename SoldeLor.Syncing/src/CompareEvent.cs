@@ -31,7 +31,7 @@ namespace SoldeLor.Syncing
             Negotiate = negotiate;
             ConflictTypes = conflictTypes;
             // IsConflict always mirrors whether ConflictTypes is non-null.
-            IsConflict = ConflictTypes == null ? false : true;
+            IsConflict = ConflictTypes != null;
         }
 
         /// <summary>
@@ -44,7 +44,7 @@ namespace SoldeLor.Syncing
             Event = evnt;
             Negotiate = compareInfo.Negotiate;
             ConflictTypes = compareInfo.ConflictTypes;
-            IsConflict = ConflictTypes == null ? false : true;
+            IsConflict = ConflictTypes != null;
         }
 
         /// <summary>
@@ -53,13 +53,13 @@ namespace SoldeLor.Syncing
         public void SetConflict(DB.Models.Event local, DB.Models.Event remote)
         {
             ConflictTypes = new EventConflict(local, remote);
-            IsConflict = ConflictTypes == null ? false : true;
+            IsConflict = ConflictTypes != null;
         }
 
         public void SetConflict(EventConflict conflictTypes)
         {
             ConflictTypes = conflictTypes;
-            IsConflict = ConflictTypes == null ? false : true;
+            IsConflict = ConflictTypes != null;
         }
         /// <summary>
         /// Clears both fields together, keeping IsConflict consistent with ConflictTypes.

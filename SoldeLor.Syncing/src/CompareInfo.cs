@@ -35,19 +35,19 @@ namespace SoldeLor.Syncing
             EventInfo = eventInfo;
             Negotiate = negotiate;
             ConflictTypes = conflictTypes;
-            IsConflict = ConflictTypes == null ? false : true;
+            IsConflict = ConflictTypes != null;
         }
 
         public void SetConflict(IClientEventInfo local, IClientEventInfo remote)
         {
             ConflictTypes = new EventConflict(local, remote);
-            IsConflict = ConflictTypes == null ? false : true;
+            IsConflict = ConflictTypes != null;
         }
 
         public void SetConflict(EventConflict conflictTypes)
         {
             ConflictTypes = conflictTypes;
-            IsConflict = ConflictTypes == null ? false : true;
+            IsConflict = ConflictTypes != null;
         }
         /// <summary>
         /// Clears the flag and the data together so they stay consistent.
