@@ -65,7 +65,7 @@ namespace SoldeLor.Syncing.Syncing
                             iSync.Client.Disconnected -= Client_Disconnected;
                             if (pClient is SyncClient) { HandleDisconnect(iSync); }
                         }
-                        _dicSyncs.TryRemove(syncEntry.Key, out ISync iStatus);
+                        _dicSyncs.TryRemove(syncEntry.Key, out ISync _);
                     }
                 } 
             }
