@@ -38,23 +38,23 @@ namespace SoldeLor.Syncing
         private readonly IRemoteReplica _remoteReplica;
         private CancellationToken _CancellationToken;
         private readonly ILog syncLog;
-        private readonly IIdentifiable uniqueSyncIde;
+        private readonly IIdentifiable syncJob;
         public int Count { get { return SyncHandlers.Count; } }
         public bool IsFullSync { get; set; }
         public Guid UniqueId { get; private set; }
         public bool IsCancelled => _CancellationToken.IsCancellationRequested;
         private readonly ISyncNodeCache nodeCache;
         /// <summary>
-        /// The unique id is taken from uniqueSyncIde, so the progress session and the async queue
+        /// The unique id is taken from syncJob, so the progress session and the async queue
         /// for this executor share that id.
         /// </summary>
-        public EventHandlerExecutor(ILog logger, ILocalReplica local, IRemoteReplica remote, ISyncNodeCache nodeCache, IIdentifiable uniqueSyncIde)
+        public EventHandlerExecutor(ILog logger, ILocalReplica local, IRemoteReplica remote, ISyncNodeCache nodeCache, IIdentifiable syncJob)
         {
             syncLog = logger;
             _localReplica = local;
             _remoteReplica = remote;
-            this.uniqueSyncIde = uniqueSyncIde;
-            UniqueId = uniqueSyncIde.UniqueId;
+            this.syncJob = syncJob;
+            UniqueId = syncJob.UniqueId;
             // Starts with CancellationToken.None so IsCancelled and the execution loops work
             // before any token is set.
             SetToken(CancellationToken.None);
@@ -62,7 +62,7 @@ namespace SoldeLor.Syncing
             this.nodeCache = nodeCache;
         }
 
-        public EventHandlerExecutor(ILog logger, ILocalReplica local, IRemoteReplica remote, ISyncNodeCache nodeCache, IIdentifiable uniqueSyncIde, CancellationToken cancellationToken) : this(logger, local, remote, nodeCache, uniqueSyncIde)
+        public EventHandlerExecutor(ILog logger, ILocalReplica local, IRemoteReplica remote, ISyncNodeCache nodeCache, IIdentifiable syncJob, CancellationToken cancellationToken) : this(logger, local, remote, nodeCache, syncJob)
         {
             SetToken(cancellationToken);
         }
@@ -89,7 +89,7 @@ namespace SoldeLor.Syncing
                 // cancelled Sync stops handler creation even when no token was passed here.
                 if (_localReplica.SyncCancellationToken.IsCancellationRequested || _remoteReplica.SyncCancellationToken.IsCancellationRequested) { return; }
 
-                ISyncHandler handler = SyncHandlerFactory.CreateHandler(uniqueSyncIde, @event, _localReplica, _remoteReplica, this.nodeCache, syncLog);
+                ISyncHandler handler = SyncHandlerFactory.CreateHandler(syncJob, @event, _localReplica, _remoteReplica, this.nodeCache, syncLog);
                 if (handler != null)
                 {
                     AddCallbacksToHandler(handler);
@@ -329,8 +329,8 @@ namespace SoldeLor.Syncing
             catch (OperationCanceledException)
             {
                 // Cleanup failures are ignored so cancellation always ends with _Executing reset.
-                try { AsyncHandlerQueueController.Instance.StopQueue(uniqueSyncIde.UniqueId); } catch { }
-                try { AsyncHandlerQueueController.Instance.RemoveQueue(uniqueSyncIde.UniqueId); } catch { }
+                try { AsyncHandlerQueueController.Instance.StopQueue(syncJob.UniqueId); } catch { }
+                try { AsyncHandlerQueueController.Instance.RemoveQueue(syncJob.UniqueId); } catch { }
 
                 _Executing = false;
                 syncLog?.Info("Async handlers cancelled");
@@ -350,22 +350,22 @@ namespace SoldeLor.Syncing
         {
             // The queue is created and started before actions are added, and it takes the same
             // SyncHandlers queue instance.
-            AsyncHandlerQueueController.Instance.CreateQueueForSync(this.uniqueSyncIde.UniqueId, this.SyncHandlers, _CancellationToken);
-            AsyncHandlerQueueController.Instance.StartQueue(this.uniqueSyncIde.UniqueId);
-            this.SyncHandlersActions.ForEach(a => AsyncHandlerQueueController.Instance.AddAction(this.uniqueSyncIde.UniqueId, a));
+            AsyncHandlerQueueController.Instance.CreateQueueForSync(this.syncJob.UniqueId, this.SyncHandlers, _CancellationToken);
+            AsyncHandlerQueueController.Instance.StartQueue(this.syncJob.UniqueId);
+            this.SyncHandlersActions.ForEach(a => AsyncHandlerQueueController.Instance.AddAction(this.syncJob.UniqueId, a));
 
             await Task.Run(() =>
             {
                 // Polls every 500 ms on a pool thread until the controller reports execution
                 // stopped for this id.
-                while (!AsyncHandlerQueueController.Instance.ExecutionStopped(this.uniqueSyncIde.UniqueId))
+                while (!AsyncHandlerQueueController.Instance.ExecutionStopped(this.syncJob.UniqueId))
                 {
                     Task.Delay(500).Wait();
                 }
             });
 
-            AsyncHandlerQueueController.Instance.StopQueue(this.uniqueSyncIde.UniqueId);
-            AsyncHandlerQueueController.Instance.RemoveQueue(this.uniqueSyncIde.UniqueId);
+            AsyncHandlerQueueController.Instance.StopQueue(this.syncJob.UniqueId);
+            AsyncHandlerQueueController.Instance.RemoveQueue(this.syncJob.UniqueId);
 
             ClearAllHandlers();
             this.syncLog?.Debug("All tasks finished");
