@@ -188,14 +188,14 @@ namespace SoldeLor.Syncing
         {
             if (errorsOnPath.ContainsKey(path.Key))
             {
-                var kv = errorsOnPath[path.Key];
-                if (kv == null || kv.Count == 0) { return; }
-                if (kv.ContainsKey(ResponseCode.PathDoesntExist) && kv[ResponseCode.PathDoesntExist] >= MAX_ERROR_COUNT)
+                var codeCounts = errorsOnPath[path.Key];
+                if (codeCounts == null || codeCounts.Count == 0) { return; }
+                if (codeCounts.ContainsKey(ResponseCode.PathDoesntExist) && codeCounts[ResponseCode.PathDoesntExist] >= MAX_ERROR_COUNT)
                 {
                     ReindexPathSolution(path,syncPathType);
                 }
 
-                if (kv.ContainsKey(ResponseCode.PathAlreadyExist) && kv[ResponseCode.PathAlreadyExist] >= MAX_ERROR_COUNT)
+                if (codeCounts.ContainsKey(ResponseCode.PathAlreadyExist) && codeCounts[ResponseCode.PathAlreadyExist] >= MAX_ERROR_COUNT)
                 {
                     ReindexPathSolution(path, syncPathType);
                 }
