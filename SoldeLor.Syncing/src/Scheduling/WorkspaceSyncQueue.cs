@@ -35,16 +35,16 @@ namespace SoldeLor.Syncing.Scheduling
 
         public bool Cancel(string caller,string reason)
         {
-            bool toReturn = false;
+            bool anyCancelled = false;
             // Iterates over a copy because Remove changes the list. Returns true only when at
             // least one job was cancelled.
             foreach (var sync in _syncs.ToList())
             {
-                toReturn = true;
+                anyCancelled = true;
                 sync.Cancel(new CancellationInfo(caller, reason));
                 Remove(sync);
             }
-            return toReturn;
+            return anyCancelled;
         }
 
         /// <summary>
