@@ -75,9 +75,9 @@ namespace SoldeLor.Syncing
                 // throughput at the limit.
                 if(_waitingActions.Count > 0)
                 {
-                    if(_waitingActions.TryDequeue(out Guid result))
+                    if(_waitingActions.TryDequeue(out Guid waitingId))
                     {
-                        _trackedActions[result].LiftWait();
+                        _trackedActions[waitingId].LiftWait();
                     }
                 }
                 // The finished action is removed only after releasing a waiter, so the count does not
