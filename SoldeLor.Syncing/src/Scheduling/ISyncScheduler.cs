@@ -5,9 +5,9 @@ namespace SoldeLor.Syncing.Scheduling
         /// <summary>
         /// Returns whether the sync was scheduled for the workspace.
         /// </summary>
-        bool ScheduleSync(T pVault, string caller, string reason);
+        bool ScheduleSync(T syncInfo, string caller, string reason);
 
-        bool CancelSync(T pVault, string caller, string reason);
+        bool CancelSync(T syncInfo, string caller, string reason);
         void CancelAll(string caller, string reason);
     }
 }
