@@ -205,10 +205,10 @@ namespace SoldeLor.Syncing.Service
 				_syncLog?.Info("Comparing and ordering events..");
 
 				var events = CompareAndOrderEvents();
-				var eventHandler = GetExecutor();
-				eventHandler.AddEvents(events);
+				var executor = GetExecutor();
+				executor.AddEvents(events);
 				// Blocks until no handler is queued or running, or until the job is cancelled.
-				ExecuteHandlers(eventHandler);
+				ExecuteHandlers(executor);
 			}
 			catch (Exception ex)
 			{
